@@ -100,3 +100,20 @@ BEGIN
     ORDER BY s.order_no
 END
 GO
+-- Escalation matrix page (WS_escalation.saveEscalation): the queue's rows become those of @xml,
+-- <rows><row escalation_level=".." escalation_days=".." .. /></rows> with BindEscalation's columns.
+CREATE PROCEDURE dbo.USP_INS_Escalation
+    @queue_id int,
+    @xml xml
+AS
+BEGIN
+    SET NOCOUNT ON
+    DELETE FROM dbo.queue_escalationmatrix WHERE queue_id = @queue_id
+    INSERT INTO dbo.queue_escalationmatrix (queue_id, escalation_level, escalation_days, escalation_hours, escalation_mins, email_id, priority_id, Template_id, Shift_id, Active, Is_EMail, Is_SMS, Phone_No)
+    SELECT @queue_id, r.value('@escalation_level', 'int'), r.value('@escalation_days', 'int'), r.value('@escalation_hours', 'int'),
+        r.value('@escalation_mins', 'int'), r.value('@email_id', 'varchar(500)'), r.value('@priority_id', 'int'), r.value('@Template_id', 'int'),
+        r.value('@Shift_id', 'int'), r.value('@Active', 'bit'), r.value('@Is_EMail', 'bit'), r.value('@Is_SMS', 'bit'), r.value('@Phone_No', 'varchar(100)')
+    FROM @xml.nodes('/rows/row') AS t(r)
+    SELECT '101'
+END
+GO

@@ -485,11 +485,10 @@ public class Rule : MyDataPage
             return;
         }
         GridView exceldata = new GridView();
-        exceldata.DataSource = FunctionClassObj.GetData("select status,order_no,status_type from status_master "
-            + " left join statustype_master on status_master.statustype_id=statustype_master.statustype_id where 1=1 "
+        exceldata.DataSource = FunctionClassObj.GetData("select rule_name,order_no from " + TableName + " where 1=1 "
             + Convert.ToString(ViewState["WhereCondition"]));
         exceldata.DataBind();
-        ExportData(exceldata, "Status.xls", "Excel");
+        ExportData(exceldata, "Rule.xls", "Excel");
     }
 
     #region for Gridview Events

@@ -1,6 +1,6 @@
 // Stand-in for the AjaxControlToolkit package (TabContainer, TabPanel), written for TMS.
-// No client script: each tab header is a link that posts back to switch tabs, and only the
-// active panel's content is rendered.
+// No client script: each tab header is a link that posts back to switch tabs, and the panels
+// other than the active one are rendered hidden (so their inputs post back, as in a browser).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -77,7 +77,11 @@ namespace AjaxControlToolkit
             writer.RenderEndTag();
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "ajax__tab_body");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
-            if (active >= 0 && active < tabs.Count) tabs[active].RenderControl(writer);
+            for (int i = 0; i < tabs.Count; i++)
+            {
+                if (i != active) writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
+                tabs[i].RenderControl(writer);
+            }
             writer.RenderEndTag();
         }
     }

@@ -55,6 +55,7 @@ CREATE OR REPLACE FUNCTION tsql_isnull(text, text) RETURNS text LANGUAGE sql IMM
 CREATE OR REPLACE FUNCTION tsql_isnull(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2 <> 0)';
 CREATE OR REPLACE FUNCTION tsql_len(text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT length(rtrim($1, '' ''))';
 CREATE OR REPLACE FUNCTION tsql_len(anynonarray) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT length($1::text)';
+CREATE OR REPLACE FUNCTION left(anynonarray, integer) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT left($1::text, $2)';
 CREATE OR REPLACE FUNCTION charindex(text, text, integer DEFAULT 1) RETURNS integer LANGUAGE sql IMMUTABLE AS
   'SELECT CASE WHEN coalesce($3, 1) <= 1 THEN strpos(lower($2), lower($1)) ELSE (SELECT CASE WHEN p = 0 THEN 0 ELSE p + $3 - 1 END FROM strpos(lower(substr($2, $3)), lower($1)) p) END';
 CREATE OR REPLACE FUNCTION newid() RETURNS uuid LANGUAGE sql VOLATILE AS 'SELECT gen_random_uuid()';

@@ -206,7 +206,7 @@ namespace SqlServerStandIn.TSql
         {
             Translator.PgType(type, false, out t, out len);
             if (t == "integer") t = "int";
-            if (Runtime.IsString(t) && len == -1 && !type.Any(x => x.Is("MAX"))) len = t == "sysname" ? 128 : 1;
+            if (Runtime.IsString(t) && t != "xml" && len == -1 && !type.Any(x => x.Is("MAX"))) len = t == "sysname" ? 128 : 1;
         }
 
         void Declare(Frame f, string name, string sqlType, object value)

@@ -718,7 +718,9 @@ namespace SqlServerStandIn.TSql
                 case TK.Str: W(Lit(t.Text)); return i + 1;
                 case TK.Num: W(t.Text); return i + 1;
                 case TK.Hex: W("'\\x" + t.Text + "'::bytea"); return i + 1;
-                case TK.Var: W(VarRef(t.Text)); return i + 1;
+                case TK.Var:
+                    if (i + 3 < b && T[i + 1].IsOp(".") && T[i + 3].IsOp("(") && XmlMethod(T[i + 2].Text, VarRef(t.Text), i + 3)) return Close(i + 3) + 1;
+                    W(VarRef(t.Text)); return i + 1;
                 case TK.QIdent: return Name(i, b);
                 case TK.Op:
                     if (t.Text == "(")
@@ -807,6 +809,7 @@ namespace SqlServerStandIn.TSql
             if (call)
             {
                 int c = Close(k);
+                if (parts.Count == 2 && XmlMethod(parts[1], Ident(parts[0]), k)) return c + 1;
                 if (parts.Count == 1) Call(parts[0], k, c);
                 else W(MapSchema(parts[parts.Count - 2]) + "." + Quote(parts[parts.Count - 1]) + "(" + string.Join(", ", Split(k + 1, c).Select(r => Sub(r.a, r.b))) + ")");
                 return c + 1;
@@ -880,6 +883,19 @@ namespace SqlServerStandIn.TSql
             if (u == "COUNT" && !(close + 1 < T.Count && T[close + 1].Is("OVER"))) W("CAST(count(" + all() + ") AS integer)");
             else if (Same.TryGetValue(u, out var pgName) || Renamed.TryGetValue(u, out pgName)) W(pgName + "(" + all() + ")");
             else W(Quote(name) + "(" + all() + ")");   // a user function (dbo. dropped)
+        }
+
+        /// <summary>The xml type's methods: x.nodes('path') as a rowset of elements, x.value('path', 'type') as a scalar.</summary>
+        bool XmlMethod(string method, string target, int open)
+        {
+            var args = Split(open + 1, Close(open));
+            if (method.Equals("nodes", StringComparison.OrdinalIgnoreCase) && args.Count == 1)
+                W("unnest(xpath(" + Sub(args[0].a, args[0].b) + ", CAST(" + target + " AS xml)))");
+            else if (method.Equals("value", StringComparison.OrdinalIgnoreCase) && args.Count == 2 && T[args[1].a].Kind == TK.Str)
+                W("(SELECT v FROM XMLTABLE('/*' PASSING CAST(" + target + " AS xml) COLUMNS v " + PgType(Lexer.Lex(T[args[1].a].Text), false, out _, out _)
+                  + " PATH " + Sub(args[0].a, args[0].b) + "))");
+            else return false;
+            return true;
         }
 
         void Convert(List<Token> type, string expr, string style)
