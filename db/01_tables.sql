@@ -52,7 +52,7 @@ CREATE TABLE dbo.user_master (
     email varchar(100) NULL,
     phoneno varchar(20) NULL,
     password varbinary(max) NULL,
-    user_type varchar(50) NULL,
+    user_type int NULL,
     active bit NULL,
     manager_id int NULL,
     Shift_id int NULL,

@@ -100,3 +100,27 @@ BEGIN
     ORDER BY s.order_no
 END
 GO
+-- The rights a new agent starts with (UserMaster.aspx on saving an agent, API.aspx CreateAgent): the form rights
+-- of his user type, and, as update.aspx's InsertQueueRight/InsertActionPermission give them, the queue Support
+-- and the actions Reply, Forward and Closed; each only where he has no row for it yet.
+CREATE PROCEDURE dbo.InsertAgentRight
+    @userId int = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO dbo.Rights_Master (Form_Id, User_Id, Form_Open, Form_Insert, Form_Update, Form_Delete, exportto_excel)
+    SELECT r.Form_Id, u.user_id, r.Form_Open, r.Form_Insert, r.Form_Update, r.Form_Delete, r.exportto_excel
+    FROM dbo.user_master u
+    JOIN dbo.UserTypeRights r ON r.UserType_Id = u.user_type
+    WHERE u.user_id = @userId
+        AND r.Form_Id NOT IN (SELECT Form_Id FROM dbo.Rights_Master WHERE User_Id = @userId)
+    INSERT INTO dbo.queuerights_master (queue_id, user_id, queue_view)
+    SELECT queue_id, @userId, 1 FROM dbo.queue_master
+    WHERE name = 'Support'
+        AND queue_id NOT IN (SELECT queue_id FROM dbo.queuerights_master WHERE user_id = @userId)
+    INSERT INTO dbo.actionrights_master (action_id, user_id, action_view)
+    SELECT action_id, @userId, 1 FROM dbo.Action_master
+    WHERE name IN ('Reply', 'Forward', 'Closed')
+        AND action_id NOT IN (SELECT action_id FROM dbo.actionrights_master WHERE user_id = @userId)
+END
+GO

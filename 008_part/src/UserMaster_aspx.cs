@@ -89,7 +89,7 @@ public partial class UserMaster : MyDataPage
             Master.ErrorMessage("Password is Required.");
             return false;
         }
-        if (ddlusertype.SelectedValue == "--select--")
+        if (ddlusertype.SelectedValue == "0")
         {
             Master.ErrorMessage("User Type is Required.");
             return false;
@@ -272,7 +272,7 @@ public partial class UserMaster : MyDataPage
         "', ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER','" + txtpassword.Text.Trim().Replace("'", "''") + "')" +
         ",'" + ddlusertype.SelectedValue + "','" + ddlisactive.SelectedValue + "',GETDATE()," + Session["user_id"] + ",'" + Server.HtmlEncode(txtsignature.Content) + "','" + cbAutoAssign.Checked.ToString() + "');SELECT SCOPE_IDENTITY()");
 
-        if (ddlusertype.SelectedValue.ToUpper() == "AGENT")
+        if (ddlusertype.SelectedItem.Text.ToUpper() == "AGENT")
         {
             FunctionClassObj.ExecuteCommand("InsertAgentRight  " + i);
         }

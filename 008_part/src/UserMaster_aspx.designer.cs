@@ -40,8 +40,8 @@ public partial class UserMaster
     protected DropDownList ddlAction;
     protected AjaxControlToolkit.HTMLEditor.Editor txtsignature;
     protected Image User_Profile_Pic;
-    protected HtmlInputText btnsave;
-    protected HtmlInputText btnupate;
+    protected HtmlInputButton btnsave;
+    protected HtmlInputButton btnupate;
     protected AjaxControlToolkit.TabPanel TabPanelAdd;
     protected AjaxControlToolkit.TabContainer TabContainer1;
     protected TextBox txtUerId;

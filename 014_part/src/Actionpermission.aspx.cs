@@ -14,7 +14,7 @@ public partial class Actionpermission : MyDataPage
     {
         if (!IsPostBack)
         {
-            FunctionClassObj.BindDropDown(ref ddlusers, "select user_id,user_name from user_master where user_type!='admin' order by 2");
+            FunctionClassObj.BindDropDown(ref ddlusers, "select user_id,user_name from user_master where user_type in (select id from UserType_Master where UserType!='admin') order by 2");
             ddlusers.SelectedIndex = 1;
             DispalyActions();
         }

@@ -119,7 +119,7 @@ namespace ASP {
                 // Admin users are left out of the list and the rest are ordered by the second
                 // column, the user name.
                 FunctionClassObj.BindDropDown(ref ddlusers,
-                    "select user_id,user_name from user_master where user_type!='admin' order by 2");
+                    "select user_id,user_name from user_master where user_type in (select id from UserType_Master where UserType!='admin') order by 2");
 
                 // Starts on the second list entry, because the save handler ignores index 0.
                 ddlusers.SelectedIndex = 1;

@@ -79,6 +79,18 @@ namespace AjaxControlToolkit
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
             if (active >= 0 && active < tabs.Count) tabs[active].RenderControl(writer);
             writer.RenderEndTag();
+            // The package renders the other panels too (hidden): their inputs are valid postback sources,
+            // e.g. a box ticked there that now posts back unticked.
+            for (int i = 0; i < tabs.Count; i++) if (i != active) RegisterForEventValidation(tabs[i]);
+        }
+
+        void RegisterForEventValidation(Control parent)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is IPostBackDataHandler) Page.ClientScript.RegisterForEventValidation(c.UniqueID);
+                RegisterForEventValidation(c);
+            }
         }
     }
 

@@ -43,6 +43,10 @@ var tms = {
         Object.keys(data).forEach(function (t) { html += '<h4>' + tms.esc(t) + '</h4>' + tms.table(data[t], action); });
         document.getElementById(elementId).innerHTML = html;
     },
+    // Ticks or clears every row box named name (a grid's column) as the header box is.
+    checkAll: function (box, name) {
+        document.querySelectorAll('input[name$="$' + name + '"]').forEach(function (c) { c.checked = box.checked; });
+    },
     esc: function (v) {
         return v === null || v === undefined ? '' : String(v).replace(/&/g, '&amp;').replace(/</g, '&lt;').replace(/>/g, '&gt;').replace(/"/g, '&quot;');
     },

@@ -715,7 +715,10 @@ namespace SqlServerStandIn.TSql
             var t = T[i];
             switch (t.Kind)
             {
-                case TK.Str: W(Lit(t.Text)); return i + 1;
+                case TK.Str:
+                    // a blank string compared with a value is typed text, so that an int column meets it as 0, as in T-SQL
+                    bool blankCompared = t.Text.Trim() == "" && i > 0 && (T[i - 1].IsOp("=") || T[i - 1].IsOp("<>") || T[i - 1].IsOp("!="));
+                    W(Lit(t.Text) + (blankCompared ? "::text" : "")); return i + 1;
                 case TK.Num: W(t.Text); return i + 1;
                 case TK.Hex: W("'\\x" + t.Text + "'::bytea"); return i + 1;
                 case TK.Var: W(VarRef(t.Text)); return i + 1;
