@@ -79,8 +79,8 @@ namespace AjaxControlToolkit
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
             if (active >= 0 && active < tabs.Count) tabs[active].RenderControl(writer);
             writer.RenderEndTag();
-            // The package renders the other panels too (hidden): their inputs are valid postback sources,
-            // e.g. a box ticked there that now posts back unticked.
+            // The package renders the inactive panels too, hidden: their inputs stay valid postback sources
+            // (a box ticked there, not posted now, reads as a change to unticked).
             for (int i = 0; i < tabs.Count; i++) if (i != active) RegisterForEventValidation(tabs[i]);
         }
 
