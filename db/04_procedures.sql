@@ -115,6 +115,8 @@ BEGIN
         r.value('@Shift_id', 'int'), r.value('@Active', 'bit'), r.value('@Is_EMail', 'bit'), r.value('@Is_SMS', 'bit'), r.value('@Phone_No', 'varchar(100)')
     FROM @xml.nodes('/rows/row') AS t(r)
     SELECT '101'
+END
+GO
 -- The rights a new agent starts with (UserMaster.aspx on saving an agent, API.aspx CreateAgent): the form rights
 -- of his user type, and, as update.aspx's InsertQueueRight/InsertActionPermission give them, the queue Support
 -- and the actions Reply, Forward and Closed; each only where he has no row for it yet.

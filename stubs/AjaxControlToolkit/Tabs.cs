@@ -83,18 +83,6 @@ namespace AjaxControlToolkit
                 tabs[i].RenderControl(writer);
             }
             writer.RenderEndTag();
-            // The package renders the inactive panels too, hidden: their inputs stay valid postback sources
-            // (a box ticked there, not posted now, reads as a change to unticked).
-            for (int i = 0; i < tabs.Count; i++) if (i != active) RegisterForEventValidation(tabs[i]);
-        }
-
-        void RegisterForEventValidation(Control parent)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                if (c is IPostBackDataHandler) Page.ClientScript.RegisterForEventValidation(c.UniqueID);
-                RegisterForEventValidation(c);
-            }
         }
     }
 
