@@ -32,7 +32,7 @@ dotnet .run/sqlserver/SqlServerStandIn.dll --pg "$PG" --load db
 nohup dotnet .run/sqlserver/SqlServerStandIn.dll --port "$SQLPORT" --pg "$PG" >"$RUN/log/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
 
-mkdir -p web/Log web/Email web/JSON web/Upload
+mkdir -p web/Log web/Email web/JSON web/Upload web/temp
 # the site names its folders relative to the working directory (EmailFolder "Email", ...)
 (cd web && exec nohup fastcgi-mono-server4 /applications=/:"$ROOT/web" /socket=tcp:127.0.0.1:$FCGIPORT >"$RUN/log/fastcgi.log" 2>&1) &
 echo $! >"$RUN/fastcgi.pid"

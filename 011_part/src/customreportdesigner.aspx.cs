@@ -179,7 +179,7 @@ public partial class CustomReportDesigner : MyDataPage
                     UpdateDtWithGridView1(gvDetails, dtTemp);
                     for (int i = 0; i < dtTemp.Rows.Count; i++)
                     {
-                        if (dtTemp.Rows[i][1].ToString() != "0")
+                        if (dtTemp.Rows[i]["Field_Name"].ToString() != "0")
                         {
                             FunctionClassObj.ExecuteCommand("INSERT INTO Custom_Report_Details" +
                                 "(Report_Id,Field_Name,Field_Formula,Field_Type,Function_Name,Display_Name,Order_By,Criteria,Visible_Field,Field_Serial_No,Order_No,Grand_Total,group_By)" +
@@ -206,7 +206,7 @@ public partial class CustomReportDesigner : MyDataPage
                     UpdateDtWithGridView1(gvSearchFields, dtTemp);
                     for (int i = 0; i < dtTemp.Rows.Count; i++)
                     {
-                        if (dtTemp.Rows[i][1].ToString() != "0")
+                        if (dtTemp.Rows[i]["Search_Field"].ToString() != "0")
                         {
                             FunctionClassObj.ExecuteCommand(@"INSERT INTO [Custom_report_SearchFields](
                        [Click_Value]
@@ -1232,7 +1232,7 @@ public partial class CustomReportDesigner : MyDataPage
             {
                 Join_Statements += sDatabaseName + ".dbo." + dtTables.Rows[v1]["Left_Table_Name"].ToString() + "";
             }
-            if (dtTables.Rows[v1]["Right_Table_Name"].ToString() != "--Select--")
+            if (dtTables.Rows[v1]["Right_Table_Name"].ToString() != "0")
             {
                 Join_Statements += " " + (dtTables.Rows[v1]["Join_Name"].ToString() == "Default" ? "JOIN" : " " + dtTables.Rows[v1]["Join_Name"] + " JOIN") + " " + sDatabaseName + ".dbo." + dtTables.Rows[v1]["Right_Table_Name"].ToString() + " ON " + dtTables.Rows[v1]["Right_Table_Name"].ToString() + "." +
                                 dtTables.Rows[v1]["Right_Column_Name"].ToString() + " = " + dtTables.Rows[v1]["Left_Table_Name"].ToString() + "." +

@@ -75,6 +75,12 @@ namespace SqlServerStandIn.TSql
             if (!tr.Names.ContainsKey(l)) tr.Names[l] = name;
             return "\"" + l.Replace("\"", "\"\"") + "\"";
         }
+        /// <summary>A result column's alias: the column takes the alias's own spelling, as in SQL Server.</summary>
+        string Alias(string name)
+        {
+            tr.Names[name.ToLowerInvariant()] = name;
+            return Ident(name);
+        }
         public static string Quote(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
         string VarRef(string name)
         {
@@ -297,10 +303,10 @@ namespace SqlServerStandIn.TSql
         void Item(int x, int y, bool nameCols)
         {
             if (IsAlias(T[x]) && y - x > 2 && T[x + 1].IsOp("="))   // alias = expr
-            { W(Sub(x + 2, y)); W("AS " + Ident(T[x].Text)); return; }
+            { W(Sub(x + 2, y)); W("AS " + Alias(T[x].Text)); return; }
             int al = AliasStart(x, y);
             Emit(x, al);
-            if (al < y) { W("AS " + Ident(T[y - 1].Text)); return; }
+            if (al < y) { W("AS " + Alias(T[y - 1].Text)); return; }
             bool plain = Enumerable.Range(x, y - x).All(k => T[k].IsName || T[k].IsOp(".") || T[k].IsOp("*"));
             if (nameCols && !plain) W("AS \"?column?\"");
         }
