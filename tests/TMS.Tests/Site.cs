@@ -53,6 +53,16 @@ public class Site
         return Read(http.PostAsync(Url, new FormUrlEncodedContent(form)).Result);
     }
 
+    /// <summary>Posts the last page's form back as a file upload: content in the file input fileInput, as a click on submit.</summary>
+    public string PostFile(string fileInput, string fileName, byte[] content, string submit)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var f in Form.Where(f => f.Key != Name(fileInput))) form.Add(new StringContent(f.Value), f.Key);
+        form.Add(new StringContent(Buttons[Name(submit)]), Name(submit));
+        form.Add(new ByteArrayContent(content), Name(fileInput), fileName);
+        return Read(http.PostAsync(Url, form).Result);
+    }
+
     /// <summary>A control's posted name from the end of its name (ctl00$ContentPlaceHolder2$...$txtName).</summary>
     public string Name(string end)
     {
@@ -90,7 +100,7 @@ public class Site
             if (Attr(m.Value, "name") != null) Form[Attr(m.Value, "name")] = HttpUtility.HtmlDecode(Regex.Replace(m.Groups[1].Value, "^\r?\n", ""));
         foreach (Match m in Regex.Matches(Html, "<select[^>]*>(.*?)</select>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
         {
-            var options = Regex.Matches(m.Groups[1].Value, "<option[^>]*>", RegexOptions.IgnoreCase).Cast<Match>().Select(o => o.Value).ToList();
+            var options = Regex.Matches(m.Groups[1].Value, "<option(?:[^>\"]|\"[^\"]*\")*>", RegexOptions.IgnoreCase).Cast<Match>().Select(o => o.Value).ToList();
             var selected = options.FirstOrDefault(o => o.Contains("selected")) ?? options.FirstOrDefault();
             if (selected != null && Attr(m.Value, "name") != null) Form[Attr(m.Value, "name")] = Attr(selected, "value") ?? "";
         }
