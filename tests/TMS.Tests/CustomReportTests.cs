@@ -28,6 +28,8 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
                          "select 'TKT-REP15', queue_id, 'Report ticket', @date, GETDATE(), (select status_id from status_master where status=@status) from queue_master where name=@queue",
                          ("@date", date), ("@status", status), ("@queue", Queue));
 
+            Site.Sql("insert into Custom_Report_Master(Report_Name,Report_Query,Allow_Export,Custom_Query) values('Not allowed 15','SELECT 1 WHERE 1=1',0,1)");
+
             var a = Site.Admin();
             a.Get("customreportdesigner.aspx");
             a.Post(eventTarget: "imgBtnAdd");
@@ -136,7 +138,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
         runner.Login(Agent, Agent);
         runner.Get("Default2.aspx");
         Assert.Contains(">Tickets by queue 15<", runner.Html);
-        Assert.DoesNotContain(">A hand typed report 15<", runner.Html);
+        Assert.DoesNotContain(">Not allowed 15<", runner.Html);
 
         var view = Run(Agent, report.Id, Dates("01/03/2001", "31/03/2001"));
         Assert.Contains("Tickets by queue 15", view.Html);
