@@ -12,6 +12,17 @@ var tms = {
         };
         xhr.send(JSON.stringify(args || {}));
     },
+    // Posts a FormData (fields and files) to <service>.asmx/<method>, for the methods that read Request.Form and
+    // Request.Files, and hands the reply (the JSON inside the service's XML <string>) to done.
+    send: function (service, method, form, done) {
+        var xhr = new XMLHttpRequest();
+        xhr.open('POST', service + '.asmx/' + method, true);
+        xhr.onload = function () {
+            var doc = new DOMParser().parseFromString(xhr.responseText, 'text/xml');
+            if (done) done(JSON.parse(doc.documentElement.textContent));
+        };
+        xhr.send(form);
+    },
     // Sends the user to unauthorize.aspx when he may not open this page; hands the rights to done.
     guard: function (done) {
         tms.call('WS_IsAuthenticatedUser', 'IsAuthenticated', { Url: document.getElementById(tms.id('pageurl')).value }, function (r) {
