@@ -177,7 +177,7 @@ BEGIN
     SELECT t.ticket_unique_id INTO #found
     FROM dbo.Ticket_Master t
     WHERE t.queue_id IN (SELECT Data FROM dbo.Split(@queue_id, ','))
-        AND (ISNULL(@ticketid, '') = '' OR t.ticket_id LIKE '%' + @ticketid + '%' OR CAST(t.ticket_unique_id AS varchar(20)) = @ticketid)
+        AND (ISNULL(@ticketid, '') = '' OR CHARINDEX(@ticketid, t.ticket_id) > 0 OR CAST(t.ticket_unique_id AS varchar(20)) = @ticketid)
         AND (ISNULL(@uniqueid, '') = '' OR t.unique_id LIKE '%' + @uniqueid + '%')
         AND (ISNULL(@customer_name, '') = '' OR t.customer_name LIKE '%' + @customer_name + '%')
         AND (ISNULL(@category_id, '') IN ('', '0') OR CAST(t.category_id AS varchar(20)) = @category_id)

@@ -59,7 +59,10 @@
         (rows || []).forEach(function (r) { var o = document.createElement('option'); o.value = r[value]; o.textContent = r[text]; el.appendChild(o); });
       },
       val: function (id) { return document.getElementById(id).value; },
-      set: function (id, v) { var el = document.getElementById(id); el.value = v === null || v === undefined ? '' : v; },
+      set: function (id, v) {
+        var el = document.getElementById(id); el.value = v === null || v === undefined ? '' : v;
+        if (el.selectedIndex < 0) el.selectedIndex = 0;
+      },
       say: function (id, r) { document.getElementById(id).textContent = r.Message === '101' ? 'Done.' : r.Message + ' ' + (r.Error || ''); },
       filter: function () {
         var f = { Url: document.getElementById(tms.id('pageurl')).value, customer_id: '', Unassign: document.getElementById('Unassign').checked, PageSize: +st.val('PageSize') || 10 };
@@ -135,7 +138,7 @@
           st.fill('u_status_id', (d.Table1 || []).filter(function (s) { return st.actions.Closed || s.status.toLowerCase() !== 'closed'; }), 'status_id', 'status');
           st.fill('u_priority_id', d.Table2, 'priority_id', 'name');
           st.fill('u_queue_id', d.Table3, 'queue_id', 'name');
-          st.fill('u_assigned_to', d.Table4, 'USER_ID', 'user_name', 'None');
+          st.fill('u_assigned_to', d.Table4, 'USER_ID', 'user_name');
           [['u_queue_id', 'queue_id'], ['u_status_id', 'status_id'], ['u_category_id', 'category_id'], ['u_priority_id', 'Priority_id'], ['u_assigned_to', 'assigned_to_id'],
            ['u_uniqueid', 'unique_id'], ['u_customer_name', 'customer_name'], ['u_from', 'from'], ['u_phone_no', 'phone_no']].forEach(function (p) { st.set(p[0], t[p[1]]); });
           st.set('u_remarks', ''); st.set('u_HappyCode', ''); st.set('u_Other', '');
@@ -155,7 +158,7 @@
       queueChange: function () {
         tms.call('WS_SearchTicket', 'QueueChangeBindAllDropDown', { formData: JSON.stringify({ queue_id: st.val('u_queue_id') }) }, function (r) {
           var d = r.Data || {};
-          st.fill('u_assigned_to', d.Table, 'USER_ID', 'name', 'None');
+          st.fill('u_assigned_to', d.Table, 'USER_ID', 'name');
           st.fill('m_email_acc', d.Table1, 'emailaccount_id', 'name');
           st.fill('u_category_id', d.Table2, 'category_id', 'name', 'Select');
           st.fill('u_status_id', d.Table3, 'status_id', 'name');

@@ -2107,7 +2107,7 @@ public class FunciotnClass
                 {
                 }
                 string NewTickUniqueId = string.Empty;
-                string sSql = @" BEGIN TRANSACTION [Tran1]  BEGIN TRY  IF OBJECT_ID('tempdb..#TEMP') IS NOT NULL DROP TABLE #TEMP  IF OBJECT_ID('tempdb..#ConvTemp') IS NOT NULL DROP TABLE #ConvTemp  SELECT ROW_NUMBER() OVER(PARTITION BY ticket_unique_id ORDER BY conversation_id) ROW,conversation_id,email_message_id  ,[subject],ticket_unique_id INTO #ConvTemp  FROM conversation_master a WITH(NOLOCK,INDEX(conversation_master_ticket_unique_id)) JOIN" +
+                string sSql = @" BEGIN TRANSACTION [Tran1]  BEGIN TRY  IF OBJECT_ID('tempdb..#TEMP') IS NOT NULL DROP TABLE #TEMP  IF OBJECT_ID('tempdb..#ConvTemp') IS NOT NULL DROP TABLE #ConvTemp  SELECT ROW_NUMBER() OVER(PARTITION BY ticket_unique_id ORDER BY conversation_id) ROW,conversation_id,email_message_id,xml_file_name,[subject],ticket_unique_id INTO #ConvTemp  FROM conversation_master a WITH(NOLOCK,INDEX(conversation_master_ticket_unique_id)) JOIN" +
                 @"[dbo].[Split] ('" + ticket_unique_id + "',',') F ON a.ticket_unique_id = F.Data" +
                 @"  DELETE FROM #ConvTemp WHERE ROW !=1" +
                 @"  DECLARE @temp as table(conversation_id int)"+

@@ -114,6 +114,24 @@ public class Site
         return d.Type == JTokenType.String ? JObject.Parse((string)d) : (JObject)d;
     }
 
+    /// <summary>Posts fields and files as multipart form data to a web method that reads Request.Form and Request.Files, as
+    /// the pages' tms.send does, and returns the service's reply (the JSON inside its XML string).</summary>
+    public JObject Send(string service, string method, Dictionary<string, string> fields, params (string Name, string Text)[] files)
+    {
+        var content = new MultipartFormDataContent();
+        foreach (var f in fields) content.Add(new StringContent(f.Value), f.Key);
+        foreach (var f in files)
+        {
+            var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(f.Text));
+            file.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("text/plain");
+            content.Add(file, "files", f.Name);
+        }
+        var response = http.PostAsync(service + ".asmx/" + method, content).Result;
+        string text = response.Content.ReadAsStringAsync().Result;
+        Assert.True(response.IsSuccessStatusCode, service + "." + method + " answered " + (int)response.StatusCode + ": " + text);
+        return JObject.Parse(System.Xml.Linq.XElement.Parse(text).Value);
+    }
+
     /// <summary>Runs SQL on the site's database (through the SQL Server stand-in), for setup and checks.</summary>
     public static DataTable Sql(string sql, params (string, object)[] parameters)
     {
