@@ -21,8 +21,11 @@
         return { FromDate: document.getElementById('FromDate').value || '1999-01-01', ToDate: document.getElementById('ToDate').value || '9999-01-01',
                  Queue: document.getElementById('Queue').value, LoginType: document.getElementById('LoginType').value };
       },
+      // The drill-down into Search Ticket: an agent's tickets by kind (type, Id), or the unassigned ones.
       agentLinks: function (r) {
-        return r.user_id ? '<a href="#" onclick="home.childs(' + r.user_id + ');return false">Team</a> <a href="#" onclick="home.logout(' + r.user_id + ');return false">Log out</a>' : '';
+        if (!r.user_id) return r.Unassigned !== undefined ? '<a href="SearchTicket.aspx?type=NOT">Unassigned</a>' : '';
+        return ['U', 'BOT', 'BS', 'TOT'].map(function (t) { return '<a href="SearchTicket.aspx?type=' + t + '&Id=' + r.user_id + '">' + t + '</a> '; }).join('') +
+          '<a href="#" onclick="home.childs(' + r.user_id + ');return false">Team</a> <a href="#" onclick="home.logout(' + r.user_id + ');return false">Log out</a>';
       },
       count: function () {
         tms.call('WS_Home', 'TotalCount', { formData: JSON.stringify(home.filter()) }, function (r) { tms.show('counts', r, home.agentLinks); });

@@ -141,7 +141,7 @@
           st.fill('u_assigned_to', d.Table4, 'USER_ID', 'user_name');
           [['u_queue_id', 'queue_id'], ['u_status_id', 'status_id'], ['u_category_id', 'category_id'], ['u_priority_id', 'Priority_id'], ['u_assigned_to', 'assigned_to_id'],
            ['u_uniqueid', 'unique_id'], ['u_customer_name', 'customer_name'], ['u_from', 'from'], ['u_phone_no', 'phone_no']].forEach(function (p) { st.set(p[0], t[p[1]]); });
-          st.set('u_remarks', ''); st.set('u_HappyCode', ''); st.set('u_Other', '');
+          st.set('u_remarks', ''); st.set('u_HappyCode', ''); st.set('u_Other', ''); st.set('u_files', '');
           st.categoryChange(t.subcategory_id);
           tms.call('WS_SearchTicket', 'QueueChangeBindAllDropDown', { formData: JSON.stringify({ queue_id: String(t.queue_id || 0) }) }, function (q) {
             st.fill('m_email_acc', (q.Data || {}).Table1, 'emailaccount_id', 'name');
@@ -188,6 +188,7 @@
         st.mailKind = kind;
         document.getElementById('mail').style.display = '';
         document.getElementById('btnSend').textContent = 'Send ' + kind;
+        st.set('m_files', ''); st.set('m_Text_Conversation', '');
         document.getElementById('m_status_id').innerHTML = document.getElementById('u_status_id').innerHTML;
         st.set('m_status_id', st.val('u_status_id'));
         var args = conversationId ? { conversation_id: String(conversationId) } : { ticket_unique_id: st.current };

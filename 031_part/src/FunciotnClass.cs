@@ -2000,7 +2000,7 @@ public class FunciotnClass
     }
     public string Error_Message(Exception ex)
     {
-        return (" Message : " + ex).Replace("'", " ").Replace("\"", " ").Replace("\r\n", " ");
+        return (" Message : " + ex).Replace("'", " ").Replace("\"", " ").Replace("\r\n", " ").Replace("\n", " ").Replace("\\", "/");
     }
     /// <summary>
     /// Method To Generate JSON Of Rights 

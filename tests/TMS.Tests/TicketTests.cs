@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>A queue of this class's own (mailbox, send account, happy code, assign on view, an "Open" template) and an agent on it.</summary>
+/// <summary>A queue of this class's own (mailbox, send account, happy code, assign on view, "Open" and "Closed" templates) and an agent on it.</summary>
 public class TicketQueue
 {
     public readonly string QueueId, AccountId, AgentId;
@@ -18,8 +18,9 @@ public class TicketQueue
                  "select q.queue_id,e.emailaccount_id,e.emailaccount_id from queue_master q, emailaccount_master e where q.name='Desk 12' and e.email_id='desk12@tms.test'; " +
                  "insert into template_master(template_name,email_subject,template_body,sms_template_body) " +
                  "values('Open 12','Ticket ##ticketid## opened','&lt;p&gt;Dear ##CustomerName##, ticket ##ticketid## is open.&lt;/p&gt;',''); " +
+                 "insert into template_master(template_name,email_subject,template_body,sms_template_body) values('Closed 12','Ticket ##ticketid## closed','&lt;p&gt;Closed: ##remarks##&lt;/p&gt;',''); " +
                  "insert into Queue_Template_Grid(Queue_Id,Template_Id,Actions,IsCustomerEmail,IsCustomerSMS,IsUserEmail,IsUserSMS) " +
-                 "select q.queue_id,t.template_id,'Open',1,0,0,0 from queue_master q, template_master t where q.name='Desk 12' and t.template_name='Open 12'; " +
+                 "select q.queue_id,t.template_id,substring(t.template_name,1,len(t.template_name)-3),1,0,0,0 from queue_master q, template_master t where q.name='Desk 12' and t.template_name in ('Open 12','Closed 12'); " +
                  "insert into user_master(name,user_name,email,password,user_type,active,manager_id,Ticket_Assigned) " +
                  "select 'Agent Twelve','agent12','agent12@tms.test',ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER','agent12'),id,1,1,0 from UserType_Master where UserType='agent'; " +
                  "insert into queuerights_master(queue_id,user_id,queue_view) select q.queue_id,u.user_id,1 from queue_master q, user_master u where q.name='Desk 12' and u.user_name='agent12'; " +
@@ -158,7 +159,7 @@ public class TicketTests : IClassFixture<TicketQueue>
     }
 
     [Fact]
-    public void Closing_asks_the_happy_code_and_keeps_the_remark()
+    public void Closing_asks_the_happy_code_keeps_the_remark_and_queues_the_status_mail()
     {
         var admin = Site.Admin();
         var (id, _) = NewTicket(admin, "Cleo Close");
@@ -170,6 +171,8 @@ public class TicketTests : IClassFixture<TicketQueue>
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "Update_ViewTicket", Update(id, closed, code, "Fixed the fan"))["Message"]);
         Assert.Equal(closed, Site.Sql("select status_id from Ticket_Master where ticket_unique_id=@id", ("@id", int.Parse(id))).Rows[0][0].ToString());
         Assert.Contains("Fixed the fan", Body(admin, id, "Update Remark"));
+        Assert.Equal("NEW Cleo.Close@cust.test", string.Join(" ", Site.Sql("select email_status, [to] from conversation_master where ticket_unique_id=@id and conversation_type='Status Changed'", ("@id", int.Parse(id))).Rows[0].ItemArray));
+        Assert.Contains("Closed: Fixed the fan", Body(admin, id, "Status Changed"));
     }
 
     [Fact]
