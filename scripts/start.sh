@@ -12,6 +12,8 @@ command -v mono >/dev/null || need+=(mono-complete)
 command -v fastcgi-mono-server4 >/dev/null || need+=(mono-fastcgi-server4)
 command -v nginx >/dev/null || need+=(nginx)
 ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1 || need+=(postgresql)
+command -v postfix >/dev/null || need+=(postfix)
+[ -x /usr/lib/dovecot/pop3 ] && [ -x /usr/lib/dovecot/lmtp ] || need+=(dovecot-pop3d dovecot-lmtpd)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
@@ -32,7 +34,18 @@ dotnet .run/sqlserver/SqlServerStandIn.dll --pg "$PG" --load db
 nohup dotnet .run/sqlserver/SqlServerStandIn.dll --port "$SQLPORT" --pg "$PG" >"$RUN/log/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
 
-mkdir -p web/Log web/Email web/JSON web/Upload
+# the mail server: Postfix (SMTP 127.0.0.1:25) and Dovecot (POP3 127.0.0.1:110) for the domain tms.test
+MAIL=$RUN/mail
+rm -rf "$MAIL"; mkdir -p "$MAIL/postfix" "$MAIL/spool"
+fill="s#@RUN@#$RUN#g; s#@UID@#$(id -u mail)#g; s#@GID@#$(id -g mail)#g"
+sed -e "$fill" scripts/mail/main.cf >"$MAIL/postfix/main.cf"
+sed -e "$fill" scripts/mail/master.cf >"$MAIL/postfix/master.cf"
+sed -e "$fill" scripts/mail/dovecot.conf >"$MAIL/dovecot.conf"
+install -d -o mail -g mail "$MAIL/boxes"
+postfix -c "$MAIL/postfix" start
+dovecot -c "$MAIL/dovecot.conf"
+
+mkdir -p web/Log web/Email web/JSON web/Upload web/Images
 # the site names its folders relative to the working directory (EmailFolder "Email", ...)
 (cd web && exec nohup fastcgi-mono-server4 /applications=/:"$ROOT/web" /socket=tcp:127.0.0.1:$FCGIPORT >"$RUN/log/fastcgi.log" 2>&1) &
 echo $! >"$RUN/fastcgi.pid"

@@ -261,9 +261,10 @@ public partial class Queue : MyDataPage
         strsql +=","+ddlIncoming_Close_Status.SelectedValue+",'"+cbAutoReply.Checked+"'," + FunctionClassObj.ConvertMdyWithNull(txtDontGenerateBefore.Text) + ",'"+txtDisableAutoReplyDomains.Text.Trim().Replace("'", "''")+"','"+txtDontGenerateDomains.Text.Trim().Replace("'", "''")+"','"+category.Trim().Replace("'", "''")+"','"+status.Trim().Replace("'", "''")+"','" +txtSmsApi.Text.Trim().Replace("'", "''")+ "');Select Scope_Identity();";
 
       
-        int id = FunctionClassObj.ExecuteCommand(strsql);
+        int id = FunctionClassObj.ExecuteScalar(strsql);
         if(id > 0)
         {
+            txtUerId.Text = id.ToString();
             saveTemplateGrid(id.ToString());
             if (SaveMapping())
             {

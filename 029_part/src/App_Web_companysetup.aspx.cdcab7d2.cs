@@ -92,7 +92,7 @@ public class Companysetup : MyDataPage
                                 "values('" + cbAPIActive.Checked + "','" + IsManualAssign.Checked + "','" + txtcompnayname.Text.Trim().Replace("'", "''") + "','" + txtcompanyemail.Text.Trim().Replace("'", "''") +
                                 "','" + txtphoneno.Text.Trim().Replace("'", "''") + "','" + txtwebsite.Text.Trim().Replace("'", "''") + "','" + txtaddress.Text.Trim().Replace("'", "''") +
                                 "','" + FunctionClassObj.StringToInt(ddldefaultemailserver.SelectedValue) + "','" + txtpaging.Text.Trim().Replace("'", "''") + "','" + txtsmsapi.Text.Trim().Replace("'", "''") +
-                                "','" + FunctionClassObj.StringToInt(txtassignmaillimit.Text.Replace("'", "")) + "',getdate(),'" + Session["id"].ToString() + "','" + txtprefix.Text.Trim().Replace("'", "''") + "','" + chkisqueuewiseticketprefix.Checked + "'," + Convert.ToInt32(txtAssignGap.Text.Trim().Replace("'", "''")) + ",'" + txtDisableAutoReply.Text.Trim().Replace("'", "''") + "','" + txtDontGenerate.Text.Trim().Replace("'", "''") + "','" + AccessToken.Text.Trim().Replace("'", "''") + "')";
+                                "','" + FunctionClassObj.StringToInt(txtassignmaillimit.Text.Replace("'", "")) + "',getdate(),'" + Session["user_id"].ToString() + "','" + txtprefix.Text.Trim().Replace("'", "''") + "','" + chkisqueuewiseticketprefix.Checked + "'," + Convert.ToInt32(txtAssignGap.Text.Trim().Replace("'", "''")) + ",'" + txtDisableAutoReply.Text.Trim().Replace("'", "''") + "','" + txtDontGenerate.Text.Trim().Replace("'", "''") + "','" + AccessToken.Text.Trim().Replace("'", "''") + "')";
 
                     FunctionClassObj.ExecuteCommand(command);
                     Master.SuccessMessage("Record Inseted Sucessfully.");
@@ -113,7 +113,7 @@ public class Companysetup : MyDataPage
 
                 if (FileUpload1.HasFile)
                 {
-                    f = "~\\Images\\logo" + Path.GetExtension(FileUpload1.PostedFile.FileName);
+                    f = "~/Images/logo" + Path.GetExtension(FileUpload1.PostedFile.FileName);
                     if (File.Exists(f))
                     {
                         File.Delete(f);

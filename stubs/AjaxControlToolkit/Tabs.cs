@@ -1,6 +1,6 @@
 // Stand-in for the AjaxControlToolkit package (TabContainer, TabPanel), written for TMS.
-// No client script: each tab header is a link that posts back to switch tabs, and only the
-// active panel's content is rendered.
+// No client script: each tab header is a link that posts back to switch tabs; the inactive panels
+// are rendered hidden, as the real control does, so their inputs post back with the form.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -77,7 +77,13 @@ namespace AjaxControlToolkit
             writer.RenderEndTag();
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "ajax__tab_body");
             writer.RenderBeginTag(HtmlTextWriterTag.Div);
-            if (active >= 0 && active < tabs.Count) tabs[active].RenderControl(writer);
+            for (int i = 0; i < tabs.Count; i++)
+            {
+                if (i != active) writer.AddStyleAttribute(HtmlTextWriterStyle.Display, "none");
+                writer.RenderBeginTag(HtmlTextWriterTag.Div);
+                tabs[i].RenderControl(writer);
+                writer.RenderEndTag();
+            }
             writer.RenderEndTag();
         }
     }

@@ -44,13 +44,21 @@ public class Site
 
     /// <summary>Posts the last page's form back with the given fields changed (names or name endings), as a click on submit
     /// (a button's name ending) or as __EVENTTARGET/__EVENTARGUMENT when eventTarget is given.</summary>
-    public string Post(Dictionary<string, string> fields = null, string submit = null, string eventTarget = null, string eventArgument = "")
+    public string Post(Dictionary<string, string> fields = null, string submit = null, string eventTarget = null, string eventArgument = "",
+        (string field, string name, string type, byte[] data)? file = null)
     {
         var form = new Dictionary<string, string>(Form);
         foreach (var f in fields ?? new Dictionary<string, string>()) form[Name(f.Key)] = f.Value;
         if (submit != null) form[Name(submit)] = Buttons[Name(submit)];
         if (eventTarget != null) { form["__EVENTTARGET"] = Name(eventTarget); form["__EVENTARGUMENT"] = eventArgument; }
-        return Read(http.PostAsync(Url, new FormUrlEncodedContent(form)).Result);
+        if (file == null) return Read(http.PostAsync(Url, new FormUrlEncodedContent(form)).Result);
+        // a form with a file input goes as multipart/form-data
+        var multipart = new MultipartFormDataContent();
+        foreach (var f in form) multipart.Add(new StringContent(f.Value), "\"" + f.Key + "\"");
+        var part = new ByteArrayContent(file.Value.data);
+        part.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(file.Value.type);
+        multipart.Add(part, "\"" + Name(file.Value.field) + "\"", "\"" + file.Value.name + "\"");
+        return Read(http.PostAsync(Url, multipart).Result);
     }
 
     /// <summary>A control's posted name from the end of its name (ctl00$ContentPlaceHolder2$...$txtName).</summary>

@@ -26,6 +26,8 @@ CREATE TABLE IF NOT EXISTS __tsql_meta (version text);
 
 -- bit (boolean) takes 0/1 and compares with 0/1; strings convert to numbers, dates and bits as T-SQL does
 UPDATE pg_cast SET castcontext = 'a' WHERE castsource = 'int4'::regtype AND casttarget = 'bool'::regtype;
+CREATE OR REPLACE FUNCTION __tsql_int(text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN trim($1) = '''' THEN 0 ELSE int4in(trim($1)::cstring) END';
+DO $$ BEGIN CREATE CAST (text AS integer) WITH FUNCTION __tsql_int(text) AS IMPLICIT; EXCEPTION WHEN duplicate_object THEN NULL; END $$;
 DO $$ DECLARE s text; d text; BEGIN
   FOREACH s IN ARRAY ARRAY['text','citext','varchar'] LOOP
     BEGIN EXECUTE format('CREATE CAST (%s AS integer) WITH INOUT AS IMPLICIT', s); EXCEPTION WHEN duplicate_object THEN NULL; END;

@@ -496,6 +496,7 @@ namespace SqlServerStandIn.TSql
                 for (int i = 0; i < row.Length; i++)
                 {
                     object v = r.IsDBNull(i) ? DBNull.Value : r.GetValue(i);
+                    if (v is TimeOnly t) v = t.ToTimeSpan();   // a time reads as SqlClient's TimeSpan does: "09:00:00"
                     if (rs.Columns[i].ClrType == typeof(string) && !(v is string) && !(v is DBNull)) v = System.Convert.ToString(v, CultureInfo.InvariantCulture);
                     row[i] = v;
                 }

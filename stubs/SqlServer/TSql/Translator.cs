@@ -120,6 +120,8 @@ namespace SqlServerStandIn.TSql
         }
         bool IsAlias(Token t) => (t.Kind == TK.Word && !Kw.Contains(t.Text)) || t.Kind == TK.QIdent;
         string Sub(int a, int b) { var x = new Translator(T, tr, fnVar); x.Emit(a, b); return x.o.ToString().Trim(); }
+        // A value written to a column: a bare '' goes as text, so that an int column takes it as 0 (the text-to-int cast), as T-SQL does.
+        string Value(int a, int b) => b == a + 1 && T[a].Kind == TK.Str && T[a].Text == "" ? "''::text" : Sub(a, b);
 
         // ---------- statements ----------
         void Stmt(int a, int b)
@@ -335,7 +337,9 @@ namespace SqlServerStandIn.TSql
                     i = e2;
                 }
             }
-            string body = T[i].Is("SELECT") ? SubQueryText(i, b) : Sub(i, b);
+            string body = T[i].Is("SELECT") ? SubQueryText(i, b) : T[i].Is("VALUES")
+                ? "VALUES " + string.Join(", ", Split(i + 1, b).Select(r => "(" + string.Join(", ", Split(r.a + 1, r.b - 1).Select(v => Value(v.a, v.b))) + ")"))
+                : Sub(i, b);
             string ins = "INSERT INTO " + target + " " + cols + " " + body;
             if (returning == null) W(ins);
             else if (outInto == null) { W(ins + " RETURNING " + returning); tr.Kind = "query"; tr.InsertTable = null; }
@@ -427,7 +431,7 @@ namespace SqlServerStandIn.TSql
             if (fromA < 0)
             {
                 if (sets.Count == 0) throw new TsqlError("UPDATE that only assigns variables is not supported by the stand-in.");
-                W("UPDATE " + Sub(t0, tEnd) + " SET " + string.Join(", ", sets.Select(s => SetExpr(s, Sub(s.a, s.b), ""))));
+                W("UPDATE " + Sub(t0, tEnd) + " SET " + string.Join(", ", sets.Select(s => SetExpr(s, Value(s.a, s.b), ""))));
                 Emit(whereA, end);
                 foreach (var v in vars) { tr.Assign.Add(v.v); ret.Add(Sub(v.a, v.b)); }
             }
@@ -438,7 +442,7 @@ namespace SqlServerStandIn.TSql
                 string real = found ? Sub(ta, tb) : Sub(t0, tEnd);
                 string alias = T[tEnd - 1].Kind == TK.Var ? Sub(tEnd - 1, tEnd) : Ident(target);
                 var sb = new StringBuilder("SELECT " + alias + ".ctid AS __ctid");
-                for (int k = 0; k < sets.Count; k++) sb.Append(", (" + Sub(sets[k].a, sets[k].b) + ") AS s" + k);
+                for (int k = 0; k < sets.Count; k++) sb.Append(", (" + Value(sets[k].a, sets[k].b) + ") AS s" + k);
                 for (int k = 0; k < vars.Count; k++) sb.Append(", (" + Sub(vars[k].a, vars[k].b) + ") AS v" + k);
                 sb.Append(" FROM " + (found ? "" : Sub(t0, tEnd) + ", ") + Sub(fromA + 1, whereA) + " " + Sub(whereA, wEnd));
                 W("UPDATE " + real + " AS __u SET " + string.Join(", ", sets.Select((s, k) => SetExpr(s, "__s.s" + k, "__u."))));
