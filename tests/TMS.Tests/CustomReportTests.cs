@@ -213,7 +213,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
 
         a.Post(eventTarget: "TabContainer1", eventArgument: "7");
         a.Form[a.Name("ddlRDLCReport")] = "HandTyped15";
-        a.PostFile("FURDLCFile", "layout.rdlc", Encoding.UTF8.GetBytes("<Report />"), "btnUpload");
+        a.Post(submit: "btnUpload", file: ("FURDLCFile", "layout.rdlc", "application/octet-stream", Encoding.UTF8.GetBytes("<Report />")));
         Assert.Contains("File Upload Successfully", a.Html);
         view = Run("admin", id);
         Assert.Matches("<caption>\\s*HandTyped150\\s*</caption>", view.Html);
