@@ -236,6 +236,8 @@ BEGIN
     SET NOCOUNT ON
     EXEC dbo.SearchTicket 1, 0, @ticketid, @uniqueid, @customer_id, @customer_name, @queue_id, @category_id, @status_id, @priority_id,
         @assigned_to, @from, @phone_no, @subject, @fromdate, @todate, @user_id, @AgentType, @user_type, @Unassign
+END
+GO
 -- Escalation matrix page (WS_escalation.saveEscalation): the queue's rows become those of @xml,
 -- <rows><row escalation_level=".." escalation_days=".." .. /></rows> with BindEscalation's columns.
 CREATE PROCEDURE dbo.USP_INS_Escalation
@@ -251,5 +253,53 @@ BEGIN
         r.value('@Shift_id', 'int'), r.value('@Active', 'bit'), r.value('@Is_EMail', 'bit'), r.value('@Is_SMS', 'bit'), r.value('@Phone_No', 'varchar(100)')
     FROM @xml.nodes('/rows/row') AS t(r)
     SELECT '101'
+END
+GO
+-- The rights a new agent starts with (UserMaster.aspx on saving an agent, API.aspx CreateAgent): the form rights
+-- of his user type, and, as update.aspx's InsertQueueRight/InsertActionPermission give them, the queue Support
+-- and the actions Reply, Forward and Closed; each only where he has no row for it yet.
+CREATE PROCEDURE dbo.InsertAgentRight
+    @userId int = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO dbo.Rights_Master (Form_Id, User_Id, Form_Open, Form_Insert, Form_Update, Form_Delete, exportto_excel)
+    SELECT r.Form_Id, u.user_id, r.Form_Open, r.Form_Insert, r.Form_Update, r.Form_Delete, r.exportto_excel
+    FROM dbo.user_master u
+    JOIN dbo.UserTypeRights r ON r.UserType_Id = u.user_type
+    WHERE u.user_id = @userId
+        AND r.Form_Id NOT IN (SELECT Form_Id FROM dbo.Rights_Master WHERE User_Id = @userId)
+    INSERT INTO dbo.queuerights_master (queue_id, user_id, queue_view)
+    SELECT queue_id, @userId, 1 FROM dbo.queue_master
+    WHERE name = 'Support'
+        AND queue_id NOT IN (SELECT queue_id FROM dbo.queuerights_master WHERE user_id = @userId)
+    INSERT INTO dbo.actionrights_master (action_id, user_id, action_view)
+    SELECT action_id, @userId, 1 FROM dbo.Action_master
+    WHERE name IN ('Reply', 'Forward', 'Closed')
+        AND action_id NOT IN (SELECT action_id FROM dbo.actionrights_master WHERE user_id = @userId)
+END
+GO
+-- API.aspx CreateAgent, after InsertAgentRight: update.aspx's InsertQueueRight (the queue Support) and
+-- InsertActionPermission (the actions Reply, Forward and Closed), each only where the user has no row for it yet.
+CREATE PROCEDURE dbo.InsertQueueRight
+    @userId int = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO dbo.queuerights_master (queue_id, user_id, queue_view)
+    SELECT queue_id, @userId, 1 FROM dbo.queue_master
+    WHERE name = 'Support'
+        AND queue_id NOT IN (SELECT queue_id FROM dbo.queuerights_master WHERE user_id = @userId)
+END
+GO
+CREATE PROCEDURE dbo.InsertActionPermission
+    @userId int = 0
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO dbo.actionrights_master (action_id, user_id, action_view)
+    SELECT action_id, @userId, 1 FROM dbo.Action_master
+    WHERE name IN ('Reply', 'Forward', 'Closed')
+        AND action_id NOT IN (SELECT action_id FROM dbo.actionrights_master WHERE user_id = @userId)
 END
 GO

@@ -477,7 +477,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             }
             else if (String.IsNullOrEmpty(Ticket_id) && String.IsNullOrEmpty(Ticket_Status))
             {
-                dt = fss.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,c.user_id, a.queue_id,c.phoneno,c.email,emailaccount_id,email_id,Category from queue_master a JOIN emailaccount_master b ON a.default_account_id=b.emailaccount_id JOIN queuerights_master d ON d.queue_id = a.queue_id JOIN user_master c ON c.user_id = d.user_id where a.name='" + SqlText(QueueName) + "'  AND d.queue_view=1 AND a.isactive=1 AND b.Isactive=1 AND c.active=1 ORDER BY coalesce(c.Ticket_Assigned,0) ASC,c.email desc ");
+                dt = fss.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,c.user_id, a.queue_id,c.phoneno,c.email,emailaccount_id,email_id,Category from queue_master a JOIN queue_account_master qa ON qa.queue_id=a.queue_id JOIN emailaccount_master b ON qa.default_account_id=b.emailaccount_id JOIN queuerights_master d ON d.queue_id = a.queue_id JOIN user_master c ON c.user_id = d.user_id where a.name='" + SqlText(QueueName) + "'  AND d.queue_view=1 AND a.isactive=1 AND b.Isactive=1 AND c.active=1 ORDER BY coalesce(c.Ticket_Assigned,0) ASC,c.email desc ");
 
                 if (dt.Rows.Count > 0)
                 {
@@ -564,6 +564,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                                             null, '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
                                             '" + SqlText(Agentid) + "','none','none',0,0,'" + EmailMessId + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + SqlText(Agentid) + "','New Ticket','New ticket generated On call' ");
 
+                Emailtatus = SMSStatus = "none";
                 if (!string.IsNullOrEmpty(EmailBody))
                 {
                     EmailBody = fss.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
@@ -750,7 +751,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
                 DataTable dt = fss.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,a.queue_id,emailaccount_id,email_id," +
                                             "(SELECT TOP 1 category_id FROM category_master WHERE NAME='" + SqlText(Category) + "')Category  " +
-                                            " from queue_master a JOIN emailaccount_master b ON a.default_account_id=b.emailaccount_id where a.name='" + SqlText(QueueName) + "' AND a.isactive=1  ");
+                                            " from queue_master a JOIN queue_account_master qa ON qa.queue_id=a.queue_id JOIN emailaccount_master b ON qa.default_account_id=b.emailaccount_id where a.name='" + SqlText(QueueName) + "' AND a.isactive=1  ");
 
                 if (dt.Rows.Count > 0)
                 {
@@ -854,6 +855,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                                             null, '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
                                             '" + AgentUser_Id + "','none','none',0,0,'" + EmailMessId + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + AgentUser_Id + "','New Ticket','New ticket generated On call' ");
 
+                Emailtatus = SMSStatus = "none";
                 if (!string.IsNullOrEmpty(EmailBody))
                 {
                     EmailBody = fss.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
@@ -917,7 +919,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
                 DataTable dt = fss.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,a.queue_id,emailaccount_id,email_id," +
                                             "(SELECT TOP 1 category_id FROM category_master WHERE NAME='" + SqlText(Category) + "')Category  " +
-                                            " from queue_master a JOIN emailaccount_master b ON a.default_account_id=b.emailaccount_id where a.name='" + SqlText(QueueName) + "' AND a.isactive=1  ");
+                                            " from queue_master a JOIN queue_account_master qa ON qa.queue_id=a.queue_id JOIN emailaccount_master b ON qa.default_account_id=b.emailaccount_id where a.name='" + SqlText(QueueName) + "' AND a.isactive=1  ");
 
                 if (dt.Rows.Count > 0)
                 {
@@ -1008,6 +1010,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                                             null, '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
                                             '" + Agentid + "','none','none',0,0,'" + EmailMessId + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + Agentid + "','New Ticket','New ticket generated On call' ");
 
+                Emailtatus = SMSStatus = "none";
                 if (!string.IsNullOrEmpty(EmailBody))
                 {
                     EmailBody = fss.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",

@@ -24,11 +24,12 @@ CREATE TABLE IF NOT EXISTS __tsql_funcs (name citext PRIMARY KEY, kind text NOT 
 CREATE TABLE IF NOT EXISTS __tsql_names (lname text PRIMARY KEY, orig text NOT NULL);
 CREATE TABLE IF NOT EXISTS __tsql_meta (version text);
 
--- bit (boolean) takes 0/1 and compares with 0/1; strings convert to numbers, dates and bits as T-SQL does
+-- bit (boolean) takes 0/1 and compares with 0/1; strings convert to numbers ('' to 0), dates and bits as T-SQL does
 UPDATE pg_cast SET castcontext = 'a' WHERE castsource = 'int4'::regtype AND casttarget = 'bool'::regtype;
+CREATE OR REPLACE FUNCTION __tsql_int(text) RETURNS integer LANGUAGE sql IMMUTABLE AS 'SELECT CASE WHEN btrim($1) = '''' THEN 0 ELSE int4in(textout($1)) END';
 DO $$ DECLARE s text; d text; BEGIN
   FOREACH s IN ARRAY ARRAY['text','citext','varchar'] LOOP
-    BEGIN EXECUTE format('CREATE CAST (%s AS integer) WITH INOUT AS IMPLICIT', s); EXCEPTION WHEN duplicate_object THEN NULL; END;
+    BEGIN EXECUTE format('CREATE CAST (%s AS integer) WITH FUNCTION __tsql_int(text) AS IMPLICIT', s); EXCEPTION WHEN duplicate_object THEN NULL; END;
     FOREACH d IN ARRAY ARRAY['bigint','smallint','numeric','double precision','boolean','timestamp','date','time','uuid'] LOOP
       BEGIN EXECUTE format('CREATE CAST (%s AS %s) WITH INOUT AS ASSIGNMENT', s, d); EXCEPTION WHEN duplicate_object THEN NULL; END;
     END LOOP;

@@ -17,6 +17,7 @@ namespace SqlServerStandIn.TSql
         public HashSet<int> AggAssign = new HashSet<int>(); // Assign indexes that append string_agg (next column: separator)
         public string InsertTable;           // INSERT target (identity capture, SCOPE_IDENTITY)
         public List<string> InsertCols;
+        public bool InsertValues;            // in INSERT .. VALUES, where a blank string is typed text too (an int column takes it as 0)
         public string CreatedTable;          // CREATE TABLE / ALTER TABLE target
         public List<string> Post = new List<string>();     // statements to run after (triggers, names)
         public Dictionary<string, string> Names = new Dictionary<string, string>();   // lower -> spelling
@@ -75,6 +76,8 @@ namespace SqlServerStandIn.TSql
             if (!tr.Names.ContainsKey(l)) tr.Names[l] = name;
             return "\"" + l.Replace("\"", "\"\"") + "\"";
         }
+        /// <summary>A select item's alias: its spelling names the result column, even where a column of the same name came first.</summary>
+        string AliasIdent(string name) { tr.Names[name.ToLowerInvariant()] = name; return Ident(name); }
         public static string Quote(string name) => "\"" + name.ToLowerInvariant().Replace("\"", "\"\"") + "\"";
         string VarRef(string name)
         {
@@ -297,10 +300,10 @@ namespace SqlServerStandIn.TSql
         void Item(int x, int y, bool nameCols)
         {
             if (IsAlias(T[x]) && y - x > 2 && T[x + 1].IsOp("="))   // alias = expr
-            { W(Sub(x + 2, y)); W("AS " + Ident(T[x].Text)); return; }
+            { W(Sub(x + 2, y)); W("AS " + AliasIdent(T[x].Text)); return; }
             int al = AliasStart(x, y);
             Emit(x, al);
-            if (al < y) { W("AS " + Ident(T[y - 1].Text)); return; }
+            if (al < y) { W("AS " + AliasIdent(T[y - 1].Text)); return; }
             bool plain = Enumerable.Range(x, y - x).All(k => T[k].IsName || T[k].IsOp(".") || T[k].IsOp("*"));
             if (nameCols && !plain) W("AS \"?column?\"");
         }
@@ -335,7 +338,9 @@ namespace SqlServerStandIn.TSql
                     i = e2;
                 }
             }
+            tr.InsertValues = T[i].Is("VALUES");
             string body = T[i].Is("SELECT") ? SubQueryText(i, b) : Sub(i, b);
+            tr.InsertValues = false;
             string ins = "INSERT INTO " + target + " " + cols + " " + body;
             if (returning == null) W(ins);
             else if (outInto == null) { W(ins + " RETURNING " + returning); tr.Kind = "query"; tr.InsertTable = null; }
@@ -715,7 +720,10 @@ namespace SqlServerStandIn.TSql
             var t = T[i];
             switch (t.Kind)
             {
-                case TK.Str: W(Lit(t.Text)); return i + 1;
+                case TK.Str:
+                    // a blank string compared with a value is typed text, so that an int column meets it as 0, as in T-SQL
+                    bool blankCompared = t.Text.Trim() == "" && i > 0 && (T[i - 1].IsOp("=") || T[i - 1].IsOp("<>") || T[i - 1].IsOp("!="));
+                    W(Lit(t.Text) + (blankCompared || (tr.InsertValues && t.Text.Trim() == "") ? "::text" : "")); return i + 1;
                 case TK.Num: W(t.Text); return i + 1;
                 case TK.Hex: W("'\\x" + t.Text + "'::bytea"); return i + 1;
                 case TK.Var:
