@@ -668,3 +668,23 @@ CREATE TABLE dbo.Custom_Report_User (
     User_Id int NULL
 )
 GO
+-- The phone app's lists of smart meter types and makes (DeviceAPI MeterTypeList/MeterMakeList), and the positions
+-- its agents send (UpdateLatLong).
+CREATE TABLE dbo.Meter_Type_Master (
+    id int IDENTITY(1,1) PRIMARY KEY,
+    name nvarchar(50) NULL
+)
+GO
+CREATE TABLE dbo.Meter_Make_Master (
+    id int IDENTITY(1,1) PRIMARY KEY,
+    name nvarchar(50) NULL
+)
+GO
+CREATE TABLE dbo.User_Lat_Long (
+    id int IDENTITY(1,1) PRIMARY KEY,
+    user_id int NULL,
+    latitude varchar(30) NULL,
+    longitude varchar(30) NULL,
+    created_date datetime NULL
+)
+GO

@@ -303,3 +303,199 @@ BEGIN
         AND action_id NOT IN (SELECT action_id FROM dbo.actionrights_master WHERE user_id = @userId)
 END
 GO
+-- The phone app's service (DeviceAPI through DataLayer): each answers in @result, or with its result sets.
+-- Login: the user's id when the name and password are right (the device is kept and the user is logged in), else 202.
+CREATE PROCEDURE dbo.API_CHECK_LOGIN
+    @username varchar(80),
+    @password varchar(30),
+    @deviceid varchar(200),
+    @result varchar(200) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    BEGIN TRY
+        DECLARE @user_id int
+        SELECT TOP 1 @user_id = user_id FROM dbo.user_master
+        WHERE user_name = @username AND active = 1
+            AND CONVERT(varchar(100), DECRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER', password)) COLLATE SQL_Latin1_General_CP1_CS_AS = @password
+        IF @user_id IS NULL
+            SET @result = '202'
+        ELSE
+        BEGIN
+            UPDATE dbo.user_master SET DeviceID = @deviceid, Is_login = 1 WHERE user_id = @user_id
+            INSERT INTO dbo.userlogin_log (user_id, Last_Login, ActionBy) VALUES (@user_id, GETDATE(), @user_id)
+            SET @result = CAST(@user_id AS varchar(20))
+        END
+    END TRY
+    BEGIN CATCH
+        SET @result = '404'
+    END CATCH
+END
+GO
+CREATE PROCEDURE dbo.API_CHECK_LOGOUT
+    @USER_ID int,
+    @result varchar(200) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    UPDATE dbo.user_master SET Is_login = 0 WHERE user_id = @USER_ID
+    INSERT INTO dbo.userlogin_log (user_id, Logout, ActionBy) VALUES (@USER_ID, GETDATE(), @USER_ID)
+    SET @result = '101'
+END
+GO
+-- A token holds: 101 while its user is active and logged in on its device.
+CREATE PROCEDURE dbo.API_USERID_EXISTS
+    @USER_ID int,
+    @deviceid varchar(200),
+    @result varchar(200) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF EXISTS (SELECT 1 FROM dbo.user_master WHERE user_id = @USER_ID AND active = 1 AND Is_login = 1 AND DeviceID = @deviceid)
+        SET @result = '101'
+    ELSE
+        SET @result = '304'
+END
+GO
+-- Closing from the app: 1 the ticket is closed already, 2 its queue asks for a happy code and none came, 3 the code
+-- is wrong; else the mobile number of the user who closes it.
+CREATE PROCEDURE dbo.API_GET_AGENT_MOBILENO
+    @USER_ID int,
+    @ticketid varchar(20),
+    @happycode varchar(10),
+    @result varchar(200) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @code varchar(10), @needs_code bit, @closed bit
+    SELECT TOP 1 @code = CAST(t.Happy_Code AS varchar(10)), @needs_code = ISNULL(q.IsHappyCode, 0),
+        @closed = CASE WHEN s.status = 'closed' THEN 1 ELSE 0 END
+    FROM dbo.Ticket_Master t
+    LEFT JOIN dbo.queue_master q ON q.queue_id = t.queue_id
+    LEFT JOIN dbo.status_master s ON s.status_id = t.Status_Id
+    WHERE CAST(t.ticket_unique_id AS varchar(20)) = @ticketid
+    IF @closed = 1
+        SET @result = '1'
+    ELSE IF @needs_code = 1 AND ISNULL(@happycode, '') = ''
+        SET @result = '2'
+    ELSE IF @needs_code = 1 AND ISNULL(@code, '') <> @happycode
+        SET @result = '3'
+    ELSE
+        SELECT @result = ISNULL(phoneno, '') FROM dbo.user_master WHERE user_id = @USER_ID
+END
+GO
+CREATE PROCEDURE dbo.API_STATUS
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT status_id, status, Color, status_type FROM dbo.status_master ORDER BY order_no
+END
+GO
+-- A ticket's thread, oldest first; date and xml_file tell where each mail's XML is kept (EmailFolder\date\xml_file.xml).
+CREATE PROCEDURE dbo.API_TICKETCONVERSATION
+    @TICKETID varchar(20)
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT c.conversation_id, c.conversation_type, CONVERT(varchar(20), c.conversation_date, 100) AS conversation_date,
+        c.[from], c.[to], c.cc, c.subject, c.email_message_id, t.Happy_Code,
+        CONVERT(varchar(8), c.conversation_date, 112) AS date, COALESCE(c.xml_file_name, c.email_message_id) AS xml_file,
+        c.Old_Seal_Number, c.Old_Smart_Meter_Type, c.Old_Smart_Meter_Make, c.Old_Meter_No, c.Old_Sim_Number, c.Old_Module_No,
+        c.New_Seal_Number, c.New_Smart_Meter_Type, c.New_Smart_Meter_Make, c.New_Meter_Number, c.New_Sim_Number, c.New_Module_No,
+        c.Sealing_certificate_No, c.Old_meter_reading, c.New_meter_reading, c.meter_install_date
+    FROM dbo.conversation_master c
+    JOIN dbo.Ticket_Master t ON t.ticket_unique_id = c.ticket_unique_id
+    WHERE CAST(c.ticket_unique_id AS varchar(20)) = @TICKETID
+    ORDER BY c.conversation_id
+END
+GO
+CREATE PROCEDURE dbo.API_TICKETDETAIL
+    @ticketid varchar(10)
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT t.ticket_unique_id, t.ticket_id, t.subject, t.customer_name, t.phone_no, t.[from], t.Start_Mode,
+        CONVERT(varchar(20), t.Start_Date, 100) AS start_date, q.name AS queue, c.name AS category, t.Status_Id AS status_id,
+        s.status, p.name AS priority, u.name AS assigned_to
+    FROM dbo.Ticket_Master t
+    LEFT JOIN dbo.queue_master q ON q.queue_id = t.queue_id
+    LEFT JOIN dbo.category_master c ON c.category_id = t.category_id
+    LEFT JOIN dbo.status_master s ON s.status_id = t.Status_Id
+    LEFT JOIN dbo.priority_master p ON p.priority_id = t.priority_id
+    LEFT JOIN dbo.user_master u ON u.user_id = t.Assigned_To
+    WHERE CAST(t.ticket_unique_id AS varchar(20)) = @ticketid
+END
+GO
+CREATE PROCEDURE dbo.API_UPDATE_LAT_LONG
+    @USER_ID varchar(10),
+    @lat varchar(30),
+    @long varchar(30),
+    @result varchar(200) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    INSERT INTO dbo.User_Lat_Long (user_id, latitude, longitude, created_date) VALUES (@USER_ID, @lat, @long, GETDATE())
+    SET @result = '101'
+END
+GO
+CREATE PROCEDURE dbo.API_MeterType
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT id, name FROM dbo.Meter_Type_Master ORDER BY name
+END
+GO
+CREATE PROCEDURE dbo.API_MeterMake
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT id, name FROM dbo.Meter_Make_Master ORDER BY name
+END
+GO
+-- The app's meter update: a 'Details Updated' conversation with the meter fields; @result is the name of its XML
+-- (the caller saves the remark under it), or 404.
+CREATE PROCEDURE dbo.API_UPDATE_TICKET
+    @USER_ID int,
+    @ticket_id nvarchar(50),
+    @Old_Meter_No nvarchar(50),
+    @Old_meter_reading nvarchar(50),
+    @Old_Module_No nvarchar(50),
+    @Old_Seal_Number nvarchar(50),
+    @Old_Sim_Number nvarchar(50),
+    @Old_Smart_Meter_Make nvarchar(50),
+    @Old_Smart_Meter_Type nvarchar(50),
+    @New_Meter_Number nvarchar(50),
+    @New_meter_reading nvarchar(50),
+    @New_Module_No nvarchar(50),
+    @New_Seal_Number nvarchar(50),
+    @New_Sim_Number nvarchar(50),
+    @New_Smart_Meter_Make nvarchar(50),
+    @New_Smart_Meter_Type nvarchar(50),
+    @meter_install_date datetime,
+    @Sealing_certificate_No nvarchar(50),
+    @result varchar(200) OUTPUT
+AS
+BEGIN
+    SET NOCOUNT ON
+    BEGIN TRY
+        DECLARE @file varchar(100)
+        SET @file = REPLACE(CAST(NEWID() AS varchar(36)), '-', '')
+        INSERT INTO dbo.conversation_master (xml_file_name, conversation_date, conversation_type, ticket_unique_id, ticket_id, phone_no,
+            subject, category_id, subcategory_id, status_id, priority_id, queue_id, login_id, email_status, no_of_try, max_try,
+            Old_Seal_Number, Old_Smart_Meter_Type, Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No,
+            New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make, New_Meter_Number, New_Sim_Number, New_Module_No,
+            Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date)
+        SELECT @file, GETDATE(), 'Details Updated', t.ticket_unique_id, t.ticket_id, t.phone_no,
+            t.Subject, t.category_id, t.subcategory_id, t.Status_Id, t.priority_id, t.queue_id, @USER_ID, 'None', 0, 0,
+            @Old_Seal_Number, @Old_Smart_Meter_Type, @Old_Smart_Meter_Make, @Old_Meter_No, @Old_Sim_Number, @Old_Module_No,
+            @New_Seal_Number, @New_Smart_Meter_Type, @New_Smart_Meter_Make, @New_Meter_Number, @New_Sim_Number, @New_Module_No,
+            @Sealing_certificate_No, @Old_meter_reading, @New_meter_reading, @meter_install_date
+        FROM dbo.Ticket_Master t
+        WHERE CAST(t.ticket_unique_id AS varchar(20)) = @ticket_id
+        SET @result = CASE WHEN @@ROWCOUNT = 0 THEN '404' ELSE @file END
+    END TRY
+    BEGIN CATCH
+        SET @result = '404'
+    END CATCH
+END
+GO

@@ -5,7 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 ROOT=$PWD RUN=$PWD/.run
 PGPORT=${PGPORT:-5433} SQLPORT=${SQLPORT:-1433} FCGIPORT=${FCGIPORT:-9000} PORT=${PORT:-8080}
-SMSPORT=${SMSPORT:-8025}
+SMSPORT=${SMSPORT:-8025} PUSHPORT=${PUSHPORT:-8026}
 export MONO_IOMAP=all
 
 need=()
@@ -22,6 +22,7 @@ PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 dotnet build -nologo -v q TMS.csproj
 dotnet build -nologo -v q -o .run/sqlserver stubs/SqlServer/SqlServer.csproj
 dotnet build -nologo -v q -o .run/smsgateway stubs/SmsGateway/SmsGateway.csproj
+dotnet build -nologo -v q -o .run/pushservice stubs/PushService/PushService.csproj
 
 bash scripts/stop.sh >/dev/null 2>&1 || true
 rm -rf "$RUN/pg"; mkdir -p "$RUN/pg" "$RUN/log"
@@ -33,10 +34,12 @@ PG="Host=127.0.0.1;Port=$PGPORT;Username=postgres;Database=tms"
 dotnet .run/sqlserver/SqlServerStandIn.dll --pg "$PG" --load db
 nohup dotnet .run/sqlserver/SqlServerStandIn.dll --port "$SQLPORT" --pg "$PG" >"$RUN/log/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
-# the SMS gateway stand-in keeps what it receives in .run/sms
-rm -rf "$RUN/sms"
+# the SMS gateway and the push service stand-ins keep what they receive in .run/sms and .run/push
+rm -rf "$RUN/sms" "$RUN/push"
 nohup dotnet .run/smsgateway/SmsGateway.dll --port "$SMSPORT" --out "$RUN/sms/received.txt" >"$RUN/log/smsgateway.log" 2>&1 &
 echo $! >"$RUN/smsgateway.pid"
+nohup dotnet .run/pushservice/PushService.dll --port "$PUSHPORT" --out "$RUN/push/received.txt" >"$RUN/log/pushservice.log" 2>&1 &
+echo $! >"$RUN/pushservice.pid"
 
 mkdir -p web/Log web/Email web/JSON web/Upload
 # the site names its folders relative to the working directory (EmailFolder "Email", ...)

@@ -3,7 +3,7 @@
 cd "$(dirname "$0")/.."
 RUN=$PWD/.run
 [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop
-for p in fastcgi sqlserver smsgateway; do
+for p in fastcgi sqlserver smsgateway pushservice; do
   [ -f "$RUN/$p.pid" ] && { pkill -P "$(cat "$RUN/$p.pid")" 2>/dev/null; kill "$(cat "$RUN/$p.pid")" 2>/dev/null; rm -f "$RUN/$p.pid"; }
 done
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin 2>/dev/null | sort -V | tail -1)

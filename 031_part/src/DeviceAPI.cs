@@ -168,8 +168,8 @@ public class DeviceAPI : System.Web.Services.WebService
                 string emaildownloadfolder = System.Configuration.ConfigurationManager.AppSettings["EmailFolder"].ToString();
 
                 DataSet ds = objfun.GetDataSet("SELECT  category_id,subcategory_id,priority_id,email_message_id,convert(varchar(20), conversation_date, 100)conversation_date, [From],[to],[cc],[bcc],[subject],Old_Seal_Number, Old_Smart_Meter_Type, Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make,New_Meter_Number, New_Sim_Number, New_Module_No, Sealing_certificate_No,Old_meter_reading, New_meter_reading, meter_install_date FROM conversation_master WHERE ticket_unique_id = '" + SqlText(ticketid) + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC " +
-                                                      " SELECT Top 1 d.queue_id,customer_name,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,c.email_id,a.Happy_Code,d.IsHappyCode FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id " +
-                                                     " JOIN emailaccount_master c WITH(NOLOCK) ON c.emailaccount_id=d.Send_Account_Id WHERE ticket_unique_id = '" + SqlText(ticketid) + "' ");
+                                                      " SELECT Top 1 d.queue_id,customer_name,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,c.email_id,a.Happy_Code,d.IsHappyCode FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id JOIN queue_account_master e WITH(NOLOCK) ON e.queue_id=d.queue_id " +
+                                                     " JOIN emailaccount_master c WITH(NOLOCK) ON c.emailaccount_id=e.Send_Account_Id WHERE ticket_unique_id = '" + SqlText(ticketid) + "' ");
 
                 Email email = new Chilkat.Email();
                 for (int xcount = 0; xcount < ds.Tables[0].Rows.Count; xcount++)
@@ -199,7 +199,7 @@ public class DeviceAPI : System.Web.Services.WebService
                 String strressubject = TemplateResponse.Item5;
                 String strresagentphone = TemplateResponse.Item6;
 
-                string send_account_id = objfun.ExecuteScalarString("select send_account_id from queue_master where queue_id='" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "'");
+                string send_account_id = objfun.ExecuteScalarString("select send_account_id from queue_account_master where queue_id='" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "'");
 
 
                 string sms_status = "none";
@@ -227,7 +227,7 @@ public class DeviceAPI : System.Web.Services.WebService
                     filename = objfun.GenerateFilename();
                     from = ds.Tables[1].Rows[0]["From"].ToString().Replace("," + ds.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(new char[] { ',' });
                     to = ds.Tables[1].Rows[0]["to"].ToString().Replace("," + ds.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(new char[] { ',' });
-                    objfun.SaveXmlFile(strrescontent, from + (string.IsNullOrEmpty(to) ? "" : "," + to), "", strresmsg, ds.Tables[1].Rows[0]["email_id"].ToString(), msgid, DateTime.Now.ToString("yyyyMMdd"));
+                    objfun.SaveXmlFile(strrescontent, from + (string.IsNullOrEmpty(to) ? "" : "," + to), "", strresmsg, ds.Tables[1].Rows[0]["email_id"].ToString(), filename, DateTime.Now.ToString("yyyyMMdd"));
                     ret =
                     "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id," +
                     "Old_Seal_Number,Old_Smart_Meter_Type, Old_Smart_Meter_Make,Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make,New_Meter_Number, New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date) " +
@@ -260,7 +260,7 @@ public class DeviceAPI : System.Web.Services.WebService
                     msgid1 = objfun.GenerateGuid("");
                     filename1 = objfun.GenerateFilename();
                     objfun.SaveXmlFile(strressubject, ds.Tables[1].Rows[0]["email"].ToString(), "", strresmsg,
-                   ds.Tables[1].Rows[0]["email_id"].ToString(), msgid1, DateTime.Now.ToString("yyyyMMdd"));
+                   ds.Tables[1].Rows[0]["email_id"].ToString(), filename1, DateTime.Now.ToString("yyyyMMdd"));
                     ret = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id," +
                     "Old_Seal_Number,Old_Smart_Meter_Type, Old_Smart_Meter_Make,Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make,New_Meter_Number, New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date) values('" + filename1 + "',GETDATE(),'Agent Status Changed'," +
                     "'" + SqlText(ticketid) + "','" + ds.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + ds.Tables[1].Rows[0]["phone_no"].ToString() + "','" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "','" + ds.Tables[1].Rows[0]["email_id"].ToString() + "', '" + ds.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + strresphoneno + "'," +
@@ -270,6 +270,7 @@ public class DeviceAPI : System.Web.Services.WebService
                     "'" + ds.Tables[0].Rows[0]["New_Sim_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Module_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Sealing_certificate_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_meter_reading"].ToString() + "','" + ds.Tables[0].Rows[0]["New_meter_reading"].ToString() + "', '" + ds.Tables[0].Rows[0]["meter_install_date"].ToString() + "');";
                     objfun.ExecuteScalarString(ret);
                 }
+                objfun.ExecuteCommand("UPDATE TICKET_MASTER SET status_id=" + objfun.StringToInt(statusid) + ",last_updated_by=" + objfun.StringToInt(response.Item3) + ",last_updated_on=GETDATE() WHERE ticket_unique_id='" + SqlText(ticketid) + "'");
                 objfun.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id='" + SqlText(ticketid) + "' ");
                 return objfun.GenerateJsonResponse("101", "success", null, token);
             }
@@ -336,7 +337,7 @@ public class DeviceAPI : System.Web.Services.WebService
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 Chilkat.Email email = new Chilkat.Email();
-                email.LoadXml(System.Configuration.ConfigurationManager.AppSettings["EmailFolder"].ToString() + "\\" + dr["email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml");
+                email.LoadXml(System.Configuration.ConfigurationManager.AppSettings["EmailFolder"].ToString() + "\\" + dr["date"] + "\\" + dr["xml_file"].ToString().Replace("<", "").Replace(">", "") + ".xml");
                 if (email!=null)
                 {
                     dr["email_conversation"] = System.Web.HttpUtility.HtmlDecode((email.Body).Replace((ds.Tables[0].Rows[0]["Happy_Code"].ToString() == "" ? "###" : ds.Tables[0].Rows[0]["Happy_Code"].ToString()), "####").Replace('"', '\'').Replace('\r', ' ').Replace('\t', ' ').Replace('\n', ' ').Replace('"', '\''));
@@ -759,7 +760,7 @@ public class DeviceAPI : System.Web.Services.WebService
                 {
                     return objfun.GenerateJsonResponse("101", "SMS API Not Found", null, "");
                 }
-               objfun.SendSMS(dtSms.Rows[0]["SMS_API"].ToString(), dtSms.Rows[0]["phone_no"].ToString(), HttpUtility.UrlEncode(msg), "");
+               objfun.SendSMS(dtSms.Rows[0]["SMS_API"].ToString(), dtSms.Rows[0]["phone_no"].ToString(), msg, "");
                return objfun.GenerateJsonResponse("101", "Resend", null, "");
             }
             return objfun.GenerateJsonResponse("101", "No Record found", null, "");

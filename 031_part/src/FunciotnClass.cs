@@ -2895,7 +2895,7 @@ public class FunciotnClass
 
                 var senderId = Sender_Id;
 
-                WebRequest tRequest = (HttpWebRequest)WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                WebRequest tRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["PushServiceUrl"]);
 
                 tRequest.ContentType = "application/json";
 
@@ -2946,7 +2946,7 @@ public class FunciotnClass
 
                 var senderId = Sender_Id;
 
-                WebRequest tRequest = (HttpWebRequest)WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                WebRequest tRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["PushServiceUrl"]);
 
                 tRequest.ContentType = "application/json";
 

@@ -12,6 +12,8 @@ using System.Web;
 
 public static class Program
 {
+    static readonly JsonSerializerOptions Readable = new JsonSerializerOptions { Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
     public static void Main(string[] args)
     {
         string port = "8025", output = "received.txt";
@@ -32,7 +34,7 @@ public static class Program
             var values = new Dictionary<string, string>();
             foreach (string key in query.AllKeys) values[key ?? ""] = query[key];
             string id = (++count).ToString();
-            File.AppendAllText(output, JsonSerializer.Serialize(new { id, time = DateTime.Now.ToString("s"), path = context.Request.Url.AbsolutePath, query = values }) + "\n");
+            File.AppendAllText(output, JsonSerializer.Serialize(new { id, time = DateTime.Now.ToString("s"), path = context.Request.Url.AbsolutePath, query = values }, Readable) + "\n");
             byte[] answer = System.Text.Encoding.UTF8.GetBytes("OK " + id);
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();

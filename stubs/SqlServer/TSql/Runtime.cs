@@ -51,6 +51,15 @@ DO $$ BEGIN
   CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = __tsql_tssub);
 EXCEPTION WHEN duplicate_function OR duplicate_object THEN NULL; END $$;
 
+-- a blank string is 1900-01-01 as a datetime, as in T-SQL
+CREATE OR REPLACE FUNCTION __tsql_ts(text) RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT CASE WHEN btrim($1) = '''' THEN timestamp ''1900-01-01'' ELSE timestamp_in(textout($1), 0, -1) END';
+DO $$ DECLARE s text; BEGIN
+  FOREACH s IN ARRAY ARRAY['text','citext','varchar'] LOOP
+    EXECUTE format('DROP CAST IF EXISTS (%s AS timestamp)', s);
+    EXECUTE format('CREATE CAST (%s AS timestamp) WITH FUNCTION __tsql_ts(text) AS ASSIGNMENT', s);
+  END LOOP;
+END $$;
+
 CREATE OR REPLACE FUNCTION tsql_isnull(anycompatible, anycompatible) RETURNS anycompatible LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2)';
 CREATE OR REPLACE FUNCTION tsql_isnull(text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2)';
 CREATE OR REPLACE FUNCTION tsql_isnull(boolean, integer) RETURNS boolean LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2 <> 0)';
