@@ -2493,7 +2493,7 @@ public class FunciotnClass
                     loginUserId = Agent_PhoneNo;
                 }
 
-                ds = GetDataSet(" UPDATE TICKET_MASTER set status_id=(select top 1 status_id from status_master where status='closed' ),last_updated_on=GETDATE() WHERE ticket_unique_id = '" + Ticketid + "' Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)-1 where user_id=" + loginUserId + "; SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = '" + Ticketid + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC SELECT Top 1 subcategory_id,Category_id,priority_id,status_id,unique_id,ticket_id,d.send_account_id,customer_name,a.queue_id,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,c.email_id,a.Happy_Code  FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id JOIN emailaccount_master c WITH(NOLOCK) ON c.emailaccount_id=d.Send_Account_Id WHERE ticket_unique_id = " + Ticketid + " ");
+                ds = GetDataSet(" UPDATE TICKET_MASTER set status_id=(select top 1 status_id from status_master where status='closed' ),last_updated_on=GETDATE() WHERE ticket_unique_id = '" + Ticketid + "' Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)-1 where user_id=" + loginUserId + "; SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = '" + Ticketid + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC SELECT Top 1 subcategory_id,Category_id,priority_id,status_id,unique_id,ticket_id,d.send_account_id,customer_name,a.queue_id,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,c.email_id,a.Happy_Code  FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_account_master d WITH(NOLOCK) ON a.queue_id=d.queue_id JOIN emailaccount_master c WITH(NOLOCK) ON c.emailaccount_id=d.Send_Account_Id WHERE ticket_unique_id = " + Ticketid + " ");
 
                 for (int iRow = 0; iRow < ds.Tables[0].Rows.Count; iRow++)
                 {
@@ -2895,7 +2895,7 @@ public class FunciotnClass
 
                 var senderId = Sender_Id;
 
-                WebRequest tRequest = (HttpWebRequest)WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                WebRequest tRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["PushServiceUrl"]);
 
                 tRequest.ContentType = "application/json";
 
@@ -2946,7 +2946,7 @@ public class FunciotnClass
 
                 var senderId = Sender_Id;
 
-                WebRequest tRequest = (HttpWebRequest)WebRequest.Create("https://fcm.googleapis.com/fcm/send");
+                WebRequest tRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["PushServiceUrl"]);
 
                 tRequest.ContentType = "application/json";
 
