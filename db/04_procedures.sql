@@ -279,3 +279,209 @@ BEGIN
         @assigned_to, @from, @phone_no, @subject, @fromdate, @todate, @user_id, @AgentType, @user_type, @Unassign
 END
 GO
+-- Junk tickets (junkticket.aspx through WS_JunkTicket; WS_SearchTicket.MoveToJunk; the rules' "Move To Junk").
+-- Moves a ticket whole, with its conversations and their attachments, from the inbox tables to the junk tables, under
+-- the same ids. No result set; the callers write the ticket log.
+CREATE PROCEDURE dbo.SP_Move_Inbox_to_Junk
+    @ticket_unique_id int
+AS
+BEGIN
+    SET NOCOUNT ON
+    SET XACT_ABORT ON
+    BEGIN TRANSACTION
+    INSERT INTO dbo.junk_ticket_master (ticket_unique_id, ticket_id, ticket_prefix, Is_new, Incoming_Mail_id, Happy_Code, CAREATE_DATE, queue_id, Subject,
+        Start_Date, [From], [To], cc, bcc, Start_Mode, Status_Id, priority_id, category_id, subcategory_id, customer_name, unique_id, phone_no, isAssigned,
+        Assigned_To, Assigned_By, Assigned_On, ticket_created_by, Last_Updated_By, Last_Updated_On, read_by, ISRepliedMail, ISForwardMail, Log_id,
+        Escalation_id, Last_Escalation_On, Hold_Date)
+    SELECT ticket_unique_id, ticket_id, ticket_prefix, Is_new, Incoming_Mail_id, Happy_Code, CAREATE_DATE, queue_id, Subject,
+        Start_Date, [From], [To], cc, bcc, Start_Mode, Status_Id, priority_id, category_id, subcategory_id, customer_name, unique_id, phone_no, isAssigned,
+        Assigned_To, Assigned_By, Assigned_On, ticket_created_by, Last_Updated_By, Last_Updated_On, read_by, ISRepliedMail, ISForwardMail, Log_id,
+        Escalation_id, Last_Escalation_On, Hold_Date
+    FROM dbo.Ticket_Master WHERE ticket_unique_id = @ticket_unique_id
+    INSERT INTO dbo.junk_conversation_master (conversation_id, xml_file_name, Fetch_XML_UID, conversation_date, conversation_type, ticket_unique_id, ticket_id,
+        phone_no, account_id, [from], [to], cc, bcc, subject, category_id, subcategory_id, status_id, priority_id, queue_id, login_id, email_status, no_of_try,
+        max_try, sms_conversation, sms_status, SMS_no_of_try, SMS_max_try, email_message_id, Hold_Date, Old_Seal_Number, Old_Smart_Meter_Type,
+        Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make, New_Meter_Number,
+        New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date)
+    SELECT conversation_id, xml_file_name, Fetch_XML_UID, conversation_date, conversation_type, ticket_unique_id, ticket_id,
+        phone_no, account_id, [from], [to], cc, bcc, subject, category_id, subcategory_id, status_id, priority_id, queue_id, login_id, email_status, no_of_try,
+        max_try, sms_conversation, sms_status, SMS_no_of_try, SMS_max_try, email_message_id, Hold_Date, Old_Seal_Number, Old_Smart_Meter_Type,
+        Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make, New_Meter_Number,
+        New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date
+    FROM dbo.conversation_master WHERE ticket_unique_id = @ticket_unique_id
+    INSERT INTO dbo.junk_conversation_attachements (Ticked_Id, conversation_id, Attachement_Name, Content_Type, Attachement_FilePath)
+    SELECT a.Ticked_Id, a.conversation_id, a.Attachement_Name, a.Content_Type, a.Attachement_FilePath
+    FROM dbo.conversation_attachements a JOIN dbo.conversation_master c ON c.conversation_id = a.conversation_id
+    WHERE c.ticket_unique_id = @ticket_unique_id
+    DELETE a FROM dbo.conversation_attachements a JOIN dbo.conversation_master c ON c.conversation_id = a.conversation_id WHERE c.ticket_unique_id = @ticket_unique_id
+    DELETE FROM dbo.conversation_master WHERE ticket_unique_id = @ticket_unique_id
+    DELETE FROM dbo.Ticket_Master WHERE ticket_unique_id = @ticket_unique_id
+    COMMIT TRANSACTION
+END
+GO
+-- Moves a junk ticket whole back to the inbox tables, under its own ids. One result set, one value: '101', or '202'
+-- when the junk has no such ticket (WS_JunkTicket.MoveToInbox hands it on as the message).
+CREATE PROCEDURE dbo.SP_Move_Junk_to_Inbox
+    @ticket_unique_id int
+AS
+BEGIN
+    SET NOCOUNT ON
+    SET XACT_ABORT ON
+    IF NOT EXISTS (SELECT 1 FROM dbo.junk_ticket_master WHERE ticket_unique_id = @ticket_unique_id)
+    BEGIN
+        SELECT '202' AS Message
+        RETURN
+    END
+    BEGIN TRANSACTION
+    SET IDENTITY_INSERT dbo.Ticket_Master ON
+    INSERT INTO dbo.Ticket_Master (ticket_unique_id, ticket_id, ticket_prefix, Is_new, Incoming_Mail_id, Happy_Code, CAREATE_DATE, queue_id, Subject,
+        Start_Date, [From], [To], cc, bcc, Start_Mode, Status_Id, priority_id, category_id, subcategory_id, customer_name, unique_id, phone_no, isAssigned,
+        Assigned_To, Assigned_By, Assigned_On, ticket_created_by, Last_Updated_By, Last_Updated_On, read_by, ISRepliedMail, ISForwardMail, Log_id,
+        Escalation_id, Last_Escalation_On, Hold_Date)
+    SELECT ticket_unique_id, ticket_id, ticket_prefix, Is_new, Incoming_Mail_id, Happy_Code, CAREATE_DATE, queue_id, Subject,
+        Start_Date, [From], [To], cc, bcc, Start_Mode, Status_Id, priority_id, category_id, subcategory_id, customer_name, unique_id, phone_no, isAssigned,
+        Assigned_To, Assigned_By, Assigned_On, ticket_created_by, Last_Updated_By, Last_Updated_On, read_by, ISRepliedMail, ISForwardMail, Log_id,
+        Escalation_id, Last_Escalation_On, Hold_Date
+    FROM dbo.junk_ticket_master WHERE ticket_unique_id = @ticket_unique_id
+    SET IDENTITY_INSERT dbo.Ticket_Master OFF
+    SET IDENTITY_INSERT dbo.conversation_master ON
+    INSERT INTO dbo.conversation_master (conversation_id, xml_file_name, Fetch_XML_UID, conversation_date, conversation_type, ticket_unique_id, ticket_id,
+        phone_no, account_id, [from], [to], cc, bcc, subject, category_id, subcategory_id, status_id, priority_id, queue_id, login_id, email_status, no_of_try,
+        max_try, sms_conversation, sms_status, SMS_no_of_try, SMS_max_try, email_message_id, Hold_Date, Old_Seal_Number, Old_Smart_Meter_Type,
+        Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make, New_Meter_Number,
+        New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date)
+    SELECT conversation_id, xml_file_name, Fetch_XML_UID, conversation_date, conversation_type, ticket_unique_id, ticket_id,
+        phone_no, account_id, [from], [to], cc, bcc, subject, category_id, subcategory_id, status_id, priority_id, queue_id, login_id, email_status, no_of_try,
+        max_try, sms_conversation, sms_status, SMS_no_of_try, SMS_max_try, email_message_id, Hold_Date, Old_Seal_Number, Old_Smart_Meter_Type,
+        Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make, New_Meter_Number,
+        New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date
+    FROM dbo.junk_conversation_master WHERE ticket_unique_id = @ticket_unique_id
+    SET IDENTITY_INSERT dbo.conversation_master OFF
+    INSERT INTO dbo.conversation_attachements (Ticked_Id, conversation_id, Attachement_Name, Content_Type, Attachement_FilePath)
+    SELECT a.Ticked_Id, a.conversation_id, a.Attachement_Name, a.Content_Type, a.Attachement_FilePath
+    FROM dbo.junk_conversation_attachements a JOIN dbo.junk_conversation_master c ON c.conversation_id = a.conversation_id
+    WHERE c.ticket_unique_id = @ticket_unique_id
+    DELETE a FROM dbo.junk_conversation_attachements a JOIN dbo.junk_conversation_master c ON c.conversation_id = a.conversation_id WHERE c.ticket_unique_id = @ticket_unique_id
+    DELETE FROM dbo.junk_conversation_master WHERE ticket_unique_id = @ticket_unique_id
+    DELETE FROM dbo.junk_ticket_master WHERE ticket_unique_id = @ticket_unique_id
+    COMMIT TRANSACTION
+    SELECT '101' AS Message
+END
+GO
+-- One junk ticket with its names, in exactly one result set, as GetTicketDetails gives an inbox ticket.
+CREATE PROCEDURE dbo.GetJunkTicketDetails
+    @ticket_unique_id int
+AS
+BEGIN
+    SET NOCOUNT ON
+    SELECT t.ticket_unique_id, t.ticket_id, t.start_mode, t.[from], t.[to], t.cc, t.bcc, t.subject,
+        t.customer_name, t.unique_id, t.phone_no, t.Incoming_Mail_id, CONVERT(varchar(25), t.start_date, 120) AS start_date,
+        t.queue_id, q.name AS queue, t.category_id, c.name AS category, t.subcategory_id, sc.name AS subcategory,
+        t.Priority_id, p.name AS priority, t.status_id, s.status,
+        ISNULL(t.assigned_to, 0) AS assigned_to_id, ua.user_name AS assigned_to, ub.user_name AS assigned_by, CONVERT(varchar(25), t.assigned_on, 120) AS assigned_on,
+        uu.user_name AS last_updated_by, CONVERT(varchar(25), t.last_updated_on, 120) AS last_updated_on,
+        ISNULL(t.Happy_Code, 0) * 8 AS code
+    FROM dbo.junk_ticket_master t
+    LEFT JOIN dbo.queue_master q ON q.queue_id = t.queue_id
+    LEFT JOIN dbo.category_master c ON c.category_id = t.category_id
+    LEFT JOIN dbo.subcategory_master sc ON sc.subcategory_id = t.subcategory_id
+    LEFT JOIN dbo.priority_master p ON p.priority_id = t.priority_id
+    LEFT JOIN dbo.status_master s ON s.status_id = t.Status_Id
+    LEFT JOIN dbo.user_master ua ON ua.user_id = t.Assigned_To
+    LEFT JOIN dbo.user_master ub ON ub.user_id = t.Assigned_By
+    LEFT JOIN dbo.user_master uu ON uu.user_id = t.Last_Updated_By
+    WHERE t.ticket_unique_id = @ticket_unique_id
+END
+GO
+-- The junk search, with SearchTicket's filters on the junk tickets of the user's queues. @condition is a condition that the
+-- caller writes on Ticket_Master and status_master, or 'NOT' for the unassigned ones. @PageSize 0 gives every row without
+-- the count (the export); otherwise the page's rows, then RecordCount, PageSize, PageIndex.
+CREATE PROCEDURE dbo.SearchJunkTicket
+    @PageIndex int,
+    @PageSize int,
+    @ticketid varchar(100),
+    @uniqueid varchar(100),
+    @customer_id varchar(100),   -- no customer_id column: not a filter
+    @customer_name nvarchar(200),
+    @queue_id varchar(max),
+    @category_id varchar(20),
+    @status_id varchar(20),
+    @priority_id varchar(20),
+    @assigned_to varchar(20),
+    @from varchar(500),
+    @phone_no varchar(50),
+    @subject nvarchar(1000),
+    @fromdate date,
+    @todate date,
+    @user_id int,
+    @condition varchar(max)
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF ISNULL(@queue_id, '') IN ('', '0')
+    BEGIN
+        SET @queue_id = NULL
+        SELECT @queue_id = COALESCE(@queue_id + ',', '') + CAST(queue_id AS varchar(10)) FROM dbo.queue_master WHERE @user_id = 1
+        SELECT @queue_id = COALESCE(@queue_id + ',', '') + CAST(queue_id AS varchar(10)) FROM dbo.queuerights_master WHERE @user_id <> 1 AND user_id = @user_id AND queue_view = 1
+    END
+    IF @condition = 'NOT' SET @condition = ' and isnull(Ticket_Master.assigned_to,0)=0 '
+    IF OBJECT_ID('tempdb..#junk') IS NOT NULL DROP TABLE #junk
+    SELECT t.ticket_unique_id INTO #junk
+    FROM dbo.junk_ticket_master t
+    WHERE t.queue_id IN (SELECT Data FROM dbo.Split(@queue_id, ','))
+        AND (ISNULL(@ticketid, '') = '' OR CHARINDEX(@ticketid, t.ticket_id) > 0 OR CAST(t.ticket_unique_id AS varchar(20)) = @ticketid)
+        AND (ISNULL(@uniqueid, '') = '' OR t.unique_id LIKE '%' + @uniqueid + '%')
+        AND (ISNULL(@customer_name, '') = '' OR t.customer_name LIKE '%' + @customer_name + '%')
+        AND (ISNULL(@category_id, '') IN ('', '0') OR CAST(t.category_id AS varchar(20)) = @category_id)
+        AND (ISNULL(@status_id, '') IN ('', '0') OR CAST(t.Status_Id AS varchar(20)) = @status_id)
+        AND (ISNULL(@priority_id, '') IN ('', '0') OR CAST(t.priority_id AS varchar(20)) = @priority_id)
+        AND (ISNULL(@assigned_to, '') IN ('', '0') OR CAST(t.Assigned_To AS varchar(20)) = @assigned_to)
+        AND (ISNULL(@from, '') = '' OR t.[From] LIKE '%' + @from + '%')
+        AND (ISNULL(@phone_no, '') = '' OR t.phone_no LIKE '%' + @phone_no + '%')
+        AND (ISNULL(@subject, '') = '' OR t.Subject LIKE '%' + @subject + '%')
+        AND (ISNULL(@fromdate, '1900-01-01') <= '1900-01-01' OR CONVERT(date, t.Start_Date) >= @fromdate)
+        AND (ISNULL(@todate, '1900-01-01') <= '1900-01-01' OR CONVERT(date, t.Start_Date) <= @todate)
+    IF ISNULL(@condition, '') <> ''
+        EXEC ('DELETE FROM #junk WHERE ticket_unique_id NOT IN (SELECT Ticket_Master.ticket_unique_id FROM dbo.junk_ticket_master Ticket_Master LEFT JOIN dbo.status_master status_master ON status_master.status_id = Ticket_Master.Status_Id WHERE 1 = 1 ' + @condition + ')')
+    SELECT t.ticket_unique_id, t.ticket_id, t.subject, t.customer_name, t.[from], t.phone_no, t.unique_id,
+        q.name AS queue, c.name AS category, s.status, s.Color AS status_color, p.name AS priority, p.Color AS priority_color,
+        u.user_name AS assigned_to, CONVERT(varchar(25), t.start_date, 120) AS start_date, CONVERT(varchar(25), t.last_updated_on, 120) AS last_updated_on
+    FROM #junk f
+    JOIN dbo.junk_ticket_master t ON t.ticket_unique_id = f.ticket_unique_id
+    LEFT JOIN dbo.queue_master q ON q.queue_id = t.queue_id
+    LEFT JOIN dbo.category_master c ON c.category_id = t.category_id
+    LEFT JOIN dbo.status_master s ON s.status_id = t.Status_Id
+    LEFT JOIN dbo.priority_master p ON p.priority_id = t.priority_id
+    LEFT JOIN dbo.user_master u ON u.user_id = t.Assigned_To
+    ORDER BY t.ticket_unique_id DESC
+    OFFSET CASE WHEN @PageSize > 0 THEN (CASE WHEN @PageIndex > 1 THEN @PageIndex - 1 ELSE 0 END) * @PageSize ELSE 0 END ROWS
+    FETCH NEXT CASE WHEN @PageSize > 0 THEN @PageSize ELSE 2147483647 END ROWS ONLY
+    IF @PageSize > 0
+        SELECT COUNT(1) AS RecordCount, @PageSize AS PageSize, @PageIndex AS PageIndex FROM #junk
+    DROP TABLE #junk
+END
+GO
+-- The junk search's export: SearchJunkTicket's filters, every row.
+CREATE PROCEDURE dbo.SearchJunkTicketExcel
+    @ticketid varchar(100),
+    @uniqueid varchar(100),
+    @customer_id varchar(100),
+    @customer_name nvarchar(200),
+    @queue_id varchar(max),
+    @category_id varchar(20),
+    @status_id varchar(20),
+    @priority_id varchar(20),
+    @assigned_to varchar(20),
+    @from varchar(500),
+    @phone_no varchar(50),
+    @subject nvarchar(1000),
+    @fromdate date,
+    @todate date,
+    @user_id int
+AS
+BEGIN
+    SET NOCOUNT ON
+    EXEC dbo.SearchJunkTicket 1, 0, @ticketid, @uniqueid, @customer_id, @customer_name, @queue_id, @category_id, @status_id, @priority_id,
+        @assigned_to, @from, @phone_no, @subject, @fromdate, @todate, @user_id, ''
+END
+GO

@@ -21,7 +21,8 @@
     <span id="message"></span>
   </p>
   <div id="view" style="display:none">
-    <h3>Ticket <span id="vTicket"></span> <button type="button" id="btnSelf" style="display:none" onclick="st.selfAssign(st.current)">Self assign</button></h3>
+    <h3>Ticket <span id="vTicket"></span> <button type="button" id="btnSelf" style="display:none" onclick="st.selfAssign(st.current)">Self assign</button>
+      <button type="button" id="btnJunk" style="display:none" onclick="st.junk()">Move to junk</button></h3>
     <div id="details"></div>
     <h4>Thread</h4>
     <div id="thread"></div>
@@ -113,6 +114,11 @@
         if (!confirm('Delete this ticket?')) return;
         tms.call('WS_SearchTicket', 'DeleteTicket', { formData: JSON.stringify({ ticket_unique_id: String(id), Url: document.getElementById(tms.id('pageurl')).value }) }, function (r) {
           st.say('message', r); st.search(st.pageIndex);
+        });
+      },
+      junk: function () {
+        tms.call('WS_SearchTicket', 'MoveToJunk', { formData: JSON.stringify({ ticket_unique_id: st.current }) }, function (r) {
+          st.say('message', r); if (r.Message === '101') { document.getElementById('view').style.display = 'none'; st.search(st.pageIndex); }
         });
       },
       view: function (id) {
@@ -229,9 +235,10 @@
       st.fill('PageSize', ((typeof Pager !== 'undefined' && Pager.length ? Pager[0].Paging : '') || '10').split(',').map(function (n) { return { n: n.trim() }; }), 'n', 'n');
       tms.call('WS_MailAction', 'Rights', {}, function (r) {
         ((r.Data || {}).Table || []).forEach(function (a) { st.actions[a.name] = a.action_view; });
-        if (r.Message === '1') st.actions = { Reply: true, Forward: true, Closed: true };
+        if (r.Message === '1') st.actions = { Reply: true, Forward: true, Closed: true, 'Inbox to Junk': true };
         document.getElementById('btnReply').style.display = st.actions.Reply ? '' : 'none';
         document.getElementById('btnForward').style.display = st.actions.Forward ? '' : 'none';
+        document.getElementById('btnJunk').style.display = st.actions['Inbox to Junk'] ? '' : 'none';
       });
       tms.call('WS_SearchTicket', 'BindAllDropDown', {}, function (r) {
         var d = r.Data || {};

@@ -239,7 +239,7 @@ public class WS_JunkTicket : System.Web.Services.WebService
                 Response = "202";
                 return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
             }
-            query = " delete from junk_ticket_master where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " delete a from junk_conversation_attachements A JOIN  conversation_master B ON A.conversation_id=B.conversation_id where B.ticket_unique_id =" + cls_ticketform_Data.ticket_unique_id + " delete from junk_conversation_master where ticket_unique_id =" + cls_ticketform_Data.ticket_unique_id + "  EXEC DBO.USP_INS_TICKET_LOG '" + cls_ticketform_Data.ticket_unique_id + "','" + Userid + "','Delete Ticket','Delete Ticket from Junk' ";
+            query = " delete from junk_ticket_master where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " delete a from junk_conversation_attachements A JOIN  junk_conversation_master B ON A.conversation_id=B.conversation_id where B.ticket_unique_id =" + cls_ticketform_Data.ticket_unique_id + " delete from junk_conversation_master where ticket_unique_id =" + cls_ticketform_Data.ticket_unique_id + "  EXEC DBO.USP_INS_TICKET_LOG '" + cls_ticketform_Data.ticket_unique_id + "','" + Userid + "','Delete Ticket','Delete Ticket from Junk' ";
             FunctionClassObj.ExecuteCommand(query);
             Response = "101";
             return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
@@ -296,7 +296,7 @@ public class WS_JunkTicket : System.Web.Services.WebService
                 Response = "202";
                 return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
             }
-            query = query + " EXEC [dbo].[GetJunkTicketDetails] " + cls_ticketform_Data.ticket_unique_id + "  Select conversation_id,[from],[To],Cc,bcc,conversation_date,subject,email_message_id,b.status,b.color,c.name from junk_conversation_master a with(nolock)  JOIN Status_Master b on a.status_id=b.status_id  LEFT JOIN user_master c on a.login_id=c.user_id where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " AND a.Subject IS NOT NULL order by conversation_id desc select Attach.conversation_id,Attachement_FilePath,Attachement_Name,Content_Type from Junk_conversation_attachements Attach with(nolock) JOIN junk_conversation_master Con with(nolock) ON Attach.conversation_id=Con.conversation_id where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " ";
+            query = query + " EXEC [dbo].[GetJunkTicketDetails] " + cls_ticketform_Data.ticket_unique_id + "  Select conversation_id,[from],[To],Cc,bcc,conversation_date,subject,coalesce(xml_file_name,email_message_id)email_message_id,b.status,b.color,c.name from junk_conversation_master a with(nolock)  JOIN Status_Master b on a.status_id=b.status_id  LEFT JOIN user_master c on a.login_id=c.user_id where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " AND a.Subject IS NOT NULL order by conversation_id desc select Attach.conversation_id,Attachement_FilePath,Attachement_Name,Content_Type from Junk_conversation_attachements Attach with(nolock) JOIN junk_conversation_master Con with(nolock) ON Attach.conversation_id=Con.conversation_id where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " ";
             dataset = FunctionClassObj.GetDataSet(query);
             Response = "101";
             return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\"  ,\"Data\": " + JsonConvert.SerializeObject(dataset) + "}";
