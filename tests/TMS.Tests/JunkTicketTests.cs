@@ -158,6 +158,7 @@ public class JunkTicketTests : IClassFixture<JunkQueue>
         Assert.Equal("202", Message(admin, "WS_JunkTicket", "MoveToInbox", new { ticket_unique_id = back }));
         Assert.Equal(new[] { back }, Inbox(admin, new { customer_name = customer }));
         Assert.Contains("JunkToInbox", Log(back));
+        Assert.True(int.Parse(NewTicket(admin, "Al After " + JunkQueue.Run, "After the move")) > int.Parse(gone), "a new ticket takes a junk ticket's id");
 
         Assert.Equal("999", Message(User(), "WS_JunkTicket", "DeleteTicket", new { ticket_unique_id = gone, Url = "junkticket.aspx" }));
         Assert.Equal("101", Message(admin, "WS_JunkTicket", "DeleteTicket", new { ticket_unique_id = gone, Url = "junkticket.aspx" }));

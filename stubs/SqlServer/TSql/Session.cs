@@ -548,7 +548,9 @@ namespace SqlServerStandIn.TSql
         void ResyncIdentity(string table, string col)
         {
             string t = Translator.Quote(table.ToLowerInvariant()), c = Translator.Quote(col);
-            Sql("SELECT setval(pg_get_serial_sequence(" + Translator.Lit(t) + ", " + Translator.Lit(col.ToLowerInvariant()) + "), coalesce(max(" + c + "), 0) + 1, false) FROM " + t);
+            string seq = (string)Scalar("pg_get_serial_sequence(" + Translator.Lit(t) + ", " + Translator.Lit(col.ToLowerInvariant()) + ")");
+            // as SQL Server's, the identity only goes up: past the largest value in the table and the last one handed out
+            Sql("SELECT setval(" + Translator.Lit(seq) + ", greatest(coalesce(max(" + c + "), 0), (SELECT CASE WHEN is_called THEN last_value ELSE last_value - 1 END FROM " + seq + ")) + 1, false) FROM " + t);
         }
 
         void InsertExec(string insertSql, ExecStmt e, Frame f)
