@@ -279,3 +279,91 @@ BEGIN
         @assigned_to, @from, @phone_no, @subject, @fromdate, @todate, @user_id, @AgentType, @user_type, @Unassign
 END
 GO
+-- SLA report (WS_SLAReport). The tickets a user may report on: every ticket for the admin (user 1), otherwise those held
+-- by him or by the users under him; @QueueId '' or '0' is every queue. A ticket's SLA is the escalation hours of its
+-- queue and priority at the lowest escalation level, 10 hours without one; a ticket is closed at its last conversation.
+-- One row a user ('User Wise', held tickets only) or a start day and priority ('Date Wise'), with a count for each of
+-- the kinds SP_CR_SLA_Ticket_log lists. @UserType is not needed: the hierarchy of @UserId decides.
+CREATE PROCEDURE dbo.Sp_CR_SLA_Report
+    @FromDate date,
+    @ToDate date,
+    @UserId int,
+    @UserName varchar(80),
+    @ReportType varchar(20),
+    @UserType varchar(50),
+    @QueueId varchar(20)
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF OBJECT_ID('tempdb..#sla') IS NOT NULL DROP TABLE #sla
+    SELECT t.ticket_unique_id, t.Start_Date, CONVERT(date, t.Start_Date) AS StartDay, s.status, p.name AS priority, u.user_id, u.user_name,
+        conv.conversation_date, esc.escalation_hours
+    INTO #sla
+    FROM dbo.Ticket_Master t
+    LEFT JOIN dbo.status_master s ON s.status_id = t.Status_Id
+    LEFT JOIN dbo.priority_master p ON p.priority_id = t.priority_id
+    LEFT JOIN dbo.user_master u ON u.user_id = t.Assigned_To
+    LEFT JOIN (SELECT ticket_unique_id, MAX(conversation_date) AS conversation_date FROM dbo.conversation_master GROUP BY ticket_unique_id) conv ON conv.ticket_unique_id = t.ticket_unique_id
+    OUTER APPLY (SELECT TOP 1 e.escalation_hours FROM dbo.queue_escalationmatrix e WHERE e.queue_id = t.queue_id AND e.priority_id = t.priority_id ORDER BY e.escalation_level) esc
+    WHERE (@UserId = 1 OR t.Assigned_To IN (SELECT user_id FROM dbo.FN_SEL_HIERARCHY(@UserId)))
+        AND (ISNULL(@QueueId, '') IN ('', '0') OR CAST(t.queue_id AS varchar(20)) = @QueueId)
+        AND CONVERT(date, t.Start_Date) BETWEEN @FromDate AND @ToDate
+        AND (ISNULL(@UserName, '') = '' OR u.user_name = @UserName)
+    IF @ReportType = 'Date Wise'
+        SELECT CONVERT(varchar(10), StartDay, 120) AS [Date], priority AS Priority,
+            COUNT(CASE WHEN status IS NOT NULL OR status <> '' THEN 1 END) AS TotalTicket,
+            COUNT(CASE WHEN status = 'Open' THEN 1 END) AS OpenTicket,
+            COUNT(CASE WHEN status = 'Pending' THEN 1 END) AS PendingTicket,
+            COUNT(CASE WHEN status = 'Closed' THEN 1 END) AS ClosedTicket,
+            COUNT(CASE WHEN status = 'Reopen' THEN 1 END) AS ReopenTicket,
+            COUNT(CASE WHEN ISNULL(status, 'Open') = 'Closed' AND DATEDIFF(hour, Start_Date, conversation_date) <= ISNULL(escalation_hours, 10) THEN 1 END) AS ClosedTicketWithinSLA,
+            COUNT(CASE WHEN ISNULL(status, 'Open') = 'Closed' AND DATEDIFF(hour, Start_Date, conversation_date) > ISNULL(escalation_hours, 10) THEN 1 END) AS ClosedTicketOutOfSLA,
+            COUNT(CASE WHEN status = 'Open' AND DATEDIFF(hour, Start_Date, GETDATE()) > ISNULL(escalation_hours, 10) THEN 1 END) AS OpenTicketOutOfSLA,
+            COUNT(CASE WHEN status = 'Pending' AND DATEDIFF(hour, Start_Date, GETDATE()) > ISNULL(escalation_hours, 10) THEN 1 END) AS PendingTicketOutOfSLA
+        FROM #sla
+        GROUP BY StartDay, priority
+        ORDER BY StartDay, priority
+    ELSE
+        SELECT user_id AS UserId, user_name AS UserName,
+            COUNT(CASE WHEN status IS NOT NULL OR status <> '' THEN 1 END) AS TotalTicket,
+            COUNT(CASE WHEN status = 'Open' THEN 1 END) AS OpenTicket,
+            COUNT(CASE WHEN status = 'Pending' THEN 1 END) AS PendingTicket,
+            COUNT(CASE WHEN status = 'Closed' THEN 1 END) AS ClosedTicket,
+            COUNT(CASE WHEN status = 'Reopen' THEN 1 END) AS ReopenTicket,
+            COUNT(CASE WHEN ISNULL(status, 'Open') = 'Closed' AND DATEDIFF(hour, Start_Date, conversation_date) <= ISNULL(escalation_hours, 10) THEN 1 END) AS ClosedTicketWithinSLA,
+            COUNT(CASE WHEN ISNULL(status, 'Open') = 'Closed' AND DATEDIFF(hour, Start_Date, conversation_date) > ISNULL(escalation_hours, 10) THEN 1 END) AS ClosedTicketOutOfSLA,
+            COUNT(CASE WHEN status = 'Open' AND DATEDIFF(hour, Start_Date, GETDATE()) > ISNULL(escalation_hours, 10) THEN 1 END) AS OpenTicketOutOfSLA,
+            COUNT(CASE WHEN status = 'Pending' AND DATEDIFF(hour, Start_Date, GETDATE()) > ISNULL(escalation_hours, 10) THEN 1 END) AS PendingTicketOutOfSLA
+        FROM #sla
+        WHERE user_id IS NOT NULL
+        GROUP BY user_id, user_name
+        ORDER BY user_name
+    DROP TABLE #sla
+END
+GO
+-- The tickets behind one count of Sp_CR_SLA_Report: the same tickets, narrowed by @Condition, which the caller writes on
+-- ticket_master, status_master, priority_master, user_master (the holder), conversation_date and escalation_hours.
+CREATE PROCEDURE dbo.SP_CR_SLA_Ticket_log
+    @UserId int,
+    @Condition varchar(max),
+    @QueueId varchar(20)
+AS
+BEGIN
+    SET NOCOUNT ON
+    DECLARE @sql nvarchar(max)
+    SET @sql = N'SELECT ticket_master.ticket_unique_id AS TicketId, ticket_master.ticket_id AS Ticket, ticket_master.Subject, ticket_master.customer_name AS Customer,
+        status_master.status AS Status, priority_master.name AS Priority, user_master.user_name AS AssignedTo,
+        CONVERT(varchar(20), ticket_master.Start_Date, 120) AS StartDate, CONVERT(varchar(20), conversation_date, 120) AS LastConversation,
+        ISNULL(escalation_hours, 10) AS SLAHours
+    FROM dbo.Ticket_Master ticket_master
+    LEFT JOIN dbo.status_master status_master ON status_master.status_id = ticket_master.Status_Id
+    LEFT JOIN dbo.priority_master priority_master ON priority_master.priority_id = ticket_master.priority_id
+    LEFT JOIN dbo.user_master user_master ON user_master.user_id = ticket_master.Assigned_To
+    LEFT JOIN (SELECT ticket_unique_id, MAX(conversation_date) AS conversation_date FROM dbo.conversation_master GROUP BY ticket_unique_id) conv ON conv.ticket_unique_id = ticket_master.ticket_unique_id
+    OUTER APPLY (SELECT TOP 1 e.escalation_hours FROM dbo.queue_escalationmatrix e WHERE e.queue_id = ticket_master.queue_id AND e.priority_id = ticket_master.priority_id ORDER BY e.escalation_level) esc
+    WHERE (@UserId = 1 OR ticket_master.Assigned_To IN (SELECT user_id FROM dbo.FN_SEL_HIERARCHY(@UserId)))
+        AND (ISNULL(@QueueId, '''') IN ('''', ''0'') OR CAST(ticket_master.queue_id AS varchar(20)) = @QueueId) ' + ISNULL(@Condition, '') + N'
+    ORDER BY ticket_master.ticket_unique_id'
+    EXEC sp_executesql @sql, N'@UserId int, @QueueId varchar(20)', @UserId, @QueueId
+END
+GO

@@ -103,7 +103,7 @@ public class ReportSearchTicket : System.Web.Services.WebService
                               " where queue_id in (" + queueids + ") and queue_view = 1 AND Logout IS NULL and queuerights_master.USER_ID!='" + user_id + "'";
             }
             Query += " EXEC GetTicketDetails '" + _ticket_unique_id + "'  " +
-                    "Select conversation_id,[from],[To],Cc,bcc,conversation_date,subject,email_message_id from conversation_master with(nolock) " +
+                    "Select conversation_id,[from],[To],Cc,bcc,conversation_date,subject,coalesce(xml_file_name,email_message_id)email_message_id from conversation_master with(nolock) " +
                     "where ticket_unique_id='" + _ticket_unique_id + "' order by conversation_date desc" +
                      " select Attach.conversation_id,Attachement_FilePath,Attachement_Name from conversation_attachements Attach JOIN conversation_master Con ON Attach.conversation_id=Con.conversation_id where ticket_unique_id='" + _ticket_unique_id + "' ";
             dataset = FunctionClassObj.GetDataSet(Query);
@@ -111,7 +111,9 @@ public class ReportSearchTicket : System.Web.Services.WebService
             foreach (DataRow dr in dataset.Tables[6].Rows)
             {
                 Email mailMessage_SMTP = new Email();
-                mailMessage_SMTP.LoadXml(ConfigurationManager.AppSettings["EmailFolder"].ToString() + @"\" + dr["email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml");
+                string xmlFile = dr["email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml";
+                if (!mailMessage_SMTP.LoadXml(ConfigurationManager.AppSettings["EmailFolder"].ToString() + @"\" + xmlFile))
+                    mailMessage_SMTP.LoadXml(ConfigurationManager.AppSettings["EmailFolder"].ToString() + @"\" + string.Format("{0:yyyyMMdd}", dr["conversation_date"]) + @"\" + xmlFile);
                 dr["email_conversation"] = HttpUtility.HtmlDecode(mailMessage_SMTP.Body);
             }
             Response = "101";

@@ -15,6 +15,7 @@ public class WS_SLAReport : System.Web.Services.WebService
 
     public WS_SLAReport()
     {
+        SLAReport();
     }
     FunciotnClass FunctionClassObj = new FunciotnClass();
     DataSet dataset = new DataSet();
@@ -117,7 +118,7 @@ public class WS_SLAReport : System.Web.Services.WebService
             {
                 if (_cls_TMS_Log.ReportType == 1)
                 {
-                    Query = "Exec Sp_CR_SLA_Report '" + _cls_TMS_Log.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_TMS_Log.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString()+"','"+ _cls_TMS_Log.queue_id + "'";
+                    Query = "Exec Sp_CR_SLA_Report '" + _cls_TMS_Log.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_TMS_Log.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
                    
                     if (_cls_TMS_Log.UserId > 0)
                     {
