@@ -75,24 +75,26 @@ public class ReportTests : IClassFixture<ReportDesk>
     static string[] Column(JToken rows, string name) => (rows ?? new JArray()).Select(r => (string)r[name]).ToArray();
 
     [Fact]
-    public void The_ticket_log_pages_the_day_s_tickets_exports_them_and_prints_a_ticket_with_its_thread()
+    public void The_ticket_log_pages_the_tickets_started_in_a_date_range_exports_them_and_prints_a_ticket_with_its_thread()
     {
         var admin = Site.Admin();
         string queue = "Log 14 " + desk.Run, queueId = ReportDesk.NewQueue(queue);
         string first = NewTicket(admin, "Lena Log " + desk.Run, "0", queueId), second = NewTicket(admin, "Otto Log " + desk.Run, "0", queueId);
+        // the first ticket came in yesterday; the log shows the newest day first
+        Site.Sql("update Ticket_Master set Start_Date=DATEADD(day,-1,Start_Date) where ticket_unique_id=@id", ("@id", Int(first)));
         Assert.Contains("WS_TMS_Log", admin.Get("tms_log.aspx"));
         Assert.Contains(queue, Column(admin.Call("WS_TMS_Log", "BindQueueUserWise", Form(new { }))["Data"]["Table"], "name"));
 
-        var filter = new { queue_id = queueId, fromdate = Today, todate = Today, PageIndex = 1, PageSize = 1 };
-        var page1 = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(filter));
-        Assert.Equal(2, (int)page1["Data"]["Table1"][0]["RecordCount"]);
-        var page2 = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { filter.queue_id, filter.fromdate, filter.todate, PageIndex = 2, PageSize = 1 }));
-        Assert.Equal(new[] { first, second }, Column(page1["Data"]["Table"], "TicketId").Concat(Column(page2["Data"]["Table"], "TicketId")).OrderBy(Int));
-        var export = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { filter.queue_id, filter.fromdate, filter.todate, ExportToExcel = "1" }));
-        Assert.Equal(new[] { first, second }, Column(export["Data"]["Table"], "TicketId").OrderBy(Int));
+        string yesterday = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
+        JToken Page(int index) => admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { queue_id = queueId, fromdate = yesterday, todate = Today, PageIndex = index, PageSize = 1 }))["Data"];
+        Assert.Equal(2, (int)Page(1)["Table1"][0]["RecordCount"]);
+        Assert.Equal(new[] { second }, Column(Page(1)["Table"], "TicketId"));
+        Assert.Equal(new[] { first }, Column(Page(2)["Table"], "TicketId"));
+        var export = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { queue_id = queueId, fromdate = yesterday, todate = Today, ExportToExcel = "1" }));
+        Assert.Equal(new[] { first, second }, Column(export["Data"]["Table"], "TicketId"));
         Assert.Null(export["Data"]["Table1"]);
-        var yesterday = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { filter.queue_id, fromdate = "2000-01-01", todate = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd"), PageIndex = 1, PageSize = 10 }));
-        Assert.Empty(yesterday["Data"]["Table"]);
+        var before = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { queue_id = queueId, fromdate = "2000-01-01", todate = yesterday, PageIndex = 1, PageSize = 10 }));
+        Assert.Equal(new[] { first }, Column(before["Data"]["Table"], "TicketId"));
 
         var view = admin.Call("WS_TMS_Log", "ViewTicket", Form(new { ticket_unique_id = first }))["Data"];
         Assert.Equal("Lena Log " + desk.Run, (string)view["Table"][0]["customer_name"]);
