@@ -3,7 +3,7 @@
   <asp:HiddenField ID="_mastertable" runat="server" />
   <asp:HiddenField ID="_logtable" runat="server" />
   <asp:HiddenField ID="_attachmenttable" runat="server" />
-  <h3>Ticket <asp:Label ID="lblTicketId" runat="server" /> <button type="button" onclick="window.print()">Print</button></h3>
+  <h3>Ticket <asp:Label ID="lblTicketId" runat="server" /></h3>
   <table border="1">
     <tr><th>Mode</th><td><asp:Label ID="lblConversationMode" runat="server" /></td><th>From</th><td><asp:Label ID="lblTicketDetailsFrom" runat="server" /></td></tr>
     <tr><th>Customer</th><td><asp:Label ID="lblCustomername" runat="server" /></td><th>Phone</th><td><asp:Label ID="lblphoneNo" runat="server" /></td></tr>

@@ -11,7 +11,7 @@
   <div id="list"></div>
   <p id="pager"></p>
   <div id="view" style="display:none">
-    <h3>Ticket <span id="vTicket"></span> <a id="report" href="#" target="_blank">Print report</a></h3>
+    <h3>Ticket <span id="vTicket"></span> <a id="report" href="#" target="_blank">Report</a></h3>
     <div id="details"></div>
     <h4>Thread</h4>
     <div id="thread"></div>
