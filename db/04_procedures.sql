@@ -279,3 +279,48 @@ BEGIN
         @assigned_to, @from, @phone_no, @subject, @fromdate, @todate, @user_id, @AgentType, @user_type, @Unassign
 END
 GO
+-- A rule's action on a ticket (FunctionClass.CheckRules), as the rules page offers them: the action's name, the ticket and
+-- the chosen value (a priority, sub-category, status or agent id; '1' or '0' for Move To Junk and Delete Ticket).
+-- The rule engine acts as login 0. No result set.
+CREATE PROCEDURE dbo.sp_PerformRulesAction
+    @action_name varchar(100),
+    @ticket_unique_id int,
+    @action_value varchar(100)
+AS
+BEGIN
+    SET NOCOUNT ON
+    IF @action_name = 'Set Priority as'
+    BEGIN
+        UPDATE dbo.Ticket_Master SET priority_id = @action_value WHERE ticket_unique_id = @ticket_unique_id
+        EXEC dbo.USP_INS_TICKET_LOG @ticket_unique_id, 0, 'Priority Change', 'Priority Change using Rules'
+    END
+    ELSE IF @action_name = 'Set Sub Category as'
+        UPDATE dbo.Ticket_Master SET subcategory_id = @action_value,
+            category_id = (SELECT category_id FROM dbo.subcategory_master WHERE subcategory_id = @action_value)
+        WHERE ticket_unique_id = @ticket_unique_id
+    ELSE IF @action_name = 'Set Status as'
+    BEGIN
+        UPDATE dbo.Ticket_Master SET Status_Id = @action_value WHERE ticket_unique_id = @ticket_unique_id
+        EXEC dbo.USP_INS_TICKET_LOG @ticket_unique_id, 0, 'Status Change', 'Status Change using Rules'
+    END
+    ELSE IF @action_name = 'Assigned To Agent'
+    BEGIN
+        INSERT INTO dbo.AssignLogs (TicketId, AssignedBy, AssignedTo, LastAssigned, AssignedOn)
+        SELECT ticket_unique_id, 0, @action_value, Assigned_To, GETDATE() FROM dbo.Ticket_Master WHERE ticket_unique_id = @ticket_unique_id
+        UPDATE dbo.Ticket_Master SET Assigned_To = @action_value, Assigned_By = 0, isAssigned = 1, Assigned_On = GETDATE() WHERE ticket_unique_id = @ticket_unique_id
+        EXEC dbo.USP_INS_TICKET_LOG @ticket_unique_id, 0, 'Assigned', 'Ticket Assigned using Rules'
+    END
+    ELSE IF @action_name = 'Move To Junk' AND @action_value = '1'
+    BEGIN
+        EXEC dbo.SP_Move_Inbox_to_Junk @ticket_unique_id
+        EXEC dbo.USP_INS_TICKET_LOG @ticket_unique_id, 0, 'InboxToJunk', 'Move Inbox to Junk using Rules'
+    END
+    ELSE IF @action_name = 'Delete Ticket' AND @action_value = '1'
+    BEGIN
+        DELETE FROM dbo.conversation_attachements WHERE conversation_id IN (SELECT conversation_id FROM dbo.conversation_master WHERE ticket_unique_id = @ticket_unique_id)
+        DELETE FROM dbo.conversation_master WHERE ticket_unique_id = @ticket_unique_id
+        DELETE FROM dbo.Ticket_Master WHERE ticket_unique_id = @ticket_unique_id
+        EXEC dbo.USP_INS_TICKET_LOG @ticket_unique_id, 0, 'Delete Ticket', 'Delete Ticket from Inbox using Rules'
+    END
+END
+GO

@@ -5,6 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 ROOT=$PWD RUN=$PWD/.run
 PGPORT=${PGPORT:-5433} SQLPORT=${SQLPORT:-1433} FCGIPORT=${FCGIPORT:-9000} PORT=${PORT:-8080}
+SMSPORT=${SMSPORT:-8025}
 export MONO_IOMAP=all
 
 need=()
@@ -21,7 +22,9 @@ fi
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 
 dotnet build -nologo -v q TMS.csproj
+dotnet build -nologo -v q MailService/MailService.csproj
 dotnet build -nologo -v q -o .run/sqlserver stubs/SqlServer/SqlServer.csproj
+dotnet build -nologo -v q -o .run/smsgateway stubs/SmsGateway/SmsGateway.csproj
 
 bash scripts/stop.sh >/dev/null 2>&1 || true
 rm -rf "$RUN/pg"; mkdir -p "$RUN/pg" "$RUN/log"
@@ -33,6 +36,10 @@ PG="Host=127.0.0.1;Port=$PGPORT;Username=postgres;Database=tms"
 dotnet .run/sqlserver/SqlServerStandIn.dll --pg "$PG" --load db
 nohup dotnet .run/sqlserver/SqlServerStandIn.dll --port "$SQLPORT" --pg "$PG" >"$RUN/log/sqlserver.log" 2>&1 &
 echo $! >"$RUN/sqlserver.pid"
+# the SMS gateway stand-in keeps what it receives in .run/sms
+rm -rf "$RUN/sms"
+nohup dotnet .run/smsgateway/SmsGateway.dll --port "$SMSPORT" --out "$RUN/sms/received.txt" >"$RUN/log/smsgateway.log" 2>&1 &
+echo $! >"$RUN/smsgateway.pid"
 
 # the mail server: Postfix (SMTP 127.0.0.1:25) and Dovecot (POP3 127.0.0.1:110) for the domain tms.test
 MAIL=$RUN/mail
@@ -51,6 +58,9 @@ mkdir -p web/Log web/Email web/JSON web/Upload web/temp web/Images
 echo $! >"$RUN/fastcgi.pid"
 sed -e "s#@PORT@#$PORT#; s#@FCGIPORT@#$FCGIPORT#; s#@ROOT@#$ROOT#; s#@RUN@#$RUN#" scripts/nginx.conf >"$RUN/nginx.conf"
 nginx -c "$RUN/nginx.conf"
+# the mail service (MailService/): mailboxes into tickets, queued mails and SMS out; it shares web/ with the site
+(cd web && exec nohup mono ../MailService/bin/MailService.exe >"$RUN/log/mailservice.log" 2>&1) &
+echo $! >"$RUN/mailservice.pid"
 
 for i in $(seq 1 120); do
   curl -sf -o /dev/null -m 60 "http://127.0.0.1:$PORT/Login.aspx" && break

@@ -57,6 +57,46 @@ namespace Chilkat
             get { return Message.Date.LocalDateTime; }
         }
 
+        // The POP3 UIDL of a fetched mail.
+        public string Uidl { get; internal set; } = "";
+
+        public int NumAttachments { get { return Message.Attachments.Count(); } }
+
+        public string GetAttachmentFilename(int index)
+        {
+            var a = Message.Attachments.ElementAtOrDefault(index);
+            return a == null ? null : a.ContentDisposition?.FileName ?? a.ContentType.Name ?? "attachment" + index;
+        }
+
+        public string GetAttachmentContentType(int index)
+        {
+            var a = Message.Attachments.ElementAtOrDefault(index);
+            return a == null ? null : a.ContentType.MimeType;
+        }
+
+        // Saves attachment index under its file name in directory.
+        public bool SaveAttachedFile(int index, string directory)
+        {
+            try
+            {
+                directory = LocalPath(directory);
+                Directory.CreateDirectory(directory);
+                using (var stream = File.Create(Path.Combine(directory, Path.GetFileName(GetAttachmentFilename(index)))))
+                {
+                    var a = Message.Attachments.ElementAt(index);
+                    if (a is MimePart part)
+                        part.Content.DecodeTo(stream);
+                    else
+                        ((MessagePart)a).Message.WriteTo(stream);
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         public int NumTo { get { return Message.To.Mailboxes.Count(); } }
         public int NumCC { get { return Message.Cc.Mailboxes.Count(); } }
         public int NumBcc { get { return Message.Bcc.Mailboxes.Count(); } }

@@ -94,16 +94,43 @@ namespace Chilkat
             }
         }
 
+        // The number of messages in the mailbox, or -1 on error.
+        public int GetMailboxCount()
+        {
+            try
+            {
+                return Pop3Session().Count;
+            }
+            catch (Exception ex)
+            {
+                LastErrorText = "GetMailboxCount: " + ex.Message;
+                return -1;
+            }
+        }
+
+        // Message number msgnum (1-based) with its UIDL, or null on error.
+        public Email FetchByMsgnum(int msgnum)
+        {
+            try
+            {
+                var session = Pop3Session();
+                var email = new Email { Message = session.GetMessage(msgnum - 1) };
+                email.Uidl = session.SupportsUids ? session.GetMessageUid(msgnum - 1) : "";
+                return email;
+            }
+            catch (Exception ex)
+            {
+                LastErrorText = "FetchByMsgnum: " + ex.Message;
+                return null;
+            }
+        }
+
         // Marks message number msgnum (1-based) for deletion; it goes at Pop3EndSession.
         public bool DeleteByMsgnum(int msgnum)
         {
             try
             {
-                if (!IsPop3Connected && !Pop3Connect())
-                    return false;
-                if (!pop.IsAuthenticated)
-                    pop.Authenticate(PopUsername, PopPassword ?? "");
-                pop.DeleteMessage(msgnum - 1);
+                Pop3Session().DeleteMessage(msgnum - 1);
                 return true;
             }
             catch (Exception ex)
@@ -111,6 +138,16 @@ namespace Chilkat
                 LastErrorText = "DeleteByMsgnum: " + ex.Message;
                 return false;
             }
+        }
+
+        // The connected and authenticated POP3 session.
+        private Pop3Client Pop3Session()
+        {
+            if (!IsPop3Connected && !Pop3Connect())
+                throw new InvalidOperationException(LastErrorText);
+            if (!pop.IsAuthenticated)
+                pop.Authenticate(PopUsername, PopPassword ?? "");
+            return pop;
         }
 
         public bool Pop3EndSession()
