@@ -65,6 +65,17 @@ public class MailServiceTests : IClassFixture<MailQueue>
         Assert.True(done(), "the mail service did not " + what);
     }
 
+    /// <summary>The repository's root (the SMS stand-in keeps what it receives in .run/sms/received.txt).</summary>
+    static string Root
+    {
+        get
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "TMS.csproj"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+    }
+
     /// <summary>The number of mails in the queue's mailbox (POP3 STAT).</summary>
     static int Mailbox()
     {
@@ -197,16 +208,6 @@ public class MailServiceTests : IClassFixture<MailQueue>
         Assert.NotNull(Value("select LastAssignTime from user_master where user_name=@u and LastAssignTime is not null", ("@u", agents[1])));
     }
 
-    static string Root
-    {
-        get
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "TMS.csproj"))) dir = dir.Parent;
-            return dir.FullName;
-        }
-    }
-
     [Fact]
     public void Queued_mails_are_tried_and_end_with_the_licence_message_and_sms_reach_the_gateway()
     {
@@ -216,11 +217,9 @@ public class MailServiceTests : IClassFixture<MailQueue>
         string subject = (string)Value("select subject from conversation_master where ticket_unique_id=@id and conversation_type='Auto Reply Email'", ("@id", id));
         Assert.StartsWith("Error in Key :UnlockComponent", (string)Value("select Status from Ticket_Response_Log where To_EMail='eve@cust18.test' and Subject=@s", ("@s", subject)));
 
+        WaitFor(() => (string)Value("select sms_status from conversation_master where ticket_unique_id=@id and conversation_type='Auto Assign Agent'", ("@id", id)) == "Sent", "send the agent's SMS");
         var sms = Site.Sql("select phone_no, sms_conversation from conversation_master where ticket_unique_id=@id and conversation_type='Auto Assign Agent'", ("@id", id)).Rows[0];
-        string file = Path.Combine(Root, ".run", "sms", "received.txt");
-        Func<bool> received = () => File.Exists(file) && File.ReadAllLines(file).Select(JObject.Parse).Any(m => (string)m["query"]["to"] == (string)sms[0] && (string)m["query"]["text"] == (string)sms[1]);
-        WaitFor(received, "send the agent's SMS");
-        Assert.Equal("Sent", Value("select sms_status from conversation_master where ticket_unique_id=@id and conversation_type='Auto Assign Agent'", ("@id", id)));
+        Assert.Contains(File.ReadAllLines(Path.Combine(Root, ".run", "sms", "received.txt")).Select(JObject.Parse), m => (string)m["query"]["to"] == (string)sms[0] && (string)m["query"]["text"] == (string)sms[1]);
     }
 
     [Fact]
