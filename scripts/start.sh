@@ -22,6 +22,7 @@ fi
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 
 dotnet build -nologo -v q TMS.csproj
+dotnet build -nologo -v q MailService/MailService.csproj
 dotnet build -nologo -v q -o .run/sqlserver stubs/SqlServer/SqlServer.csproj
 dotnet build -nologo -v q -o .run/smsgateway stubs/SmsGateway/SmsGateway.csproj
 dotnet build -nologo -v q -o .run/pushservice stubs/PushService/PushService.csproj
@@ -60,6 +61,9 @@ mkdir -p web/Log web/Email web/JSON web/Upload web/temp web/Images
 echo $! >"$RUN/fastcgi.pid"
 sed -e "s#@PORT@#$PORT#; s#@FCGIPORT@#$FCGIPORT#; s#@ROOT@#$ROOT#; s#@RUN@#$RUN#" scripts/nginx.conf >"$RUN/nginx.conf"
 nginx -c "$RUN/nginx.conf"
+# the mail service (MailService/): mailboxes into tickets, queued mails and SMS out; it shares web/ with the site
+(cd web && exec nohup mono ../MailService/bin/MailService.exe >"$RUN/log/mailservice.log" 2>&1) &
+echo $! >"$RUN/mailservice.pid"
 
 for i in $(seq 1 120); do
   curl -sf -o /dev/null -m 60 "http://127.0.0.1:$PORT/Login.aspx" && break

@@ -6,6 +6,7 @@ RUN=$PWD/.run
 for p in fastcgi sqlserver smsgateway pushservice; do
   [ -f "$RUN/$p.pid" ] && { pkill -P "$(cat "$RUN/$p.pid")" 2>/dev/null; kill "$(cat "$RUN/$p.pid")" 2>/dev/null; rm -f "$RUN/$p.pid"; }
 done
+[ -f "$RUN/mailservice.pid" ] && { kill "$(cat "$RUN/mailservice.pid")" 2>/dev/null; rm -f "$RUN/mailservice.pid"; }
 [ -f "$RUN/mail/postfix/main.cf" ] && postfix -c "$RUN/mail/postfix" stop >/dev/null 2>&1
 [ -f "$RUN/mail/dovecot.conf" ] && dovecot -c "$RUN/mail/dovecot.conf" stop >/dev/null 2>&1
 PGBIN=$(ls -d /usr/lib/postgresql/*/bin 2>/dev/null | sort -V | tail -1)

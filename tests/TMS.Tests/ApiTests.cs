@@ -191,7 +191,8 @@ public class ApiTests : IClassFixture<ApiQueue>
         Assert.Equal(DateTime.Now.ToString("yyMMdd") + id, answer);
         Assert.Equal("Ticket " + ticketId + " opened", t["subject"]);
         var reply = Site.Sql("select subject,sms_conversation,sms_status,email_status,[to] from conversation_master where ticket_unique_id=@id and conversation_type='Auto Reply Email'", ("@id", id)).Rows.Cast<System.Data.DataRow>().Single();
-        Assert.Equal(new object[] { "Ticket " + ticketId + " opened", "Ticket " + ticketId + " is open, happy code " + t["Happy_Code"], "NEW", "none", "Nia16@cust.test" },
-            new[] { reply["subject"], reply["sms_conversation"], reply["sms_status"], reply["email_status"], reply["to"] });
+        Assert.Equal(new object[] { "Ticket " + ticketId + " opened", "Ticket " + ticketId + " is open, happy code " + t["Happy_Code"], "none", "Nia16@cust.test" },
+            new[] { reply["subject"], reply["sms_conversation"], reply["email_status"], reply["to"] });
+        Assert.Contains((string)reply["sms_status"], new[] { "NEW", "Sent" });   // the mail service may have sent it already
     }
 }

@@ -121,7 +121,8 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
         Assert.Equal("Pending", Status(id));
         var rows = Site.Sql("select conversation_type,[to],email_status,sms_status,sms_conversation from conversation_master where ticket_unique_id=@id and conversation_type like '%Status Changed' order by conversation_id", ("@id", id)).Rows;
         string ticketId = (string)Site.Sql("select ticket_id from Ticket_Master where ticket_unique_id=@id", ("@id", id)).Rows[0][0];
-        Assert.Equal(new object[] { "Status Changed", "c9172000001@cust.test", "NEW", "NEW", "Ticket " + ticketId + " pending" }, new[] { rows[0][0], rows[0][1], rows[0][2], rows[0][3], rows[0][4] });
+        Assert.Equal(new object[] { "Status Changed", "c9172000001@cust.test", "NEW", "Ticket " + ticketId + " pending" }, new[] { rows[0][0], rows[0][1], rows[0][2], rows[0][4] });
+        Assert.Contains((string)rows[0][3], new[] { "NEW", "Sent" });   // the mail service may have sent it already
         Assert.Equal(new object[] { "Agent Status Changed", "agent17@tms.test", "NEW" }, new[] { rows[1][0], rows[1][1], rows[1][2] });
         Assert.Contains("Dear Bea, ticket " + ticketId + " waits", Body(token, id, "Status Changed"));
         Assert.Contains("Agent Seventeen, " + ticketId + " is pending", Body(token, id, "Agent Status Changed"));
