@@ -23,25 +23,20 @@
   <div id="result"></div>
   <script>
     var nt = {
-      fill: function (id, rows, value, text, first) {
-        var el = document.getElementById(id);
-        el.innerHTML = first ? '<option value="0">' + first + '</option>' : '';
-        (rows || []).forEach(function (r) { var o = document.createElement('option'); o.value = r[value]; o.textContent = r[text]; el.appendChild(o); });
-      },
       // The queue's agents, sending accounts, categories and statuses.
       queue: function () {
         tms.call('WS_NewTicket', 'QueueChangeBindAllDropDown', { formData: JSON.stringify({ queue_id: document.getElementById('queue').value }) }, function (r) {
           var d = r.Data || {};
-          nt.fill('assignedto', d.Table, 'USER_ID', 'name', 'None');
-          nt.fill('fromemailId', d.Table1, 'emailaccount_id', 'name');
-          nt.fill('category', d.Table2, 'category_id', 'name', 'Select');
-          nt.fill('status', d.Table3, 'status_id', 'name');
+          tms.fill('assignedto', d.Table, 'USER_ID', 'name', 'None');
+          tms.fill('fromemailId', d.Table1, 'emailaccount_id', 'name');
+          tms.fill('category', d.Table2, 'category_id', 'name', 'Select');
+          tms.fill('status', d.Table3, 'status_id', 'name');
           nt.category();
         });
       },
       category: function () {
         tms.call('WS_NewTicket', 'CategoryChangeBindDropdown', { formData: JSON.stringify({ Category: document.getElementById('category').value }) }, function (r) {
-          nt.fill('subcategory', (r.Data || {}).Table, 'subcategory_id', 'name', 'Select');
+          tms.fill('subcategory', (r.Data || {}).Table, 'subcategory_id', 'name', 'Select');
         });
       },
       save: function () {
@@ -58,8 +53,8 @@
     tms.guard(function () {
       tms.call('WS_NewTicket', 'NewTicketBindAllDropDown', {}, function (r) {
         var d = r.Data || {};
-        nt.fill('priority', d.Table, 'priority_id', 'name');
-        nt.fill('queue', d.Table1, 'queue_id', 'name');
+        tms.fill('priority', d.Table, 'priority_id', 'name');
+        tms.fill('queue', d.Table1, 'queue_id', 'name');
         if (d.Table2 && d.Table2.length) document.getElementById('conversation').value = d.Table2[0].signature || '';
         nt.queue();
       });

@@ -30,18 +30,12 @@
   </div>
   <script>
     var rt = {
-      fill: function (id, rows, value, text, first) {
-        var el = document.getElementById(id);
-        el.innerHTML = first ? '<option value="0">' + first + '</option>' : '';
-        (rows || []).forEach(function (r) { var o = document.createElement('option'); o.value = r[value]; o.textContent = r[text]; el.appendChild(o); });
-      },
-      val: function (id) { return document.getElementById(id).value; },
       filter: function () {
-        var f = { Url: document.getElementById(tms.id('pageurl')).value, customer_id: '', PageSize: +rt.val('PageSize') || 10 };
+        var f = { Url: document.getElementById(tms.id('pageurl')).value, customer_id: '', PageSize: +tms.val('PageSize') || 10 };
         ['ticketid', 'uniqueid', 'customer_name', 'from', 'phone_no', 'subject', 'queue_id', 'category_id', 'status_id', 'priority_id', 'assigned_to']
-          .forEach(function (n) { f[n] = rt.val(n); });
-        if (rt.val('fromdate')) f.fromdate = rt.val('fromdate');
-        if (rt.val('todate')) f.todate = rt.val('todate');
+          .forEach(function (n) { f[n] = tms.val(n); });
+        if (tms.val('fromdate')) f.fromdate = tms.val('fromdate');
+        if (tms.val('todate')) f.todate = tms.val('todate');
         return f;
       },
       search: function (page) {
@@ -60,9 +54,7 @@
         var f = rt.filter(); f.ExportToExcel = '1';
         tms.call('WS_SearchTicket', 'SearchRecords', { formData: JSON.stringify(f) }, function (r) {
           if (r.Message !== '101') { document.getElementById('pager').textContent = r.Message + ' ' + (r.Error || ''); return; }
-          var a = document.createElement('a');
-          a.href = URL.createObjectURL(new Blob([tms.table((r.Data || {}).Table)], { type: 'application/vnd.ms-excel' }));
-          a.download = 'TicketReport.xls'; document.body.appendChild(a); a.click();
+          tms.download((r.Data || {}).Table, 'TicketReport.xls');
         });
       },
       view: function (id) {
@@ -70,14 +62,14 @@
           var d = r.Data || {}, t = (d.Table5 || [])[0] || {};
           document.getElementById('view').style.display = '';
           document.getElementById('vTicket').textContent = t.ticket_id || '';
-          rt.fill('v_category_id', d.Table, 'category_id', 'name', ' ');
-          rt.fill('v_status_id', d.Table1, 'status_id', 'status');
-          rt.fill('v_Priority_id', d.Table2, 'priority_id', 'name');
-          rt.fill('v_queue_id', d.Table3, 'queue_id', 'name');
-          rt.fill('v_assigned_to_id', d.Table4, 'USER_ID', 'user_name', ' ');
+          tms.fill('v_category_id', d.Table, 'category_id', 'name', ' ');
+          tms.fill('v_status_id', d.Table1, 'status_id', 'status');
+          tms.fill('v_Priority_id', d.Table2, 'priority_id', 'name');
+          tms.fill('v_queue_id', d.Table3, 'queue_id', 'name');
+          tms.fill('v_assigned_to_id', d.Table4, 'USER_ID', 'user_name', ' ');
           ['queue_id', 'category_id', 'status_id', 'Priority_id', 'assigned_to_id'].forEach(function (n) { document.getElementById('v_' + n).value = t[n]; });
           tms.call('ReportSearchTicket', 'Onchange_Category', { formData: JSON.stringify({ category_id: String(t.category_id || 0) }) }, function (s) {
-            rt.fill('v_subcategory_id', (s.Data || {}).Table, 'subcategory_id', 'name', ' ');
+            tms.fill('v_subcategory_id', (s.Data || {}).Table, 'subcategory_id', 'name', ' ');
             document.getElementById('v_subcategory_id').value = t.subcategory_id;
           });
           document.getElementById('details').innerHTML = tms.table(d.Table5);
@@ -94,14 +86,14 @@
     };
     tms.guard(function (rights) {
       document.getElementById('btnExport').style.display = rights.export ? '' : 'none';
-      rt.fill('PageSize', ((typeof Pager !== 'undefined' && Pager.length ? Pager[0].Paging : '') || '10').split(',').map(function (n) { return { n: n.trim() }; }), 'n', 'n');
+      tms.fill('PageSize', ((typeof Pager !== 'undefined' && Pager.length ? Pager[0].Paging : '') || '10').split(',').map(function (n) { return { n: n.trim() }; }), 'n', 'n');
       tms.call('ReportSearchTicket', 'BindAllDropDown', {}, function (r) {
         var d = r.Data || {};
-        rt.fill('category_id', d.Table, 'category_id', 'name', 'All');
-        rt.fill('status_id', d.Table1, 'status_id', 'status', 'All');
-        rt.fill('priority_id', d.Table2, 'priority_id', 'name', 'All');
-        rt.fill('queue_id', d.Table3, 'queue_id', 'name', 'All');
-        rt.fill('assigned_to', d.Table4, 'USER_ID', 'user_name', 'All');
+        tms.fill('category_id', d.Table, 'category_id', 'name', 'All');
+        tms.fill('status_id', d.Table1, 'status_id', 'status', 'All');
+        tms.fill('priority_id', d.Table2, 'priority_id', 'name', 'All');
+        tms.fill('queue_id', d.Table3, 'queue_id', 'name', 'All');
+        tms.fill('assigned_to', d.Table4, 'USER_ID', 'user_name', 'All');
         rt.search(1);
       });
     });

@@ -16,7 +16,6 @@
   <script>
     var sla = {
       rows: [], counts: ['TotalTicket', 'OpenTicket', 'PendingTicket', 'ClosedTicket', 'ReopenTicket', 'ClosedTicketWithinSLA', 'ClosedTicketOutOfSLA', 'OpenTicketOutOfSLA', 'PendingTicketOutOfSLA'],
-      val: function (id) { return document.getElementById(id).value; },
       fill: function (id, rows, value, text) {
         var el = document.getElementById(id);
         el.innerHTML = '<option value="' + (id === 'Priority' ? '' : '0') + '">All</option>';
@@ -25,11 +24,11 @@
       // The form as the service reads it: the chosen user by id and name.
       filter: function () {
         var user = document.getElementById('UserId');
-        return { queue_id: sla.val('queue_id'), UserId: +sla.val('UserId') || 0, UserName: user.selectedIndex > 0 ? user.options[user.selectedIndex].text : '',
-                 ReportType: +sla.val('ReportType'), fromdate: sla.val('fromdate'), todate: sla.val('todate') };
+        return { queue_id: tms.val('queue_id'), UserId: +tms.val('UserId') || 0, UserName: user.selectedIndex > 0 ? user.options[user.selectedIndex].text : '',
+                 ReportType: +tms.val('ReportType'), fromdate: tms.val('fromdate'), todate: tms.val('todate') };
       },
       users: function () {
-        tms.call('WS_SLAReport', 'User_BindDropDown', { formData: JSON.stringify({ queue_id: sla.val('queue_id') }) }, function (r) { sla.fill('UserId', (r.Data || {}).Table, 'user_id', 'User_name'); });
+        tms.call('WS_SLAReport', 'User_BindDropDown', { formData: JSON.stringify({ queue_id: tms.val('queue_id') }) }, function (r) { sla.fill('UserId', (r.Data || {}).Table, 'user_id', 'User_name'); });
       },
       search: function () {
         var f = sla.filter();
@@ -62,9 +61,7 @@
         var f = sla.filter(); f.ExportToExcel = '1';
         tms.call('WS_SLAReport', 'SearchLogRecords', { formData: JSON.stringify(f) }, function (r) {
           if (r.Message !== '101') { document.getElementById('list').textContent = r.Message + ' ' + (r.Error || ''); return; }
-          var a = document.createElement('a');
-          a.href = URL.createObjectURL(new Blob([tms.table((r.Data || {}).Table)], { type: 'application/vnd.ms-excel' }));
-          a.download = 'SLAReport.xls'; document.body.appendChild(a); a.click();
+          tms.download((r.Data || {}).Table, 'SLAReport.xls');
         });
       }
     };

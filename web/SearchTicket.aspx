@@ -54,23 +54,17 @@
   <script>
     var st = {
       rights: {}, actions: {}, current: '', pageIndex: 1, mailKind: '', code: '0',
-      fill: function (id, rows, value, text, first) {
-        var el = document.getElementById(id);
-        el.innerHTML = first ? '<option value="0">' + first + '</option>' : '';
-        (rows || []).forEach(function (r) { var o = document.createElement('option'); o.value = r[value]; o.textContent = r[text]; el.appendChild(o); });
-      },
-      val: function (id) { return document.getElementById(id).value; },
       set: function (id, v) {
         var el = document.getElementById(id); el.value = v === null || v === undefined ? '' : v;
         if (el.selectedIndex < 0) el.selectedIndex = 0;
       },
       say: function (id, r) { document.getElementById(id).textContent = r.Message === '101' ? 'Done.' : r.Message + ' ' + (r.Error || ''); },
       filter: function () {
-        var f = { Url: document.getElementById(tms.id('pageurl')).value, customer_id: '', Unassign: document.getElementById('Unassign').checked, PageSize: +st.val('PageSize') || 10 };
+        var f = { Url: document.getElementById(tms.id('pageurl')).value, customer_id: '', Unassign: document.getElementById('Unassign').checked, PageSize: +tms.val('PageSize') || 10 };
         ['ticketid', 'uniqueid', 'customer_name', 'from', 'phone_no', 'subject', 'queue_id', 'category_id', 'status_id', 'priority_id', 'assigned_to']
-          .forEach(function (n) { f[n] = st.val(n); });
-        if (st.val('fromdate')) f.fromdate = st.val('fromdate');
-        if (st.val('todate')) f.todate = st.val('todate');
+          .forEach(function (n) { f[n] = tms.val(n); });
+        if (tms.val('fromdate')) f.fromdate = tms.val('fromdate');
+        if (tms.val('todate')) f.todate = tms.val('todate');
         return f;
       },
       search: function (page) {
@@ -93,14 +87,12 @@
         var f = st.filter(); f.ExportToExcel = '1';
         tms.call('WS_SearchTicket', 'SearchRecords', { formData: JSON.stringify(f) }, function (r) {
           if (r.Message !== '101') { st.say('message', r); return; }
-          var a = document.createElement('a');
-          a.href = URL.createObjectURL(new Blob([tms.table((r.Data || {}).Table)], { type: 'application/vnd.ms-excel' }));
-          a.download = 'Tickets.xls'; document.body.appendChild(a); a.click();
+          tms.download((r.Data || {}).Table, 'Tickets.xls');
         });
       },
       assign: function () {
         var ids = Array.prototype.map.call(document.querySelectorAll('.tick:checked'), function (c) { return c.value; }).join(',');
-        tms.call('WS_SearchTicket', 'AssignTicket', { formData: JSON.stringify({ ticket_unique_id: ids, AssignUser: st.val('AssignUser') }) }, function (r) {
+        tms.call('WS_SearchTicket', 'AssignTicket', { formData: JSON.stringify({ ticket_unique_id: ids, AssignUser: tms.val('AssignUser') }) }, function (r) {
           st.say('message', r); st.search(st.pageIndex);
         });
       },
@@ -140,17 +132,17 @@
           });
           document.getElementById('body').innerHTML = '';
           st.code = String(t.code || 0);
-          st.fill('u_category_id', d.Table, 'category_id', 'name', 'Select');
-          st.fill('u_status_id', (d.Table1 || []).filter(function (s) { return st.actions.Closed || s.status.toLowerCase() !== 'closed'; }), 'status_id', 'status');
-          st.fill('u_priority_id', d.Table2, 'priority_id', 'name');
-          st.fill('u_queue_id', d.Table3, 'queue_id', 'name');
-          st.fill('u_assigned_to', d.Table4, 'USER_ID', 'user_name');
+          tms.fill('u_category_id', d.Table, 'category_id', 'name', 'Select');
+          tms.fill('u_status_id', (d.Table1 || []).filter(function (s) { return st.actions.Closed || s.status.toLowerCase() !== 'closed'; }), 'status_id', 'status');
+          tms.fill('u_priority_id', d.Table2, 'priority_id', 'name');
+          tms.fill('u_queue_id', d.Table3, 'queue_id', 'name');
+          tms.fill('u_assigned_to', d.Table4, 'USER_ID', 'user_name');
           [['u_queue_id', 'queue_id'], ['u_status_id', 'status_id'], ['u_category_id', 'category_id'], ['u_priority_id', 'Priority_id'], ['u_assigned_to', 'assigned_to_id'],
            ['u_uniqueid', 'unique_id'], ['u_customer_name', 'customer_name'], ['u_from', 'from'], ['u_phone_no', 'phone_no']].forEach(function (p) { st.set(p[0], t[p[1]]); });
           st.set('u_remarks', ''); st.set('u_HappyCode', ''); st.set('u_Other', ''); st.set('u_files', '');
           st.categoryChange(t.subcategory_id);
           tms.call('WS_SearchTicket', 'QueueChangeBindAllDropDown', { formData: JSON.stringify({ queue_id: String(t.queue_id || 0) }) }, function (q) {
-            st.fill('m_email_acc', (q.Data || {}).Table1, 'emailaccount_id', 'name');
+            tms.fill('m_email_acc', (q.Data || {}).Table1, 'emailaccount_id', 'name');
           });
         });
       },
@@ -162,25 +154,25 @@
       },
       // After a queue change: its agents, categories and statuses.
       queueChange: function () {
-        tms.call('WS_SearchTicket', 'QueueChangeBindAllDropDown', { formData: JSON.stringify({ queue_id: st.val('u_queue_id') }) }, function (r) {
+        tms.call('WS_SearchTicket', 'QueueChangeBindAllDropDown', { formData: JSON.stringify({ queue_id: tms.val('u_queue_id') }) }, function (r) {
           var d = r.Data || {};
-          st.fill('u_assigned_to', d.Table, 'USER_ID', 'name');
-          st.fill('m_email_acc', d.Table1, 'emailaccount_id', 'name');
-          st.fill('u_category_id', d.Table2, 'category_id', 'name', 'Select');
-          st.fill('u_status_id', d.Table3, 'status_id', 'name');
+          tms.fill('u_assigned_to', d.Table, 'USER_ID', 'name');
+          tms.fill('m_email_acc', d.Table1, 'emailaccount_id', 'name');
+          tms.fill('u_category_id', d.Table2, 'category_id', 'name', 'Select');
+          tms.fill('u_status_id', d.Table3, 'status_id', 'name');
           st.categoryChange();
         });
       },
       categoryChange: function (selected) {
-        tms.call('WS_SearchTicket', 'Onchange_Category', { formData: JSON.stringify({ category_id: st.val('u_category_id') }) }, function (r) {
-          st.fill('u_Sub_Category_id', (r.Data || {}).Table, 'subcategory_id', 'name', 'Select');
+        tms.call('WS_SearchTicket', 'Onchange_Category', { formData: JSON.stringify({ category_id: tms.val('u_category_id') }) }, function (r) {
+          tms.fill('u_Sub_Category_id', (r.Data || {}).Table, 'subcategory_id', 'name', 'Select');
           if (selected) st.set('u_Sub_Category_id', selected);
         });
       },
       form: function (prefix, names, files) {
         var form = new FormData();
         form.append('ticket_unique_id', st.current);
-        names.forEach(function (n) { form.append(n, st.val((document.getElementById(prefix + n) ? prefix : 'u_') + n)); });
+        names.forEach(function (n) { form.append(n, tms.val((document.getElementById(prefix + n) ? prefix : 'u_') + n)); });
         Array.prototype.forEach.call(document.getElementById(files).files, function (f) { form.append('files', f, f.name); });
         return form;
       },
@@ -196,7 +188,7 @@
         document.getElementById('btnSend').textContent = 'Send ' + kind;
         st.set('m_files', ''); st.set('m_Text_Conversation', '');
         document.getElementById('m_status_id').innerHTML = document.getElementById('u_status_id').innerHTML;
-        st.set('m_status_id', st.val('u_status_id'));
+        st.set('m_status_id', tms.val('u_status_id'));
         var args = conversationId ? { conversation_id: String(conversationId) } : { ticket_unique_id: st.current };
         tms.call('WS_SearchTicket', 'GetReplyForwardMail', { formData: JSON.stringify(args) }, function (r) {
           var m = ((r.Data || {}).Table || [])[0];
@@ -214,7 +206,7 @@
         });
       },
       account: function (done) {
-        tms.call('WS_SearchTicket', 'GetReplyForwardEmailAccount', { formData: JSON.stringify({ account_id: st.val('m_email_acc') }) }, function (r) {
+        tms.call('WS_SearchTicket', 'GetReplyForwardEmailAccount', { formData: JSON.stringify({ account_id: tms.val('m_email_acc') }) }, function (r) {
           var a = ((r.Data || {}).Table || [])[0] || {};
           document.getElementById('m_from').textContent = a.email_id || '';
           if (typeof done === 'function') done(a.email_id);
@@ -232,7 +224,7 @@
     tms.guard(function (rights) {
       st.rights = rights;
       document.getElementById('btnExport').style.display = rights.export ? '' : 'none';
-      st.fill('PageSize', ((typeof Pager !== 'undefined' && Pager.length ? Pager[0].Paging : '') || '10').split(',').map(function (n) { return { n: n.trim() }; }), 'n', 'n');
+      tms.fill('PageSize', ((typeof Pager !== 'undefined' && Pager.length ? Pager[0].Paging : '') || '10').split(',').map(function (n) { return { n: n.trim() }; }), 'n', 'n');
       tms.call('WS_MailAction', 'Rights', {}, function (r) {
         ((r.Data || {}).Table || []).forEach(function (a) { st.actions[a.name] = a.action_view; });
         if (r.Message === '1') st.actions = { Reply: true, Forward: true, Closed: true, 'Inbox to Junk': true };
@@ -242,14 +234,14 @@
       });
       tms.call('WS_SearchTicket', 'BindAllDropDown', {}, function (r) {
         var d = r.Data || {};
-        st.fill('category_id', d.Table, 'category_id', 'name', 'All');
-        st.fill('status_id', d.Table1, 'status_id', 'status', 'All');
-        st.fill('priority_id', d.Table2, 'priority_id', 'name', 'All');
-        st.fill('queue_id', d.Table3, 'queue_id', 'name', 'All');
-        st.fill('assigned_to', d.Table4, 'USER_ID', 'user_name', 'All');
+        tms.fill('category_id', d.Table, 'category_id', 'name', 'All');
+        tms.fill('status_id', d.Table1, 'status_id', 'status', 'All');
+        tms.fill('priority_id', d.Table2, 'priority_id', 'name', 'All');
+        tms.fill('queue_id', d.Table3, 'queue_id', 'name', 'All');
+        tms.fill('assigned_to', d.Table4, 'USER_ID', 'user_name', 'All');
         st.search(1);
       });
-      tms.call('WS_SearchTicket', 'BindAssignTo', {}, function (r) { st.fill('AssignUser', (r.Data || {}).Table, 'USER_ID', 'user_name'); });
+      tms.call('WS_SearchTicket', 'BindAssignTo', {}, function (r) { tms.fill('AssignUser', (r.Data || {}).Table, 'USER_ID', 'user_name'); });
     });
   </script>
 </asp:Content>

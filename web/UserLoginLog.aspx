@@ -14,13 +14,12 @@
   <p id="pager"></p>
   <script>
     var ll = {
-      val: function (id) { return document.getElementById(id).value; },
       filter: function () {
-        return { queue_id: ll.val('queue_id'), UserId: +ll.val('UserId') || 0, ReportType: +ll.val('ReportType'), fromdate: ll.val('fromdate'), todate: ll.val('todate'),
-                 PageSize: +ll.val('PageSize') || 10 };
+        return { queue_id: tms.val('queue_id'), UserId: +tms.val('UserId') || 0, ReportType: +tms.val('ReportType'), fromdate: tms.val('fromdate'), todate: tms.val('todate'),
+                 PageSize: +tms.val('PageSize') || 10 };
       },
       users: function () {
-        tms.call('UserLogin_Log', 'User_BindDropDown', { formData: JSON.stringify({ queue_id: ll.val('queue_id') }) }, function (r) {
+        tms.call('UserLogin_Log', 'User_BindDropDown', { formData: JSON.stringify({ queue_id: tms.val('queue_id') }) }, function (r) {
           var el = document.getElementById('UserId');
           el.innerHTML = '<option value="0">All</option>';
           ((r.Data || {}).Table || []).forEach(function (u) { var o = document.createElement('option'); o.value = u.user_id; o.textContent = u.User_name; el.appendChild(o); });
@@ -40,9 +39,7 @@
         var f = ll.filter(); f.ExportToExcel = '1';
         tms.call('UserLogin_Log', 'SearchLogRecords', { formData: JSON.stringify(f) }, function (r) {
           if (r.Message !== '101') { document.getElementById('pager').textContent = r.Message + ' ' + (r.Error || ''); return; }
-          var a = document.createElement('a');
-          a.href = URL.createObjectURL(new Blob([tms.table((r.Data || {}).Table)], { type: 'application/vnd.ms-excel' }));
-          a.download = 'LoginLog.xls'; document.body.appendChild(a); a.click();
+          tms.download((r.Data || {}).Table, 'LoginLog.xls');
         });
       }
     };

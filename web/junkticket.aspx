@@ -28,20 +28,14 @@
   <script>
     var jt = {
       rights: {}, pageIndex: 1, code: '0',
-      fill: function (id, rows, value, text, first) {
-        var el = document.getElementById(id);
-        el.innerHTML = first ? '<option value="0">' + first + '</option>' : '';
-        (rows || []).forEach(function (r) { var o = document.createElement('option'); o.value = r[value]; o.textContent = r[text]; el.appendChild(o); });
-      },
-      val: function (id) { return document.getElementById(id).value; },
       say: function (r) { document.getElementById('message').textContent = r.Message === '101' ? 'Done.' : r.Message + ' ' + (r.Error || ''); },
       url: function () { return document.getElementById(tms.id('pageurl')).value; },
       filter: function () {
-        var f = { Url: jt.url(), customer_id: '', PageSize: +jt.val('PageSize') || 10 };
+        var f = { Url: jt.url(), customer_id: '', PageSize: +tms.val('PageSize') || 10 };
         ['ticketid', 'uniqueid', 'customer_name', 'from', 'phone_no', 'subject', 'queue_id', 'category_id', 'status_id', 'priority_id', 'assigned_to']
-          .forEach(function (n) { f[n] = jt.val(n); });
-        if (jt.val('fromdate')) f.fromdate = jt.val('fromdate');
-        if (jt.val('todate')) f.todate = jt.val('todate');
+          .forEach(function (n) { f[n] = tms.val(n); });
+        if (tms.val('fromdate')) f.fromdate = tms.val('fromdate');
+        if (tms.val('todate')) f.todate = tms.val('todate');
         return f;
       },
       search: function (page) {
@@ -64,9 +58,7 @@
         var f = jt.filter(); f.ExportToExcel = '1';
         tms.call('WS_JunkTicket', 'SearchJunkRecords', { formData: JSON.stringify(f) }, function (r) {
           if (r.Message !== '101') { jt.say(r); return; }
-          var a = document.createElement('a');
-          a.href = URL.createObjectURL(new Blob([tms.table((r.Data || {}).Table)], { type: 'application/vnd.ms-excel' }));
-          a.download = 'JunkTickets.xls'; document.body.appendChild(a); a.click();
+          tms.download((r.Data || {}).Table, 'JunkTickets.xls');
         });
       },
       toInbox: function (id) {
@@ -106,14 +98,14 @@
     tms.guard(function (rights) {
       jt.rights = rights;
       document.getElementById('btnExport').style.display = rights.export ? '' : 'none';
-      jt.fill('PageSize', ((typeof Pager !== 'undefined' && Pager.length ? Pager[0].Paging : '') || '10').split(',').map(function (n) { return { n: n.trim() }; }), 'n', 'n');
+      tms.fill('PageSize', ((typeof Pager !== 'undefined' && Pager.length ? Pager[0].Paging : '') || '10').split(',').map(function (n) { return { n: n.trim() }; }), 'n', 'n');
       tms.call('WS_JunkTicket', 'BindAllDropDown', {}, function (r) {
         var d = r.Data || {};
-        jt.fill('category_id', d.Table, 'category_id', 'name', 'All');
-        jt.fill('status_id', d.Table1, 'status_id', 'status', 'All');
-        jt.fill('priority_id', d.Table2, 'priority_id', 'name', 'All');
-        jt.fill('queue_id', d.Table3, 'queue_id', 'name', 'All');
-        jt.fill('assigned_to', d.Table4, 'USER_ID', 'user_name', 'All');
+        tms.fill('category_id', d.Table, 'category_id', 'name', 'All');
+        tms.fill('status_id', d.Table1, 'status_id', 'status', 'All');
+        tms.fill('priority_id', d.Table2, 'priority_id', 'name', 'All');
+        tms.fill('queue_id', d.Table3, 'queue_id', 'name', 'All');
+        tms.fill('assigned_to', d.Table4, 'USER_ID', 'user_name', 'All');
         jt.search(1);
       });
     });

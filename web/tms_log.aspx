@@ -20,8 +20,7 @@
   </div>
   <script>
     var tl = {
-      val: function (id) { return document.getElementById(id).value; },
-      filter: function () { return { queue_id: tl.val('queue_id'), fromdate: tl.val('fromdate'), todate: tl.val('todate'), PageSize: +tl.val('PageSize') || 10 }; },
+      filter: function () { return { queue_id: tms.val('queue_id'), fromdate: tms.val('fromdate'), todate: tms.val('todate'), PageSize: +tms.val('PageSize') || 10 }; },
       search: function (page) {
         var f = tl.filter(); f.PageIndex = page;
         tms.call('WS_TMS_Log', 'SearchLogRecords', { formData: JSON.stringify(f) }, function (r) {
@@ -38,9 +37,7 @@
         var f = tl.filter(); f.ExportToExcel = '1';
         tms.call('WS_TMS_Log', 'SearchLogRecords', { formData: JSON.stringify(f) }, function (r) {
           if (r.Message !== '101') { document.getElementById('pager').textContent = r.Message + ' ' + (r.Error || ''); return; }
-          var a = document.createElement('a');
-          a.href = URL.createObjectURL(new Blob([tms.table((r.Data || {}).Table)], { type: 'application/vnd.ms-excel' }));
-          a.download = 'TicketLog.xls'; document.body.appendChild(a); a.click();
+          tms.download((r.Data || {}).Table, 'TicketLog.xls');
         });
       },
       view: function (id) {

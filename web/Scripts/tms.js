@@ -58,6 +58,21 @@ var tms = {
     checkAll: function (box, name) {
         document.querySelectorAll('input[name$="$' + name + '"]').forEach(function (c) { c.checked = box.checked; });
     },
+    // The value of the element with the given id.
+    val: function (id) { return document.getElementById(id).value; },
+    // Fills the select with the given id from rows (option value and text from the named columns), after a first
+    // option of value 0 where first is given.
+    fill: function (id, rows, value, text, first) {
+        var el = document.getElementById(id);
+        el.innerHTML = first ? '<option value="0">' + first + '</option>' : '';
+        (rows || []).forEach(function (r) { var o = document.createElement('option'); o.value = r[value]; o.textContent = r[text]; el.appendChild(o); });
+    },
+    // Downloads rows as an HTML table with the Excel content type, under the file name given.
+    download: function (rows, fileName) {
+        var a = document.createElement('a');
+        a.href = URL.createObjectURL(new Blob([tms.table(rows)], { type: 'application/vnd.ms-excel' }));
+        a.download = fileName; document.body.appendChild(a); a.click();
+    },
     esc: function (v) {
         return v === null || v === undefined ? '' : String(v).replace(/&/g, '&amp;').replace(/</g, '&lt;').replace(/>/g, '&gt;').replace(/"/g, '&quot;');
     },
