@@ -94,7 +94,7 @@ public static class Program
         }
     }
 
-    // One mail of a queue's mailbox (map B 1.5): a stored or unwanted mail is passed over; a reopen, a known ticket's
+    // One mail of a queue's mailbox: a stored or unwanted mail is passed over; a reopen, a known ticket's
     // mail or a new ticket otherwise.
     static void ReadMail(FunctionClass fc, DataRow account, DataRow company, DataRow initial, Email mail)
     {

@@ -270,7 +270,14 @@ public class DeviceAPI : System.Web.Services.WebService
                     "'" + ds.Tables[0].Rows[0]["New_Sim_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Module_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Sealing_certificate_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_meter_reading"].ToString() + "','" + ds.Tables[0].Rows[0]["New_meter_reading"].ToString() + "', '" + ds.Tables[0].Rows[0]["meter_install_date"].ToString() + "');";
                     objfun.ExecuteScalarString(ret);
                 }
-                objfun.ExecuteCommand("UPDATE TICKET_MASTER SET status_id=" + objfun.StringToInt(statusid) + ",last_updated_by=" + objfun.StringToInt(response.Item3) + ",last_updated_on=GETDATE() WHERE ticket_unique_id='" + SqlText(ticketid) + "'");
+                using (SqlConnection con = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["ConnectionString"].ToString()))
+                using (SqlCommand cmd = new SqlCommand("UPDATE TICKET_MASTER SET status_id=@status_id,last_updated_by=@user_id,last_updated_on=GETDATE() WHERE ticket_unique_id=@ticketid", con))
+                {
+                    cmd.Parameters.AddRange(new SqlParameter[] { new SqlParameter("@status_id", SqlDbType.Int) { Value = objfun.StringToInt(statusid) },
+                    new SqlParameter("@user_id", SqlDbType.Int) { Value = objfun.StringToInt(response.Item3) }, new SqlParameter("@ticketid", SqlDbType.VarChar, 50) { Value = ticketid } });
+                    con.Open();
+                    cmd.ExecuteNonQuery();
+                }
                 objfun.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id='" + SqlText(ticketid) + "' ");
                 return objfun.GenerateJsonResponse("101", "success", null, token);
             }

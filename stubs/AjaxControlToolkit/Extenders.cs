@@ -53,8 +53,6 @@ namespace AjaxControlToolkit
             set { ViewState["PopupControlID"] = value; }
         }
 
-        public void Show() { Popup().Visible = true; }
-
         public void Hide() { Popup().Visible = false; }
 
         Control Popup()

@@ -1,6 +1,5 @@
 // Stand-in for the Microsoft.AspNet.Web.Optimization package (System.Web.Optimization), written for TMS.
-// No bundling or minifying: Scripts.Render/Styles.Render write one tag per file a bundle includes.
-using System.Collections;
+// No bundling or minifying: Scripts.Render writes one tag per file a bundle includes.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -29,12 +28,7 @@ namespace System.Web.Optimization
         public ScriptBundle(string virtualPath) : base(virtualPath) { }
     }
 
-    public class StyleBundle : Bundle
-    {
-        public StyleBundle(string virtualPath) : base(virtualPath) { }
-    }
-
-    public class BundleCollection : IEnumerable<Bundle>
+    public class BundleCollection
     {
         readonly List<Bundle> bundles = new List<Bundle>();
 
@@ -46,10 +40,6 @@ namespace System.Web.Optimization
 
         public Bundle GetBundleFor(string virtualPath) =>
             bundles.FirstOrDefault(b => string.Equals(b.Path, virtualPath, StringComparison.OrdinalIgnoreCase));
-
-        public IEnumerator<Bundle> GetEnumerator() => bundles.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public static class BundleTable
@@ -77,11 +67,5 @@ namespace System.Web.Optimization
     {
         public static IHtmlString Render(params string[] paths) =>
             BundleTable.Render("<script src=\"{0}\"></script>", paths);
-    }
-
-    public static class Styles
-    {
-        public static IHtmlString Render(params string[] paths) =>
-            BundleTable.Render("<link href=\"{0}\" rel=\"stylesheet\"/>", paths);
     }
 }

@@ -29,16 +29,12 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public WebCredentials(NetworkCredential credentials) { credential = credentials; }
 
-        public WebCredentials(string username, string password) : this(new NetworkCredential(username, password)) { }
-
         internal override NetworkCredential Credential => credential;
     }
 
     public class ExchangeService
     {
-        public ExchangeService(ExchangeVersion requestedServerVersion) { RequestedServerVersion = requestedServerVersion; }
-
-        public ExchangeVersion RequestedServerVersion { get; }
+        public ExchangeService(ExchangeVersion requestedServerVersion) { }
 
         public ExchangeCredentials Credentials { get; set; }
 
@@ -55,11 +51,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class MessageBody
     {
-        public MessageBody() { }
-
         public MessageBody(string text) { Text = text; }
-
-        public MessageBody(BodyType bodyType, string text) { BodyType = bodyType; Text = text; }
 
         public BodyType BodyType { get; set; } = BodyType.HTML;
 
@@ -76,7 +68,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         public string Subject { get; set; }
 
-        public MessageBody Body { get; set; } = new MessageBody();
+        public MessageBody Body { get; set; }
 
         public EmailAddressCollection ToRecipients { get; } = new EmailAddressCollection();
 

@@ -13,7 +13,7 @@ namespace SqlServerStandIn
 {
     public sealed class TdsConnection
     {
-        const byte PktSqlBatch = 1, PktRpc = 3, PktReply = 4, PktAttention = 6, PktTransMgr = 14, PktLogin7 = 16, PktPrelogin = 18;
+        const byte PktSqlBatch = 1, PktRpc = 3, PktReply = 4, PktAttention = 6, PktLogin7 = 16, PktPrelogin = 18;
         const byte StatusEom = 0x01, StatusReset = 0x08, StatusResetSkipTran = 0x10;
         static int _lastSpid = 50;
 
@@ -23,8 +23,6 @@ namespace SqlServerStandIn
         readonly ushort _spid = (ushort)System.Threading.Interlocked.Increment(ref _lastSpid);
         ISqlSession _session;
         int _packetSize = 4096;
-        long _lastTranId;
-        long _tranId;
 
         public TdsConnection(TcpClient client, Func<ISqlSession> newSession)
         {
@@ -53,7 +51,6 @@ namespace SqlServerStandIn
                             break;
                         case PktRpc: Send(Rpc(data)); break;
                         case PktAttention: { var w = new TdsWriter(); w.Done(TdsWriter.TokDone, TdsWriter.DoneAttn, 0, 0); Send(w); break; }
-                        case PktTransMgr: Send(TransactionRequest(data)); break;
                         default: throw new InvalidDataException("unsupported TDS packet type " + type);
                     }
                 }
@@ -246,39 +243,6 @@ namespace SqlServerStandIn
                 w.ClearMoreBit(lastDone);  // the last DONE closes the response
             else
                 w.Done(TdsWriter.TokDone, 0, 0, 0);
-            return w;
-        }
-
-        // Transaction manager request (SqlConnection.BeginTransaction, Commit, Rollback).
-        TdsWriter TransactionRequest(byte[] data)
-        {
-            int pos = SkipAllHeaders(data);
-            ushort request = BitConverter.ToUInt16(data, pos);
-            string sql = request == 5 ? "BEGIN TRAN" : request == 7 ? "COMMIT TRAN" : request == 8 ? "ROLLBACK TRAN" : null;
-            var w = new TdsWriter();
-            BatchError error = null;
-            if (sql != null)
-            {
-                try { error = _session.ExecuteBatch(sql, new List<SqlParam>()).Items.OfType<BatchError>().FirstOrDefault(e => e.Severity > 10); }
-                catch (Exception ex) { error = new BatchError { Message = ex.Message }; }
-            }
-            if (error != null)
-            {
-                w.Message(TdsWriter.TokError, error.Number, error.Severity, error.Message, "");
-                w.Done(TdsWriter.TokDone, TdsWriter.DoneError, 0, 0);
-                return w;
-            }
-            if (request == 5)
-            {
-                _tranId = ++_lastTranId;
-                w.EnvChangeBytes(8, BitConverter.GetBytes(_tranId), new byte[0]);
-            }
-            else if (request == 7 || request == 8)
-            {
-                w.EnvChangeBytes((byte)(request == 7 ? 9 : 10), new byte[0], BitConverter.GetBytes(_tranId));
-                _tranId = 0;
-            }
-            w.Done(TdsWriter.TokDone, 0, 0, 0);
             return w;
         }
     }

@@ -58,17 +58,8 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
 
     /// <summary>A ticket of customer (a name without digits: the thread masks the happy code) for phone on the class's queue,
     /// assigned to agent17, made as the New Ticket page makes it.</summary>
-    string NewTicket(string phone, string customer)
-    {
-        Site.Admin().Send("WS_NewTicket", "CreateNewTicket", new Dictionary<string, string>
-        {
-            ["status"] = "1", ["queue"] = q.QueueId, ["conversationmode"] = "On Call", ["customername"] = customer, ["uniqueid"] = "",
-            ["phoneno"] = phone, ["category"] = "0", ["subcategory"] = "0", ["fromemailId"] = q.AccountId, ["fromemail"] = "desk17@tms.test",
-            ["emailto"] = "c" + phone + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = q.AgentId,
-            ["conversation"] = "<p>" + customer + "s meter shows no power</p>", ["subject"] = "Meter of " + customer, ["other"] = ""
-        });
-        return Site.Sql("select max(ticket_unique_id) from Ticket_Master where phone_no=@p", ("@p", phone)).Rows[0][0].ToString();
-    }
+    string NewTicket(string phone, string customer) => Site.Admin().NewTicket(customer, new { queue = q.QueueId, phoneno = phone, fromemailId = q.AccountId,
+        fromemail = "desk17@tms.test", emailto = "c" + phone + "@cust.test", assignedto = q.AgentId, conversation = "<p>" + customer + "s meter shows no power</p>", subject = "Meter of " + customer }).Id;
 
     static string Status(string id) => (string)Site.Sql("select s.status from Ticket_Master t join status_master s on s.status_id=t.Status_Id where ticket_unique_id=@id", ("@id", id)).Rows[0][0];
 

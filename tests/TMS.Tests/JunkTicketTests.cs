@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Newtonsoft.Json;
+using static Service;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -42,8 +42,6 @@ public class JunkTicketTests : IClassFixture<JunkQueue>
     readonly JunkQueue q;
     public JunkTicketTests(JunkQueue queue) { q = queue; }
 
-    static object Form(object o) => new { formData = JsonConvert.SerializeObject(o) };
-
     Site User()
     {
         var site = new Site();
@@ -54,14 +52,10 @@ public class JunkTicketTests : IClassFixture<JunkQueue>
     /// <summary>Creates a ticket as the New Ticket page does (on the class's queue unless another is given); returns its ticket_unique_id.</summary>
     string NewTicket(Site site, string customer, string subject, string queueId = null, params (string, string)[] files)
     {
-        var reply = site.Send("WS_NewTicket", "CreateNewTicket", new Dictionary<string, string>
-        {
-            ["status"] = "1", ["queue"] = queueId ?? q.QueueId, ["conversationmode"] = "On Call", ["customername"] = customer, ["uniqueid"] = "", ["phoneno"] = "5550113",
-            ["category"] = "0", ["subcategory"] = "0", ["fromemailId"] = q.AccountId, ["fromemail"] = q.Mailbox, ["emailto"] = customer.Replace(" ", ".") + "@cust.test",
-            ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = "0", ["conversation"] = "<p>" + subject + " body</p>", ["subject"] = subject, ["other"] = ""
-        }, files);
-        Assert.StartsWith("101-", (string)reply["Message"]);
-        return Site.Sql("select max(ticket_unique_id) from Ticket_Master where customer_name=@c", ("@c", customer)).Rows[0][0].ToString();
+        var (id, message) = site.NewTicket(customer, new { queue = queueId ?? q.QueueId, phoneno = "5550113", fromemailId = q.AccountId, fromemail = q.Mailbox,
+                                                          conversation = "<p>" + subject + " body</p>", subject }, files);
+        Assert.StartsWith("101-", message);
+        return id;
     }
 
     static JObject Search(Site site, string service, string method, object filter)
@@ -144,17 +138,36 @@ public class JunkTicketTests : IClassFixture<JunkQueue>
     }
 
     [Fact]
-    public void A_junk_ticket_moves_back_to_the_inbox_only_with_the_right_and_another_is_deleted()
+    public void A_junk_ticket_moves_back_to_the_inbox_with_its_thread_only_with_the_right_and_another_is_deleted()
     {
         string customer = "Bo Back " + JunkQueue.Run;
         var admin = Site.Admin();
-        string back = NewTicket(admin, customer, "Not spam after all"), gone = NewTicket(admin, customer, "Real spam", null, ("spam.txt", "spam"));
+        string back = NewTicket(admin, customer, "Not spam after all", null, ("first.txt", "first")), gone = NewTicket(admin, customer, "Real spam", null, ("spam.txt", "spam"));
+        var reply = admin.Send("WS_SearchTicket", "SendReplyMail", new Dictionary<string, string>
+        {
+            ["ticket_unique_id"] = back, ["To"] = "Bo.Back@cust.test", ["CC"] = "", ["Bcc"] = "", ["subject"] = "RE: Not spam", ["uniqueid"] = "", ["category_id"] = "0",
+            ["Sub_Category_id"] = "0", ["Text_Conversation"] = "<p>kept</p>", ["email_acc"] = q.AccountId, ["status_id"] = "1"
+        }, ("second.txt", "second"));
+        Assert.Equal("101", (string)reply["Message"]);
+        const string ticket = "select ticket_id, Subject, Status_Id, Happy_Code, Incoming_Mail_id, convert(varchar(25), Start_Date, 120) from {0} where ticket_unique_id=@id";
+        const string thread = "select conversation_id, conversation_type, subject, xml_file_name, email_message_id from {0} where ticket_unique_id=@id order by conversation_id";
+        const string files = "select a.conversation_id, a.Ticked_Id, a.Attachement_Name, a.Attachement_FilePath from {0} a join {1} c on c.conversation_id=a.conversation_id " +
+                             "where c.ticket_unique_id=@id order by a.Attachement_Name";
+        var before = new[] { Rows(string.Format(ticket, "Ticket_Master"), back), Rows(string.Format(thread, "conversation_master"), back), Rows(string.Format(files, "conversation_attachements", "conversation_master"), back) };
+        Assert.Equal(2, before[2].Length);
+
         Assert.Equal("101", ToJunk(admin, back));
+        Assert.Equal(before, new[] { Rows(string.Format(ticket, "junk_ticket_master"), back), Rows(string.Format(thread, "junk_conversation_master"), back),
+                                     Rows(string.Format(files, "junk_conversation_attachements", "junk_conversation_master"), back) });
+        Assert.Empty(Rows(string.Format(thread, "conversation_master"), back));
         Assert.Equal("101", ToJunk(admin, gone));
 
         var refused = User().Call("WS_JunkTicket", "MoveToInbox", Form(new { ticket_unique_id = back }));
         Assert.Equal("999 UnAuthorize Action", (string)refused["Message"] + " " + (string)refused["Error"]);
         Assert.Equal("101", Message(admin, "WS_JunkTicket", "MoveToInbox", new { ticket_unique_id = back }));
+        Assert.Equal(before, new[] { Rows(string.Format(ticket, "Ticket_Master"), back), Rows(string.Format(thread, "conversation_master"), back),
+                                     Rows(string.Format(files, "conversation_attachements", "conversation_master"), back) });
+        Assert.Empty(Rows(string.Format(thread, "junk_conversation_master"), back));
         Assert.Equal("202", Message(admin, "WS_JunkTicket", "MoveToInbox", new { ticket_unique_id = back }));
         Assert.Equal(new[] { back }, Inbox(admin, new { customer_name = customer }));
         Assert.Contains("JunkToInbox", Log(back));
@@ -165,33 +178,5 @@ public class JunkTicketTests : IClassFixture<JunkQueue>
         Assert.Empty(Junk(admin, new { customer_name = customer }));
         Assert.Empty(Rows("select a.Attachement_Name from junk_conversation_attachements a where a.Ticked_Id=cast(@id as varchar(20))", gone));
         Assert.Contains("Delete Ticket", Log(gone));
-    }
-
-    [Fact]
-    public void A_ticket_moved_to_junk_and_back_keeps_its_conversations_and_attachments()
-    {
-        var admin = Site.Admin();
-        string id = NewTicket(admin, "Kim Keep " + JunkQueue.Run, "Keep me", null, ("first.txt", "first"));
-        var reply = admin.Send("WS_SearchTicket", "SendReplyMail", new Dictionary<string, string>
-        {
-            ["ticket_unique_id"] = id, ["To"] = "Kim.Keep@cust.test", ["CC"] = "", ["Bcc"] = "", ["subject"] = "RE: Keep me", ["uniqueid"] = "", ["category_id"] = "0",
-            ["Sub_Category_id"] = "0", ["Text_Conversation"] = "<p>kept</p>", ["email_acc"] = q.AccountId, ["status_id"] = "1"
-        }, ("second.txt", "second"));
-        Assert.Equal("101", (string)reply["Message"]);
-        const string ticket = "select ticket_id, Subject, Status_Id, Happy_Code, Incoming_Mail_id, convert(varchar(25), Start_Date, 120) from {0} where ticket_unique_id=@id";
-        const string thread = "select conversation_id, conversation_type, subject, xml_file_name, email_message_id from {0} where ticket_unique_id=@id order by conversation_id";
-        const string files = "select a.conversation_id, a.Ticked_Id, a.Attachement_Name, a.Attachement_FilePath from {0} a join {1} c on c.conversation_id=a.conversation_id " +
-                             "where c.ticket_unique_id=@id order by a.Attachement_Name";
-        var before = new[] { Rows(string.Format(ticket, "Ticket_Master"), id), Rows(string.Format(thread, "conversation_master"), id), Rows(string.Format(files, "conversation_attachements", "conversation_master"), id) };
-        Assert.Equal(2, before[2].Length);
-
-        Assert.Equal("101", ToJunk(admin, id));
-        Assert.Equal(before, new[] { Rows(string.Format(ticket, "junk_ticket_master"), id), Rows(string.Format(thread, "junk_conversation_master"), id),
-                                     Rows(string.Format(files, "junk_conversation_attachements", "junk_conversation_master"), id) });
-        Assert.Empty(Rows(string.Format(thread, "conversation_master"), id));
-        Assert.Equal("101", Message(admin, "WS_JunkTicket", "MoveToInbox", new { ticket_unique_id = id }));
-        Assert.Equal(before, new[] { Rows(string.Format(ticket, "Ticket_Master"), id), Rows(string.Format(thread, "conversation_master"), id),
-                                     Rows(string.Format(files, "conversation_attachements", "conversation_master"), id) });
-        Assert.Empty(Rows(string.Format(thread, "junk_conversation_master"), id));
     }
 }

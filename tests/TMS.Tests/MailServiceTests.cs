@@ -5,7 +5,7 @@ using System.Linq;
 using System.Net.Mail;
 using System.Net.Sockets;
 using System.Threading;
-using Newtonsoft.Json;
+using static Service;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -112,8 +112,6 @@ public class MailServiceTests : IClassFixture<MailQueue>
     static string[] Types(int id) => Site.Sql("select conversation_type from conversation_master where ticket_unique_id=@id order by conversation_id", ("@id", id))
         .Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]).ToArray();
 
-    static object Form(object o) => new { formData = JsonConvert.SerializeObject(o) };
-
     [Fact]
     public void A_customers_mail_becomes_a_ticket_with_the_queue_prefix_its_body_and_attachment()
     {
@@ -186,6 +184,7 @@ public class MailServiceTests : IClassFixture<MailQueue>
     {
         string subject = "Mouse " + Run;
         int id = Ticket("cara@cust18.test", subject);
+        WaitFor(() => Types(id).Contains("Auto Reply Email"), "queue the auto reply");
         var reply = Site.Sql("select c.[to], c.subject, c.xml_file_name, convert(varchar(8),c.conversation_date,112), t.Happy_Code*8, t.ticket_id from conversation_master c " +
             "join Ticket_Master t on t.ticket_unique_id=c.ticket_unique_id where c.ticket_unique_id=@id and c.conversation_type='Auto Reply Email'", ("@id", id)).Rows[0];
         Assert.Equal("cara@cust18.test", reply[0]);

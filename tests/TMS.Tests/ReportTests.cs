@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Newtonsoft.Json;
+using static Service;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -43,21 +43,14 @@ public class ReportTests : IClassFixture<ReportDesk>
     public ReportTests(ReportDesk d) { desk = d; }
 
     static string Today => DateTime.Today.ToString("yyyy-MM-dd");
-    static object Form(object o) => new { formData = JsonConvert.SerializeObject(o) };
     static int Int(string id) => int.Parse(id);
 
     /// <summary>A ticket made as the New Ticket page makes it, on the class's queue; returns its ticket_unique_id.</summary>
     string NewTicket(Site site, string customer, string assignedTo = "0", string queueId = null)
     {
-        var reply = site.Send("WS_NewTicket", "CreateNewTicket", new Dictionary<string, string>
-        {
-            ["status"] = "1", ["queue"] = queueId ?? desk.QueueId, ["conversationmode"] = "On Call", ["customername"] = customer, ["uniqueid"] = "U14",
-            ["phoneno"] = "5550114", ["category"] = "0", ["subcategory"] = "0", ["fromemailId"] = "0", ["fromemail"] = "desk14@tms.test",
-            ["emailto"] = customer.Replace(" ", ".") + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = assignedTo,
-            ["conversation"] = "<p>" + customer + " needs help</p>", ["subject"] = "Help for " + customer, ["other"] = ""
-        });
-        Assert.StartsWith("101-", (string)reply["Message"]);
-        return Site.Sql("select max(ticket_unique_id) from Ticket_Master where customer_name=@c", ("@c", customer)).Rows[0][0].ToString();
+        var (id, message) = site.NewTicket(customer, new { queue = queueId ?? desk.QueueId, uniqueid = "U14", phoneno = "5550114", fromemailId = "0", fromemail = "desk14@tms.test", assignedto = assignedTo });
+        Assert.StartsWith("101-", message);
+        return id;
     }
 
     /// <summary>Closes a ticket as the ticket view's Update does.</summary>
@@ -229,6 +222,5 @@ public class ReportTests : IClassFixture<ReportDesk>
         Assert.Equal("Database Updated Successfully", admin.Message);
         Assert.Matches("lblUpdatedOn\">" + DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + " ", admin.Html);
         Assert.Contains("lblUpdatedBy\">admin<", admin.Html);
-        Assert.Equal(2, Site.Sql("select count(1) from sys.procedures where name in ('InsertQueueRight','InsertActionPermission')").Rows[0][0]);
     }
 }

@@ -180,8 +180,15 @@ public class SetupPageTests
     public void Queues_are_added_edited_exported_and_deleted()
     {
         int account = Account("billing10@tms.test", "POP3"), template = Template("Billing Open10");
+        string queueOne = string.Join(";", Site.Sql("select Template_Id, Actions from Queue_Template_Grid where Queue_Id=1 order by Id").Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "," + r[1]));
         var site = AddTab("queue.aspx");
-        NewQueue(site, "Billing10", account, template);
+        int id = NewQueue(site, "Billing10", account, template);
+        // its templates and account mapping go under its own id
+        Assert.Equal(template, Site.Sql("select Template_Id from Queue_Template_Grid where Queue_Id=@q and Actions='Open'", ("@q", id)).Rows[0][0]);
+        Assert.Equal(6, Site.Sql("select count(1) from Queue_Template_Grid where Queue_Id=@q", ("@q", id)).Rows[0][0]);
+        var mapping = Site.Sql("select queue_id, send_account_id from queue_account_master where default_account_id=@a", ("@a", account));
+        Assert.Equal(id, Assert.Single(mapping.Rows.Cast<System.Data.DataRow>())[0]);
+        Assert.Equal(queueOne, string.Join(";", Site.Sql("select Template_Id, Actions from Queue_Template_Grid where Queue_Id=1 order by Id").Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "," + r[1])));
 
         Edit(site, "txtsearchqueuename", "Billing10", "Billing10");
         Assert.Equal("BIL##yyyyMMdd", site.Form[site.Name("txtprefix")]);
@@ -198,20 +205,6 @@ public class SetupPageTests
     }
 
     static string Regex(string text, string pattern) => System.Text.RegularExpressions.Regex.Match(text, pattern).Groups[1].Value;
-
-    [Fact]
-    public void A_new_queues_templates_and_account_mapping_go_under_its_own_id()
-    {
-        int account = Account("own10@tms.test", "POP3"), template = Template("Own Open10");
-        string queueOne = string.Join(";", Site.Sql("select Template_Id, Actions from Queue_Template_Grid where Queue_Id=1 order by Id").Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "," + r[1]));
-        int id = NewQueue(AddTab("queue.aspx"), "Own10", account, template);
-
-        Assert.Equal(template, Site.Sql("select Template_Id from Queue_Template_Grid where Queue_Id=@q and Actions='Open'", ("@q", id)).Rows[0][0]);
-        Assert.Equal(6, Site.Sql("select count(1) from Queue_Template_Grid where Queue_Id=@q", ("@q", id)).Rows[0][0]);
-        var mapping = Site.Sql("select queue_id, send_account_id from queue_account_master where default_account_id=@a", ("@a", account));
-        Assert.Equal(id, Assert.Single(mapping.Rows.Cast<System.Data.DataRow>())[0]);
-        Assert.Equal(queueOne, string.Join(";", Site.Sql("select Template_Id, Actions from Queue_Template_Grid where Queue_Id=1 order by Id").Rows.Cast<System.Data.DataRow>().Select(r => r[0] + "," + r[1])));
-    }
 
     [Fact]
     public void Company_settings_are_saved_with_a_logo()

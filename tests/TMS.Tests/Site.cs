@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Web;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -140,6 +141,21 @@ public class Site
         return JObject.Parse(System.Xml.Linq.XElement.Parse(text).Value);
     }
 
+    /// <summary>Makes a ticket as the New Ticket page does, with the given fields (queue, fromemailId, fromemail, ...) over its
+    /// defaults; returns the customer's newest ticket_unique_id and the reply's message.</summary>
+    public (string Id, string Message) NewTicket(string customer, object fields, params (string, string)[] files)
+    {
+        var form = new Dictionary<string, string>
+        {
+            ["status"] = "1", ["conversationmode"] = "On Call", ["customername"] = customer, ["uniqueid"] = "", ["category"] = "0", ["subcategory"] = "0",
+            ["emailto"] = customer.Replace(" ", ".") + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = "0",
+            ["conversation"] = "<p>" + customer + " needs help</p>", ["subject"] = "Help for " + customer, ["other"] = ""
+        };
+        foreach (var f in JObject.FromObject(fields).Properties()) form[f.Name] = (string)f.Value;
+        string message = (string)Send("WS_NewTicket", "CreateNewTicket", form, files)["Message"];
+        return (Sql("select max(ticket_unique_id) from Ticket_Master where customer_name=@c", ("@c", customer)).Rows[0][0].ToString(), message);
+    }
+
     /// <summary>Runs SQL on the site's database (through the SQL Server stand-in), for setup and checks.</summary>
     public static DataTable Sql(string sql, params (string, object)[] parameters)
     {
@@ -152,4 +168,10 @@ public class Site
             return dt;
         }
     }
+}
+
+/// <summary>What the script pages send a JSON service: the form's fields as one JSON string.</summary>
+public static class Service
+{
+    public static object Form(object o) => new { formData = JsonConvert.SerializeObject(o) };
 }

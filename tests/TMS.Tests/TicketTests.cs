@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
+using static Service;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -39,8 +39,6 @@ public class TicketTests : IClassFixture<TicketQueue>
     readonly TicketQueue q;
     public TicketTests(TicketQueue queue) { q = queue; }
 
-    static object Form(object o) => new { formData = JsonConvert.SerializeObject(o) };
-
     static Site Agent()
     {
         var site = new Site();
@@ -49,19 +47,8 @@ public class TicketTests : IClassFixture<TicketQueue>
     }
 
     /// <summary>Creates a ticket on the class's queue as the New Ticket page does; returns its ticket_unique_id and the reply's message.</summary>
-    (string Id, string Message) NewTicket(Site site, string customer, string assignedTo = "0", params (string, string)[] files)
-    {
-        var reply = site.Send("WS_NewTicket", "CreateNewTicket", new Dictionary<string, string>
-        {
-            ["status"] = "1", ["queue"] = q.QueueId, ["conversationmode"] = "On Call", ["customername"] = customer, ["uniqueid"] = "U-" + customer,
-            ["phoneno"] = "5550112", ["category"] = "0", ["subcategory"] = "0", ["fromemailId"] = q.AccountId, ["fromemail"] = "desk12@tms.test",
-            ["emailto"] = customer.Replace(" ", ".") + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = assignedTo,
-            ["conversation"] = "<p>" + customer + " needs help</p>", ["subject"] = "Help for " + customer, ["other"] = ""
-        }, files);
-        string message = (string)reply["Message"];
-        string id = Site.Sql("select max(ticket_unique_id) from Ticket_Master where customer_name=@c", ("@c", customer)).Rows[0][0].ToString();
-        return (id, message);
-    }
+    (string Id, string Message) NewTicket(Site site, string customer, string assignedTo = "0", params (string, string)[] files) =>
+        site.NewTicket(customer, new { queue = q.QueueId, uniqueid = "U-" + customer, phoneno = "5550112", fromemailId = q.AccountId, fromemail = "desk12@tms.test", assignedto = assignedTo }, files);
 
     static JObject Search(Site site, object filter, string query = "")
     {
@@ -187,6 +174,9 @@ public class TicketTests : IClassFixture<TicketQueue>
         Assert.Equal("to Mail is required", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply)["Message"]);
         reply["To"] = (string)prefill["TO"];
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply, ("answer.txt", "the answer"))["Message"]);
+        var row = Site.Sql("select account_id, [from] from conversation_master where ticket_unique_id=@id and conversation_type='Reply'", ("@id", int.Parse(id))).Rows[0];
+        Assert.Equal(q.AccountId + " desk12@tms.test", row[0] + " " + row[1]);
+        Assert.Contains("RE: Help body", Body(admin, id, "Reply"));
         var forward = Mail(id, "vendor@parts.test", "FW: Help");
         forward["email_acc"] = (string)prefill["Email_Acc"];
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "SendForwardMail", forward)["Message"]);
@@ -195,20 +185,6 @@ public class TicketTests : IClassFixture<TicketQueue>
                             "where c.ticket_unique_id=@id and c.conversation_type in ('Reply','Forward') group by c.conversation_id, c.conversation_type, c.[to], c.email_status order by c.conversation_id", ("@id", int.Parse(id)));
         Assert.Equal(new[] { "Reply Rex.Reply@cust.test NEW 1", "Forward vendor@parts.test NEW 2" },
                      rows.Rows.Cast<System.Data.DataRow>().Select(r => string.Join(" ", r.ItemArray)));
-    }
-
-    [Fact]
-    public void A_reply_row_carries_the_send_account_and_its_xml_body()
-    {
-        var admin = Site.Admin();
-        var (id, _) = NewTicket(admin, "Ivy Xml");
-        var reply = Mail(id, "Ivy.Xml@cust.test", "RE: Xml");
-        reply["email_acc"] = q.AccountId;
-        Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply)["Message"]);
-        var row = Site.Sql("select account_id, [from] from conversation_master where ticket_unique_id=@id and conversation_type='Reply'", ("@id", int.Parse(id))).Rows[0];
-        Assert.Equal(q.AccountId, row[0].ToString());
-        Assert.Equal("desk12@tms.test", row[1].ToString());
-        Assert.Contains("RE: Xml body", Body(admin, id, "Reply"));
     }
 
     [Fact]

@@ -7,31 +7,26 @@ using System.Linq;
 namespace SqlServerStandIn.TSql
 {
     public abstract class Stmt { public int Line; }
-    public sealed class SqlStmt : Stmt { public List<Token> Toks; public Translation Tr; public ExecStmt InsertExec; }
+    public sealed class SqlStmt : Stmt { public List<Token> Toks; public Translation Tr; }
     public sealed class DeclItem { public string Name; public List<Token> Type, Init, TableDef; }
     public sealed class DeclareStmt : Stmt { public List<DeclItem> Items = new List<DeclItem>(); }
     public sealed class SetStmt : Stmt { public string Name, Op; public List<Token> Expr; }
     public sealed class SetOptStmt : Stmt { public List<Token> Words; }
     public sealed class IfStmt : Stmt { public List<Token> Cond; public Stmt Then, Else; }
-    public sealed class WhileStmt : Stmt { public List<Token> Cond; public Stmt Body; }
     public sealed class BlockStmt : Stmt { public List<Stmt> Body = new List<Stmt>(); }
     public sealed class TryStmt : Stmt { public BlockStmt Try, Catch; }
     public sealed class TranStmt : Stmt { public string Op; }
     public sealed class ExecArg { public string Name; public List<Token> Expr; public bool Output; }
     public sealed class ExecStmt : Stmt { public string RetVar, Proc; public List<Token> Dynamic; public List<ExecArg> Args = new List<ExecArg>(); }
     public sealed class ReturnStmt : Stmt { public List<Token> Expr; }
-    public sealed class RaiseStmt : Stmt { public List<List<Token>> Args; public bool Throw; }
-    public sealed class PrintStmt : Stmt { public List<Token> Expr; }
-    public sealed class FlowStmt : Stmt { public bool Break; }
     /// <summary>CREATE/ALTER PROCEDURE, FUNCTION, VIEW or TRIGGER: the rest of the batch.</summary>
     public sealed class RoutineStmt : Stmt { public string Kind; public bool Alter; public string Source; public List<Token> Toks; }
 
     public sealed class Parser
     {
         static readonly HashSet<string> Starts = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
-            "SELECT","INSERT","UPDATE","DELETE","DECLARE","SET","IF","ELSE","WHILE","BEGIN","END","EXEC","EXECUTE","RETURN",
-            "PRINT","RAISERROR","THROW","CREATE","DROP","ALTER","TRUNCATE","COMMIT","ROLLBACK","BREAK","CONTINUE","USE","WITH",
-            "SAVE","GRANT","MERGE","DEALLOCATE","OPEN","CLOSE" };
+            "SELECT","INSERT","UPDATE","DELETE","DECLARE","SET","IF","ELSE","BEGIN","END","EXEC","EXECUTE","RETURN",
+            "CREATE","DROP","ALTER","TRUNCATE","COMMIT","ROLLBACK","WITH","GRANT","MERGE","DEALLOCATE","OPEN","CLOSE" };
         readonly List<Token> T;
         readonly string Src;
         int p;
@@ -163,15 +158,6 @@ namespace SqlServerStandIn.TSql
                     if (At("ELSE")) { p++; s.Else = ParseStmt(); }
                     return s;
                 }
-                case "WHILE":
-                {
-                    p++;
-                    int e = ScanExpr(p, false);
-                    var s = new WhileStmt { Cond = Slice(T, p, e) };
-                    p = e;
-                    s.Body = ParseStmt();
-                    return s;
-                }
                 case "DECLARE": return ParseDeclare();
                 case "SET": return ParseSet();
                 case "EXEC": case "EXECUTE": p++; return ParseExec(true);
@@ -182,41 +168,17 @@ namespace SqlServerStandIn.TSql
                     if (p < T.Count && !AtOp(";") && !IsStart(p)) { int e = ScanExpr(p, false); s.Expr = Slice(T, p, e); p = e; }
                     return s;
                 }
-                case "PRINT": { p++; int e = ScanExpr(p, false); var s = new PrintStmt { Expr = Slice(T, p, e) }; p = e; return s; }
-                case "RAISERROR": case "THROW":
-                {
-                    bool thr = t.Is("THROW");
-                    p++;
-                    var s = new RaiseStmt { Throw = thr, Args = new List<List<Token>>() };
-                    bool paren = AtOp("(");
-                    if (paren) p++;
-                    while (p < T.Count && !AtOp(";") && (paren || !IsStart(p)))
-                    {
-                        int e = ScanExpr(p, true);
-                        if (e == p) break;
-                        s.Args.Add(Slice(T, p, e));
-                        p = e;
-                        if (AtOp(",")) p++; else break;
-                    }
-                    if (paren) { if (AtOp(")")) p++; }
-                    if (At("WITH")) { p++; while (p < T.Count && T[p].IsName && !IsStart(p)) { p++; if (AtOp(",")) p++; } }
-                    return s;
-                }
                 case "COMMIT": case "ROLLBACK":
                     p++;
                     if (At("TRAN") || At("TRANSACTION") || At("WORK")) p++;
                     SkipTranName();
                     return new TranStmt { Op = t.Up };
-                case "SAVE": p++; p++; SkipTranName(); return new TranStmt { Op = "SAVE" };
-                case "BREAK": p++; return new FlowStmt { Break = true };
-                case "CONTINUE": p++; return new FlowStmt { Break = false };
-                case "USE": p += 2; return new BlockStmt();
                 case "CREATE": case "ALTER":
                 {
                     int k = p + 1;
                     if (T.Count > k + 1 && T[k].Is("OR") && T[k + 1].Is("ALTER")) k += 2;
                     string w = k < T.Count ? T[k].Up : null;
-                    if (w == "PROC" || w == "PROCEDURE" || w == "FUNCTION" || w == "VIEW" || w == "TRIGGER")
+                    if (w == "PROC" || w == "PROCEDURE" || w == "FUNCTION" || w == "TRIGGER")
                     {
                         var s = new RoutineStmt { Kind = w == "PROC" ? "PROCEDURE" : w, Alter = t.Is("ALTER") || k > p + 1, Source = Src.Substring(t.Pos), Toks = Slice(T, p, T.Count) };
                         p = T.Count;
@@ -230,8 +192,6 @@ namespace SqlServerStandIn.TSql
                     int e = ScanSql(p);
                     var s = new SqlStmt { Toks = Slice(T, p, e) };
                     p = e;
-                    // INSERT ... EXEC proc
-                    if (t.Is("INSERT") && (At("EXEC") || At("EXECUTE"))) { p++; s.InsertExec = ParseExec(true); }
                     return s;
                 }
             }

@@ -1,6 +1,6 @@
 // Part of the SQL Server stand-in (T-SQL on PostgreSQL): CREATE/ALTER/DROP of procedures (kept in
-// __tsql_procs and run by the interpreter on EXEC), functions (compiled to PostgreSQL functions:
-// inline table-valued ones to SQL, scalar and multi-statement ones to PL/pgSQL) and views.
+// __tsql_procs and run by the interpreter on EXEC) and functions (compiled to PostgreSQL functions:
+// inline table-valued ones to SQL, scalar ones that RETURN an expression to PL/pgSQL).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,11 +16,11 @@ namespace SqlServerStandIn.TSql
         sealed class ProcDef { public string Name; public List<ParamDef> Params = new List<ParamDef>(); public List<Stmt> Body; }
         static readonly ConcurrentDictionary<string, ProcDef> Procs = new ConcurrentDictionary<string, ProcDef>();
 
-        /// <summary>Name of a routine: the (dotted) name after the PROC/FUNCTION/VIEW keyword; returns the index after it.</summary>
+        /// <summary>Name of a routine: the (dotted) name after the PROC/FUNCTION keyword; returns the index after it.</summary>
         static int RoutineName(List<Token> t, out string name)
         {
             int i = 1;
-            while (!(t[i].Is("PROC") || t[i].Is("PROCEDURE") || t[i].Is("FUNCTION") || t[i].Is("VIEW") || t[i].Is("TRIGGER"))) i++;
+            while (!(t[i].Is("PROC") || t[i].Is("PROCEDURE") || t[i].Is("FUNCTION") || t[i].Is("TRIGGER"))) i++;
             i++;
             name = null;
             while (i < t.Count && t[i].IsName) { name = t[i].Text; i++; if (i < t.Count && t[i].IsOp(".")) i++; else break; }
@@ -146,27 +146,6 @@ namespace SqlServerStandIn.TSql
                     return;
                 }
                 case "FUNCTION": CreateFunction(rs, name); return;
-                case "VIEW":
-                {
-                    if (!rs.Alter && Exists("SELECT to_regclass(@n)", Translator.Quote(name)))
-                        throw new TsqlError("There is already an object named '" + name + "' in the database.", 2714);
-                    var t = rs.Toks;
-                    int i = RoutineName(t, out _);
-                    string cols = "";
-                    if (t[i].IsOp("("))
-                    {
-                        int c = i; while (!t[c].IsOp(")")) c++;
-                        cols = " (" + string.Join(", ", t.GetRange(i + 1, c - i - 1).Where(x => x.IsName).Select(x => Translator.Quote(x.Text))) + ")";
-                        i = c + 1;
-                    }
-                    int asAt = FindWord(t, i, "AS");
-                    var tr = new Translation();
-                    string q = Translator.Query(t.GetRange(asAt + 1, t.Count - asAt - 1).Where(x => !x.IsOp(";")).ToList(), tr);
-                    Sql("DROP VIEW IF EXISTS " + Translator.Quote(name) + "; CREATE VIEW " + Translator.Quote(name) + cols + " AS " + q);
-                    tr.Names[name.ToLowerInvariant()] = name;
-                    RegisterNames(tr.Names);
-                    return;
-                }
                 default: throw new TsqlError("CREATE " + rs.Kind + " is not supported by the stand-in.", 102);
             }
         }
@@ -205,15 +184,6 @@ namespace SqlServerStandIn.TSql
         }
 
         // ---------- functions ----------
-        sealed class FnCtx
-        {
-            public string Fn, RetTable;
-            public List<string> RetCols;
-            public Dictionary<string, string> Tables = new Dictionary<string, string>();
-            public List<string> Decls = new List<string>();
-            public string Var(string v) => Tables.TryGetValue(v, out var t) ? "pg_temp." + Translator.Quote(t) : Translator.Quote(v);
-        }
-
         void CreateFunction(RoutineStmt rs, string name)
         {
             var t = rs.Toks;
@@ -223,7 +193,6 @@ namespace SqlServerStandIn.TSql
             int i = Params(t, RoutineName(t, out _), ps);
             i = FindWord(t, i, "RETURNS") + 1;
             string pars = string.Join(", ", ps.Select(p => Translator.Quote(p.Name) + " " + Translator.PgType(p.TypeToks, false, out _, out _)));
-            var ctx = new FnCtx { Fn = name.ToLowerInvariant() };
             var names = new Dictionary<string, string> { { name.ToLowerInvariant(), name } };
             string kind, ddl;
             if (t[i].Is("TABLE"))
@@ -234,7 +203,7 @@ namespace SqlServerStandIn.TSql
                 var q = t.GetRange(r, t.Count - r).Where(x => !x.IsOp(";")).ToList();
                 while (q[0].IsOp("(") && Matching(q, 0) == q.Count - 1) q = q.GetRange(1, q.Count - 2);
                 var tr = new Translation();
-                string body = Translator.Query(q, tr, ctx.Var);
+                string body = Translator.Query(q, tr, Translator.Quote);
                 // the result columns: run the query once with NULL arguments into a temporary view
                 var pf = new Frame { Items = new List<BatchItem>() };
                 foreach (var p in ps) pf.Vars[p.Name] = new Var { Type = p.Type, Len = p.Len };
@@ -253,42 +222,15 @@ namespace SqlServerStandIn.TSql
             }
             else
             {
-                string ret;
-                if (t[i].Kind == TK.Var)
-                {
-                    // multi-statement: RETURNS @t TABLE (columns) AS BEGIN ... RETURN END
-                    kind = "TF";
-                    int open = FindOp(t, i, "("), close = Matching(t, open);
-                    var defs = t.GetRange(open + 1, close - open - 1);
-                    ctx.RetTable = "#fn_" + ctx.Fn + "_" + t[i].Text.TrimStart('@').ToLowerInvariant();
-                    ctx.Tables[t[i].Text.ToLowerInvariant()] = ctx.RetTable;
-                    ctx.RetCols = new List<string>();
-                    var colDefs = new List<string>();
-                    foreach (var item in SplitTop(defs).Where(x => x[0].IsName && !x[0].Is("CONSTRAINT") && !x[0].Is("PRIMARY") && !x[0].Is("UNIQUE")))
-                    {
-                        int te = item.Count > 2 && item[2].IsOp("(") ? item.FindIndex(x => x.IsOp(")")) + 1 : 2;
-                        ctx.RetCols.Add(Translator.Quote(item[0].Text));
-                        colDefs.Add(Translator.Quote(item[0].Text) + " " + Translator.PgType(item.GetRange(1, te - 1), true, out _, out _));
-                        names[item[0].Text.ToLowerInvariant()] = item[0].Text;
-                    }
-                    ret = "TABLE (" + string.Join(", ", colDefs) + ")";
-                    i = close + 1;
-                }
-                else
-                {
-                    kind = "FN";
-                    int te = i + 1;
-                    if (te < t.Count && t[te].IsOp("(")) te = Matching(t, te) + 1;
-                    ret = Translator.PgType(t.GetRange(i, te - i), true, out _, out _);
-                    i = te;
-                }
-                int asAt = FindWord(t, i, "AS");
-                var stmts = Parser.Parse(rs.Source.Substring(t[asAt].End - t[0].Pos), t[asAt].Line);
+                // scalar: RETURNS type AS BEGIN RETURN expression END
+                kind = "FN";
+                int te = i + 1;
+                if (te < t.Count && t[te].IsOp("(")) te = Matching(t, te) + 1;
+                string ret = Translator.PgType(t.GetRange(i, te - i), true, out _, out _);
+                int asAt = FindWord(t, te, "AS");
                 var sb = new StringBuilder();
-                if (ctx.RetTable != null) sb.Append(TempTable(ctx.RetTable, FnDefs(t, ctx)));
-                foreach (var s in stmts) Compile(s, ctx, sb);
-                ddl = "RETURNS " + ret + " LANGUAGE plpgsql VOLATILE AS $tsqlfn$\n#variable_conflict use_column\nDECLARE __r record;\n" +
-                      string.Join("\n", ctx.Decls) + "\nBEGIN\n" + sb + (ctx.RetTable != null ? ReturnQuery(ctx) : "") + "END $tsqlfn$";
+                foreach (var s in Parser.Parse(rs.Source.Substring(t[asAt].End - t[0].Pos), t[asAt].Line)) Compile(s, sb);
+                ddl = "RETURNS " + ret + " LANGUAGE plpgsql VOLATILE AS $tsqlfn$\nBEGIN\n" + sb + "END $tsqlfn$";
             }
             DropFunctionOverloads(name);
             Sql("CREATE FUNCTION " + Translator.Quote(name) + "(" + pars + ") " + ddl);
@@ -301,112 +243,20 @@ namespace SqlServerStandIn.TSql
             RegisterNames(names, true);
         }
 
-        static List<Token> FnDefs(List<Token> t, FnCtx ctx)
-        {
-            int i = t.FindIndex(x => x.Is("RETURNS"));
-            int open = FindOp(t, i, "(");
-            return t.GetRange(open + 1, Matching(t, open) - open - 1);
-        }
-
-        static int FindOp(List<Token> t, int i, string op) { while (!t[i].IsOp(op)) i++; return i; }
         static int Matching(List<Token> t, int open)
         {
             int d = 0;
             for (int i = open; i < t.Count; i++) { if (t[i].IsOp("(")) d++; else if (t[i].IsOp(")") && --d == 0) return i; }
             return -1;
         }
-        static List<List<Token>> SplitTop(List<Token> t)
-        {
-            var r = new List<List<Token>> { new List<Token>() };
-            int d = 0;
-            foreach (var x in t)
-            {
-                if (x.IsOp("(")) d++; else if (x.IsOp(")")) d--;
-                if (d == 0 && x.IsOp(",")) { r.Add(new List<Token>()); continue; }
-                r[r.Count - 1].Add(x);
-            }
-            return r.Where(x => x.Count > 0).ToList();
-        }
 
-        static string TempTable(string name, List<Token> defs)
+        /// <summary>One T-SQL statement of a scalar function's body as PL/pgSQL.</summary>
+        static void Compile(Stmt s, StringBuilder sb)
         {
-            var toks = new List<Token> { new Token { Kind = TK.Word, Text = "CREATE" }, new Token { Kind = TK.Word, Text = "TABLE" },
-                new Token { Kind = TK.QIdent, Text = name }, new Token { Kind = TK.Op, Text = "(" } };
-            toks.AddRange(defs);
-            toks.Add(new Token { Kind = TK.Op, Text = ")" });
-            string sql = Translator.Statement(toks).Sql.Replace("CREATE TEMP TABLE", "CREATE TEMP TABLE IF NOT EXISTS");
-            return sql + ";\nDELETE FROM pg_temp." + Translator.Quote(name) + ";\n";
-        }
-
-        static string ReturnQuery(FnCtx ctx) => "RETURN QUERY SELECT " + string.Join(", ", ctx.RetCols) + " FROM pg_temp." + Translator.Quote(ctx.RetTable) + ";\nRETURN;\n";
-
-        /// <summary>One T-SQL statement of a function body as PL/pgSQL.</summary>
-        void Compile(Stmt s, FnCtx ctx, StringBuilder sb)
-        {
-            string X(List<Token> e) => Translator.Expr(e, null, ctx.Var);
             switch (s)
             {
-                case BlockStmt b: foreach (var x in b.Body) Compile(x, ctx, sb); return;
-                case DeclareStmt d:
-                    foreach (var it in d.Items)
-                    {
-                        string v = it.Name.ToLowerInvariant();
-                        if (it.TableDef != null)
-                        {
-                            ctx.Tables[v] = "#fn_" + ctx.Fn + "_" + v.TrimStart('@');
-                            sb.Append(TempTable(ctx.Tables[v], it.TableDef));
-                            continue;
-                        }
-                        ctx.Decls.Add(Translator.Quote(v) + " " + Translator.PgType(it.Type, false, out _, out _) + ";");
-                        if (it.Init != null) sb.Append(Translator.Quote(v) + " := (" + X(it.Init) + ");\n");
-                    }
-                    return;
-                case SetStmt st:
-                {
-                    string v = Translator.Quote(st.Name.ToLowerInvariant());
-                    string op = st.Op == "=" ? null : st.Op.Substring(0, 1);
-                    sb.Append(v + " := " + (op == null ? "(" + X(st.Expr) + ")" : v + " " + op + " (" + X(st.Expr) + ")") + ";\n");
-                    return;
-                }
-                case SqlStmt q:
-                {
-                    var tr = Translator.Statement(q.Toks, ctx.Var);
-                    if (tr.Kind == "query") throw new TsqlError("Select statements included within a function cannot return data to a client.", 444);
-                    if (tr.Kind == "assign")
-                    {
-                        sb.Append("FOR __r IN " + tr.Sql + " LOOP\n");
-                        for (int k = 0; k < tr.Assign.Count; k++)
-                        {
-                            if (tr.Assign[k] == "") continue;
-                            string v = Translator.Quote(tr.Assign[k]), c = "__r.c" + k;
-                            if (tr.AggAssign.Contains(k))
-                                sb.Append("IF " + c + " IS NOT NULL THEN " + v + " := CASE WHEN " + v + " IS NULL THEN " + c + " ELSE " + v + " || __r.c" + (k + 1) + " || " + c + " END; END IF;\n");
-                            else sb.Append(v + " := " + c + ";\n");
-                        }
-                        sb.Append("END LOOP;\n");
-                        return;
-                    }
-                    sb.Append(tr.Sql + ";\n");
-                    foreach (var p in tr.Post) sb.Append(p + ";\n");
-                    return;
-                }
-                case IfStmt i:
-                    sb.Append("IF " + X(i.Cond) + " THEN\n");
-                    Compile(i.Then, ctx, sb);
-                    if (i.Else != null) { sb.Append("ELSE\n"); Compile(i.Else, ctx, sb); }
-                    sb.Append("END IF;\n");
-                    return;
-                case WhileStmt w:
-                    sb.Append("WHILE " + X(w.Cond) + " LOOP\n");
-                    Compile(w.Body, ctx, sb);
-                    sb.Append("END LOOP;\n");
-                    return;
-                case FlowStmt f: sb.Append(f.Break ? "EXIT;\n" : "CONTINUE;\n"); return;
-                case ReturnStmt r:
-                    if (ctx.RetTable != null) sb.Append(ReturnQuery(ctx));
-                    else sb.Append("RETURN (" + X(r.Expr) + ");\n");
-                    return;
-                case SetOptStmt _: case PrintStmt _: return;
+                case BlockStmt b: foreach (var x in b.Body) Compile(x, sb); return;
+                case ReturnStmt r: sb.Append("RETURN (" + Translator.Expr(r.Expr, null, Translator.Quote) + ");\n"); return;
             }
             throw new TsqlError("The stand-in does not support this statement inside a function (line " + s.Line + ").");
         }

@@ -71,7 +71,6 @@ CREATE OR REPLACE FUNCTION charindex(text, text, integer DEFAULT 1) RETURNS inte
 CREATE OR REPLACE FUNCTION newid() RETURNS uuid LANGUAGE sql VOLATILE AS 'SELECT gen_random_uuid()';
 CREATE OR REPLACE FUNCTION replace(uuid, text, text) RETURNS text LANGUAGE sql IMMUTABLE AS 'SELECT replace(upper($1::text), $2, $3)';
 CREATE OR REPLACE FUNCTION getdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT statement_timestamp()::timestamp(3)';
-CREATE OR REPLACE FUNCTION getutcdate() RETURNS timestamp LANGUAGE sql STABLE AS 'SELECT (statement_timestamp() AT TIME ZONE ''UTC'')::timestamp(3)';
 CREATE OR REPLACE FUNCTION stuff(text, integer, integer, text) RETURNS text LANGUAGE sql IMMUTABLE AS
   'SELECT CASE WHEN $2 < 1 OR $2 > length($1) + 1 THEN NULL ELSE overlay($1 placing coalesce($4, '''') from $2 for $3) END';
 CREATE OR REPLACE FUNCTION tsql_trunc(numeric) RETURNS numeric LANGUAGE sql IMMUTABLE AS 'SELECT trunc($1)';
@@ -137,15 +136,6 @@ CREATE OR REPLACE FUNCTION datediff(unit text, a timestamp, b timestamp) RETURNS
     WHEN 'second' THEN extract(epoch from date_trunc('second', b) - date_trunc('second', a))
     WHEN 'millisecond' THEN extract(epoch from b - a) * 1000
     ELSE b::date - a::date END)::integer $f$;
-CREATE OR REPLACE FUNCTION datepart(unit text, d timestamp) RETURNS integer LANGUAGE sql IMMUTABLE AS $f$
-  SELECT (CASE unit WHEN 'year' THEN extract(year from d) WHEN 'quarter' THEN extract(quarter from d) WHEN 'month' THEN extract(month from d)
-    WHEN 'dayofyear' THEN extract(doy from d) WHEN 'week' THEN (extract(doy from d) + extract(dow from date_trunc('year', d)) - 1) / 7 + 1
-    WHEN 'weekday' THEN extract(dow from d) + 1 WHEN 'hour' THEN extract(hour from d) WHEN 'minute' THEN extract(minute from d)
-    WHEN 'second' THEN floor(extract(second from d)) WHEN 'millisecond' THEN floor(extract(milliseconds from d)) % 1000
-    ELSE extract(day from d) END)::integer $f$;
-CREATE OR REPLACE FUNCTION datename(unit text, d timestamp) RETURNS text LANGUAGE sql IMMUTABLE AS
-  'SELECT CASE unit WHEN ''month'' THEN to_char(d, ''FMMonth'') WHEN ''weekday'' THEN to_char(d, ''FMDay'') ELSE datepart(unit, d)::text END';
-CREATE OR REPLACE FUNCTION eomonth(timestamp) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT (date_trunc(''month'', $1) + interval ''1 month'' - interval ''1 day'')::date';
 CREATE OR REPLACE FUNCTION tsql_format(d timestamp, fmt text) RETURNS text LANGUAGE plpgsql IMMUTABLE AS $f$
 DECLARE r text := ''; i int := 1; c text; n int;
 BEGIN
@@ -167,18 +157,10 @@ BEGIN
   END LOOP;
   RETURN r;
 END $f$;
-CREATE OR REPLACE FUNCTION isnumeric(text) RETURNS integer LANGUAGE sql IMMUTABLE AS
-  $f$ SELECT CASE WHEN $1 ~ '^\s*[-+]?(\d+\.?\d*|\.\d+)([eE][-+]?\d+)?\s*$' THEN 1 ELSE 0 END $f$;
-CREATE OR REPLACE FUNCTION isdate(text) RETURNS integer LANGUAGE plpgsql STABLE AS
-  'BEGIN PERFORM $1::timestamp; RETURN 1; EXCEPTION WHEN others THEN RETURN 0; END';
 CREATE OR REPLACE FUNCTION encryptbypassphrase(text, text) RETURNS bytea LANGUAGE sql VOLATILE AS 'SELECT pgp_sym_encrypt_bytea(convert_to($2, ''UTF8''), $1)';
 CREATE OR REPLACE FUNCTION encryptbypassphrase(text, bytea) RETURNS bytea LANGUAGE sql VOLATILE AS 'SELECT pgp_sym_encrypt_bytea($2, $1)';
 CREATE OR REPLACE FUNCTION decryptbypassphrase(text, bytea) RETURNS bytea LANGUAGE plpgsql IMMUTABLE AS
   'BEGIN RETURN pgp_sym_decrypt_bytea($2, $1); EXCEPTION WHEN others THEN RETURN NULL; END';
-CREATE OR REPLACE FUNCTION db_name() RETURNS text LANGUAGE sql STABLE AS 'SELECT current_database()::text';
-CREATE OR REPLACE FUNCTION host_name() RETURNS text LANGUAGE sql STABLE AS 'SELECT ''localhost''::text';
-CREATE OR REPLACE FUNCTION suser_sname() RETURNS text LANGUAGE sql STABLE AS 'SELECT ''sa''::text';
-CREATE OR REPLACE FUNCTION app_name() RETURNS text LANGUAGE sql STABLE AS 'SELECT ''''::text';
 CREATE OR REPLACE FUNCTION __tsql_rv() RETURNS trigger LANGUAGE plpgsql AS
   'BEGIN NEW := jsonb_populate_record(NEW, jsonb_build_object(TG_ARGV[0], nextval(''__tsql_rowversion''))); RETURN NEW; END';
 CREATE OR REPLACE FUNCTION __tsql_name(text) RETURNS citext LANGUAGE sql STABLE AS 'SELECT coalesce((SELECT orig FROM __tsql_names WHERE lname = $1), $1)::citext';
@@ -192,35 +174,17 @@ BEGIN
   IF r IS NULL THEN SELECT min(p.oid)::int INTO r FROM pg_proc p WHERE p.proname = n AND p.pronamespace = 'public'::regnamespace; END IF;
   RETURN r;
 END $f$;
-CREATE OR REPLACE FUNCTION object_name(integer) RETURNS citext LANGUAGE sql STABLE AS $f$
-  SELECT coalesce((SELECT __tsql_name(relname::text) FROM pg_class WHERE oid = $1::oid AND $1 > 0),
-                  (SELECT name FROM __tsql_procs WHERE id = $1 - 1000000000), (SELECT proname::citext FROM pg_proc WHERE oid = $1::oid AND $1 > 0)) $f$;
-
 CREATE OR REPLACE VIEW sys.tables AS SELECT __tsql_name(c.relname::text) AS name, c.oid::int AS object_id, 1 AS schema_id, 'U'::citext AS type,
   'USER_TABLE'::citext AS type_desc, 0 AS parent_object_id FROM pg_class c
   WHERE c.relkind IN ('r', 'p') AND c.relnamespace = 'public'::regnamespace AND c.relname NOT LIKE '\_\_tsql%';
-CREATE OR REPLACE VIEW sys.views AS SELECT __tsql_name(c.relname::text) AS name, c.oid::int AS object_id, 1 AS schema_id, 'V'::citext AS type,
-  'VIEW'::citext AS type_desc, 0 AS parent_object_id FROM pg_class c WHERE c.relkind = 'v' AND c.relnamespace = 'public'::regnamespace;
 CREATE OR REPLACE VIEW sys.procedures AS SELECT name, 1000000000 + id AS object_id, 1 AS schema_id, 'P'::citext AS type,
   'SQL_STORED_PROCEDURE'::citext AS type_desc, 0 AS parent_object_id, created AS create_date, created AS modify_date FROM __tsql_procs;
-CREATE OR REPLACE VIEW sys.objects AS
-  SELECT name, object_id, schema_id, type, type_desc, parent_object_id FROM sys.tables
-  UNION ALL SELECT name, object_id, schema_id, type, type_desc, parent_object_id FROM sys.views
-  UNION ALL SELECT name, object_id, schema_id, type, type_desc, parent_object_id FROM sys.procedures
-  UNION ALL SELECT f.name, min(p.oid)::int, 1, f.kind::citext, CASE f.kind WHEN 'FN' THEN 'SQL_SCALAR_FUNCTION' WHEN 'IF' THEN 'SQL_INLINE_TABLE_VALUED_FUNCTION'
-    ELSE 'SQL_TABLE_VALUED_FUNCTION' END::citext, 0 FROM __tsql_funcs f JOIN pg_proc p ON p.proname = lower(f.name::text) GROUP BY f.name, f.kind;
 CREATE OR REPLACE VIEW sys.columns AS SELECT __tsql_name(a.attname::text) AS name, a.attrelid::int AS object_id, a.attnum::int AS column_id,
   NOT a.attnotnull AS is_nullable, a.attidentity <> '' AS is_identity, format_type(a.atttypid, a.atttypmod)::citext AS type_name
   FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid WHERE a.attnum > 0 AND NOT a.attisdropped AND c.relnamespace = 'public'::regnamespace;
 CREATE OR REPLACE VIEW sys.indexes AS SELECT ci.relname::citext AS name, i.indrelid::int AS object_id, ci.oid::int AS index_id,
   i.indisprimary AS is_primary_key, i.indisunique AS is_unique FROM pg_index i JOIN pg_class ci ON ci.oid = i.indexrelid
   JOIN pg_class ct ON ct.oid = i.indrelid WHERE ct.relnamespace = 'public'::regnamespace;
-CREATE OR REPLACE VIEW sys.triggers AS SELECT t.tgname::citext AS name, t.oid::int AS object_id, t.tgrelid::int AS parent_id
-  FROM pg_trigger t WHERE NOT t.tgisinternal AND t.tgname NOT LIKE '\_\_tsql%';
-CREATE OR REPLACE VIEW sys.schemas AS SELECT 'dbo'::citext AS name, 1 AS schema_id;
-CREATE OR REPLACE VIEW public.sysobjects AS SELECT name, object_id AS id, type AS xtype, type, parent_object_id AS parent_obj FROM sys.objects;
-CREATE OR REPLACE VIEW tsql_is.tables AS SELECT current_database()::citext AS table_catalog, 'dbo'::citext AS table_schema, name AS table_name,
-  'BASE TABLE'::citext AS table_type FROM sys.tables UNION ALL SELECT current_database()::citext, 'dbo', name, 'VIEW' FROM sys.views;
 CREATE OR REPLACE VIEW tsql_is.columns AS SELECT current_database()::citext AS table_catalog, 'dbo'::citext AS table_schema,
   __tsql_name(c.relname::text) AS table_name, __tsql_name(a.attname::text) AS column_name, a.attnum::int AS ordinal_position,
   (CASE format_type(a.atttypid, NULL) WHEN 'integer' THEN 'int' WHEN 'citext' THEN 'varchar' WHEN 'text' THEN 'varchar' WHEN 'boolean' THEN 'bit'
@@ -229,8 +193,6 @@ CREATE OR REPLACE VIEW tsql_is.columns AS SELECT current_database()::citext AS t
   (CASE WHEN a.attnotnull THEN 'NO' ELSE 'YES' END)::citext AS is_nullable, NULL::int AS character_maximum_length
   FROM pg_attribute a JOIN pg_class c ON c.oid = a.attrelid WHERE a.attnum > 0 AND NOT a.attisdropped
   AND c.relnamespace = 'public'::regnamespace AND c.relkind IN ('r', 'v', 'p') AND c.relname NOT LIKE '\_\_tsql%';
-CREATE OR REPLACE VIEW tsql_is.routines AS SELECT name AS routine_name, 'PROCEDURE'::citext AS routine_type FROM __tsql_procs
-  UNION ALL SELECT name, 'FUNCTION' FROM __tsql_funcs;
 ";
         static readonly object Lock = new object();
         static readonly HashSet<string> Ready = new HashSet<string>();

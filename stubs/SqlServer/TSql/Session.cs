@@ -24,7 +24,7 @@ namespace SqlServerStandIn.TSql
             public int? Return;
             public List<string> Tables = new List<string>();
         }
-        enum Flow { Next, Break, Continue, Return }
+        enum Flow { Next, Return }
 
         static readonly ConcurrentDictionary<string, List<Stmt>> Parsed = new ConcurrentDictionary<string, List<Stmt>>();
         static readonly ConditionalWeakTable<List<Token>, string> ExprCache = new ConditionalWeakTable<List<Token>, string>();
@@ -33,9 +33,7 @@ namespace SqlServerStandIn.TSql
         NpgsqlTransaction _tx;
         int _tranCount, _saves;
         bool _noCount;
-        decimal? _identity;
         long _rowCount;
-        int _lastError;
         TsqlError _caught;
         readonly Dictionary<string, string> _identCols = new Dictionary<string, string>();
         Dictionary<string, string> _names;
@@ -60,7 +58,7 @@ namespace SqlServerStandIn.TSql
         {
             RollbackAll();
             Sql("DISCARD TEMP; SET DateStyle = 'ISO, MDY'");
-            _noCount = false; _identity = null; _rowCount = 0; _lastError = 0; _caught = null;
+            _noCount = false; _rowCount = 0; _caught = null;
             _identCols.Clear();
         }
 
@@ -109,7 +107,6 @@ namespace SqlServerStandIn.TSql
         void Fail(BatchOutcome outc, Exception e)
         {
             var err = ToError(e);
-            _lastError = err.Number;
             outc.Items.Add(new BatchError { Number = err.Number, Severity = err.Severity, Message = err.Message });
             RollbackAll();   // like XACT_ABORT: an error that ends the batch ends its transaction
         }
@@ -180,23 +177,12 @@ namespace SqlServerStandIn.TSql
                 case IfStmt i:
                     if (Cond(i.Cond, f)) return Run(i.Then, f);
                     return i.Else != null ? Run(i.Else, f) : Flow.Next;
-                case WhileStmt w:
-                    while (Cond(w.Cond, f))
-                    {
-                        var fl = Run(w.Body, f);
-                        if (fl == Flow.Break) break;
-                        if (fl == Flow.Return) return fl;
-                    }
-                    return Flow.Next;
                 case TryStmt tr: return RunTry(tr, f);
                 case TranStmt t: Tran(t.Op); return Flow.Next;
                 case ExecStmt e: RunExec(e, f); return Flow.Next;
                 case ReturnStmt r:
                     f.Return = r.Expr == null ? 0 : (int)Runtime.Coerce(Eval(r.Expr, f), "int", 0);
                     return Flow.Return;
-                case RaiseStmt r: Raise(r, f); return Flow.Next;
-                case PrintStmt _: return Flow.Next;
-                case FlowStmt fs: return fs.Break ? Flow.Break : Flow.Continue;
                 case RoutineStmt rs: CreateRoutine(rs); return Flow.Next;
             }
             throw new TsqlError("Unsupported statement.");
@@ -250,7 +236,6 @@ namespace SqlServerStandIn.TSql
             string w = o.Words[0].Text.ToUpperInvariant();
             bool on = o.Words.Last().Is("ON");
             if (w == "NOCOUNT") _noCount = on;
-            else if (w == "DATEFORMAT") Sql("SET DateStyle = 'ISO, " + (o.Words[1].Text.ToLowerInvariant().StartsWith("d") ? "DMY" : o.Words[1].Text.ToLowerInvariant().StartsWith("y") ? "YMD" : "MDY") + "'");
             else if (w == "IDENTITY_INSERT" && !on)
             {
                 string table = o.Words[o.Words.Count - 2].Text;
@@ -292,36 +277,9 @@ namespace SqlServerStandIn.TSql
                 if (save != null && _tx != null) { try { _tx.Rollback(save); } catch { } }
                 var prev = _caught;
                 _caught = ToError(e);
-                _lastError = _caught.Number;
                 try { return Run(t.Catch, f); }
                 finally { _caught = prev; }
             }
-        }
-
-        void Raise(RaiseStmt r, Frame f)
-        {
-            var a = r.Args.Select(x => Eval(x, f)).ToList();
-            if (r.Throw)
-            {
-                if (a.Count == 0) throw _caught ?? new TsqlError("THROW without parameters must be inside a CATCH block.", 10704);
-                throw new TsqlError(Runtime.ToStr(a[1]), System.Convert.ToInt32(a[0]));
-            }
-            int sev = a.Count > 1 ? System.Convert.ToInt32(a[1]) : 16;
-            string msg = a[0] is int num ? "Error " + num : Runtime.ToStr(a[0]) ?? "";
-            int k = 3;
-            var sb = new StringBuilder();
-            for (int i = 0; i < msg.Length; i++)
-            {
-                if (msg[i] == '%' && i + 1 < msg.Length)
-                {
-                    int j = i + 1;
-                    while (j < msg.Length && "-+ #0123456789.lhI".IndexOf(msg[j]) >= 0) j++;
-                    if (j < msg.Length && "sdiuoxX".IndexOf(msg[j]) >= 0) { sb.Append(k < a.Count ? Runtime.ToStr(a[k++]) : "(null)"); i = j; continue; }
-                    if (msg[i + 1] == '%') { sb.Append('%'); i++; continue; }
-                }
-                sb.Append(msg[i]);
-            }
-            if (sev >= 11) throw new TsqlError(sb.ToString(), a[0] is int n2 ? n2 : 50000, sev);
         }
 
         // ---------- expressions ----------
@@ -376,21 +334,8 @@ namespace SqlServerStandIn.TSql
             switch (name)
             {
                 case "@@rowcount": return _rowCount.ToString(CultureInfo.InvariantCulture);
-                case "@@identity": return Runtime.Literal(_identity, "numeric");
                 case "@@scope_identity": return Runtime.Literal(f.ScopeIdentity, "numeric");
-                case "@@error": return _lastError.ToString(CultureInfo.InvariantCulture);
-                case "@@trancount": return _tranCount.ToString(CultureInfo.InvariantCulture);
-                case "@@spid": return _c.ProcessID.ToString(CultureInfo.InvariantCulture);
-                case "@@version": return "'Microsoft SQL Server (stand-in on PostgreSQL)'";
-                case "@@servername": return "'localhost'";
-                case "@@fetch_status": return "-1";
-                case "@@datefirst": return "7";
                 case "@@error_message": return Runtime.Literal(_caught?.Message, "nvarchar");
-                case "@@error_number": return Runtime.Literal(_caught?.Number, "int");
-                case "@@error_severity": return Runtime.Literal(_caught?.Severity, "int");
-                case "@@error_state": return Runtime.Literal(_caught?.State, "int");
-                case "@@error_line": return Runtime.Literal(_caught == null ? (int?)null : 1, "int");
-                case "@@error_procedure": return "NULL";
             }
             var v = Lookup(f, name);
             return v.Table != null ? "pg_temp." + Translator.Quote(v.Table) : Runtime.Literal(v.Value, v.Type);
@@ -417,7 +362,6 @@ namespace SqlServerStandIn.TSql
             { DropRoutine(q.Toks); return; }
             var tr = q.Tr ?? (q.Tr = Translator.Statement(q.Toks));
             string sql = Render(tr.Sql, f);
-            if (q.InsertExec != null) { InsertExec(sql, q.InsertExec, f); return; }
             string ident = tr.Kind == "dml" && tr.InsertTable != null ? IdentityCol(tr.InsertTable) : null;
             if (ident != null) sql += " RETURNING " + Translator.Quote(ident);
             if (tr.Kind == "ddl")
@@ -472,7 +416,7 @@ namespace SqlServerStandIn.TSql
                 }
                 if (ident != null && last != null && !(last[0] is DBNull))
                 {
-                    _identity = f.ScopeIdentity = System.Convert.ToDecimal(last[0], CultureInfo.InvariantCulture);
+                    f.ScopeIdentity = System.Convert.ToDecimal(last[0], CultureInfo.InvariantCulture);
                     if (tr.InsertCols != null && tr.InsertCols.Contains(ident)) ResyncIdentity(tr.InsertTable, ident);
                 }
                 _rowCount = affected;
@@ -553,41 +497,24 @@ namespace SqlServerStandIn.TSql
             Sql("SELECT setval(" + Translator.Lit(seq) + ", greatest(coalesce(max(" + c + "), 0), (SELECT CASE WHEN is_called THEN last_value ELSE last_value - 1 END FROM " + seq + ")) + 1, false) FROM " + t);
         }
 
-        void InsertExec(string insertSql, ExecStmt e, Frame f)
-        {
-            var inner = new Frame { Items = new List<BatchItem>(), Vars = f.Vars, Depth = f.Depth, Tables = f.Tables };
-            RunExec(e, inner, f);
-            long n = 0;
-            foreach (var rs in inner.Items.OfType<ResultSet>())
-            {
-                if (rs.Rows.Count == 0) continue;
-                Sql(insertSql + " VALUES " + string.Join(", ", rs.Rows.Select(row => "(" + string.Join(", ", row.Select(v => Runtime.Literal(v, null))) + ")")));
-                n += rs.Rows.Count;
-            }
-            _rowCount = n;
-            f.Items.Add(new RowCount { Count = _noCount ? -1 : n });
-        }
-
         // ---------- EXEC ----------
         sealed class Arg { public string Name; public object Value; public bool Output, IsDefault; public Var Target; }
 
-        void RunExec(ExecStmt e, Frame f, Frame varsFrame = null)
+        void RunExec(ExecStmt e, Frame f)
         {
-            varsFrame = varsFrame ?? f;
             if (e.Dynamic != null)
             {
-                string text = Runtime.ToStr(Eval(e.Dynamic, varsFrame));
+                string text = Runtime.ToStr(Eval(e.Dynamic, f));
                 var df = new Frame { Items = f.Items, Depth = f.Depth + 1, ScopeIdentity = null };
                 try { RunList(Parse(text, 1), df); } finally { DropTables(df); }
                 return;
             }
-            var args = e.Args.Select(a => ArgOf(a, varsFrame)).ToList();
+            var args = e.Args.Select(a => ArgOf(a, f)).ToList();
             int rc;
             if (e.Proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase)) rc = ExecSql(args, f);
-            else if (e.Proc.Equals("sp_rename", StringComparison.OrdinalIgnoreCase)) rc = Rename(args);
             else rc = CallProc(e.Proc, args, f);
             foreach (var a in args.Where(a => a.Output && a.Target != null)) a.Target.Value = Runtime.Coerce(a.Value, a.Target.Type, a.Target.Len);
-            if (e.RetVar != null) Lookup(varsFrame, e.RetVar).Value = rc;
+            if (e.RetVar != null) Lookup(f, e.RetVar).Value = rc;
         }
 
         Arg ArgOf(ExecArg a, Frame f)
@@ -635,18 +562,6 @@ namespace SqlServerStandIn.TSql
             }
             try { RunList(Parse(text, 1), df); } finally { DropTables(df); }
             foreach (var (a, name) in bound.Where(b => b.a.Output)) a.Value = df.Vars[name].Value;
-            return 0;
-        }
-
-        int Rename(List<Arg> args)
-        {
-            string from = Runtime.ToStr(args[0].Value).Replace("[", "").Replace("]", ""), to = Runtime.ToStr(args[1].Value);
-            string kind = args.Count > 2 ? Runtime.ToStr(args[2].Value).ToUpperInvariant() : "OBJECT";
-            var parts = from.Split('.');
-            if (kind == "COLUMN") Sql("ALTER TABLE " + Translator.Quote(parts[parts.Length - 2]) + " RENAME COLUMN " + Translator.Quote(parts.Last()) + " TO " + Translator.Quote(to));
-            else Sql("ALTER TABLE " + Translator.Quote(parts.Last()) + " RENAME TO " + Translator.Quote(to));
-            RegisterNames(new Dictionary<string, string> { { to.ToLowerInvariant(), to } });
-            _identCols.Clear();
             return 0;
         }
     }

@@ -838,17 +838,11 @@ namespace SqlServerStandIn.TSql
         static bool IsHint(string w) => w.Equals("NOLOCK", StringComparison.OrdinalIgnoreCase) || w.Equals("READUNCOMMITTED", StringComparison.OrdinalIgnoreCase) || w.Equals("ROWLOCK", StringComparison.OrdinalIgnoreCase) || w.Equals("UPDLOCK", StringComparison.OrdinalIgnoreCase);
 
         static readonly Dictionary<string, string> Same = new[] {
-            "LEFT","RIGHT","LTRIM","RTRIM","UPPER","LOWER","REPLACE","REVERSE","ABS","FLOOR","CEILING","POWER","SQRT","SIGN","COALESCE",
-            "NULLIF","ASCII","CONCAT","ROUND","ROW_NUMBER","RANK","DENSE_RANK","NTILE","COUNT","SUM","AVG","MIN","MAX","EXP","LOG",
-            "SUBSTRING","LAG","LEAD","FIRST_VALUE","LAST_VALUE" }.ToDictionary(x => x, x => x.ToLowerInvariant(), StringComparer.OrdinalIgnoreCase);
+            "LEFT","RIGHT","LTRIM","RTRIM","REPLACE","COALESCE","NULLIF","ROW_NUMBER","COUNT","SUM","AVG","MIN","MAX","SUBSTRING" }.ToDictionary(x => x, x => x.ToLowerInvariant(), StringComparer.OrdinalIgnoreCase);
         static readonly Dictionary<string, string> Renamed = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
-            {"ISNULL","tsql_isnull"},{"LEN","tsql_len"},{"DATALENGTH","octet_length"},{"CHARINDEX","charindex"},{"NEWID","newid"},
-            {"GETDATE","getdate"},{"SYSDATETIME","getdate"},{"GETUTCDATE","getutcdate"},{"STUFF","stuff"},{"FORMAT","tsql_format"},
-            {"OBJECT_ID","object_id"},{"OBJECT_NAME","object_name"},{"REPLICATE","repeat"},{"CHAR","chr"},{"NCHAR","chr"},
-            {"UNICODE","ascii"},{"ISNUMERIC","isnumeric"},{"ISDATE","isdate"},{"COUNT_BIG","count"},{"RAND","random"},
-            {"ENCRYPTBYPASSPHRASE","encryptbypassphrase"},{"DECRYPTBYPASSPHRASE","decryptbypassphrase"},{"STRING_AGG","tsql_string_agg"},
-            {"DB_NAME","db_name"},{"HOST_NAME","host_name"},{"SUSER_SNAME","suser_sname"},{"USER_NAME","suser_sname"},{"APP_NAME","app_name"},
-            {"DATEFROMPARTS","make_date"},{"EOMONTH","eomonth"} };
+            {"ISNULL","tsql_isnull"},{"LEN","tsql_len"},{"CHARINDEX","charindex"},{"NEWID","newid"},{"GETDATE","getdate"},
+            {"STUFF","stuff"},{"FORMAT","tsql_format"},{"OBJECT_ID","object_id"},{"RAND","random"},
+            {"ENCRYPTBYPASSPHRASE","encryptbypassphrase"},{"DECRYPTBYPASSPHRASE","decryptbypassphrase"} };
         static readonly Dictionary<string, string> Units = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) {
             {"year","year"},{"yy","year"},{"yyyy","year"},{"quarter","quarter"},{"qq","quarter"},{"q","quarter"},{"month","month"},{"mm","month"},{"m","month"},
             {"dayofyear","dayofyear"},{"dy","dayofyear"},{"y","dayofyear"},{"day","day"},{"dd","day"},{"d","day"},{"week","week"},{"wk","week"},{"ww","week"},
@@ -872,9 +866,8 @@ namespace SqlServerStandIn.TSql
                     Convert(T.GetRange(args[0].a, te - args[0].a), A(1), args.Count > 2 ? A(2) : null);
                     return;
                 }
-                case "CAST": case "TRY_CAST": case "TRY_CONVERT":
+                case "CAST":
                 {
-                    if (u == "TRY_CONVERT") { Convert(T.GetRange(args[0].a, args[0].b - args[0].a), A(1), args.Count > 2 ? A(2) : null); return; }
                     int asAt = -1, d = 0;
                     for (int k = open + 1; k < close; k++) { if (T[k].IsOp("(")) d++; else if (T[k].IsOp(")")) d--; else if (d == 0 && T[k].Is("AS")) asAt = k; }
                     Convert(T.GetRange(asAt + 1, close - asAt - 1), Sub(open + 1, asAt), null);
@@ -882,15 +875,8 @@ namespace SqlServerStandIn.TSql
                 }
                 case "DATEADD": W("dateadd(" + Unit(T[args[0].a]) + ", " + A(1) + ", " + DateArg(args[2].a, args[2].b) + ")"); return;
                 case "DATEDIFF": W("datediff(" + Unit(T[args[0].a]) + ", " + DateArg(args[1].a, args[1].b) + ", " + DateArg(args[2].a, args[2].b) + ")"); return;
-                case "DATEPART": W("datepart(" + Unit(T[args[0].a]) + ", " + A(1) + ")"); return;
-                case "DATENAME": W("datename(" + Unit(T[args[0].a]) + ", " + A(1) + ")"); return;
-                case "YEAR": case "MONTH": case "DAY": W("datepart(" + Lit(u.ToLowerInvariant()) + ", " + A(0) + ")"); return;
-                case "IIF": W("(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)"); return;
-                case "SPACE": W("repeat(' ', " + A(0) + ")"); return;
-                case "SCOPE_IDENTITY": case "IDENT_CURRENT": W(VarRef("@@scope_identity")); return;
-                case "ERROR_MESSAGE": case "ERROR_NUMBER": case "ERROR_SEVERITY": case "ERROR_STATE": case "ERROR_LINE": case "ERROR_PROCEDURE":
-                    W(VarRef("@@" + u.ToLowerInvariant())); return;
-                case "XACT_STATE": W(VarRef("@@trancount")); return;
+                case "SCOPE_IDENTITY": W(VarRef("@@scope_identity")); return;
+                case "ERROR_MESSAGE": W(VarRef("@@error_message")); return;
             }
             // COUNT is int in T-SQL (bigint in PostgreSQL); a windowed one keeps its OVER after it
             if (u == "COUNT" && !(close + 1 < T.Count && T[close + 1].Is("OVER"))) W("CAST(count(" + all() + ") AS integer)");
