@@ -41,10 +41,11 @@ public class StartTests
     public void The_dashboard_counts_follow_the_tickets()
     {
         var site = Site.Admin();
-        int before = (int)site.Call("WS_Home", "TotalCount", AllTime())["Data"]["Table"][0]["Total"];
+        var day = AllTime(new { FromDate = "2090-01-01", ToDate = "2090-01-01" });   // a day no other test's tickets fall on
+        int before = (int)site.Call("WS_Home", "TotalCount", day)["Data"]["Table"][0]["Total"];
         Site.Sql("insert into Ticket_Master(ticket_id,queue_id,Subject,Start_Date,CAREATE_DATE,Status_Id) " +
-                 "select 'TKT-DASH', min(queue_id), 'Dashboard count', GETDATE(), GETDATE(), (select status_id from status_master where status='Open') from queue_master");
-        var reply = site.Call("WS_Home", "TotalCount", AllTime());
+                 "select 'TKT-DASH', min(queue_id), 'Dashboard count', '2090-01-01', GETDATE(), (select status_id from status_master where status='Open') from queue_master");
+        var reply = site.Call("WS_Home", "TotalCount", day);
         Assert.Equal("101", (string)reply["Message"]);
         Assert.Equal(before + 1, (int)reply["Data"]["Table"][0]["Total"]);
     }
