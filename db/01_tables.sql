@@ -253,7 +253,7 @@ CREATE TABLE dbo.queue_master (
 )
 GO
 CREATE TABLE dbo.queue_account_master (
-    queue_id int NULL,
+    queue_id int NULL REFERENCES dbo.queue_master ON DELETE CASCADE,
     default_account_id int NULL,
     send_account_id int NULL,
     id int IDENTITY(1,1) PRIMARY KEY
@@ -304,7 +304,7 @@ CREATE TABLE dbo.template_master (
 GO
 CREATE TABLE dbo.Queue_Template_Grid (
     Id int IDENTITY(1,1) PRIMARY KEY,
-    Queue_Id int NULL,
+    Queue_Id int NULL REFERENCES dbo.queue_master ON DELETE CASCADE,
     Template_Id int NULL,
     Actions varchar(50) NULL,
     IsCustomerEmail bit NULL,

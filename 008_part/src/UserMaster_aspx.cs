@@ -89,7 +89,7 @@ public partial class UserMaster : MyDataPage
             Master.ErrorMessage("Password is Required.");
             return false;
         }
-        if (ddlusertype.SelectedValue == "0")
+        if (ddlusertype.SelectedIndex <= 0)
         {
             Master.ErrorMessage("User Type is Required.");
             return false;
@@ -266,11 +266,11 @@ public partial class UserMaster : MyDataPage
             return;
         }
         int i = FunctionClassObj.ExecuteScalar("INSERT INTO User_Master(name,email,phoneno,user_name,password,user_type,active" +
-        ",created_date,created_by,signature,AutoAssign)Values('" + txtname.Text.Trim().Replace("'", "''") +
+        ",created_date,created_by,signature,AutoAssign,manager_id)Values('" + txtname.Text.Trim().Replace("'", "''") +
         "','" + txtemail.Text.Trim().Replace("'", "''") + "','" + txtphoneno.Text.Trim().Replace("'", "''") +
         "','" + txtusername.Text.Trim().Replace("'", "''") +
         "', ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER','" + txtpassword.Text.Trim().Replace("'", "''") + "')" +
-        ",'" + ddlusertype.SelectedValue + "','" + ddlisactive.SelectedValue + "',GETDATE()," + Session["user_id"] + ",'" + Server.HtmlEncode(txtsignature.Content) + "','" + cbAutoAssign.Checked.ToString() + "');SELECT SCOPE_IDENTITY()");
+        ",'" + ddlusertype.SelectedValue + "','" + ddlisactive.SelectedValue + "',GETDATE()," + Session["user_id"] + ",'" + Server.HtmlEncode(txtsignature.Content) + "','" + cbAutoAssign.Checked.ToString() + "'," + ddlmanager.SelectedValue + ");SELECT SCOPE_IDENTITY()");
 
         if (ddlusertype.SelectedItem.Text.ToUpper() == "AGENT")
         {

@@ -258,12 +258,12 @@ public partial class Emailaccounts : MyDataPage
         {
             return;
         }
-        if (FunctionClassObj.ExecuteCommand("INSERT INTO EmailAccount_master(Exchange_Version,email_id,display_name,user_name,password,IncomingMailServer,Incoming_Port,Incoming_Enable_SSL,OutgoingMailServer,Outgoing_Port,Outgoing_Enable_SSL,Security_Protocol,created_date,created_by,outgoing_user_name,outgoing_password,ServerType,Stop_Incoming,Stop_Outgoing)Values("
+        if (FunctionClassObj.ExecuteCommand("INSERT INTO EmailAccount_master(Exchange_Version,email_id,display_name,user_name,password,IncomingMailServer,Incoming_Port,Incoming_Enable_SSL,OutgoingMailServer,Outgoing_Port,Outgoing_Enable_SSL,Security_Protocol,created_date,created_by,outgoing_user_name,outgoing_password,ServerType,Stop_Incoming,Stop_Outgoing,IsActive)Values("
                            + ToSqlId(ddlExchangeService.SelectedValue) + ",'"+ txtEmailId.Text.Trim().Replace("'", "''") + "','" + txtdisplayname.Text.Trim().Replace("'", "''") + "','" + txtUsername.Text.Trim().Replace("'", "''") + "','" + txtpassword.Text.Trim().Replace("'", "''")
                            + "', '" + txtincomingmailserver.Text.Trim().Replace("'", "''") + "','" + FunctionClassObj.StringToInt(txtincomingport.Text.Trim().Replace("'", "''")) + "', '" + incomingserverenablessl.Checked
                            + "','" + txtoutgoingmailserver.Text.Trim().Replace("'", "''") + "', '" + FunctionClassObj.StringToInt(txtoutgoingport.Text.Trim().Replace("'", "''")) + "','" + outgoingserverenablessl.Checked
                            + "','" + ddlsecurituprotocol.SelectedValue.Replace("'", "''") + "', GETDATE()," + this.Session["user_id"] + ",'" + txtOutUsername.Text.Trim().Replace("'", "''") + "','" + txtOutPassword.Text.Trim().Replace("'", "''")
-                           + "','" + ddlServerType.SelectedValue.ToString().Replace("'", "''") + "','" + chkStopIncmng.Checked + "','" + chkStopoutgng.Checked + "')") > 0)
+                           + "','" + ddlServerType.SelectedValue.ToString().Replace("'", "''") + "','" + chkStopIncmng.Checked + "','" + chkStopoutgng.Checked + "','" + chkisactive.Checked + "')") > 0)
         {
             Master.SuccessMessage("Record Saved Successfully.");
             ClearData();

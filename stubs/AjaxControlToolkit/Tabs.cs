@@ -106,5 +106,14 @@ namespace AjaxControlToolkit
             base.OnInit(e);
             if (ContentTemplate != null) ContentTemplate.InstantiateIn(this);
         }
+
+        // Content without the writer's indentation, which a text area would post back as part of it (as the Editor).
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            int indent = writer.Indent;
+            writer.Indent = 0;
+            base.RenderContents(writer);
+            writer.Indent = indent;
+        }
     }
 }

@@ -97,7 +97,7 @@ public class SetupPageTests
         Assert.Equal("<b>Yours: ##subject##</b>", site.Form[site.Name("txtemailcontent_Agent")]);
         site.Post(F("txttemplatename", "Welcome10b", "txtsmstemplatebody", "It's ##ticketid##"), "btnupate");
         Assert.Equal("Record Saved Successfully.", site.Message);
-        Assert.Equal("It's ##ticketid##", Site.Sql("select dbo.HtmlDecode(sms_template_body) from template_master where template_name='Welcome10b'").Rows[0][0]);
+        Assert.Equal("It's ##ticketid##|Agent ##ticketid##", Site.Sql("select dbo.HtmlDecode(sms_template_body)+'|'+dbo.HtmlDecode(sms_template_body_user) from template_master where template_name='Welcome10b'").Rows[0][0]);
 
         ExportAndDelete(site, "txtsearchtemplatename", "Welcome10b", "Welcome10b", "Dear ##CustomerName##");
     }
@@ -112,13 +112,13 @@ public class SetupPageTests
         Assert.DoesNotMatch("<input[^>]*txtincomingport\"[^>]*disabled", site.Html);
         site.Post(F("txtEmailId", "accounts10@tms.test", "txtdisplayname", "Accounts", "txtUsername", "accounts10@tms.test", "txtpassword", "tms",
             "txtOutUsername", "accounts10@tms.test", "txtOutPassword", "tms", "txtincomingmailserver", "127.0.0.1", "txtincomingport", "110",
-            "txtoutgoingmailserver", "127.0.0.1", "txtoutgoingport", "25", "ddlServerType", "POP3"), "btnsave");
+            "txtoutgoingmailserver", "127.0.0.1", "txtoutgoingport", "25", "ddlServerType", "POP3", "chkisactive", "on"), "btnsave");
         Assert.Equal("Record Saved Successfully.", site.Message);
 
         Edit(site, "txtsearchemailid", "accounts10@tms.test", "accounts10@tms.test");
         Assert.Equal("110", site.Form[site.Name("txtincomingport")]);
         Assert.Equal("tms", site.Form[site.Name("txtpassword")]);
-        site.Post(F("txtdisplayname", "Accounts Desk", "chkisactive", "on"), "btnupate");
+        site.Post(F("txtdisplayname", "Accounts Desk"), "btnupate");
         Assert.Equal("Record Saved Successfully.", site.Message);
         Assert.Equal(true, Site.Sql("select IsActive from emailaccount_master where display_name='Accounts Desk'").Rows[0][0]);
 
@@ -195,6 +195,7 @@ public class SetupPageTests
         Assert.Equal("BL##yyMMdd", Site.Sql("select ticket_prefix from queue_master where name='Billing10'").Rows[0][0]);
 
         ExportAndDelete(site, "txtsearchqueuename", "Billing10", "Billing10", "billing10@tms.test");
+        NewQueue(AddTab("queue.aspx"), "Billing10b", account, template);
     }
 
     static string Regex(string text, string pattern) => System.Text.RegularExpressions.Regex.Match(text, pattern).Groups[1].Value;

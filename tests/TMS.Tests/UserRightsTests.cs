@@ -11,11 +11,11 @@ public class UserRightsTests
     static readonly string Run = (DateTime.Now.Ticks / 10000 % 1000000).ToString();
 
     /// <summary>A user made in the database, of the named type, with his name as password; returns his id.</summary>
-    static int NewUser(string name, string type, int managerId = 1)
+    static int NewUser(string name, string type)
     {
         Site.Sql("insert into user_master(name,user_name,password,user_type,active,manager_id) " +
-                 "select @name, @name, ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER', @name), id, 1, @manager from UserType_Master where UserType=@type",
-                 ("@name", name), ("@type", type), ("@manager", managerId));
+                 "select @name, @name, ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER', @name), id, 1, 1 from UserType_Master where UserType=@type",
+                 ("@name", name), ("@type", type));
         return (int)Site.Sql("select user_id from user_master where user_name=@name", ("@name", name)).Rows[0][0];
     }
 
@@ -25,6 +25,8 @@ public class UserRightsTests
         var row = Regex.Matches(HttpUtility.HtmlDecode(site.Html), "<tr.*?</tr>", RegexOptions.Singleline).Cast<Match>().First(m => m.Value.Contains(">" + text + "<"));
         return Regex.Match(row.Value, "name=\"([^\"]+\\$" + id + ")\"").Groups[1].Value;
     }
+
+    static void OpenUsers(int userId) => Site.Sql("insert into Rights_Master(User_Id,Form_Id,Form_Open,Form_Insert,Form_Update,Form_Delete,exportto_excel) select @u, Form_Id, 1, 1, 1, 1, 1 from Menu_Master where Form_Url='UserMaster.aspx'", ("@u", userId));
 
     static object One(string sql, params (string, object)[] parameters) => Site.Sql(sql, parameters).Rows[0][0];
 
@@ -110,6 +112,12 @@ public class UserRightsTests
         var agent = new Site();
         agent.Login(user, "secret");
         Assert.EndsWith("Home.aspx", agent.Url.AbsolutePath);
+        OpenUsers(userId);
+        agent.Get("UserMaster.aspx");
+        agent.Post(eventTarget: "TabContainer1", eventArgument: "1");
+        agent.Post(new Dictionary<string, string> { ["txtname"] = "Sub", ["txtusername"] = "sub" + Run, ["txtpassword"] = "secret" }, "btnsave");
+        Assert.Equal("User Type is Required.", agent.Message);
+        Assert.Equal(0, One("select count(1) from user_master where user_name=@n", ("@n", "sub" + Run)));
 
         site.Post(eventTarget: "TabContainer1", eventArgument: "0");
         site.Post(new Dictionary<string, string> { ["txtsearchusername"] = user }, "btnsearchrecord");
@@ -122,9 +130,13 @@ public class UserRightsTests
     public void A_manager_lists_only_his_own_team()
     {
         int managerId = NewUser("boss" + Run, "manager");
-        Site.Sql("insert into Rights_Master(User_Id,Form_Id,Form_Open,Form_Insert,Form_Update,Form_Delete,exportto_excel) select @u, Form_Id, 1, 1, 1, 1, 1 from Menu_Master where Form_Url='UserMaster.aspx'", ("@u", managerId));
-        NewUser("teamof" + Run, "agent", managerId);
+        OpenUsers(managerId);
         NewUser("notteam" + Run, "agent");
+        var site = Site.Admin();
+        site.Get("UserMaster.aspx");
+        site.Post(eventTarget: "TabContainer1", eventArgument: "1");
+        site.Post(new Dictionary<string, string> { ["txtname"] = "Team", ["txtusername"] = "teamof" + Run, ["txtpassword"] = "secret", ["ddlmanager"] = managerId.ToString(),
+            ["ddlusertype"] = One("select id from UserType_Master where UserType='agent'").ToString() }, "btnsave");
         var manager = new Site();
         manager.Login("boss" + Run, "boss" + Run);
         manager.Get("UserMaster.aspx");
