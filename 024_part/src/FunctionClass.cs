@@ -1850,7 +1850,7 @@ public class FunctionClass : IDisposable
             FunctionClass function = new FunctionClass();
             try
             {
-                Tuple<string, string, string, string, string, string> curr_template_data = GetTemplate(Queueid, "Auto Assign");
+                Tuple<string, string, string, string, string, string> curr_template_data = GetTemplate(Queueid, "Manual Assign");
 
                 string subject = curr_template_data.Item1;
                 string content = curr_template_data.Item2;

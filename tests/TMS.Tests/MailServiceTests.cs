@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>A queue of this class's own with a POP3 mailbox on the local mail server, a send account, the SMS stand-in as its
-/// SMS API, "Open", "Reopen" and "Auto Assign" templates, lists of senders who get no ticket or no auto-reply, auto-assign
+/// SMS API, "Open", "Reopen" and "Manual Assign" templates, lists of senders who get no ticket or no auto-reply, auto-assign
 /// on, and two auto-assign agents with phones.</summary>
 public class MailQueue
 {
@@ -29,10 +29,10 @@ public class MailQueue
                  "insert into template_master(template_name,email_subject,template_body) values('Open 18','Ticket Id :- ##ticketid## received','&lt;p&gt;We got: ##subject##&lt;/p&gt;'); " +
                  "insert into template_master(template_name,email_subject,template_body) values('Reopen 18','Ticket ##ticketid## reopened','&lt;p&gt;Reopened&lt;/p&gt;'); " +
                  "insert into template_master(template_name,email_subject,template_body,email_subject_user,template_body_user,sms_template_body_user) " +
-                 "values('Auto Assign 18','Ticket ##ticketid## assigned','&lt;p&gt;##Agent_Name## has it&lt;/p&gt;','New ##ticketid##','&lt;p&gt;Yours: ##subject##&lt;/p&gt;','Ticket ##ticketid## is yours'); " +
+                 "values('Manual Assign 18','Ticket ##ticketid## assigned','&lt;p&gt;##Agent_Name## has it&lt;/p&gt;','New ##ticketid##','&lt;p&gt;Yours: ##subject##&lt;/p&gt;','Ticket ##ticketid## is yours'); " +
                  "insert into Queue_Template_Grid(Queue_Id,Template_Id,Actions,IsCustomerEmail,IsCustomerSMS,IsUserEmail,IsUserSMS) " +
                  "select q.queue_id,t.template_id,substring(t.template_name,1,len(t.template_name)-3),1,0,1,1 from queue_master q, template_master t " +
-                 "where q.name='Mail 18' and t.template_name in ('Open 18','Reopen 18','Auto Assign 18'); " +
+                 "where q.name='Mail 18' and t.template_name in ('Open 18','Reopen 18','Manual Assign 18'); " +
                  "insert into user_master(name,user_name,email,phoneno,password,user_type,active,manager_id,AutoAssign) " +
                  "select 'Agent ' + n,'agent' + n,'agent' + n + '@tms.test','55518' + n,ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER','agent' + n),id,1,1,1 " +
                  "from UserType_Master, (select '18a' n union all select '18b') a where UserType='agent'; " +
