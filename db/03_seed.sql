@@ -74,3 +74,8 @@ INSERT INTO dbo.category_master (name, Queue_Id, created_date, created_by) VALUE
 GO
 INSERT INTO dbo.queuerights_master (queue_id, user_id, queue_view) VALUES (1, 1, 1)
 GO
+INSERT INTO dbo.Meter_Type_Master (name) VALUES ('Single Phase')
+INSERT INTO dbo.Meter_Type_Master (name) VALUES ('Three Phase')
+INSERT INTO dbo.Meter_Make_Master (name) VALUES ('Genus')
+INSERT INTO dbo.Meter_Make_Master (name) VALUES ('Secure')
+GO

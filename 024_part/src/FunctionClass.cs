@@ -1279,7 +1279,7 @@ public class FunctionClass : IDisposable
         StreamReader sr = null;
         try
         {
-            if (string.IsNullOrEmpty(APIString) && string.IsNullOrEmpty(phoneNo))
+            if (string.IsNullOrEmpty(APIString) || string.IsNullOrEmpty(phoneNo))
             {
                 ReturnString = "Invalid API String or Phone No";
             }
@@ -1985,8 +1985,8 @@ public class FunctionClass : IDisposable
                     {
                         mailMailMessage.LoadXml(paraXMLFilePath + "//" + dt.Rows[i]["date"].ToString() + "//" + dt.Rows[i]["Pre_email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml");
                     }
-                    string rowUserEmailContent = function.ReplaceTemplateContent(userEmailContent, dt.Rows[i]["ticket_id"].ToString(), dt.Rows[i]["phone_no"].ToString(), "", "", WebUtility.HtmlDecode(mailMailMessage.Body), dt.Rows[i]["subject"].ToString(), dt.Rows[i]["name"].ToString(), dt.Rows[i]["signature"].ToString(), "", dt.Rows[i]["customer_name"].ToString(), dt.Rows[i]["Pri_from"].ToString(), dt.Rows[i]["Pri_to"].ToString(), dt.Rows[i]["Pri_cc"].ToString(), dt.Rows[i]["IsHappyCode"].ToString() == "1" ? dt.Rows[i]["Happy_Code"].ToString() : "", "", dt.Rows[i]["email_id"].ToString(),dt.Rows[i]["phoneno"].ToString());
-                    string rowContent = function.ReplaceTemplateContent( content, dt.Rows[i]["ticket_id"].ToString(), dt.Rows[i]["phone_no"].ToString(), "", "", WebUtility.HtmlDecode(mailMailMessage.Body), dt.Rows[i]["subject"].ToString(), dt.Rows[i]["name"].ToString(), dt.Rows[i]["signature"].ToString(), "", dt.Rows[i]["customer_name"].ToString(), dt.Rows[i]["Pri_from"].ToString(), dt.Rows[i]["Pri_to"].ToString(), dt.Rows[i]["Pri_cc"].ToString(), dt.Rows[i]["IsHappyCode"].ToString() == "1" ? dt.Rows[i]["Happy_Code"].ToString() : "", "", dt.Rows[i]["email_id"].ToString(),dt.Rows[i]["phoneno"].ToString());
+                    string rowUserEmailContent = function.ReplaceTemplateContent(userEmailContent, dt.Rows[i]["ticket_id"].ToString(), dt.Rows[i]["phone_no"].ToString(), "", "", WebUtility.HtmlDecode(mailMailMessage.Body), dt.Rows[i]["subject"].ToString(), dt.Rows[i]["name"].ToString(), dt.Rows[i]["signature"].ToString(), "", dt.Rows[i]["customer_name"].ToString(), dt.Rows[i]["Pri_from"].ToString(), dt.Rows[i]["Pri_to"].ToString(), dt.Rows[i]["Pri_cc"].ToString(), Convert.ToBoolean(dt.Rows[i]["IsHappyCode"].ToString()) ? dt.Rows[i]["Happy_Code"].ToString() : "", "", dt.Rows[i]["email_id"].ToString(),dt.Rows[i]["phoneno"].ToString());
+                    string rowContent = function.ReplaceTemplateContent( content, dt.Rows[i]["ticket_id"].ToString(), dt.Rows[i]["phone_no"].ToString(), "", "", WebUtility.HtmlDecode(mailMailMessage.Body), dt.Rows[i]["subject"].ToString(), dt.Rows[i]["name"].ToString(), dt.Rows[i]["signature"].ToString(), "", dt.Rows[i]["customer_name"].ToString(), dt.Rows[i]["Pri_from"].ToString(), dt.Rows[i]["Pri_to"].ToString(), dt.Rows[i]["Pri_cc"].ToString(), Convert.ToBoolean(dt.Rows[i]["IsHappyCode"].ToString()) ? dt.Rows[i]["Happy_Code"].ToString() : "", "", dt.Rows[i]["email_id"].ToString(),dt.Rows[i]["phoneno"].ToString());
 
                     if (dt.Rows[i]["conversation_type"].ToString() == "Auto Assign Agent")
                     {

@@ -533,9 +533,9 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
                 HappyCode = NewHappyCode();
 
-                SQLQuery = @"INSERT INTO Ticket_Master(Happy_Code,subject,ticket_prefix,start_mode,start_date,customer_name," +
+                SQLQuery = @"INSERT INTO Ticket_Master(Incoming_Mail_id,Happy_Code,subject,ticket_prefix,start_mode,start_date,customer_name," +
                    "unique_id,phone_no,queue_id,category_id, subcategory_id,[from],[to],cc,bcc,priority_id,status_id,assigned_to,isassigned,assigned_by,assigned_on,ticket_created_by)" +
-                   "values( '" + HappyCode + "','" + SqlText(Subject) + "','" + ticketprefix + "','" + conversationmode + "'" +
+                   "values( '" + fromemail + "','" + HappyCode + "','" + SqlText(Subject) + "','" + ticketprefix + "','" + conversationmode + "'" +
                    ",GETDATE(),'" + CustomerName.Trim().Replace("'", "''") + "',"+ 
                    " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + fss.StringToInt(queue) + "', '" + fss.StringToInt(category_id) + "',0," +
                    "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + fss.StringToInt(Status_id) + "',NULL,NULL,'" + SqlText(Agentid) + "',GETDATE()," +
@@ -821,10 +821,10 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
                 HappyCode = NewHappyCode();
 
-            SQLQuery = @"INSERT INTO Ticket_Master(Happy_Code,subject,ticket_prefix,start_mode,start_date,customer_name," +
+            SQLQuery = @"INSERT INTO Ticket_Master(Incoming_Mail_id,Happy_Code,subject,ticket_prefix,start_mode,start_date,customer_name," +
                    "unique_id,phone_no,queue_id,category_id, subcategory_id,[from],[to],cc,bcc,priority_id,status_id,assigned_to,isassigned," +
                    "assigned_by,assigned_on,ticket_created_by,Log_id)" +
-                   "values( '" + HappyCode + "','" + SqlText(Subject.Trim()) + "','" + ticketprefix + "','" + conversationmode + "'" +
+                   "values( '" + fromemail + "','" + HappyCode + "','" + SqlText(Subject.Trim()) + "','" + ticketprefix + "','" + conversationmode + "'" +
                    ",GETDATE(),'" + CustomerName.Trim().Replace("'", "''") + "'," +
                    " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + fss.StringToInt(queue) + "', '" + fss.StringToInt(category_id) + "',0," +
                    "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + fss.StringToInt(Status_id) + "',NULL,NULL,'" + AgentUser_Id + "',GETDATE()," +
@@ -975,9 +975,9 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
                 HappyCode = NewHappyCode();
 
-                SQLQuery = @"INSERT INTO Ticket_Master(Happy_Code,subject,ticket_prefix,start_mode,start_date,customer_name," +
+                SQLQuery = @"INSERT INTO Ticket_Master(Incoming_Mail_id,Happy_Code,subject,ticket_prefix,start_mode,start_date,customer_name," +
                    "unique_id,phone_no,queue_id,category_id, subcategory_id,[from],[to],cc,bcc,priority_id,status_id,assigned_to,isassigned,assigned_by,assigned_on,ticket_created_by)" +
-                   "values( '" + HappyCode + "','" + SqlText(Subject.Trim()) + "','" + ticketprefix + "','" + conversationmode + "'" +
+                   "values( '" + fromemail + "','" + HappyCode + "','" + SqlText(Subject.Trim()) + "','" + ticketprefix + "','" + conversationmode + "'" +
                    ",GETDATE(),'" + CustomerName.Trim().Replace("'", "''") + "'," +
                    " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + fss.StringToInt(queue) + "', '" + fss.StringToInt(category_id) + "',0," +
                    "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + fss.StringToInt(Status_id) + "',NULL,NULL,'" + Agentid + "',GETDATE()," +

@@ -167,14 +167,14 @@ public class DeviceAPI : System.Web.Services.WebService
                 System.Text.StringBuilder email_history = new System.Text.StringBuilder();
                 string emaildownloadfolder = System.Configuration.ConfigurationManager.AppSettings["EmailFolder"].ToString();
 
-                DataSet ds = objfun.GetDataSet("SELECT  category_id,subcategory_id,priority_id,email_message_id,convert(varchar(20), conversation_date, 100)conversation_date, [From],[to],[cc],[bcc],[subject],Old_Seal_Number, Old_Smart_Meter_Type, Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make,New_Meter_Number, New_Sim_Number, New_Module_No, Sealing_certificate_No,Old_meter_reading, New_meter_reading, meter_install_date FROM conversation_master WHERE ticket_unique_id = '" + SqlText(ticketid) + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC " +
+                DataSet ds = objfun.GetDataSet("SELECT  category_id,subcategory_id,priority_id,coalesce(xml_file_name,email_message_id)xml_file,CONVERT(varchar(10),conversation_date,112)date,convert(varchar(20), conversation_date, 100)conversation_date, [From],[to],[cc],[bcc],[subject],Old_Seal_Number, Old_Smart_Meter_Type, Old_Smart_Meter_Make, Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make,New_Meter_Number, New_Sim_Number, New_Module_No, Sealing_certificate_No,Old_meter_reading, New_meter_reading, meter_install_date FROM conversation_master WHERE ticket_unique_id = '" + SqlText(ticketid) + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC " +
                                                       " SELECT Top 1 d.queue_id,customer_name,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,c.email_id,a.Happy_Code,d.IsHappyCode FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id JOIN queue_account_master e WITH(NOLOCK) ON e.queue_id=d.queue_id " +
                                                      " JOIN emailaccount_master c WITH(NOLOCK) ON c.emailaccount_id=e.Send_Account_Id WHERE ticket_unique_id = '" + SqlText(ticketid) + "' ");
 
                 Email email = new Chilkat.Email();
                 for (int xcount = 0; xcount < ds.Tables[0].Rows.Count; xcount++)
                 {
-                    bool success1 = email.LoadXml(emaildownloadfolder + "//" + ds.Tables[0].Rows[xcount]["email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml");
+                    bool success1 = email.LoadXml(emaildownloadfolder + "//" + ds.Tables[0].Rows[xcount]["date"] + "//" + ds.Tables[0].Rows[xcount]["xml_file"].ToString().Replace("<", "").Replace(">", "") + ".xml");
                     if (success1 == true)
                     {
                         email_history.Append("<br/><span style='font-size:13px;font-family:tahoma;'> -----------------------------Original Message-------------------------------</span></br>");

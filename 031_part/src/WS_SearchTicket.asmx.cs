@@ -17,6 +17,11 @@ public class WS_SearchTicket : System.Web.Services.WebService
     DataSet dataset = new DataSet();
     string Response = string.Empty;
 
+    private static string SqlText(string value)
+    {
+        return value == null ? null : value.Replace("'", "''");
+    }
+
     public WS_SearchTicket()
     {
         FunctionClassObj.CheckSession();
@@ -171,14 +176,14 @@ public class WS_SearchTicket : System.Web.Services.WebService
 
             if (MainObject.ExportToExcel == "" || MainObject.ExportToExcel == null)
             {
-                strSql = "exec SearchTicket " + MainObject.PageIndex + ",'" + MainObject.PageSize + "', '" + MainObject.ticketid.Trim() + "','" + MainObject.uniqueid.Trim() + "','" + MainObject.customer_id.Trim() + "','" + MainObject.customer_name.Trim() + "', '" + MainObject.queue_id + "','" + MainObject.category_id + "', '" + MainObject.status_id + "','" + MainObject.priority_id + "', '" + MainObject.assigned_to + "','" + MainObject.from.Trim() + "','" + MainObject.phone_no + "', '" + MainObject.subject + "',";
+                strSql = "exec SearchTicket " + MainObject.PageIndex + ",'" + MainObject.PageSize + "', '" + SqlText(MainObject.ticketid.Trim()) + "','" + SqlText(MainObject.uniqueid.Trim()) + "','" + SqlText(MainObject.customer_id.Trim()) + "','" + SqlText(MainObject.customer_name.Trim()) + "', '" + MainObject.queue_id + "','" + MainObject.category_id + "', '" + MainObject.status_id + "','" + MainObject.priority_id + "', '" + MainObject.assigned_to + "','" + SqlText(MainObject.from.Trim()) + "','" + SqlText(MainObject.phone_no) + "', '" + SqlText(MainObject.subject) + "',";
                 strSql = strSql + "'" + MainObject.fromdate.ToString("yyyy-MM-dd") + "','" + MainObject.todate.ToString("yyyy-MM-dd") + "'";
                 strSql = strSql + " ,'" + user_id + "','" + AgentType + "','" + user_typ + "'," + MainObject.Unassign + "";
                 dataset = FunctionClassObj.GetDataSet(strSql);
             }
             else if (FunctionClassObj.ActionRights("User_Right", MainObject.Url, "exportto_excel"))
             {
-                strSql = "exec SearchTicketExcel  '" + MainObject.ticketid.Trim() + "','" + MainObject.uniqueid.Trim() + "','" + MainObject.customer_id.Trim() + "','" + MainObject.customer_name.Trim() + "', '" + MainObject.queue_id + "','" + MainObject.category_id + "', '" + MainObject.status_id + "','" + MainObject.priority_id + "', '" + MainObject.assigned_to + "','" + MainObject.from.Trim() + "','" + MainObject.phone_no + "', '" + MainObject.subject + "',";
+                strSql = "exec SearchTicketExcel  '" + SqlText(MainObject.ticketid.Trim()) + "','" + SqlText(MainObject.uniqueid.Trim()) + "','" + SqlText(MainObject.customer_id.Trim()) + "','" + SqlText(MainObject.customer_name.Trim()) + "', '" + MainObject.queue_id + "','" + MainObject.category_id + "', '" + MainObject.status_id + "','" + MainObject.priority_id + "', '" + MainObject.assigned_to + "','" + SqlText(MainObject.from.Trim()) + "','" + SqlText(MainObject.phone_no) + "', '" + SqlText(MainObject.subject) + "',";
                 strSql = strSql + "'" + MainObject.fromdate.ToString("yyyy-MM-dd") + "','" + MainObject.todate.ToString("yyyy-MM-dd") + "'";
                 strSql = strSql + " ,'" + user_id + "','" + AgentType + "','" + user_typ + "'," + MainObject.Unassign + "";
                 dataset = FunctionClassObj.GetDataSet(strSql);
@@ -636,8 +641,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 string GuiId_XML_File2 = FunctionClassObj.GenerateFilename();
                 FunctionClassObj.SaveXmlFile(MainObject.remarks, "", "", dataset.Tables[1].Rows[0]["subject"].ToString(), "", GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
                 strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
-                            GuiId_XML_File2 + "',GETDATE(),'Update Remark','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"','" + MainObject.phone_no + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','','','','',N'" + dataset.Tables[1].Rows[0]["subject"].ToString() + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"',NULL,0,0,'" + titl + @"',NULL,'" + GUID2 + @"'); ";
+                            GuiId_XML_File2 + "',GETDATE(),'Update Remark','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"','" + MainObject.phone_no + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','','','','',N'" + SqlText(dataset.Tables[1].Rows[0]["subject"].ToString()) + @"','" +
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"',NULL,0,0,'" + SqlText(titl) + @"',NULL,'" + GUID2 + @"'); ";
                 strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + User_id + "','" + MainObject.status_id + @"','Update Remark' ";
 
 
@@ -663,8 +668,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     FunctionClassObj.SaveXmlFile(Assign_Message_Text, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File1, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File1 + "',GETDATE(),'Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"','" + MainObject.phone_no + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
-                            "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + subject + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + Customer_Message_Text + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
+                            "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + SqlText(Customer_Message_Text) + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
                     strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + User_id + "','" + MainObject.status_id + @"','Status change' ";
 
                     Status_type = FunctionClassObj.ExecuteScalarString(strSql);
@@ -686,8 +691,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     FunctionClassObj.SaveXmlFile(Customer_Message_Html, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File3, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File3 + "',GETDATE(),'Agent Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
-                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + Assign_Message_Html + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + titl + "','" + submit + @"','" + GUID3 + @"'); ";
+                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Assign_Message_Html) + @"','" +
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + SqlText(titl) + "','" + submit + @"','" + GUID3 + @"'); ";
 
                     FunctionClassObj.ExecuteScalarString(strSql);
                 }
@@ -906,8 +911,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
 
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File1 + "',GETDATE(),'Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + MainObject.phone_no + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + "','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
-                            "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + subject + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + @"','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + Customer_Message_Text + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
+                            "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + @"','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + SqlText(Customer_Message_Text) + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
                     strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + User_id + "','" + MainObject.status_id + @"','Status change' ";
 
                     Status = FunctionClassObj.ExecuteScalarString(strSql);
@@ -929,8 +934,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     FunctionClassObj.SaveXmlFile(Customer_Message_Html, MainObject.To, MainObject.CC, subject, dataset.Tables[1].Rows[0]["email_id"].ToString(), GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File2 + "',GETDATE(),'Agent Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
-                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + Assign_Message_Html + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + titl + "','" + submit + @"','" + GUID2 + @"'); ";
+                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Assign_Message_Html) + @"','" +
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + SqlText(titl) + "','" + submit + @"','" + GUID2 + @"'); ";
 
                     FunctionClassObj.ExecuteScalarString(strSql);
                 }

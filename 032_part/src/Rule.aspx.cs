@@ -74,7 +74,7 @@ public class Rule : MyDataPage
     protected void lnkaddnewrowconditions_Click(object sender, EventArgs e)
     {
         dtTemp = (DataTable)ViewState["conditions"];
-        UpdateDtWithGridView(Gvconditions, dtTemp);
+        UpdateDtWithGridView1(Gvconditions, dtTemp);
         DataRow dr = dtTemp.NewRow();
         dtTemp.Rows.Add(dr);
         ViewState["conditions"] = dtTemp;
@@ -88,7 +88,7 @@ public class Rule : MyDataPage
             GridViewRow gvrow = (GridViewRow)((LinkButton)e.CommandSource).NamingContainer;
             int RowIndex = gvrow.RowIndex;
             dtTemp = (DataTable)ViewState["conditions"];
-            UpdateDtWithGridView(Gvconditions, dtTemp);
+            UpdateDtWithGridView1(Gvconditions, dtTemp);
             dtTemp.Rows.RemoveAt(RowIndex);
             dtTemp.AcceptChanges();
             ViewState["conditions"] = dtTemp;
@@ -99,7 +99,7 @@ public class Rule : MyDataPage
     {
 
         dtTemp = (DataTable)ViewState["conditions"];
-        UpdateDtWithGridView(Gvconditions, dtTemp);
+        UpdateDtWithGridView1(Gvconditions, dtTemp);
         ViewState["conditions"] = dtTemp;
         FillGrid(ref Gvconditions, dtTemp);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -84,6 +85,9 @@ public class ApiTests : IClassFixture<ApiQueue>
         Assert.Equal(new[] { "On Call", "Auto Reply Email" }, kinds);
         Assert.Equal("New call ticket " + t["ticket_id"] + " for Asha16", (string)Api.Sms("9161000009").Single()["query"]["text"]);
         Assert.Empty(Api.Sms("123"));
+        var update = new Dictionary<string, string> { ["ticket_unique_id"] = id, ["assigned_to"] = "1", ["remarks"] = "Called back", ["priority_id"] = "1", ["queue_id"] = q.QueueId,
+            ["status_id"] = "1", ["category_id"] = "0", ["Sub_Category_id"] = "0", ["uniqueid"] = "", ["customer_name"] = "Asha16", ["from"] = "", ["phone_no"] = "9161000001", ["Other"] = "", ["HappyCode"] = "" };
+        Assert.Equal("101", (string)Site.Admin().Send("WS_SearchTicket", "Update_ViewTicket", update)["Message"]);
 
         string ivr = Api.Get("RequestFor=GenerateTicketIVR&" + Call("9161000002", "Ravi16", "Meter16"));
         string ivrId = Ticket("9161000002");

@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>A queue of this class's own (mailbox, happy code, SMS gateway, a "Pending" template for the customer and
-/// the agent), an agent on it with a phone, and a meter type and make.</summary>
+/// the agent), and an agent on it with a phone.</summary>
 public class DeviceQueue
 {
     public readonly string QueueId, AccountId, AgentId;
@@ -20,14 +20,13 @@ public class DeviceQueue
                  "insert into queue_account_master(queue_id,default_account_id,send_account_id) " +
                  "select q.queue_id,e.emailaccount_id,e.emailaccount_id from queue_master q, emailaccount_master e where q.name='Desk 17' and e.email_id='desk17@tms.test'; " +
                  "insert into template_master(template_name,email_subject,template_body,sms_template_body,email_subject_user,template_body_user) " +
-                 "values('Pending 17','Ticket ##ticketid## pending','&lt;p&gt;Dear ##CustomerName##, ticket ##ticketid## waits for parts.&lt;/p&gt;','Ticket ##ticketid## pending'," +
+                 "values('Pending 17','Ticket ##ticketid## pending','&lt;p&gt;Dear ##CustomerName##, ticket ##ticketid## waits for parts.&lt;/p&gt;##Email_Message##','Ticket ##ticketid## pending'," +
                  "'Pending ##ticketid##','&lt;p&gt;##Agent_Name##, ##ticketid## is pending.&lt;/p&gt;'); " +
                  "insert into Queue_Template_Grid(Queue_Id,Template_Id,Actions,IsCustomerEmail,IsCustomerSMS,IsUserEmail,IsUserSMS) " +
                  "select q.queue_id,t.template_id,'Pending',1,1,1,0 from queue_master q, template_master t where q.name='Desk 17' and t.template_name='Pending 17'; " +
                  "insert into user_master(name,user_name,email,phoneno,password,user_type,active,manager_id,Ticket_Assigned) " +
                  "select 'Agent Seventeen','agent17','agent17@tms.test','9170000001',ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER','agent17'),id,1,1,0 from UserType_Master where UserType='agent'; " +
-                 "insert into queuerights_master(queue_id,user_id,queue_view) select q.queue_id,u.user_id,1 from queue_master q, user_master u where q.name='Desk 17' and u.user_name='agent17'; " +
-                 "insert into Meter_Type_Master(name) values('Type 17'); insert into Meter_Make_Master(name) values('Make 17')");
+                 "insert into queuerights_master(queue_id,user_id,queue_view) select q.queue_id,u.user_id,1 from queue_master q, user_master u where q.name='Desk 17' and u.user_name='agent17'");
         QueueId = Site.Sql("select queue_id from queue_master where name='Desk 17'").Rows[0][0].ToString();
         AccountId = Site.Sql("select emailaccount_id from emailaccount_master where email_id='desk17@tms.test'").Rows[0][0].ToString();
         AgentId = Site.Sql("select user_id from user_master where user_name='agent17'").Rows[0][0].ToString();
@@ -125,6 +124,7 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
         Assert.Contains((string)rows[0][3], new[] { "NEW", "Sent" });   // the mail service may have sent it already
         Assert.Equal(new object[] { "Agent Status Changed", "agent17@tms.test", "NEW" }, new[] { rows[1][0], rows[1][1], rows[1][2] });
         Assert.Contains("Dear Bea, ticket " + ticketId + " waits", Body(token, id, "Status Changed"));
+        Assert.Contains("Beas meter shows no power", Body(token, id, "Status Changed"));
         Assert.Contains("Agent Seventeen, " + ticketId + " is pending", Body(token, id, "Agent Status Changed"));
 
         string code = Site.Sql("select Happy_Code from Ticket_Master where ticket_unique_id=@id", ("@id", id)).Rows[0][0].ToString();
@@ -155,8 +155,8 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
 
         Assert.Equal("101", (string)App("UpdateLatLong", token, new { latitude = "12.9716", longitude = "77.5946" })["Code"]);
         Assert.Equal(new object[] { "12.9716", "77.5946" }, Site.Sql("select top 1 latitude,longitude from User_Lat_Long where user_id=@a order by id desc", ("@a", q.AgentId)).Rows[0].ItemArray);
-        Assert.Contains("Type 17", App("MeterTypeList", token)["data"]["Table"].Select(r => (string)r["name"]));
-        Assert.Contains("Make 17", App("MeterMakeList", token)["data"]["Table"].Select(r => (string)r["name"]));
+        Assert.Contains("Single Phase", App("MeterTypeList", token)["data"]["Table"].Select(r => (string)r["name"]));
+        Assert.Contains("Genus", App("MeterMakeList", token)["data"]["Table"].Select(r => (string)r["name"]));
 
         Assert.Equal("Resend", (string)App("ResendHappyCode", token, new { ticketid = id })["Message"]);
         string code = Site.Sql("select Happy_Code from Ticket_Master where ticket_unique_id=@id", ("@id", id)).Rows[0][0].ToString();

@@ -11,7 +11,7 @@ using Xunit;
 
 /// <summary>A queue of this class's own with a POP3 mailbox on the local mail server, a send account, the SMS stand-in as its
 /// SMS API, "Open", "Reopen" and "Manual Assign" templates, lists of senders who get no ticket or no auto-reply, auto-assign
-/// on, and two auto-assign agents with phones.</summary>
+/// and happy code on, and two auto-assign agents with phones.</summary>
 public class MailQueue
 {
     public static readonly string Host = new Uri(Site.Root).Host;
@@ -22,14 +22,14 @@ public class MailQueue
     {
         Site.Sql("insert into emailaccount_master(email_id,display_name,user_name,password,IncomingMailServer,Incoming_Port,OutgoingMailServer,Outgoing_Port,ServerType,outgoing_user_name,outgoing_password) " +
                  "values('mail18@tms.test','Mail 18','mail18@tms.test','tms',@h,110,@h,25,'POP3','mail18@tms.test','tms'); " +
-                 "insert into queue_master(name,ticket_prefix,isactive,DefaultPriority,AutoAssign,AutoReplyDisable,DontGenerateTicket,SMS_API,Category,Status) " +
-                 "values('Mail 18','M18##yyMMdd',1,1,1,'quiet@cust18.test','blocked@cust18.test',@sms,'1','1,2,3,4'); " +
+                 "insert into queue_master(name,ticket_prefix,isactive,IsHappyCode,DefaultPriority,AutoAssign,AutoReplyDisable,DontGenerateTicket,SMS_API,Category,Status) " +
+                 "values('Mail 18','M18##yyMMdd',1,1,1,1,'quiet@cust18.test','blocked@cust18.test',@sms,'1','1,2,3,4'); " +
                  "insert into queue_account_master(queue_id,default_account_id,send_account_id) " +
                  "select q.queue_id,e.emailaccount_id,e.emailaccount_id from queue_master q, emailaccount_master e where q.name='Mail 18' and e.email_id='mail18@tms.test'; " +
                  "insert into template_master(template_name,email_subject,template_body) values('Open 18','Ticket Id :- ##ticketid## received','&lt;p&gt;We got: ##subject##&lt;/p&gt;'); " +
                  "insert into template_master(template_name,email_subject,template_body) values('Reopen 18','Ticket ##ticketid## reopened','&lt;p&gt;Reopened&lt;/p&gt;'); " +
                  "insert into template_master(template_name,email_subject,template_body,email_subject_user,template_body_user,sms_template_body_user) " +
-                 "values('Manual Assign 18','Ticket ##ticketid## assigned','&lt;p&gt;##Agent_Name## has it&lt;/p&gt;','New ##ticketid##','&lt;p&gt;Yours: ##subject##&lt;/p&gt;','Ticket ##ticketid## is yours'); " +
+                 "values('Manual Assign 18','Ticket ##ticketid## assigned','&lt;p&gt;##Agent_Name## has it, code ##HappyCode##&lt;/p&gt;','New ##ticketid##','&lt;p&gt;Yours: ##subject##&lt;/p&gt;','Ticket ##ticketid## is yours'); " +
                  "insert into Queue_Template_Grid(Queue_Id,Template_Id,Actions,IsCustomerEmail,IsCustomerSMS,IsUserEmail,IsUserSMS) " +
                  "select q.queue_id,t.template_id,substring(t.template_name,1,len(t.template_name)-3),1,0,1,1 from queue_master q, template_master t " +
                  "where q.name='Mail 18' and t.template_name in ('Open 18','Reopen 18','Manual Assign 18'); " +
@@ -150,7 +150,7 @@ public class MailServiceTests : IClassFixture<MailQueue>
         {
             ["ticket_unique_id"] = id.ToString(), ["assigned_to"] = Value("select assigned_to from Ticket_Master where ticket_unique_id=@id", ("@id", id)).ToString(), ["remarks"] = "Oiled",
             ["priority_id"] = "1", ["queue_id"] = q.QueueId, ["status_id"] = closed, ["category_id"] = "0", ["Sub_Category_id"] = "0", ["uniqueid"] = "", ["customer_name"] = "",
-            ["from"] = "", ["phone_no"] = "", ["Other"] = "", ["HappyCode"] = ""
+            ["from"] = "", ["phone_no"] = "", ["Other"] = "", ["HappyCode"] = Value("select Happy_Code from Ticket_Master where ticket_unique_id=@id", ("@id", id)).ToString()
         };
         Assert.Equal("101", (string)Site.Admin().Send("WS_SearchTicket", "Update_ViewTicket", update)["Message"]);
         Send("bob@cust18.test", "RE: " + subject, "noisy again");
@@ -204,7 +204,10 @@ public class MailServiceTests : IClassFixture<MailQueue>
         var agents = new[] { one, two }.Select(id => (string)Value("select u.user_name from Ticket_Master t join user_master u on u.user_id=t.Assigned_To where ticket_unique_id=@id", ("@id", id))).ToArray();
         Assert.Equal(new[] { "agent18a", "agent18b" }, agents.OrderBy(a => a));
         Assert.Equal("agent" + agents[1].Substring(5) + "@tms.test", Value("select [to] from conversation_master where ticket_unique_id=@id and conversation_type='Auto Assign Agent'", ("@id", two)));
-        Assert.Contains("Auto Assign Customer", Types(two));
+        var mail = Site.Sql("select c.xml_file_name, convert(varchar(8),c.conversation_date,112), t.Happy_Code*8 from conversation_master c join Ticket_Master t on t.ticket_unique_id=c.ticket_unique_id " +
+            "where c.ticket_unique_id=@id and c.conversation_type='Auto Assign Customer'", ("@id", two)).Rows[0];
+        var body = Site.Admin().Call("WS_SearchTicket", "ViewTicket_XmlPath", Form(new { Email_XML_Path = mail[0].ToString(), code = mail[2].ToString(), ConversationDate = mail[1].ToString() }));
+        Assert.Contains("has it, code ####", System.Web.HttpUtility.HtmlDecode((string)body["Conversation"]));
         Assert.NotNull(Value("select LastAssignTime from user_master where user_name=@u and LastAssignTime is not null", ("@u", agents[1])));
     }
 
@@ -220,6 +223,10 @@ public class MailServiceTests : IClassFixture<MailQueue>
         WaitFor(() => (string)Value("select sms_status from conversation_master where ticket_unique_id=@id and conversation_type='Auto Assign Agent'", ("@id", id)) == "Sent", "send the agent's SMS");
         var sms = Site.Sql("select phone_no, sms_conversation from conversation_master where ticket_unique_id=@id and conversation_type='Auto Assign Agent'", ("@id", id)).Rows[0];
         Assert.Contains(File.ReadAllLines(Path.Combine(Root, ".run", "sms", "received.txt")).Select(JObject.Parse), m => (string)m["query"]["to"] == (string)sms[0] && (string)m["query"]["text"] == (string)sms[1]);
+        Site.Sql("insert into conversation_master(queue_id,phone_no,sms_conversation,sms_status) values(@q,'',@t,'NEW')", ("@q", q.QueueId), ("@t", "No number " + Run));
+        WaitFor(() => (string)Value("select sms_status from conversation_master where sms_conversation=@t", ("@t", "No number " + Run)) != "NEW", "try the SMS with no number");
+        Assert.Equal("Failed", Value("select sms_status from conversation_master where sms_conversation=@t", ("@t", "No number " + Run)));
+        Assert.DoesNotContain(File.ReadAllLines(Path.Combine(Root, ".run", "sms", "received.txt")).Select(JObject.Parse), m => (string)m["query"]["text"] == "No number " + Run);
     }
 
     [Fact]

@@ -70,13 +70,13 @@ public class RuleEscalationTests
     public void A_rules_conditions_and_actions_come_back_on_edit()
     {
         var (agent, priority) = Lookups("rule-agent-2");
-        var site = AddRule("Rule edit back", "@back.test", priority, agent);
+        var site = AddRule("Rule edit back", "O'Neil@back.test", priority, agent);
         site.Post(new Dictionary<string, string> { ["txtsearchrulename"] = "Rule edit back" }, "btnsearchrecord");
         site.Post(eventTarget: site.RowLink("Rule edit back", "lnkedit"));
         Assert.Equal("rdbmatchanyofthebelow", site.Form[site.Name("match")]);
         Assert.Equal("From Email", site.Form[site.Name("evaluate_on")]);
         Assert.Equal("CONTAINS", site.Form[site.Name("operator")]);
-        Assert.Equal("@back.test", site.Form[site.Name("evaluate_value")]);
+        Assert.Equal("O'Neil@back.test", site.Form[site.Name("evaluate_value")]);
         Assert.Equal("Set Priority as", site.Form[site.Name("ctl02$action_name")]);
         Assert.Equal(priority, site.Form[site.Name("ctl02$action_value")]);
         Assert.Equal("Assigned To Agent", site.Form[site.Name("ctl03$action_name")]);

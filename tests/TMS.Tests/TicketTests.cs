@@ -18,7 +18,7 @@ public class TicketQueue
                  "select q.queue_id,e.emailaccount_id,e.emailaccount_id from queue_master q, emailaccount_master e where q.name='Desk 12' and e.email_id='desk12@tms.test'; " +
                  "insert into template_master(template_name,email_subject,template_body,sms_template_body) " +
                  "values('Open 12','Ticket ##ticketid## opened','&lt;p&gt;Dear ##CustomerName##, ticket ##ticketid## is open.&lt;/p&gt;',''); " +
-                 "insert into template_master(template_name,email_subject,template_body,sms_template_body) values('Closed 12','Ticket ##ticketid## closed','&lt;p&gt;Closed: ##remarks##&lt;/p&gt;',''); " +
+                 "insert into template_master(template_name,email_subject,template_body,sms_template_body) values('Closed 12','Ticket ##ticketid## closed: ##subject##','&lt;p&gt;Closed: ##remarks##&lt;/p&gt;',''); " +
                  "insert into Queue_Template_Grid(Queue_Id,Template_Id,Actions,IsCustomerEmail,IsCustomerSMS,IsUserEmail,IsUserSMS) " +
                  "select q.queue_id,t.template_id,substring(t.template_name,1,len(t.template_name)-3),1,0,0,0 from queue_master q, template_master t where q.name='Desk 12' and t.template_name in ('Open 12','Closed 12'); " +
                  "insert into user_master(name,user_name,email,password,user_type,active,manager_id,Ticket_Assigned) " +
@@ -55,7 +55,7 @@ public class TicketTests : IClassFixture<TicketQueue>
         {
             ["status"] = "1", ["queue"] = q.QueueId, ["conversationmode"] = "On Call", ["customername"] = customer, ["uniqueid"] = "U-" + customer,
             ["phoneno"] = "5550112", ["category"] = "0", ["subcategory"] = "0", ["fromemailId"] = q.AccountId, ["fromemail"] = "desk12@tms.test",
-            ["emailto"] = customer.Replace(" ", ".") + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = assignedTo,
+            ["emailto"] = customer.Replace(" ", ".").Replace("'", "") + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = assignedTo,
             ["conversation"] = "<p>" + customer + " needs help</p>", ["subject"] = "Help for " + customer, ["other"] = ""
         }, files);
         string message = (string)reply["Message"];
@@ -111,15 +111,15 @@ public class TicketTests : IClassFixture<TicketQueue>
     public void Tickets_are_found_by_number_customer_and_status_paged_and_exported()
     {
         var admin = Site.Admin();
-        var (id, message) = NewTicket(admin, "Sam Search");
+        var (id, message) = NewTicket(admin, "Sam O'Search");
         string number = message.Substring(4);
         Assert.Equal(new[] { id }, Ids(Search(admin, new { ticketid = number })));
-        var byCustomer = Search(admin, new { customer_name = "Sam Sea", status_id = "1", PageSize = 1 });
+        var byCustomer = Search(admin, new { customer_name = "Sam O'Sea", status_id = "1", PageSize = 1 });
         Assert.Equal(new[] { id }, Ids(byCustomer));
         Assert.Equal(1, (int)byCustomer["Data"]["Table1"][0]["RecordCount"]);
-        Assert.Empty(Ids(Search(admin, new { customer_name = "Sam Search", status_id = "3" })));
+        Assert.Empty(Ids(Search(admin, new { customer_name = "Sam O'Search", status_id = "3" })));
         Assert.Empty(Ids(Search(admin, new { ticketid = "no such ticket" })));
-        var export = Search(admin, new { customer_name = "Sam Search", ExportToExcel = "1" });
+        var export = Search(admin, new { customer_name = "Sam O'Search", ExportToExcel = "1" });
         Assert.Equal(new[] { id }, Ids(export));
         Assert.Null(export["Data"]["Table1"]);
     }
@@ -162,7 +162,7 @@ public class TicketTests : IClassFixture<TicketQueue>
     public void Closing_asks_the_happy_code_keeps_the_remark_and_queues_the_status_mail()
     {
         var admin = Site.Admin();
-        var (id, _) = NewTicket(admin, "Cleo Close");
+        var (id, _) = NewTicket(admin, "Cleo O'Close");
         string closed = Site.Sql("select status_id from status_master where status='Closed'").Rows[0][0].ToString();
         string code = Site.Sql("select Happy_Code from Ticket_Master where ticket_unique_id=@id", ("@id", int.Parse(id))).Rows[0][0].ToString();
         string wrong = code == "1111" ? "2222" : "1111";
@@ -171,7 +171,7 @@ public class TicketTests : IClassFixture<TicketQueue>
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "Update_ViewTicket", Update(id, closed, code, "Fixed the fan"))["Message"]);
         Assert.Equal(closed, Site.Sql("select status_id from Ticket_Master where ticket_unique_id=@id", ("@id", int.Parse(id))).Rows[0][0].ToString());
         Assert.Contains("Fixed the fan", Body(admin, id, "Update Remark"));
-        Assert.Equal("NEW Cleo.Close@cust.test", string.Join(" ", Site.Sql("select email_status, [to] from conversation_master where ticket_unique_id=@id and conversation_type='Status Changed'", ("@id", int.Parse(id))).Rows[0].ItemArray));
+        Assert.Equal("NEW Cleo.OClose@cust.test", string.Join(" ", Site.Sql("select email_status, [to] from conversation_master where ticket_unique_id=@id and conversation_type='Status Changed'", ("@id", int.Parse(id))).Rows[0].ItemArray));
         Assert.Contains("Closed: Fixed the fan", Body(admin, id, "Status Changed"));
     }
 
@@ -201,9 +201,10 @@ public class TicketTests : IClassFixture<TicketQueue>
     public void A_reply_row_carries_the_send_account_and_its_xml_body()
     {
         var admin = Site.Admin();
-        var (id, _) = NewTicket(admin, "Ivy Xml");
+        var (id, _) = NewTicket(admin, "Ivy O'Xml");
         var reply = Mail(id, "Ivy.Xml@cust.test", "RE: Xml");
         reply["email_acc"] = q.AccountId;
+        reply["status_id"] = Site.Sql("select status_id from status_master where status='Closed'").Rows[0][0].ToString();
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply)["Message"]);
         var row = Site.Sql("select account_id, [from] from conversation_master where ticket_unique_id=@id and conversation_type='Reply'", ("@id", int.Parse(id))).Rows[0];
         Assert.Equal(q.AccountId, row[0].ToString());
