@@ -148,7 +148,7 @@ public class Site
         var form = new Dictionary<string, string>
         {
             ["status"] = "1", ["conversationmode"] = "On Call", ["customername"] = customer, ["uniqueid"] = "", ["category"] = "0", ["subcategory"] = "0",
-            ["emailto"] = customer.Replace(" ", ".") + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = "0",
+            ["emailto"] = customer.Replace(" ", ".").Replace("'", "") + "@cust.test", ["emailcc"] = "", ["emailbcc"] = "", ["priority"] = "1", ["assignedto"] = "0",
             ["conversation"] = "<p>" + customer + " needs help</p>", ["subject"] = "Help for " + customer, ["other"] = ""
         };
         foreach (var f in JObject.FromObject(fields).Properties()) form[f.Name] = (string)f.Value;

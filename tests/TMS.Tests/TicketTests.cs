@@ -18,7 +18,7 @@ public class TicketQueue
                  "select q.queue_id,e.emailaccount_id,e.emailaccount_id from queue_master q, emailaccount_master e where q.name='Desk 12' and e.email_id='desk12@tms.test'; " +
                  "insert into template_master(template_name,email_subject,template_body,sms_template_body) " +
                  "values('Open 12','Ticket ##ticketid## opened','&lt;p&gt;Dear ##CustomerName##, ticket ##ticketid## is open.&lt;/p&gt;',''); " +
-                 "insert into template_master(template_name,email_subject,template_body,sms_template_body) values('Closed 12','Ticket ##ticketid## closed','&lt;p&gt;Closed: ##remarks##&lt;/p&gt;',''); " +
+                 "insert into template_master(template_name,email_subject,template_body,sms_template_body) values('Closed 12','Ticket ##ticketid## closed: ##subject##','&lt;p&gt;Closed: ##remarks##&lt;/p&gt;',''); " +
                  "insert into Queue_Template_Grid(Queue_Id,Template_Id,Actions,IsCustomerEmail,IsCustomerSMS,IsUserEmail,IsUserSMS) " +
                  "select q.queue_id,t.template_id,substring(t.template_name,1,len(t.template_name)-3),1,0,0,0 from queue_master q, template_master t where q.name='Desk 12' and t.template_name in ('Open 12','Closed 12'); " +
                  "insert into user_master(name,user_name,email,password,user_type,active,manager_id,Ticket_Assigned) " +
@@ -98,15 +98,15 @@ public class TicketTests : IClassFixture<TicketQueue>
     public void Tickets_are_found_by_number_customer_and_status_paged_and_exported()
     {
         var admin = Site.Admin();
-        var (id, message) = NewTicket(admin, "Sam Search");
+        var (id, message) = NewTicket(admin, "Sam O'Search");
         string number = message.Substring(4);
         Assert.Equal(new[] { id }, Ids(Search(admin, new { ticketid = number })));
-        var byCustomer = Search(admin, new { customer_name = "Sam Sea", status_id = "1", PageSize = 1 });
+        var byCustomer = Search(admin, new { customer_name = "Sam O'Sea", status_id = "1", PageSize = 1 });
         Assert.Equal(new[] { id }, Ids(byCustomer));
         Assert.Equal(1, (int)byCustomer["Data"]["Table1"][0]["RecordCount"]);
-        Assert.Empty(Ids(Search(admin, new { customer_name = "Sam Search", status_id = "3" })));
+        Assert.Empty(Ids(Search(admin, new { customer_name = "Sam O'Search", status_id = "3" })));
         Assert.Empty(Ids(Search(admin, new { ticketid = "no such ticket" })));
-        var export = Search(admin, new { customer_name = "Sam Search", ExportToExcel = "1" });
+        var export = Search(admin, new { customer_name = "Sam O'Search", ExportToExcel = "1" });
         Assert.Equal(new[] { id }, Ids(export));
         Assert.Null(export["Data"]["Table1"]);
     }
@@ -149,7 +149,7 @@ public class TicketTests : IClassFixture<TicketQueue>
     public void Closing_asks_the_happy_code_keeps_the_remark_and_queues_the_status_mail()
     {
         var admin = Site.Admin();
-        var (id, _) = NewTicket(admin, "Cleo Close");
+        var (id, _) = NewTicket(admin, "Cleo O'Close");
         string closed = Site.Sql("select status_id from status_master where status='Closed'").Rows[0][0].ToString();
         string code = Site.Sql("select Happy_Code from Ticket_Master where ticket_unique_id=@id", ("@id", int.Parse(id))).Rows[0][0].ToString();
         string wrong = code == "1111" ? "2222" : "1111";
@@ -158,7 +158,7 @@ public class TicketTests : IClassFixture<TicketQueue>
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "Update_ViewTicket", Update(id, closed, code, "Fixed the fan"))["Message"]);
         Assert.Equal(closed, Site.Sql("select status_id from Ticket_Master where ticket_unique_id=@id", ("@id", int.Parse(id))).Rows[0][0].ToString());
         Assert.Contains("Fixed the fan", Body(admin, id, "Update Remark"));
-        Assert.Equal("NEW Cleo.Close@cust.test", string.Join(" ", Site.Sql("select email_status, [to] from conversation_master where ticket_unique_id=@id and conversation_type='Status Changed'", ("@id", int.Parse(id))).Rows[0].ItemArray));
+        Assert.Equal("NEW Cleo.OClose@cust.test", string.Join(" ", Site.Sql("select email_status, [to] from conversation_master where ticket_unique_id=@id and conversation_type='Status Changed'", ("@id", int.Parse(id))).Rows[0].ItemArray));
         Assert.Contains("Closed: Fixed the fan", Body(admin, id, "Status Changed"));
     }
 
@@ -166,13 +166,14 @@ public class TicketTests : IClassFixture<TicketQueue>
     public void Replies_and_forwards_are_queued_with_their_attachments()
     {
         var admin = Site.Admin();
-        var (id, _) = NewTicket(admin, "Rex Reply", "0", ("log.txt", "the log"));
+        var (id, _) = NewTicket(admin, "Rex O'Reply", "0", ("log.txt", "the log"));
         var prefill = admin.Call("WS_SearchTicket", "GetReplyForwardMail", Form(new { ticket_unique_id = id }))["Data"]["Table"][0];
-        Assert.Equal("Rex.Reply@cust.test", (string)prefill["TO"]);
+        Assert.Equal("Rex.OReply@cust.test", (string)prefill["TO"]);
         var reply = Mail(id, "", "RE: Help");
         reply["email_acc"] = (string)prefill["Email_Acc"];
         Assert.Equal("to Mail is required", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply)["Message"]);
         reply["To"] = (string)prefill["TO"];
+        reply["status_id"] = Site.Sql("select status_id from status_master where status='Closed'").Rows[0][0].ToString();   // a status change mail on a subject with '
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply, ("answer.txt", "the answer"))["Message"]);
         var row = Site.Sql("select account_id, [from] from conversation_master where ticket_unique_id=@id and conversation_type='Reply'", ("@id", int.Parse(id))).Rows[0];
         Assert.Equal(q.AccountId + " desk12@tms.test", row[0] + " " + row[1]);
@@ -183,7 +184,7 @@ public class TicketTests : IClassFixture<TicketQueue>
 
         var rows = Site.Sql("select c.conversation_type, c.[to], c.email_status, count(a.conversation_id) from conversation_master c left join conversation_attachements a on a.conversation_id=c.conversation_id " +
                             "where c.ticket_unique_id=@id and c.conversation_type in ('Reply','Forward') group by c.conversation_id, c.conversation_type, c.[to], c.email_status order by c.conversation_id", ("@id", int.Parse(id)));
-        Assert.Equal(new[] { "Reply Rex.Reply@cust.test NEW 1", "Forward vendor@parts.test NEW 2" },
+        Assert.Equal(new[] { "Reply Rex.OReply@cust.test NEW 1", "Forward vendor@parts.test NEW 2" },
                      rows.Rows.Cast<System.Data.DataRow>().Select(r => string.Join(" ", r.ItemArray)));
     }
 
