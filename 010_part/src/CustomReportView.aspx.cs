@@ -127,7 +127,8 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
                 }
 
                 #region "For Grand Total"
-                dtMain = FunctionClassObj.GetData("SELECT GRAND_TOTAL,CASE WHEN DISPLAY_NAME IS NULL THEN SUBSTRING(Field_Name, CHARINDEX('.',Field_Name)+1,200) ELSE DISPLAY_NAME END Column_Name" +
+                dtMain = FunctionClassObj.GetData("SELECT GRAND_TOTAL,CASE WHEN DISPLAY_NAME IS NULL THEN SUBSTRING(Field_Name, CHARINDEX('.',Field_Name)+1,200)" +
+                                                   " WHEN DISPLAY_NAME='' AND Function_Name<>'--Select--' THEN REPLACE(REPLACE(REPLACE(Field_Name,'.',''),'[',''),']','')+'_'+Function_Name ELSE DISPLAY_NAME END Column_Name" +
                                                    " FROM CUSTOM_REPORT_DETAILS WHERE REPORT_ID=" + reportId + " AND VISIBLE_FIELD=1 AND GRAND_TOTAL <> '--Select--'");
                 if (dtMain.Rows.Count > 0)
                 {
@@ -248,21 +249,27 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
                     Response.ContentType = "application/vnd.xls";            // for excel
                     gridViewToExport.RenderControl(htw);
                     Response.Write(sw.ToString());
-                    Response.End();
+                    Response.Flush();
+                    Response.SuppressContent = true;
+                    Context.ApplicationInstance.CompleteRequest();
                     break;
 
                 case "Word":
                     Response.ContentType = "application/vnd.word";
                     gridViewToExport.RenderControl(htw);
                     Response.Write(sw.ToString());
-                    Response.End();
+                    Response.Flush();
+                    Response.SuppressContent = true;
+                    Context.ApplicationInstance.CompleteRequest();
                     break;
 
                 case "Power Point":
                     Response.ContentType = "application/vnd.ms-powerpoint";
                     gridViewToExport.RenderControl(htw);
                     Response.Write(sw.ToString());
-                    Response.End();
+                    Response.Flush();
+                    Response.SuppressContent = true;
+                    Context.ApplicationInstance.CompleteRequest();
                     break;
 
                 case "Text":
@@ -287,7 +294,9 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
                     sw = new StringWriter(sb);
                     htw = new HtmlTextWriter(sw);
                     Response.Write(sw.ToString());
-                    Response.End();
+                    Response.Flush();
+                    Response.SuppressContent = true;
+                    Context.ApplicationInstance.CompleteRequest();
 
                     break;
 
@@ -326,7 +335,9 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
                     htw = new HtmlTextWriter(sw);
                     sw = new StringWriter(sb);
                     Response.Write(sw.ToString());
-                    Response.End();
+                    Response.Flush();
+                    Response.SuppressContent = true;
+                    Context.ApplicationInstance.CompleteRequest();
 
                     break;
 

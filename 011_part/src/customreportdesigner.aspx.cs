@@ -67,12 +67,12 @@ public partial class CustomReportDesigner : MyDataPage
                 lblRowId.Text = dtMain.Rows[0]["row_id"].ToString();
                 FunctionClassObj.SelectValue(ref Allow_Export, dtMain.Rows[0]["Allow_Export"].ToString());
 
-                Session["Report_Details"] = dtTemp = FunctionClassObj.GetData(@"SELECT Field_Name,Function_Name,Order_By,Field_Type,Field_Formula,Display_Name,Criteria,Visible_Field,Field_Serial_No,Order_No,Grand_Total,Group_By FROM Custom_Report_Details WHERE Report_Id = " + lblReportId.Text + " order BY Order_No");
-                gvDetails.DataSource = dtTemp;
-                gvDetails.DataBind();
                 Session["Report_Tables"] = dtTemp = FunctionClassObj.GetData("SELECT LEFT_TABLE_NAME,Left_Column_Name,Join_Name,Right_Table_Name,Right_Column_Name,Order_No FROM Custom_Report_Tables WHERE Report_Id=" + lblReportId.Text);
                 gvReporttables.DataSource = dtTemp;
                 gvReporttables.DataBind();
+                Session["Report_Details"] = dtTemp = FunctionClassObj.GetData(@"SELECT Field_Name,Function_Name,Order_By,Field_Type,Field_Formula,Display_Name,Criteria,Visible_Field,Field_Serial_No,Order_No,Grand_Total,Group_By FROM Custom_Report_Details WHERE Report_Id = " + lblReportId.Text + " order BY Order_No");
+                gvDetails.DataSource = dtTemp;
+                gvDetails.DataBind();
                 Session["Report_Search"] = dtTemp = FunctionClassObj.GetData("SELECT Click_Value,By_On_Click,Search_Field,Display_Field,Default_Value,Allow_Null,By_Other_Db,Control_Type,Combo_Value,Default_Operator,Order_No,Parameter FROM Custom_report_SearchFields  WHERE Report_Id = " + lblReportId.Text + " ORDER BY Order_No");
                 gvSearchFields.DataSource = dtTemp;
                 gvSearchFields.DataBind();
@@ -961,7 +961,17 @@ public partial class CustomReportDesigner : MyDataPage
     public DataTable GetFields()
     {
         DataTable dtReturn = new DataTable();
-        dtReturn = FunctionClassObj.GetData(@"select table_name+'.['+COLUMN_NAME+']' Name,table_name+'.['+COLUMN_NAME+']' Name from INFORMATION_SCHEMA.COLUMNS where table_name   IN(select Left_Table_Name FROM Custom_Report_Tables WHERE REPORT_ID =" + lblReportId.Text + @" UNION  select Right_Table_Name from Custom_Report_Tables WHERE REPORT_ID =" + lblReportId.Text + " ) ORDER BY 1");
+        DataTable dtTables = (DataTable)Session["Report_Tables"];
+        UpdateDtWithGridView1(gvReporttables, dtTables);
+        dtReturn = FunctionClassObj.GetData(@"select table_name+'.['+COLUMN_NAME+']' Name,table_name+'.['+COLUMN_NAME+']' Name,table_name from INFORMATION_SCHEMA.COLUMNS ORDER BY 1");
+        foreach (DataRow dr in dtReturn.Select())
+        {
+            if (dtTables.Select("Left_Table_Name='" + dr["table_name"] + "' OR Right_Table_Name='" + dr["table_name"] + "'").Length == 0)
+            {
+                dr.Delete();
+            }
+        }
+        dtReturn.AcceptChanges();
         return dtReturn;
     }
 

@@ -67,11 +67,7 @@ public partial class TmsLogReport : MyDataPage, System.Web.SessionState.IRequire
         lblTicketId.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["ticket_id"]));
         lblConversationMode.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["start_mode"]));
         lblTicketDetailsFrom.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["from"]));
-        // This reads dtTemp rather than dt; here both hold the same ticket row. Name and phone
-        // come from the first Ticket_Master row with the same sender. The code assumes that row
-        // exists, because Rows[0] is read without a count check.
-        DataTable dt1 = FunctionClassObj.GetData("select top 1 isnull(customer_name,'')customer_name,isnull(phone_no,'')phone_no from Ticket_Master where [from]='"+SqlQuote(dtTemp.Rows[0]["from"].ToString())+"'");
-        lblphoneNo.Text = HttpUtility.HtmlEncode(Convert.ToString(dt1.Rows[0]["Phone_no"]));
+        lblphoneNo.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["Phone_no"]));
         lblQueue.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["queue"]));
         lblassignedto.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["assigned_to"]));
         lblAssignedBy.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["assigned_by"]));
@@ -79,9 +75,6 @@ public partial class TmsLogReport : MyDataPage, System.Web.SessionState.IRequire
         lblLastUpdatedBy.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["last_updated_by"]));
         lblUpdatedOn.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["last_updated_on"]));
         lblCustomername.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["customer_name"]));
-        // This overwrites the customer name set on the line above, so the sender lookup wins. When
-        // the name is null there, isnull turns it into an empty string.
-        lblCustomername.Text = HttpUtility.HtmlEncode(Convert.ToString(dt1.Rows[0]["customer_name"]));
         lblUniqueid.Text = HttpUtility.HtmlEncode(Convert.ToString(dt.Rows[0]["unique_id"]));
         lblCategory.Text = HttpUtility.HtmlEncode(FunctionClassObj.ExecuteScalarString("select name from category_master where category_id='" + SqlQuote(dt.Rows[0]["category_id"]) + "'"));
         lblSubcategory.Text = HttpUtility.HtmlEncode(FunctionClassObj.ExecuteScalarString("select name from subcategory_master where subcategory_id='" + SqlQuote(dt.Rows[0]["subcategory_id"]) + "'"));

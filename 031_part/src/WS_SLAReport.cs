@@ -30,7 +30,7 @@ public class WS_SLAReport : System.Web.Services.WebService
     {
         try
         {
-            if (!FunctionClassObj.ActionRights("User_Right", "UserLoginLog.aspx", "form_open"))
+            if (!FunctionClassObj.ActionRights("User_Right", "SLAReport.aspx", "form_open"))
             {
                 return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
             }
@@ -76,7 +76,7 @@ public class WS_SLAReport : System.Web.Services.WebService
     {
         try
         {
-            if (!FunctionClassObj.ActionRights("User_Right", "UserLoginLog.aspx", "form_open"))
+            if (!FunctionClassObj.ActionRights("User_Right", "SLAReport.aspx", "form_open"))
             {
                 return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
             }

@@ -78,7 +78,7 @@ public class WS_TMS_Log : System.Web.Services.WebService
                     query = query + " and Ticket_Master.queue_id in (" + SqlIdList(cls_tms_log_Form_Data.queue_id) + ") ";
                 }
                 query = query + " AND convert(date,Ticket_Master.start_date) between Convert(date,'" + cls_tms_log_Form_Data.fromdate.ToString("yyyy-MM-dd") + "') and Convert(date,'" + cls_tms_log_Form_Data.todate.ToString("yyyy-MM-dd") + "')";
-                query = query + " ORDER BY convert(date,start_date) desc OFFSET CASE WHEN " + cls_tms_log_Form_Data.PageIndex + "=1 THEN 0 ELSE (" + cls_tms_log_Form_Data.PageIndex + "-1)*" + cls_tms_log_Form_Data.PageSize + " END ROWS FETCH NEXT " + cls_tms_log_Form_Data.PageSize + " ROWS ONLY ";
+                query = query + " ORDER BY convert(date,start_date) desc,Ticket_Master.ticket_unique_id desc OFFSET CASE WHEN " + cls_tms_log_Form_Data.PageIndex + "=1 THEN 0 ELSE (" + cls_tms_log_Form_Data.PageIndex + "-1)*" + cls_tms_log_Form_Data.PageSize + " END ROWS FETCH NEXT " + cls_tms_log_Form_Data.PageSize + " ROWS ONLY ";
                 query = query + " SELECT Count(1) RecordCount," + cls_tms_log_Form_Data.PageSize + " PageSize," + cls_tms_log_Form_Data.PageIndex + " PageIndex FROM Ticket_Master with(nolock) ";
                 query += " Left Join queue_master on Ticket_Master.queue_id = queue_master.queue_id ";
                 if (Userid != "1")

@@ -36,13 +36,10 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
             a.Form[a.Name("txtReportName")] = "Tickets by queue 15";
             AddTable(a, 0, "Ticket_Master", "Queue_Id", "queue_master", "queue_id");
             AddTable(a, 1, "Ticket_Master", "status_id", "status_master", "status_id");
-            a.Post(eventTarget: "imgBtnSave");
-            Assert.Equal("Record saved sucessfully!!", a.Message);
-
             a.Post(eventTarget: "TabContainer1", eventArgument: "1");
             AddRow(a, "LinkButtonAddLink", "gvDetails", 0, new Dictionary<string, string> { ["Field_Name"] = "queue_master.[name]", ["Display_Name"] = "Queue", ["Group_By"] = "on", ["Order_By"] = "on" });
             AddRow(a, "LinkButtonAddLink", "gvDetails", 1, new Dictionary<string, string> { ["Field_Name"] = "status_master.[status]", ["Display_Name"] = "Status", ["Group_By"] = "on", ["Order_By"] = "on" });
-            AddRow(a, "LinkButtonAddLink", "gvDetails", 2, new Dictionary<string, string> { ["Field_Name"] = "Ticket_Master.[ticket_id]", ["Function_Name"] = "COUNT", ["Display_Name"] = "Tickets", ["Grand_Total"] = "Sum" });
+            AddRow(a, "LinkButtonAddLink", "gvDetails", 2, new Dictionary<string, string> { ["Field_Name"] = "Ticket_Master.[ticket_id]", ["Function_Name"] = "COUNT", ["Grand_Total"] = "Sum" });
             a.Post(eventTarget: "TabContainer1", eventArgument: "2");
             AddRow(a, "LinkButton1", "gvSearchFields", 0, new Dictionary<string, string> { ["Search_Field"] = "Ticket_Master.[Start_Date]", ["Display_Field"] = "From", ["Control_Type"] = "Date Time Picker", ["Default_Operator"] = ">=" });
             AddRow(a, "LinkButton1", "gvSearchFields", 1, new Dictionary<string, string> { ["Search_Field"] = "Ticket_Master.[Start_Date]", ["Display_Field"] = "To", ["Control_Type"] = "Date Time Picker", ["Default_Operator"] = "<=" });
@@ -123,7 +120,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
     public void The_designer_writes_the_report_query_from_its_tables_fields_and_search_fields()
     {
         string query = (string)Site.Sql("select Report_Query from Custom_Report_Master where Report_Id=@id", ("@id", report.Id)).Rows[0][0];
-        Assert.Equal("SELECT queue_master.[name] [Queue],status_master.[status] [Status],COUNT(Ticket_Master.[ticket_id])  [Tickets] " +
+        Assert.Equal("SELECT queue_master.[name] [Queue],status_master.[status] [Status],COUNT(Ticket_Master.[ticket_id]) Ticket_Masterticket_id_COUNT " +
                      "FROM [tms].dbo.Ticket_Master JOIN [tms].dbo.queue_master ON queue_master.queue_id = Ticket_Master.Queue_Id " +
                      "JOIN [tms].dbo.status_master ON status_master.status_id = Ticket_Master.status_id WHERE 1=1  " +
                      "GROUP BY queue_master.[name],status_master.[status] Order By 1,2", query, ignoreCase: true);
@@ -143,7 +140,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
         var view = Run(Agent, report.Id, Dates("01/03/2001", "31/03/2001"));
         Assert.Contains("Tickets by queue 15", view.Html);
         Assert.Equal(new[] { Queue + "|Closed|2", Queue + "|Open|1", "Total :||3" }, Rows(view));
-        view.Post(eventTarget: "gvLogTable", eventArgument: "Sort$Tickets");
+        view.Post(eventTarget: "gvLogTable", eventArgument: "Sort$Ticket_Masterticket_id_COUNT");
         Assert.Equal(new[] { Queue + "|Open|1", Queue + "|Closed|2", "Total :||3" }, Rows(view));
     }
 
@@ -160,9 +157,10 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
     public void The_view_exports_its_rows_to_each_format()
     {
         var view = Run(Agent, report.Id, Dates("01/03/2001", "31/03/2001"));
-        foreach (var format in new[] { ".xls", ".doc", ".ppt", ".txt", ".csv", ".pdf" })
+        foreach (var format in new[] { ".xls", ".doc", ".ppt", ".txt", ".csv" }.SelectMany(f => Enumerable.Repeat(f, 10)).Concat(new[] { ".pdf" }))
         {
             view.Post(new Dictionary<string, string> { ["ddlExportTo"] = format, ["txtFileName"] = "tickets 15" }, "btnExport");
+            Assert.DoesNotContain("__VIEWSTATE", view.Html);
             string file = view.Html;
             if (format == ".pdf")
             {

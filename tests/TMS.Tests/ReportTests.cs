@@ -79,19 +79,19 @@ public class ReportTests : IClassFixture<ReportDesk>
     {
         var admin = Site.Admin();
         string queue = "Log 14 " + desk.Run, queueId = ReportDesk.NewQueue(queue);
-        string first = NewTicket(admin, "Lena Log " + desk.Run, "0", queueId), second = NewTicket(admin, "Otto Log " + desk.Run, "0", queueId);
-        // the first ticket came in yesterday; the log shows the newest day first
-        Site.Sql("update Ticket_Master set Start_Date=DATEADD(day,-1,Start_Date) where ticket_unique_id=@id", ("@id", Int(first)));
+        string first = NewTicket(admin, "Lena Log " + desk.Run, "0", queueId), second = NewTicket(admin, "Otto Log " + desk.Run, "0", queueId), third = NewTicket(admin, "Pia Phone " + desk.Run, "0", queueId);
+        // the first ticket came in yesterday; the log shows the newest day first, then the newest ticket; the other two are phone tickets (no e-mail)
+        Site.Sql("update Ticket_Master set Start_Date=DATEADD(day,-1,Start_Date) where ticket_unique_id=@id; update Ticket_Master set [from]='' where ticket_unique_id in (@b,@c)", ("@id", Int(first)), ("@b", Int(second)), ("@c", Int(third)));
         Assert.Contains("WS_TMS_Log", admin.Get("tms_log.aspx"));
         Assert.Contains(queue, Column(admin.Call("WS_TMS_Log", "BindQueueUserWise", Form(new { }))["Data"]["Table"], "name"));
 
         string yesterday = DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd");
-        JToken Page(int index) => admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { queue_id = queueId, fromdate = yesterday, todate = Today, PageIndex = index, PageSize = 1 }))["Data"];
-        Assert.Equal(2, (int)Page(1)["Table1"][0]["RecordCount"]);
-        Assert.Equal(new[] { second }, Column(Page(1)["Table"], "TicketId"));
+        JToken Page(int index) => admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { queue_id = queueId, fromdate = yesterday, todate = Today, PageIndex = index, PageSize = 2 }))["Data"];
+        Assert.Equal(3, (int)Page(1)["Table1"][0]["RecordCount"]);
+        Assert.Equal(new[] { third, second }, Column(Page(1)["Table"], "TicketId"));
         Assert.Equal(new[] { first }, Column(Page(2)["Table"], "TicketId"));
         var export = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { queue_id = queueId, fromdate = yesterday, todate = Today, ExportToExcel = "1" }));
-        Assert.Equal(new[] { first, second }, Column(export["Data"]["Table"], "TicketId"));
+        Assert.Equal(new[] { first, second, third }, Column(export["Data"]["Table"], "TicketId"));
         Assert.Null(export["Data"]["Table1"]);
         var before = admin.Call("WS_TMS_Log", "SearchLogRecords", Form(new { queue_id = queueId, fromdate = "2000-01-01", todate = yesterday, PageIndex = 1, PageSize = 10 }));
         Assert.Equal(new[] { first }, Column(before["Data"]["Table"], "TicketId"));
@@ -106,6 +106,7 @@ public class ReportTests : IClassFixture<ReportDesk>
         Assert.Contains(">" + queue + "<", report);
         Assert.Contains("Help for Lena Log " + desk.Run, report);
         Assert.Contains(">Lena.Log." + desk.Run + "@cust.test<", report);
+        Assert.Contains(">Pia Phone " + desk.Run + "<", admin.Get("TmsLogReport.aspx?TKT=" + third));
     }
 
     [Fact]
@@ -157,13 +158,19 @@ public class ReportTests : IClassFixture<ReportDesk>
     {
         var admin = Site.Admin();
         var agentName = desk.Agent + "x";
-        Site.Sql("insert into user_master(name,user_name,password,user_type,active,manager_id) select @a, @a, ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER', @a), id, 1, 1 from UserType_Master where UserType='agent'",
+        // the agent's own type may open the SLA report only
+        Site.Sql("insert into UserType_Master(UserType) values(@a); insert into UserTypeRights(Form_Id,UserType_Id,Form_Open,Form_Insert,Form_Update,Form_Delete,exportto_excel) select m.Form_Id,t.id,1,0,0,0,0 from Menu_Master m, UserType_Master t where m.Form_Url='SLAReport.aspx' and t.UserType=@a; " +
+                 "insert into user_master(name,user_name,password,user_type,active,manager_id) select @a, @a, ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER', @a), id, 1, 1 from UserType_Master where UserType=@a",
                  ("@a", agentName));
         string agentId = Site.Sql("select user_id from user_master where user_name=@a", ("@a", agentName)).Rows[0][0].ToString();
         string one = NewTicket(admin, "Sid SLA " + desk.Run, agentId), two = NewTicket(admin, "Sue SLA " + desk.Run, agentId);
         Assert.Contains("WS_SLAReport", admin.Get("SLAReport.aspx"));
         Assert.Contains("Normal", Column(admin.Call("WS_SLAReport", "Priority_BindDropDown")["Data"]["Table"], "name"));
         Assert.Contains(agentName, Column(admin.Call("WS_SLAReport", "User_BindDropDown", Form(new { queue_id = "0" }))["Data"]["Table"], "User_name"));
+        var own = new Site();
+        own.Login(agentName, agentName);
+        Assert.Contains("Normal", Column(own.Call("WS_SLAReport", "Priority_BindDropDown")["Data"]["Table"], "name"));
+        Assert.Equal("101", (string)own.Call("WS_SLAReport", "User_BindDropDown", Form(new { queue_id = "0" }))["Message"]);
 
         var byUser = admin.Call("WS_SLAReport", "SearchLogRecords", Form(new { queue_id = "0", UserId = Int(agentId), UserName = agentName, ReportType = 1, fromdate = Today, todate = Today }));
         var row = byUser["Data"]["Table"].Single();
