@@ -345,7 +345,8 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
 
 
                     Document document = new Document(new Rectangle(1000, 800));
-                    PdfWriter iTextPdfWriter = PdfWriter.GetInstance(document, new FileStream(Server.MapPath("temp") + "\\" + fileName, FileMode.Create));
+                    FileStream pdfFile = new FileStream(Server.MapPath("temp") + "\\" + fileName, FileMode.Create);
+                    PdfWriter iTextPdfWriter = PdfWriter.GetInstance(document, pdfFile);
                     document.Open();
 
                     iTextSharp.text.Table iTextPDFTable = new iTextSharp.text.Table(gridViewToExport.Rows[0].Cells.Count, gridViewToExport.Rows.Count);
@@ -371,6 +372,7 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
 
                     document.Add(iTextPDFTable);
                     document.Close();
+                    pdfFile.Close();
                     Response.Redirect("~/temp//" + fileName);
                     break;
 

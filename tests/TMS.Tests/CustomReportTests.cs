@@ -157,7 +157,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
     public void The_view_exports_its_rows_to_each_format()
     {
         var view = Run(Agent, report.Id, Dates("01/03/2001", "31/03/2001"));
-        foreach (var format in new[] { ".xls", ".doc", ".ppt", ".txt", ".csv" }.SelectMany(f => Enumerable.Repeat(f, 10)).Concat(new[] { ".pdf" }))
+        foreach (var format in new[] { ".xls", ".doc", ".ppt", ".txt", ".csv", ".pdf" }.SelectMany(f => Enumerable.Repeat(f, 10)))
         {
             view.Post(new Dictionary<string, string> { ["ddlExportTo"] = format, ["txtFileName"] = "tickets 15" }, "btnExport");
             Assert.DoesNotContain("__VIEWSTATE", view.Html);
