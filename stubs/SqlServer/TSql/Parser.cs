@@ -19,7 +19,7 @@ namespace SqlServerStandIn.TSql
     public sealed class ExecArg { public string Name; public List<Token> Expr; public bool Output; }
     public sealed class ExecStmt : Stmt { public string RetVar, Proc; public List<Token> Dynamic; public List<ExecArg> Args = new List<ExecArg>(); }
     public sealed class ReturnStmt : Stmt { public List<Token> Expr; }
-    /// <summary>CREATE/ALTER PROCEDURE, FUNCTION, VIEW or TRIGGER: the rest of the batch.</summary>
+    /// <summary>CREATE/ALTER PROCEDURE, FUNCTION or TRIGGER: the rest of the batch.</summary>
     public sealed class RoutineStmt : Stmt { public string Kind; public bool Alter; public string Source; public List<Token> Toks; }
 
     public sealed class Parser

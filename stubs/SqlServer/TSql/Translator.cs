@@ -42,10 +42,10 @@ namespace SqlServerStandIn.TSql
         Translator(List<Token> toks, Translation t, Func<string, string> fnVar) { T = toks; tr = t; this.fnVar = fnVar; }
 
         // ---------- entry points ----------
-        public static Translation Statement(List<Token> toks, Func<string, string> fnVar = null)
+        public static Translation Statement(List<Token> toks)
         {
             var tr = new Translation();
-            var x = new Translator(toks, tr, fnVar);
+            var x = new Translator(toks, tr, null);
             x.Stmt(0, toks.Count);
             tr.Sql = x.o.ToString().Trim();
             return tr;
@@ -58,7 +58,7 @@ namespace SqlServerStandIn.TSql
             return x.o.ToString().Trim();
         }
 
-        /// <summary>A SELECT (e.g. a view or inline function body) as a result-producing query.</summary>
+        /// <summary>A SELECT (e.g. an inline function body) as a result-producing query.</summary>
         public static string Query(List<Token> toks, Translation tr, Func<string, string> fnVar = null)
         {
             var x = new Translator(toks, tr, fnVar);
@@ -666,7 +666,7 @@ namespace SqlServerStandIn.TSql
                 W("DROP INDEX " + (ifExists ? "IF EXISTS " : "") + Ident(T[e - 1].Text));
                 return;
             }
-            if (what != "TABLE" && what != "VIEW") throw new TsqlError("The stand-in does not support DROP " + T[a + 1].Text + ".", 102);
+            if (what != "TABLE") throw new TsqlError("The stand-in does not support DROP " + T[a + 1].Text + ".", 102);
             W("DROP " + what + " " + (ifExists ? "IF EXISTS " : "") + string.Join(", ", Split(i, b).Select(r => Sub(r.a, r.b))));
         }
 
