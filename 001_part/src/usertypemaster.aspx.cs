@@ -340,6 +340,11 @@ public class UserTypeMaster : MyDataPage, System.Web.SessionState.IRequiresSessi
     #region [Save_Methods]
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;
@@ -354,6 +359,11 @@ public class UserTypeMaster : MyDataPage, System.Web.SessionState.IRequiresSessi
     }
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;
@@ -372,6 +382,11 @@ public class UserTypeMaster : MyDataPage, System.Web.SessionState.IRequiresSessi
     }
     protected void btnRightsUpdate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         foreach (GridViewRow gr in GvUserPermission.Rows)
         {
             if (((((CheckBox)gr.FindControl("chkupdate")).Checked) || ((CheckBox)gr.FindControl("chkinsert")).Checked || ((CheckBox)gr.FindControl("chkdelete")).Checked ||

@@ -142,6 +142,15 @@ public class Status : MyDataPage
             Master.ErrorMessage("Color is Required.");
             return false;
         }
+        try
+        {
+            System.Drawing.ColorTranslator.FromHtml(txtStatusColor.Text.Trim());
+        }
+        catch (Exception)
+        {
+            Master.ErrorMessage("Invalid Color.");
+            return false;
+        }
         if (ddlstatustype.SelectedIndex  == 0)
         {
             Master.ErrorMessage("Status Type is Required.");
@@ -227,6 +236,11 @@ public class Status : MyDataPage
 
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;
@@ -241,6 +255,11 @@ public class Status : MyDataPage
 
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;

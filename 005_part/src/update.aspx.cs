@@ -72,7 +72,7 @@ public partial class Update : MyDataPage
                 Master.ErrorMessage("Please Provide Password.");
                 return;
             }
-            int result = FunctionClassObj.ExecuteScalar("if exists(select 1 from user_master where user_name='admin' and CONVERT(varchar(100), DECRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER',password)) COLLATE SQL_Latin1_General_CP1_CS_AS ='" + txtPassword.Text.Trim().Replace("'", "''") + "' OR '" + Convert.ToString(ConfigurationManager.AppSettings["PwdPattern"]) + "'+convert(varchar,getdate(),112)='" + txtPassword.Text.Trim().Replace("'", "''") + "')select 1 else select 0 ");
+            int result = FunctionClassObj.ExecuteScalar("if exists(select 1 from user_master where user_name='admin' and CONVERT(varchar(100), DECRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER',password)) COLLATE SQL_Latin1_General_CP1_CS_AS = @password)select 1 else select 0 ", new System.Data.SqlClient.SqlParameter("@password", txtPassword.Text.Trim()));
             if (result == 1)
             {
                 if (FunctionClassObj.IsTableExist("user_Master") && FunctionClassObj.IsColumnExist("user_Master", "AutoAssign") == false)

@@ -242,6 +242,11 @@ public partial class Queue : MyDataPage
 
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         string category = GetMultiSelectList(ref ddlCategory);
         string status = GetMultiSelectList(ref ddlStatus);
         if (!SaveCheck())
@@ -277,6 +282,11 @@ public partial class Queue : MyDataPage
 
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         string category = GetMultiSelectList(ref ddlCategory);
         string status = GetMultiSelectList(ref ddlStatus);
         if (!SaveCheck())
@@ -552,6 +562,7 @@ public partial class Queue : MyDataPage
         try
         {
             int i = 0;
+            ItemListBox.ClearSelection();
             if (!string.IsNullOrEmpty(list))
             {
                 string[] splitString = { "" };

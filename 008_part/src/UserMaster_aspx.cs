@@ -79,12 +79,13 @@ public partial class UserMaster : MyDataPage
             Master.ErrorMessage("User Name is Required.");
             return false;
         }
-        if (lblmode.Text.ToLower() == "new" && FunctionClassObj.ExecuteScalar("SELECT COUNT(1) from user_master where user_name='" + txtusername.Text.Trim().Replace("'", "''") + "'") > 0)
+        if (FunctionClassObj.ExecuteScalar("SELECT COUNT(1) from user_master where user_name='" + txtusername.Text.Trim().Replace("'", "''") + "' and user_id!=" + SqlUserId()) > 0)
         {
             Master.ErrorMessage("User Name is Already Exists.");
             return false;
         }
-        if (txtpassword.Text.Trim() == "")
+        // An edited user's password is not sent to the page; left empty, the stored one stays.
+        if (txtpassword.Text.Trim() == "" && SqlUserId() == "-1")
         {
             Master.ErrorMessage("Password is Required.");
             return false;
@@ -208,7 +209,6 @@ public partial class UserMaster : MyDataPage
             txtphoneno.Text = Convert.ToString(dtTemp.Rows[0]["phoneno"]);
             txtusername.Text = Convert.ToString(dtTemp.Rows[0]["user_name"]);
             txtpassword.Text = string.Empty;
-            txtpassword.Attributes.Add("value", dtTemp.Rows[0]["Password"].ToString());
             FunctionClassObj.SelectDropDown(ref ddlusertype, Convert.ToString(dtTemp.Rows[0]["user_type"]));
             FunctionClassObj.SelectDropDown(ref ddlmanager, Convert.ToString(dtTemp.Rows[0]["manager_id"]));
             FunctionClassObj.SelectDropDown(ref ddlisactive, Convert.ToBoolean(dtTemp.Rows[0]["active"]) ? "1" : "0");
@@ -261,6 +261,11 @@ public partial class UserMaster : MyDataPage
     }
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (SaveCheck() == false)
         {
             return;
@@ -286,6 +291,11 @@ public partial class UserMaster : MyDataPage
     }
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (SaveCheck() == false)
         {
             return;
@@ -294,8 +304,8 @@ public partial class UserMaster : MyDataPage
         {
             int i = FunctionClassObj.ExecuteCommand("Update User_Master set manager_id=" + ddlmanager.SelectedValue + ", name='" + txtname.Text.Trim().Replace("'", "''") +
             "',email='" + txtemail.Text.Trim().Replace("'", "''") + "',phoneno='" + txtphoneno.Text.Trim().Replace("'", "''") +
-            "',user_name='" + txtusername.Text.Trim().Replace("'", "''") + "',password=ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER','" + txtpassword.Text.Trim().Replace("'", "''") +
-            "'),user_type='" + ddlusertype.SelectedValue + "',active='" + ddlisactive.SelectedValue +
+            "',user_name='" + txtusername.Text.Trim().Replace("'", "''") + "',password=" + (txtpassword.Text.Trim() == "" ? "password" : "ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER','" + txtpassword.Text.Trim().Replace("'", "''") + "')") +
+            ",user_type='" + ddlusertype.SelectedValue + "',active='" + ddlisactive.SelectedValue +
             "',modified_by=" + Session["user_id"] + ",modified_date=GETDATE(),signature='" + Server.HtmlEncode(txtsignature.Content)
              + "',AutoAssign='" + cbAutoAssign.Checked.ToString() + "'" +
             " where user_id=" + SqlUserId());

@@ -136,8 +136,8 @@ public class Statustype: MyDataPage, System.Web.SessionState.IRequiresSessionSta
   
 
     /// <summary>
-    /// Checks the add right only in New mode; in edit mode the right was checked when the row was
-    /// opened. Also rejects an empty name and a name that already exists.
+    /// Checks the add right in New mode; the save and update buttons check their own right first.
+    /// Also rejects an empty name and a name that already exists.
     /// </summary>
     private bool SaveCheck()
     {
@@ -254,6 +254,11 @@ public class Statustype: MyDataPage, System.Web.SessionState.IRequiresSessionSta
 
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (SaveCheck())
         {
             int ReturnResult = FunctionClassObj.ExecuteCommand("INSERT INTO " + TableName + "(status_type,created_date,created_by)" +
@@ -269,6 +274,11 @@ public class Statustype: MyDataPage, System.Web.SessionState.IRequiresSessionSta
 
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (SaveCheck())
         {
             int ReturnResult = FunctionClassObj.ExecuteCommand("UPDATE " + TableName + " set status_type='" + txtstatustype.Text.Trim().Replace("'", "''") + "', " +

@@ -138,7 +138,8 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
                         string type = ds.Tables[0].Columns[dtMain.Rows[i][1].ToString()].DataType.ToString();
                         if (type == "System.Int32" || type == "System.Decimal")
                         {
-                            dr[0] = "Total :";
+                            if (ds.Tables[0].Columns[0].DataType == typeof(string))
+                                dr[0] = "Total :";
                             dr[dtMain.Rows[i][1].ToString()] = ds.Tables[0].Compute(dtMain.Rows[i][0].ToString() + "([" + dtMain.Rows[i][1].ToString() + "])", "");
                         }
                     }
@@ -154,6 +155,7 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
                 if (Rdlc_Report.Text.Trim() != "" && System.IO.File.Exists(Server.MapPath("~/RDLCReports/" + Rdlc_Report.Text.Trim() + ".rdlc")) == true)
                 {
                     lnkExportData.Visible = Label4.Visible = false;
+                    gvLogTable.DataSource = ds.Tables[0];
                     if (IsPostBack == false)
                     {
                         ReportViewer1.LocalReport.DataSources.Clear();

@@ -10,6 +10,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.IO;
+using System.Data.SqlClient;
 using AjaxControlToolkit;
 
 
@@ -184,19 +185,19 @@ public partial class CustomReportDesigner : MyDataPage
                             FunctionClassObj.ExecuteCommand("INSERT INTO Custom_Report_Details" +
                                 "(Report_Id,Field_Name,Field_Formula,Field_Type,Function_Name,Display_Name,Order_By,Criteria,Visible_Field,Field_Serial_No,Order_No,Grand_Total,group_By)" +
                                 " VALUES(" +
-                                lblReportId.Text + ",'" +
-                                dtTemp.Rows[i]["Field_Name"].ToString() + "','" +
-                                dtTemp.Rows[i]["Field_Formula"].ToString().Replace("'", "''") + "','" +
-                                dtTemp.Rows[i]["Field_Type"].ToString() + "','" +
-                                dtTemp.Rows[i]["Function_Name"].ToString() + "','" +
-                                 dtTemp.Rows[i]["Display_Name"].ToString() + "','" +
-                                  dtTemp.Rows[i]["Order_By"].ToString() + "','" +
-                                 dtTemp.Rows[i]["Criteria"].ToString().Replace("'", "''") + "','" +
+                                lblReportId.Text + ",@Field_Name,@Field_Formula,@Field_Type,@Function_Name,@Display_Name,'" +
+                                  dtTemp.Rows[i]["Order_By"].ToString() + "',@Criteria,'" +
                                   dtTemp.Rows[i]["Visible_Field"].ToString() + "'," +
                                  i + "," +
-                                  dtTemp.Rows[i]["Order_No"].ToString() + ",'" +
-                                dtTemp.Rows[i]["Grand_Total"].ToString() + "','" +
-                               dtTemp.Rows[i]["Group_By"].ToString() + "')");
+                                  FunctionClassObj.StringToInt(dtTemp.Rows[i]["Order_No"].ToString()) + ",@Grand_Total,'" +
+                               dtTemp.Rows[i]["Group_By"].ToString() + "')",
+                                new SqlParameter("@Field_Name", dtTemp.Rows[i]["Field_Name"].ToString()),
+                                new SqlParameter("@Field_Formula", dtTemp.Rows[i]["Field_Formula"].ToString()),
+                                new SqlParameter("@Field_Type", dtTemp.Rows[i]["Field_Type"].ToString()),
+                                new SqlParameter("@Function_Name", dtTemp.Rows[i]["Function_Name"].ToString()),
+                                new SqlParameter("@Display_Name", dtTemp.Rows[i]["Display_Name"].ToString()),
+                                new SqlParameter("@Criteria", dtTemp.Rows[i]["Criteria"].ToString()),
+                                new SqlParameter("@Grand_Total", dtTemp.Rows[i]["Grand_Total"].ToString()));
 
                         }
                     }
@@ -222,20 +223,20 @@ public partial class CustomReportDesigner : MyDataPage
                       ,[Default_Operator],
                       [Order_No],
                       [Parameter]
-                      ) VALUES( '" +
-                                                dtTemp.Rows[i]["Click_Value"].ToString() + "','" +
+                      ) VALUES(@Click_Value,'" +
                                                 dtTemp.Rows[i]["By_On_Click"].ToString() + "'," +
-                                                lblReportId.Text + ",'" +
-                                            dtTemp.Rows[i]["Search_Field"].ToString() + "','" +
-                                            dtTemp.Rows[i]["Display_Field"].ToString().Replace("'", "''") + "','" +
-                                             dtTemp.Rows[i]["Default_Value"].ToString() + "','" +
+                                                lblReportId.Text + ",@Search_Field,@Display_Field,@Default_Value,'" +
                                               dtTemp.Rows[i]["Allow_Null"].ToString() + "','" +
-                                             dtTemp.Rows[i]["By_Other_Db"].ToString() + "','" +
-                                              dtTemp.Rows[i]["Control_Type"].ToString() + "','" +
-                                          dtTemp.Rows[i]["Combo_Value"].ToString().Replace("'", "''") + "','" +
-                                          dtTemp.Rows[i]["Default_Operator"].ToString().Replace("'", "''") + "','" +
-                                          FunctionClassObj.StringToInt(dtTemp.Rows[i]["Order_No"].ToString()) + "','" +
-                                          dtTemp.Rows[i]["Parameter"].ToString() + "')");
+                                             dtTemp.Rows[i]["By_Other_Db"].ToString() + "',@Control_Type,@Combo_Value,@Default_Operator,'" +
+                                          FunctionClassObj.StringToInt(dtTemp.Rows[i]["Order_No"].ToString()) + "',@Parameter)",
+                                          new SqlParameter("@Click_Value", dtTemp.Rows[i]["Click_Value"].ToString()),
+                                          new SqlParameter("@Search_Field", dtTemp.Rows[i]["Search_Field"].ToString()),
+                                          new SqlParameter("@Display_Field", dtTemp.Rows[i]["Display_Field"].ToString()),
+                                          new SqlParameter("@Default_Value", dtTemp.Rows[i]["Default_Value"].ToString()),
+                                          new SqlParameter("@Control_Type", dtTemp.Rows[i]["Control_Type"].ToString()),
+                                          new SqlParameter("@Combo_Value", dtTemp.Rows[i]["Combo_Value"].ToString()),
+                                          new SqlParameter("@Default_Operator", dtTemp.Rows[i]["Default_Operator"].ToString()),
+                                          new SqlParameter("@Parameter", dtTemp.Rows[i]["Parameter"].ToString()));
                         }
                     }
 
@@ -1138,6 +1139,7 @@ public partial class CustomReportDesigner : MyDataPage
         string Criteria_Temp = "";
         string Join_Statements = "";
         string column = "";
+        int columnNo = 0;
         if (dtReportField.Rows.Count == 0)
         {
             qry = "SELECT * ";
@@ -1151,6 +1153,7 @@ public partial class CustomReportDesigner : MyDataPage
             if (dtReportField.Rows[v1]["Visible_Field"].ToString().ToLower() == "true")
             {
                 string Column_text = "";
+                columnNo++;
 
                 if (dtReportField.Rows[v1]["Field_Name"].ToString() == "--Formula")
                 {
@@ -1196,11 +1199,11 @@ public partial class CustomReportDesigner : MyDataPage
                 {
                     if (string.IsNullOrEmpty(Order_By))
                     {
-                        Order_By += "" + (v1 + 1);
+                        Order_By += "" + columnNo;
                     }
                     else
                     {
-                        Order_By = Order_By + "," + (v1 + 1);
+                        Order_By = Order_By + "," + columnNo;
                     }
                 }
             }
@@ -1351,6 +1354,11 @@ public partial class CustomReportDesigner : MyDataPage
                     lblmsg.Text = "Do Not Use Alter Command";
                     return;
                 }
+                if (txtExecuteQuery.Text.ToUpper().Contains("COMMIT") || txtExecuteQuery.Text.ToUpper().Contains("ROLLBACK"))
+                {
+                    lblmsg.Text = "Do Not Use Commit or Rollback Command";
+                    return;
+                }
                 GRDExecuteQuery.DataSource = null;
                 GRDExecuteQuery.DataBind();
                 GRDExecuteQuery1.DataSource = null;
@@ -1362,7 +1370,8 @@ public partial class CustomReportDesigner : MyDataPage
                 GRDExecuteQuery4.DataSource = null;
                 GRDExecuteQuery4.DataBind();
 
-                DataSet ds = FunctionClassObj.GetDataSet(txtExecuteQuery.Text.Trim());
+                // Whatever the query changes is rolled back: only its results are shown.
+                DataSet ds = FunctionClassObj.GetDataSet("BEGIN TRANSACTION; " + txtExecuteQuery.Text.Trim() + Environment.NewLine + " ROLLBACK TRANSACTION");
                 if (ds.Tables.Count >= 1)
                 {
                     GRDExecuteQuery.DataSource = ds.Tables[0];

@@ -114,7 +114,7 @@ public class Companysetup_Old : MyDataPage, System.Web.SessionState.IRequiresSes
                 string ImagePath;
                 if (FileUpload1.HasFile)
                 {
-                    ImagePath = "~\\Images\\logo" + System.IO.Path.GetExtension(FileUpload1.PostedFile.FileName);
+                    ImagePath = "~\\Images\\logo.png";
 
                     if (System.IO.File.Exists(ImagePath))
                     {

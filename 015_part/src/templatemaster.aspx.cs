@@ -60,8 +60,8 @@ public partial class Templatemaster : MyDataPage
     #region"Save Check"
     private bool SaveCheck()
     {
-        // The add right is checked only in New mode. Edits were already gated by the edit right
-        // when the row was opened.
+        // The add right is checked in New mode; the save and update buttons check their own right
+        // first.
         if (lblAddRight.Text == "False" && lblmode.Text == "New")
         {
             Master.ErrorMessage("you don't have permission to Add Record.");
@@ -219,6 +219,11 @@ public partial class Templatemaster : MyDataPage
     #region "btnsave_Click"
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;
@@ -240,6 +245,11 @@ public partial class Templatemaster : MyDataPage
     #region"btnupate_Click"
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;

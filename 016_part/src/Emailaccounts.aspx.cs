@@ -254,6 +254,11 @@ public partial class Emailaccounts : MyDataPage
     #region Control Events
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;
@@ -271,6 +276,11 @@ public partial class Emailaccounts : MyDataPage
     }
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (!SaveCheck())
         {
             return;

@@ -86,6 +86,15 @@ public partial class Priority : MyDataPage
             Master.ErrorMessage("Color is Required.");
             return false;
         }
+        try
+        {
+            ColorTranslator.FromHtml(txtPriorityColor.Text.Trim());
+        }
+        catch (Exception)
+        {
+            Master.ErrorMessage("Invalid Color.");
+            return false;
+        }
         if (txtorderno.Text.Trim() == "")
         {
             Master.ErrorMessage("Order No. is Required.");

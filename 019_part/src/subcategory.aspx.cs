@@ -257,6 +257,11 @@ public partial class Subcategory : MyDataPage
 
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (!SaveCheck())
             return;
         int _result = FunctionClassObj.ExecuteCommand("INSERT INTO " + TableName + "(category_id,name,created_date,created_by)Values('" + FunctionClassObj.StringToInt(ddlcategory.SelectedValue) + "','" + txtsubcategory.Text.Trim().Replace("'", "''") + "', GETDATE()," + Convert.ToString(Session["user_id"]) + ")");
@@ -273,6 +278,11 @@ public partial class Subcategory : MyDataPage
 
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (!SaveCheck())
             return;
         int _result = FunctionClassObj.ExecuteCommand("UPDATE " + TableName + " set category_id='" + FunctionClassObj.StringToInt(ddlcategory.SelectedValue) + "',name='" + txtsubcategory.Text.Trim().Replace("'", "''") + "', modified_date=getdate(),modified_by=" + Convert.ToString(Session["user_id"]) + " where subcategory_id=" + FunctionClassObj.StringToInt(txtUerId.Text.Trim()));

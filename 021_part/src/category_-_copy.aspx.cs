@@ -140,6 +140,11 @@ public partial class Category : MyDataPage, System.Web.SessionState.IRequiresSes
     }
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
         if (!SaveCheck()) return;
         int res;
         int queueId = int.Parse(ddlQueue.SelectedValue);
@@ -148,6 +153,11 @@ public partial class Category : MyDataPage, System.Web.SessionState.IRequiresSes
     }
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
         if (!SaveCheck()) return;
         int categoryId;
         int.TryParse(txtUerId.Text.Trim(), out categoryId);

@@ -84,8 +84,8 @@ public partial class ShiftMaster : MyDataPage
     private bool SaveCheck()
     {
 
-         // Add rights are checked here only in New mode. Edit rights are checked when a row's edit
-         // command is handled.
+         // Add rights are checked here in New mode; the save and update buttons check their own
+         // right first.
          if ((lblAddRight.Text == "False") && (lblmode.Text == "New"))
          {
              Master.ErrorMessage("you don't have permission to Add Record.");
@@ -242,6 +242,11 @@ public partial class ShiftMaster : MyDataPage
 
     protected void btnsave_Click(object sender, EventArgs e)
     {
+        if (lblAddRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Add Record.");
+            return;
+        }
 
         if (!SaveCheck())
         {
@@ -266,6 +271,11 @@ public partial class ShiftMaster : MyDataPage
 
     protected void btnupate_Click(object sender, EventArgs e)
     {
+        if (lblEditRight.Text == "False")
+        {
+            Master.ErrorMessage("you don't have permission to Edit Record.");
+            return;
+        }
 
 
         if (!SaveCheck())

@@ -113,7 +113,7 @@ public class Companysetup : MyDataPage
 
                 if (FileUpload1.HasFile)
                 {
-                    f = "~/Images/logo" + Path.GetExtension(FileUpload1.PostedFile.FileName);
+                    f = "~/Images/logo.png";
                     if (File.Exists(f))
                     {
                         File.Delete(f);

@@ -101,11 +101,12 @@ public class FunciotnClass
             }
         }
     }
-    public DataTable GetData(string sqlString)
+    public DataTable GetData(string sqlString, params SqlParameter[] parameters)
     {
         DataTable dt = new DataTable();
         OpenConnection();
         SqlDataAdapter sqlAdapt = new SqlDataAdapter(sqlString, con);
+        sqlAdapt.SelectCommand.Parameters.AddRange(parameters);
         try
         {
             if (ConfigurationManager.AppSettings["enableDebug"].ToString() == "true")
@@ -132,11 +133,12 @@ public class FunciotnClass
         }
         return dt;
     }
-    public DataSet GetDataSet(string sqlString)
+    public DataSet GetDataSet(string sqlString, params SqlParameter[] parameters)
     {
         DataSet dt = new DataSet();
         OpenConnection();
         SqlDataAdapter sqlAdapt = new SqlDataAdapter(sqlString, con);
+        sqlAdapt.SelectCommand.Parameters.AddRange(parameters);
         try
         {
             if (ConfigurationManager.AppSettings["enableDebug"].ToString() == "true")
@@ -220,7 +222,7 @@ public class FunciotnClass
     /// <summary>
     /// Summary for Execute Command
     /// </summary>
-    public int ExecuteCommand(string sqlString)
+    public int ExecuteCommand(string sqlString, params SqlParameter[] parameters)
     {
         int returnString = -1;
 
@@ -236,6 +238,7 @@ public class FunciotnClass
                 //Open connection to sql server
                 OpenConnection();
                 command = new SqlCommand(sqlString, con);
+                command.Parameters.AddRange(parameters);
                 if (ConfigurationManager.AppSettings["enableDebug"].ToString() == "true")
                 {
                     MyDataPage myDataPage = new MyDataPage();
@@ -263,13 +266,14 @@ public class FunciotnClass
             }
             finally
             {
+                command.Parameters.Clear();
                 command.Dispose();
                 CloseConnection();
             }
         }
         return returnString;
     }
-    public int ExecuteScalar(string sqlString)
+    public int ExecuteScalar(string sqlString, params SqlParameter[] parameters)
     {
 
         int returnString = -1;
@@ -287,6 +291,7 @@ public class FunciotnClass
                 OpenConnection();
 
                 command = new SqlCommand(sqlString, con);
+                command.Parameters.AddRange(parameters);
                 if (ConfigurationManager.AppSettings["enableDebug"].ToString() == "true")
                 {
                     MyDataPage myDataPage = new MyDataPage();
@@ -313,13 +318,14 @@ public class FunciotnClass
             }
             finally
             {
+                command.Parameters.Clear();
                 command.Dispose();
                 CloseConnection();
             }
         }
         return returnString;
     }
-    public string ExecuteScalarString(string sqlString)
+    public string ExecuteScalarString(string sqlString, params SqlParameter[] parameters)
     {
         string returnString = null;
         bool blnDeadLock = false;
@@ -331,6 +337,7 @@ public class FunciotnClass
                 //Open connection to sql server
                 OpenConnection();
                 command = new SqlCommand(sqlString, con);
+                command.Parameters.AddRange(parameters);
                 if (ConfigurationManager.AppSettings["enableDebug"].ToString() == "true")
                 {
                     MyDataPage myDataPage = new MyDataPage();
@@ -359,6 +366,7 @@ public class FunciotnClass
             {
                 if (command != null)
                 {
+                    command.Parameters.Clear();
                     command.Dispose();
                 }
 

@@ -202,6 +202,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
         a.Post(new Dictionary<string, string> { ["Custom_Query"] = "on" }, eventTarget: "Custom_Query");
         a.Form[a.Name("Report_Query")] = "SELECT Subject, Start_Date FROM Ticket_Master WHERE 1=1 AND ticket_id = 'TKT-REP15' AND Start_Date < '04/01/2001'";
         a.Form[a.Name("txtRDLCReport")] = "HandTyped15";
+        a.Form[a.Name("Allow_Export")] = "on";
         a.Post(eventTarget: "imgBtnSave");
         Assert.Equal("Record saved sucessfully!!", a.Message);
         int id = (int)Site.Sql("select Report_Id from Custom_Report_Master where Report_Name='A hand typed report 15'").Rows[0][0];
@@ -216,11 +217,40 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
         view = Run("admin", id);
         Assert.Matches("<caption>\\s*HandTyped150\\s*</caption>", view.Html);
         Assert.Equal(3, Rows(view).Count(r => r.StartsWith("Report ticket|")));
+        view.Post(new Dictionary<string, string> { ["ddlExportTo"] = ".csv", ["txtFileName"] = "hand 15" }, "btnExport");
+        Assert.Equal(3, Regex.Matches(view.Html, ", Report ticket, ").Count);
 
         a.Get("customreportdesigner.aspx");
         a.Post(new Dictionary<string, string> { ["CustomReportList"] = id.ToString() }, eventTarget: "CustomReportList");
         a.Post(eventTarget: "imgBtnDelete");
         Assert.Equal("Record deleted sucessfully!!", a.Message);
         Assert.Equal(0, Site.Sql("select count(1) from Custom_Report_Master where Report_Id=@id", ("@id", id)).Rows[0][0]);
+    }
+
+    [Fact]
+    public void A_report_with_a_hidden_field_a_quoted_name_and_a_number_first_runs_in_order_with_its_total()
+    {
+        var a = Site.Admin();
+        a.Get("customreportdesigner.aspx");
+        a.Post(eventTarget: "imgBtnAdd");
+        a.Form[a.Name("txtReportName")] = "Statuses 15";
+        AddTable(a, 0, "Ticket_Master", "status_id", "status_master", "status_id");
+        a.Post(eventTarget: "TabContainer1", eventArgument: "1");
+        AddRow(a, "LinkButtonAddLink", "gvDetails", 0, new Dictionary<string, string> { ["Field_Name"] = "Ticket_Master.[ticket_id]", ["Criteria"] = "'TKT-REP15'" });
+        a.Form.Remove(a.Name("gvDetails$ctl02$Visible_Field"));
+        AddRow(a, "LinkButtonAddLink", "gvDetails", 1, new Dictionary<string, string> { ["Field_Name"] = "status_master.[status_id]", ["Display_Name"] = "Status's id", ["Group_By"] = "on", ["Order_By"] = "on" });
+        AddRow(a, "LinkButtonAddLink", "gvDetails", 2, new Dictionary<string, string> { ["Field_Name"] = "Ticket_Master.[ticket_id]", ["Function_Name"] = "COUNT", ["Grand_Total"] = "Sum" });
+        a.Post(eventTarget: "imgBtnSave");
+        Assert.Equal("Record saved sucessfully!!", a.Message);
+        var saved = Site.Sql("select Report_Id, Report_Query from Custom_Report_Master where Report_Name='Statuses 15'").Rows[0];
+        Assert.EndsWith("GROUP BY status_master.[status_id] Order By 1", (string)saved[1]);
+
+        var counts = Site.Sql("select t.status_id, count(1) from Ticket_Master t where t.ticket_id='TKT-REP15' group by t.status_id order by 1").Rows.Cast<System.Data.DataRow>();
+        Assert.Equal(counts.Select(r => r[0] + "|" + r[1]).Concat(new[] { "|4" }), Rows(Run("admin", (int)saved[0])));
+
+        // the query console shows a query's rows and keeps none of its changes
+        a.Post(new Dictionary<string, string> { ["txtExecuteQuery"] = "insert into priority_master(name,Color,order_no) values('Run 15','red',15) select name from priority_master where name='Run 15'" }, "btnExecuteQuery");
+        Assert.Contains("Total Record  :- 1", a.Html);
+        Assert.Equal(0, Site.Sql("select count(1) from priority_master where name='Run 15'").Rows[0][0]);
     }
 }

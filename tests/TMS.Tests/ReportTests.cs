@@ -223,8 +223,11 @@ public class ReportTests : IClassFixture<ReportDesk>
         var admin = Site.Admin();
         admin.Get("update.aspx");
         admin.Post(submit: "btnOk");
-        admin.Post(new Dictionary<string, string> { ["txtPassword"] = "not the password" }, "btnConfirmOk");
-        Assert.Equal("Please Provide Password.", admin.Message);
+        foreach (string wrong in new[] { "not the password", "PWDPATTERN_PLACEHOLDER" + DateTime.Today.ToString("yyyyMMdd") })
+        {
+            admin.Post(new Dictionary<string, string> { ["txtPassword"] = wrong }, "btnConfirmOk");
+            Assert.Equal("Please Provide Password.", admin.Message);
+        }
         admin.Post(new Dictionary<string, string> { ["txtPassword"] = "admin" }, "btnConfirmOk");
         Assert.Equal("Database Updated Successfully", admin.Message);
         Assert.Matches("lblUpdatedOn\">" + DateTime.Today.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + " ", admin.Html);

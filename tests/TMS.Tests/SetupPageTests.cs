@@ -170,7 +170,7 @@ public class SetupPageTests
     static int NewQueue(Site site, string name, int account, int template)
     {
         site.Post(F("txtqueuename", name, "txtprefix", "BIL##yyyyMMdd", "ddlDefPriority", "1", "txtDontGenerateBefore", "01/01/2024", "chkactive", "on",
-            "ddlCategory", "1", "ddlStatus", "1", "default_account_id", account.ToString(), "send_account_id", account.ToString(),
+            "ddlCategory", "1", "ddlStatus", "2", "default_account_id", account.ToString(), "send_account_id", account.ToString(),
             "ddlTemplate_0", template.ToString(), "cbCustomerEmail_0", "on"), "btnsave");
         Assert.Equal("Record Saved Successfully.", site.Message);
         return (int)Site.Sql("select queue_id from queue_master where name=@n", ("@n", name)).Rows[0][0];
@@ -200,6 +200,11 @@ public class SetupPageTests
         site.Post(F("txtprefix", "BL##yyMMdd", "ddlTemplate_1", template.ToString()), "btnupate");
         Assert.Equal("Record Updated Successfully.", site.Message);
         Assert.Equal("BL##yyMMdd", Site.Sql("select ticket_prefix from queue_master where name='Billing10'").Rows[0][0]);
+        // a queue opened after another shows its own statuses only
+        Edit(site, "txtsearchqueuename", "Support", "Support");
+        Edit(site, "txtsearchqueuename", "Billing10", "Billing10");
+        string statuses = Regex(site.Html, "(?s)<select[^>]*name=\"[^\"]*ddlStatus\"[^>]*>(.*?)</select>");
+        Assert.Equal(new[] { "2" }, System.Text.RegularExpressions.Regex.Matches(statuses, "<option[^>]*selected[^>]*value=\"([^\"]*)\"").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value));
 
         ExportAndDelete(site, "txtsearchqueuename", "Billing10", "Billing10", "billing10@tms.test");
         NewQueue(AddTab("queue.aspx"), "Billing10b", account, template);
@@ -213,8 +218,10 @@ public class SetupPageTests
         var site = Site.Admin();
         site.Get("companysetup.aspx");
         Assert.Equal("10,25,50", site.Form[site.Name("txtpaging")]);
-        var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
-        site.Post(F("txtcompanyemail", "support@tms.test", "txtaddress", "1 Setup Street", "txtwebsite", "tms.test"), eventTarget: "lnksave", file: ("FileUpload1", "logo.png", "image/png", png));
+        // a PNG of this run: bytes after its end mark do not change the picture
+        var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==")
+            .Concat(Encoding.ASCII.GetBytes(DateTime.Now.Ticks.ToString())).ToArray();
+        site.Post(F("txtcompanyemail", "support@tms.test", "txtaddress", "1 Setup Street", "txtwebsite", "tms.test"), eventTarget: "lnksave", file: ("FileUpload1", "Logo.PNG", "image/png", png));
         Assert.Equal("Record Updated Sucessfully.", site.Message);
         Assert.Equal("1 Setup Street", Site.Sql("select top 1 Address from Company_Setup order by company_id desc").Rows[0][0]);
         Assert.Contains("src=\"Images/logo.png\"", site.Get("companysetup.aspx"));

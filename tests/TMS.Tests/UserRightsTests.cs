@@ -105,7 +105,11 @@ public class UserRightsTests
         site.Post(eventTarget: site.RowLink(user, "lnkedit"));
         Assert.Equal("<b>Regards</b>", site.Form[site.Name("txtsignature")]);
         Assert.Contains("src=\"UserProfile/default-user.png\"", site.Html);
-        site.Post(new Dictionary<string, string> { ["txtname"] = "Renamed " + Run }, "btnupate");
+        Assert.DoesNotContain("secret", site.Html);
+        NewUser("taken" + Run, "agent");
+        site.Post(new Dictionary<string, string> { ["txtusername"] = "taken" + Run }, "btnupate");
+        Assert.Equal("User Name is Already Exists.", site.Message);
+        site.Post(new Dictionary<string, string> { ["txtname"] = "Renamed " + Run, ["txtusername"] = user }, "btnupate");
         Assert.Equal("Record Updated Successfully.", site.Message);
         Assert.Equal("Renamed " + Run, One("select name from user_master where user_id=@u", ("@u", userId)));
 
