@@ -57,12 +57,11 @@ public partial class Emailaccounts : MyDataPage
             txtdisplayname.Text = Convert.ToString(dtTemp.Rows[0]["display_name"]);
             txtUsername.Text = Convert.ToString(dtTemp.Rows[0]["user_name"]);
             txtOutUsername.Text = Convert.ToString(dtTemp.Rows[0]["outgoing_user_name"]);
+            // The stored passwords are not sent to the page; left empty, they stay as they are.
             txtpassword.Text = string.Empty;
-            txtpassword.Attributes.Add("value", dtTemp.Rows[0]["Password"].ToString());
             txtpassword.Attributes.Add("type", "password");
 
             txtOutPassword.Text = string.Empty;
-            txtOutPassword.Attributes.Add("value", dtTemp.Rows[0]["outgoing_password"].ToString());
             txtOutPassword.Attributes.Add("type", "password");
 
             ddlExchangeService.SelectedValue = dtTemp.Rows[0]["Exchange_Version"].ToString();
@@ -131,7 +130,7 @@ public partial class Emailaccounts : MyDataPage
             Master.ErrorMessage("Incoming User Name is Required.");
             return false;
         }
-        if (txtpassword.Text.Trim() == "")
+        if (txtpassword.Text.Trim() == "" && Convert.ToInt64(ToSqlId(txtUerId.Text)) <= 0)
         {
             Master.ErrorMessage("Incoming Password is Required.");
             return false;
@@ -141,7 +140,7 @@ public partial class Emailaccounts : MyDataPage
             Master.ErrorMessage("Outgoing User Name is Required.");
             return false;
         }
-        if (txtOutPassword.Text.Trim() == "")
+        if (txtOutPassword.Text.Trim() == "" && Convert.ToInt64(ToSqlId(txtUerId.Text)) <= 0)
         {
             Master.ErrorMessage("Outgoing Password is Required.");
             return false;
@@ -193,7 +192,7 @@ public partial class Emailaccounts : MyDataPage
     {
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         System.Text.StringBuilder sbwhere = new System.Text.StringBuilder();
-        sb.Append("select EmailAccount_id,email_id,display_name,user_name,password,IncomingMailServer,Incoming_Port,outgoing_user_name,outgoing_password,OutgoingMailServer,Outgoing_Port,ServerType from emailaccount_master where 1=1");
+        sb.Append("select EmailAccount_id,email_id,display_name,user_name,IncomingMailServer,Incoming_Port,outgoing_user_name,OutgoingMailServer,Outgoing_Port,ServerType from emailaccount_master where 1=1");
 
         if (txtsearchusername.Text.Trim() != "")
         {
@@ -286,11 +285,11 @@ public partial class Emailaccounts : MyDataPage
             return;
         }
         if (FunctionClassObj.ExecuteCommand("UPDATE EmailAccount_master set Exchange_Version=" + ToSqlId(ddlExchangeService.SelectedValue) + ",email_id='" + txtEmailId.Text.Trim().Replace("'", "''")
-       + "',display_name='" + txtdisplayname.Text.Trim().Replace("'", "''") + "',user_name='" + txtUsername.Text.Trim().Replace("'", "''") + "',password='" + txtpassword.Text.Trim().Replace("'", "''")
-       + "',IncomingMailServer='" + txtincomingmailserver.Text.Trim().Replace("'", "''") + "',Incoming_Port='" + FunctionClassObj.StringToInt(txtincomingport.Text.Trim().Replace("'", "''")) + "',Incoming_Enable_SSL= '" + incomingserverenablessl.Checked + "',OutgoingMailServer='" + txtoutgoingmailserver.Text.Trim().Replace("'", "''")
+       + "',display_name='" + txtdisplayname.Text.Trim().Replace("'", "''") + "',user_name='" + txtUsername.Text.Trim().Replace("'", "''") + "',password=" + (txtpassword.Text.Trim() == "" ? "password" : "'" + txtpassword.Text.Trim().Replace("'", "''") + "'")
+       + ",IncomingMailServer='" + txtincomingmailserver.Text.Trim().Replace("'", "''") + "',Incoming_Port='" + FunctionClassObj.StringToInt(txtincomingport.Text.Trim().Replace("'", "''")) + "',Incoming_Enable_SSL= '" + incomingserverenablessl.Checked + "',OutgoingMailServer='" + txtoutgoingmailserver.Text.Trim().Replace("'", "''")
        + "',Outgoing_Port='" + FunctionClassObj.StringToInt(txtoutgoingport.Text.Trim().Replace("'", "''")) + "',Outgoing_Enable_SSL='" + outgoingserverenablessl.Checked + "',Security_Protocol='" + ddlsecurituprotocol.SelectedValue.Replace("'", "''")
-       + "',IsActive='" + chkisactive.Checked + "',modified_date=getdate(),modified_by=" + this.Session["user_id"] + ", outgoing_user_name='" + txtOutUsername.Text.Trim().Replace("'", "''") + "'" + ", outgoing_password='" + txtOutPassword.Text.Trim().Replace("'", "''")
-       + "',ServerType='" + ddlServerType.SelectedValue.ToString().Replace("'", "''") + "',Stop_Incoming='" + chkStopIncmng.Checked + "',Stop_Outgoing='" + chkStopoutgng.Checked + "'" +
+       + "',IsActive='" + chkisactive.Checked + "',modified_date=getdate(),modified_by=" + this.Session["user_id"] + ", outgoing_user_name='" + txtOutUsername.Text.Trim().Replace("'", "''") + "'" + ", outgoing_password=" + (txtOutPassword.Text.Trim() == "" ? "outgoing_password" : "'" + txtOutPassword.Text.Trim().Replace("'", "''") + "'")
+       + ",ServerType='" + ddlServerType.SelectedValue.ToString().Replace("'", "''") + "',Stop_Incoming='" + chkStopIncmng.Checked + "',Stop_Outgoing='" + chkStopoutgng.Checked + "'" +
        " where emailaccount_id=" + ToSqlId(txtUerId.Text) + "") > 0)
         {
             Master.SuccessMessage("Record Saved Successfully.");
@@ -305,7 +304,7 @@ public partial class Emailaccounts : MyDataPage
             return;
         }
         GridView gv = new GridView();
-        gv.DataSource = FunctionClassObj.GetData("select EmailAccount_id,email_id,display_name,user_name,password,IncomingMailServer,Incoming_Port,outgoing_user_name,outgoing_password,OutgoingMailServer,Outgoing_Port from emailaccount_master where 1=1 " + Convert.ToString(ViewState["WhereCondition"]));
+        gv.DataSource = FunctionClassObj.GetData("select EmailAccount_id,email_id,display_name,user_name,IncomingMailServer,Incoming_Port,outgoing_user_name,OutgoingMailServer,Outgoing_Port from emailaccount_master where 1=1 " + Convert.ToString(ViewState["WhereCondition"]));
         gv.DataBind();
         ExportData(gv, "EmailAccounts.xls", "Excel");
     }
@@ -373,6 +372,11 @@ public partial class Emailaccounts : MyDataPage
         try
         {
             string Errormessage = "";
+            // An opened account's password box is empty: its stored password is used.
+            if (txtOutPassword.Text.Trim() == "")
+            {
+                txtOutPassword.Text = FunctionClassObj.ExecuteScalarString("select outgoing_password from emailaccount_master where emailaccount_id=@id", new System.Data.SqlClient.SqlParameter("@id", Convert.ToInt64(ToSqlId(txtUerId.Text))));
+            }
             if (!string.IsNullOrEmpty(txtEmailId.Text.Replace("'", "").Trim()))
             {
                 string CompanyName = FunctionClassObj.ExecuteScalarString("select Company_Name from company_setup");

@@ -95,6 +95,10 @@ public class Default2 : MyDataPage
                             SQuery = SQuery.Replace(DtSearchFields.Rows[i]["Parameter"].ToString(), "'" + ((TextBox)PlaceHolder_DashBoard.FindControl(Field_Name)).Text.Trim().Replace("'", "") + "'");
                     }
                 }
+                else if (DtSearchFields.Rows[i]["Parameter"].ToString() != "")
+                {
+                    SQuery = SQuery.Replace(DtSearchFields.Rows[i]["Parameter"].ToString(), "''");
+                }
             }
             if (DtSearchFields.Rows[i]["Control_Type"].ToString() == "Drop Down")
             {
@@ -305,7 +309,7 @@ public class Default2 : MyDataPage
                         CompareValidator1.Text = "*";
                         CompareValidator1.SetFocusOnError = true;
                         CompareValidator1.Operator = ValidationCompareOperator.NotEqual;
-                        CompareValidator1.ValueToCompare = "--Select--";
+                        CompareValidator1.ValueToCompare = "0";
                         CompareValidator1.ValidationGroup = "s";
                         cell1.Controls.Add(CompareValidator1);
                         AjaxControlToolkit.ValidatorCalloutExtender CompareValidator1_ValidatorCalloutExtender = new AjaxControlToolkit.ValidatorCalloutExtender();
@@ -347,6 +351,13 @@ public class Default2 : MyDataPage
                         CompareValidator1.ValueToCompare = "--Select--";
                         CompareValidator1.ValidationGroup = "s";
                         cell1.Controls.Add(CompareValidator1);
+                        RequiredFieldValidator1 = new System.Web.UI.WebControls.RequiredFieldValidator();
+                        RequiredFieldValidator1.ID = Field_Name + "RequiredFieldValidator1";
+                        RequiredFieldValidator1.ErrorMessage = " Value Required!";
+                        RequiredFieldValidator1.ControlToValidate = Field_Name;
+                        RequiredFieldValidator1.Text = "*";
+                        RequiredFieldValidator1.ValidationGroup = "s";
+                        cell1.Controls.Add(RequiredFieldValidator1);
                         AjaxControlToolkit.ValidatorCalloutExtender CompareValidator1_ValidatorCalloutExtender = new AjaxControlToolkit.ValidatorCalloutExtender();
                         CompareValidator1_ValidatorCalloutExtender.TargetControlID = Field_Name + "CompareValidator1";
                         CompareValidator1_ValidatorCalloutExtender.Enabled = true;
@@ -439,14 +450,8 @@ public class Default2 : MyDataPage
         try
         {
             DropDownList SelectDropDownList = (DropDownList)sender;
-            string sName = string.Empty;
-            string[] colsname;
-            colsname = SelectDropDownList.ID.Split('_');
-            foreach (string colname in colsname)
-            {
-                sName = colname;
-            }
-            DataTable DtSearchFields = FunctionClassObj.GetData("SELECT Click_Value FROM Custom_report_SearchFields WHERE Report_Id = '" + Custom_Report.SelectedValue + "' and Display_Field='" + sName + "' ORDER BY Order_No");
+            // The list's ID is its search and display field joined as SearchField names it.
+            DataTable DtSearchFields = FunctionClassObj.GetData("SELECT Click_Value FROM Custom_report_SearchFields WHERE Report_Id = '" + Custom_Report.SelectedValue + "' and REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(Search_Field + '_' + Display_Field, ' ', ''), '[', ''), ']', ''), '.', ''), '&', '')=@id ORDER BY Order_No", new System.Data.SqlClient.SqlParameter("@id", SelectDropDownList.ID));
             if (DtSearchFields.Rows.Count > 0)
             {
                 if (string.IsNullOrEmpty(DtSearchFields.Rows[0]["Click_Value"].ToString()))

@@ -137,7 +137,7 @@ public class FunctionClass : IDisposable
         return (table);
     }
 
-    public int ExecuteCommand(string sqlString)
+    public int ExecuteCommand(string sqlString, params SqlParameter[] parameters)
     {
         bool success = false;
         int val = -1;
@@ -150,6 +150,7 @@ public class FunctionClass : IDisposable
             {
                 OpenConnection();
                 command = new SqlCommand(sqlString, con);
+                command.Parameters.AddRange(parameters);
                 val = Convert.ToInt32(command.ExecuteNonQuery());                
                 success = true;
 
@@ -172,6 +173,7 @@ public class FunctionClass : IDisposable
             }
             finally
             {
+                command.Parameters.Clear();
                 command.Dispose();
                 CloseConnection();
             }
@@ -671,6 +673,7 @@ public class FunctionClass : IDisposable
         for (int i = 0; i < dtSubRecords.Rows.Count; i++)
         {
             values = "";
+            System.Collections.Generic.List<SqlParameter> parameters = new System.Collections.Generic.List<SqlParameter>();
 
             if (primaryValue != "")
             {
@@ -693,7 +696,8 @@ public class FunctionClass : IDisposable
                         }
                     case "System.String":
                         {
-                            sValue = value == "" ? "''" : "'" + value + "'";
+                            sValue = "@p" + j;
+                            parameters.Add(new SqlParameter(sValue, value));
                             break;
                         }
                     case "System.DateTime":
@@ -709,6 +713,12 @@ public class FunctionClass : IDisposable
                             }
                             break;
                         }
+                    default:
+                        {
+                            sValue = "@p" + j;
+                            parameters.Add(new SqlParameter(sValue, dtSubRecords.Rows[i][j]));
+                            break;
+                        }
                 }
                 if (values == "")
                 {
@@ -720,7 +730,7 @@ public class FunctionClass : IDisposable
                 }
             }
             sqlString = "insert into [" + dbTableName + "] (" + columns + ") Values (" + values + ")";
-            ExecuteCommand(sqlString);
+            ExecuteCommand(sqlString, parameters.ToArray());
         }
     }
 

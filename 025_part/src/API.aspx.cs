@@ -19,8 +19,9 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 {
 
     private FunciotnClass fcobj = new FunciotnClass();
-    static string NewTicketId = "", ticketprefix = "", SQLQuery = "", ticketid = "", HappyCode = "", dateformat = "", _Response = "", fromemailId = "", fromemail = "", category_id = "", queue = "";
-    static string Emailtatus, SMSStatus, conversationmode = "On Call", UserMobile = "";
+    // A request's own ticket state: one page per request, and locals in the static web method.
+    string NewTicketId = "", ticketprefix = "", SQLQuery = "", ticketid = "", HappyCode = "", dateformat = "", _Response = "", fromemailId = "", fromemail = "", category_id = "", queue = "";
+    string Emailtatus, SMSStatus, conversationmode = "On Call", UserMobile = "";
     public class SuccessMessage
     {
         public string result { get; set; }
@@ -456,6 +457,8 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     public static string Privelor_Generate_Ticket(string PhoneNo, string Email_id, string Ticket_id, string Ticket_Status, string QueueName, string Content, string Subject, string Category, string CustomerName, string Agentid, string Agent_PhoneNo)
     {
         FunciotnClass fss = new FunciotnClass();
+        string NewTicketId = "", ticketprefix = "", SQLQuery = "", ticketid = "", HappyCode = "", dateformat = "", _Response = "", fromemailId = "", fromemail = "", category_id = "", queue = "";
+        string Emailtatus, SMSStatus, conversationmode = "On Call", UserMobile = "";
 
         string strresponse = String.Empty;
         string Status_id = "";

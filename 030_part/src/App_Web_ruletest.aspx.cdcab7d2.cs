@@ -43,6 +43,11 @@ public class RuleTest : MyDataPage, IRequiresSessionState
         dtDetails = fobj.GetData("select rule_id,match_any_condition,match_all_condition from rule_Master order by order_no");
         if (dtDetails.Rows.Count > 0)
         {
+            // The conditions are evaluated on the ticket's own sender, recipients, subject and priority.
+            long ticketNumber;
+            long.TryParse(TicketId, out ticketNumber);
+            DataTable dtTicket = fobj.GetData("select [from],[to],[cc],[subject],[Priority_id] from Ticket_Master where ticket_unique_id=@id", new System.Data.SqlClient.SqlParameter("@id", ticketNumber));
+            DataRow ticket = dtTicket.Rows.Count > 0 ? dtTicket.Rows[0] : dtTicket.NewRow();
             for (int i = 0; i < dtDetails.Rows.Count; i++)
             {
                 string RuleId;
@@ -60,36 +65,36 @@ public class RuleTest : MyDataPage, IRequiresSessionState
                     // An empty condition set leaves the flag false, so the rule does not fire.
                     for (int j = 0; j < dtConditions.Rows.Count; j++)
                     {
-                        // These labels are compared case-sensitively, unlike the match-all branch,
+                        // These names are compared case-sensitively, unlike the match-all branch,
                         // which upper-cases them first. An unknown evaluate_on value is skipped.
                         switch (dtConditions.Rows[j]["evaluate_on"].ToString())
                         {
                             case "From Email":
-                                if (checkCondition("from email", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["from"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatch = true;
                                 }
                                 break;
                             case "To Email":
-                                if (checkCondition("To Email", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["to"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatch = true;
                                 }
                                 break;
                             case "CC Email":
-                                if (checkCondition("CC Email", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["cc"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatch = true;
                                 }
                                 break;
                             case "Subject":
-                                if (checkCondition("Subject", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["subject"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatch = true;
                                 }
                                 break;
                             case "Priority":
-                                if (checkCondition("Priority", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["Priority_id"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatch = true;
                                 }
@@ -102,15 +107,15 @@ public class RuleTest : MyDataPage, IRequiresSessionState
                 }
                 else if (dtDetails.Rows[i]["match_all_condition"].ToString() == "1")
                 {
-                    // Each recognised condition overwrites the flag, so its value after the loop
-                    // is the outcome of the last recognised condition. Unrecognised ones leave it
-                    // unchanged.
+                    // Each recognised condition sets the flag, and the first that fails ends the
+                    // loop, so the rule fires only when all of them hold. Unrecognised ones leave
+                    // it unchanged.
                     for (int j = 0; j < dtConditions.Rows.Count; j++)
                     {
                         switch (dtConditions.Rows[j]["evaluate_on"].ToString().ToUpper())
                         {
                             case "FROM EMAIL":
-                                if (checkCondition("from email", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["from"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatchAll = true;
                                 }
@@ -121,7 +126,7 @@ public class RuleTest : MyDataPage, IRequiresSessionState
 
                                 break;
                             case "TO EMAIL":
-                                if (checkCondition("To Email", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["to"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatchAll = true;
                                 }
@@ -132,7 +137,7 @@ public class RuleTest : MyDataPage, IRequiresSessionState
 
                                 break;
                             case "CC EMAIL":
-                                if (checkCondition("CC Email", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["cc"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatchAll = true;
                                 }
@@ -143,7 +148,7 @@ public class RuleTest : MyDataPage, IRequiresSessionState
 
                                 break;
                             case "SUBJECT":
-                                if (checkCondition("Subject", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["subject"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatchAll = true;
                                 }
@@ -155,7 +160,7 @@ public class RuleTest : MyDataPage, IRequiresSessionState
                                 break;
 
                             case "PRIORITY":
-                                if (checkCondition("Priority", dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
+                                if (checkCondition(Convert.ToString(ticket["Priority_id"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                 {
                                     IsActionMatchAll = true;
                                 }
@@ -166,7 +171,8 @@ public class RuleTest : MyDataPage, IRequiresSessionState
 
                                 break;
                         }
-
+                        if (!IsActionMatchAll)
+                            break;
                     }
 
                 }
@@ -317,7 +323,7 @@ public class RuleTest : MyDataPage, IRequiresSessionState
         else if (FunctionClassObj.ExecuteScalar("if exists(select * from Junk_Ticket_Master where ticket_unique_id=" + ticketNumber + ")" + "select 1 else select 0") == 1)
         {
             FunctionClassObj.ExecuteCommand("delete from Junk_Ticket_Master where ticket_unique_id=" + ticketNumber);
-            FunctionClassObj.ExecuteCommand("delete from Junk_conversation_attachements where conversation_id in (select conversation_id from conversation_master where ticket_unique_id =" + ticketNumber + ")");
+            FunctionClassObj.ExecuteCommand("delete from Junk_conversation_attachements where conversation_id in (select conversation_id from Junk_conversation_master where ticket_unique_id =" + ticketNumber + ")");
             FunctionClassObj.ExecuteCommand("delete from Junk_conversation_master where ticket_unique_id =" + ticketNumber);
             AddTicketActionLog(TicketId.ToString(), "0", "Delete Ticket", "Delete Ticket from junk");
         }

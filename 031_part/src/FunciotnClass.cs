@@ -813,6 +813,7 @@ public class FunciotnClass
         for (int i = 0; i < dtSubRecords.Rows.Count; i++)
         {
             Column_Value = "";
+            List<SqlParameter> parameters = new List<SqlParameter>();
             if (primaryValue != "")
             {
                 Column_Value += primaryValue;
@@ -832,14 +833,8 @@ public class FunciotnClass
                             strOutput = value;
                         break;
                     case "System.String":
-                        if (value == "")
-                        {
-                            strOutput = "''";
-                        }
-                        else
-                        {
-                            strOutput = "'" + value + "'";
-                        }
+                        strOutput = "@p" + j;
+                        parameters.Add(new SqlParameter(strOutput, value));
                         break;
                     case "System.DateTime":
                         if (value == "")
@@ -854,6 +849,10 @@ public class FunciotnClass
                             strOutput = DBNull_Value + DBDateTime_Value.ToString("MM/dd/yyyy") + "'";
                         }
                         break;
+                    default:
+                        strOutput = "@p" + j;
+                        parameters.Add(new SqlParameter(strOutput, dtSubRecords.Rows[i][j]));
+                        break;
                 }
                 if (Column_Value == "")
                 {
@@ -866,7 +865,7 @@ public class FunciotnClass
             }
 
             strSql = "insert into [" + dbTableName + "] (" + Column + ") Values (" + Column_Value + ")";
-            this.ExecuteCommand(strSql);
+            this.ExecuteCommand(strSql, parameters.ToArray());
         }
     }
     //------------------------------------------------

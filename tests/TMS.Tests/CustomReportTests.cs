@@ -253,4 +253,39 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
         Assert.Contains("Total Record  :- 1", a.Html);
         Assert.Equal(0, Site.Sql("select count(1) from priority_master where name='Run 15'").Rows[0][0]);
     }
+
+    [Fact]
+    public void The_run_screen_requires_its_lists_rebinds_a_dependent_list_and_empties_an_unfilled_parameter()
+    {
+        int id = (int)Site.Sql("insert into Custom_Report_Master(Report_Name,Report_Query,Allow_Export,Custom_Query) values('Statuses 15','SELECT status FROM status_master WHERE 1=1 AND status <> #name#',0,1); select cast(scope_identity() as int)").Rows[0][0];
+        foreach (var f in new[] { ("status", "Name", "Text Box", "", 1, 0, 0, "", "#name#"), ("status_type", "Status Type", "Drop Down", "Initial Status,Final Status", 0, 0, 1, "Status Name#select status,status from status_master where status_type=[condition_t]", ""),
+            ("status", "Status Name", "Drop Down", "select status,status from status_master", 1, 1, 0, "", ""), ("status", "Pick", "List Box", "Open,Closed", 0, 0, 0, "", "") })
+            Site.Sql("insert into Custom_report_SearchFields(Report_Id,Search_Field,Display_Field,Control_Type,Combo_Value,Allow_Null,By_Other_Db,By_On_Click,Click_Value,Default_Value,Default_Operator,Order_No,Parameter) " +
+                     "values(@id,@f,@d,@c,@v,@n,@o,@k,@cv,'','',(select count(1) from Custom_report_SearchFields where Report_Id=@id),@p)",
+                     ("@id", id), ("@f", f.Item1), ("@d", f.Item2), ("@c", f.Item3), ("@v", f.Item4), ("@n", f.Item5), ("@o", f.Item6), ("@k", f.Item7), ("@cv", f.Item8), ("@p", f.Item9));
+        var s = Site.Admin();
+        s.Get("Default2.aspx");
+        s.Post(new Dictionary<string, string> { ["Custom_Report"] = id.ToString() }, eventTarget: "Custom_Report");
+
+        // the required drop down on its first item and the required list box with nothing chosen are flagged
+        s.Form.Remove(s.Name("status_Pick"));
+        s.Post(submit: "btnSearch");
+        foreach (string validator in new[] { "status_type_StatusTypeCompareValidator1", "status_PickRequiredFieldValidator1" })
+            Assert.Matches("<span id=\"[^\"]*" + validator + "\"[^>]*>", s.Html);
+        Assert.DoesNotMatch("<span id=\"[^\"]*(CompareValidator1|RequiredFieldValidator1)\"[^>]*visibility:hidden", s.Html);
+        // the empty text box leaves no placeholder in the query
+        var view = new Site();
+        view.Login("admin", "admin");
+        view.Get("Default2.aspx");
+        view.Post(new Dictionary<string, string> { ["Custom_Report"] = id.ToString() }, eventTarget: "Custom_Report");
+        view.Post(new Dictionary<string, string> { ["status_type_StatusType"] = "Initial Status", ["status_Pick"] = "Open" }, "btnSearch");
+        view.Get(Regex.Match(view.Html, "window.open\\('([^']*)'\\)").Groups[1].Value);
+        Assert.Contains("Open", Rows(view));
+
+        // choosing a status type lists only its statuses in the dependent list
+        s.Post(new Dictionary<string, string> { ["status_type_StatusType"] = "Final Status" }, eventTarget: "status_type_StatusType");
+        var dependent = Regex.Match(s.Html, "(?s)<select[^>]*name=\"[^\"]*status_StatusName\"[^>]*>(.*?)</select>").Groups[1].Value;
+        Assert.Contains(">Closed<", dependent);
+        Assert.DoesNotContain(">Open<", dependent);
+    }
 }

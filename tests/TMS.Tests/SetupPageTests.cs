@@ -39,12 +39,13 @@ public class SetupPageTests
         site.Post(eventTarget: site.RowLink(text, "lnkedit"));
     }
 
-    static void ExportAndDelete(Site site, string searchBox, string search, string text, string exported)
+    static void ExportAndDelete(Site site, string searchBox, string search, string text, string exported, string notExported = null)
     {
         ToList(site);
         site.Post(F(searchBox, search), "btnsearchrecord");
         site.Post(eventTarget: "lnkexporttoexcel");
         Assert.Contains(exported, site.Html);
+        if (notExported != null) Assert.DoesNotContain(notExported, site.Html);
         site.Get(site.Url.AbsolutePath.TrimStart('/'));
         site.Post(F(searchBox, search), "btnsearchrecord");
         site.Post(eventTarget: site.RowLink(text, "lnkdelete"));
@@ -110,19 +111,20 @@ public class SetupPageTests
         Assert.Matches("<input[^>]*txtincomingport\"[^>]*disabled", site.Html);
         site.Post(F("ddlServerType", "POP3"), eventTarget: "ddlServerType");
         Assert.DoesNotMatch("<input[^>]*txtincomingport\"[^>]*disabled", site.Html);
-        site.Post(F("txtEmailId", "accounts10@tms.test", "txtdisplayname", "Accounts", "txtUsername", "accounts10@tms.test", "txtpassword", "tms",
-            "txtOutUsername", "accounts10@tms.test", "txtOutPassword", "tms", "txtincomingmailserver", "127.0.0.1", "txtincomingport", "110",
+        site.Post(F("txtEmailId", "accounts10@tms.test", "txtdisplayname", "Accounts", "txtUsername", "accounts10@tms.test", "txtpassword", "Pw10",
+            "txtOutUsername", "accounts10@tms.test", "txtOutPassword", "Pw10", "txtincomingmailserver", "127.0.0.1", "txtincomingport", "110",
             "txtoutgoingmailserver", "127.0.0.1", "txtoutgoingport", "25", "ddlServerType", "POP3", "chkisactive", "on"), "btnsave");
         Assert.Equal("Record Saved Successfully.", site.Message);
 
+        // the passwords reach neither the page, its view state nor the export; an empty box keeps them
         Edit(site, "txtsearchemailid", "accounts10@tms.test", "accounts10@tms.test");
         Assert.Equal("110", site.Form[site.Name("txtincomingport")]);
-        Assert.Equal("tms", site.Form[site.Name("txtpassword")]);
+        Assert.DoesNotContain("Pw10", site.Html + Encoding.UTF8.GetString(Convert.FromBase64String(site.Form["__VIEWSTATE"])));
         site.Post(F("txtdisplayname", "Accounts Desk"), "btnupate");
         Assert.Equal("Record Saved Successfully.", site.Message);
-        Assert.Equal(true, Site.Sql("select IsActive from emailaccount_master where display_name='Accounts Desk'").Rows[0][0]);
+        Assert.Equal(new object[] { true, "Pw10", "Pw10" }, Site.Sql("select IsActive,password,outgoing_password from emailaccount_master where display_name='Accounts Desk'").Rows[0].ItemArray);
 
-        ExportAndDelete(site, "txtsearchemailid", "accounts10@tms.test", "accounts10@tms.test", "Accounts Desk");
+        ExportAndDelete(site, "txtsearchemailid", "accounts10@tms.test", "accounts10@tms.test", "Accounts Desk", "Pw10");
     }
 
     [Fact]
