@@ -220,6 +220,10 @@ public class DeviceAPI : System.Web.Services.WebService
                 string to;
                 string msgid1;
                 string filename1;
+                // The status rows carry the meter details of the newest conversation.
+                string[] meter = { "Old_Seal_Number", "Old_Smart_Meter_Type", "Old_Smart_Meter_Make", "Old_Meter_No", "Old_Sim_Number", "Old_Module_No", "New_Seal_Number", "New_Smart_Meter_Type",
+                    "New_Smart_Meter_Make", "New_Meter_Number", "New_Sim_Number", "New_Module_No", "Sealing_certificate_No", "Old_meter_reading", "New_meter_reading", "meter_install_date" };
+                Func<IEnumerable<SqlParameter>> meterValues = () => meter.Select(m => new SqlParameter("@" + m, ds.Tables[0].Rows[0][m]));
 
                 if (!string.IsNullOrEmpty(strrescontent))
                 {
@@ -230,16 +234,18 @@ public class DeviceAPI : System.Web.Services.WebService
                     objfun.SaveXmlFile(strrescontent, from + (string.IsNullOrEmpty(to) ? "" : "," + to), "", strresmsg, ds.Tables[1].Rows[0]["email_id"].ToString(), filename, DateTime.Now.ToString("yyyyMMdd"));
                     ret =
                     "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id," +
-                    "Old_Seal_Number,Old_Smart_Meter_Type, Old_Smart_Meter_Make,Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make,New_Meter_Number, New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date) " +
+                    string.Join(",", meter) + ") " +
                     " values('" + filename + "',GETDATE(),'Status Changed'," +
-                    "'" + SqlText(ticketid) + "','" + ds.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + ds.Tables[1].Rows[0]["phone_no"].ToString() + "','" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "','" + ds.Tables[1].Rows[0]["email_id"].ToString() + "', '" + from + (string.IsNullOrEmpty(to) ? "" : "," + to) + "','" + ds.Tables[1].Rows[0]["cc"].ToString() + "','" + ds.Tables[1].Rows[0]["bcc"].ToString() + "',N'" + strresmsg + "'," +
+                    "@ticketid,@ticket_id,@phone_no,'" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "',@email_id,@to,@cc,@bcc,@subject," +
                     "'" + objfun.StringToInt(ds.Tables[0].Rows[0]["category_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["subcategory_id"].ToString()) + "','" + objfun.StringToInt(statusid) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["priority_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[1].Rows[0]["queue_id"].ToString()) +
-                    "','" + Convert.ToString(response.Item3) + "','" + sms_status + "',0,0,'" + strrescontentagent + "','" + email_status + "','" + msgid + "','" + ds.Tables[0].Rows[0]["Old_Seal_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_Smart_Meter_Type"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_Smart_Meter_Make"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_Meter_No"].ToString() + "'," +
-                    "'" + ds.Tables[0].Rows[0]["Old_Sim_Number"].ToString() + "', '" + ds.Tables[0].Rows[0]["Old_Module_No"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Seal_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Smart_Meter_Type"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Smart_Meter_Make"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Meter_Number"].ToString() + "'," +
-                    "'" + ds.Tables[0].Rows[0]["New_Sim_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Module_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Sealing_certificate_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_meter_reading"].ToString() + "','" + ds.Tables[0].Rows[0]["New_meter_reading"].ToString() + "', '" + ds.Tables[0].Rows[0]["meter_install_date"].ToString() + "'); select SCOPE_IDENTITY();";
+                    "','" + Convert.ToString(response.Item3) + "','" + sms_status + "',0,0,@sms_conversation,'" + email_status + "','" + msgid + "',@" + string.Join(",@", meter) + "); select SCOPE_IDENTITY();";
                     retval = ret;
-                    retval = retval + " EXEC DBO.USP_INS_TICKET_LOG '" + SqlText(ticketid) + "','" + response.Item3 + "','" + SqlText(statusid) + "','Status change' ";
-                    objfun.ExecuteScalarString(retval);
+                    retval = retval + " EXEC DBO.USP_INS_TICKET_LOG @ticketid,'" + response.Item3 + "',@statusid,'Status change' ";
+                    objfun.ExecuteScalarString(retval, meterValues().Concat(new[] { new SqlParameter("@ticketid", ticketid), new SqlParameter("@statusid", statusid),
+                        new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()), new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()),
+                        new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()), new SqlParameter("@to", from + (string.IsNullOrEmpty(to) ? "" : "," + to)),
+                        new SqlParameter("@cc", ds.Tables[1].Rows[0]["cc"].ToString()), new SqlParameter("@bcc", ds.Tables[1].Rows[0]["bcc"].ToString()),
+                        new SqlParameter("@subject", strresmsg), new SqlParameter("@sms_conversation", strrescontentagent) }).ToArray());
                 }
 
                 sms_status = "none";
@@ -262,13 +268,14 @@ public class DeviceAPI : System.Web.Services.WebService
                     objfun.SaveXmlFile(strressubject, ds.Tables[1].Rows[0]["email"].ToString(), "", strresmsg,
                    ds.Tables[1].Rows[0]["email_id"].ToString(), filename1, DateTime.Now.ToString("yyyyMMdd"));
                     ret = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id," +
-                    "Old_Seal_Number,Old_Smart_Meter_Type, Old_Smart_Meter_Make,Old_Meter_No, Old_Sim_Number, Old_Module_No, New_Seal_Number, New_Smart_Meter_Type, New_Smart_Meter_Make,New_Meter_Number, New_Sim_Number, New_Module_No, Sealing_certificate_No, Old_meter_reading, New_meter_reading, meter_install_date) values('" + filename1 + "',GETDATE(),'Agent Status Changed'," +
-                    "'" + SqlText(ticketid) + "','" + ds.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + ds.Tables[1].Rows[0]["phone_no"].ToString() + "','" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "','" + ds.Tables[1].Rows[0]["email_id"].ToString() + "', '" + ds.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + strresphoneno + "'," +
+                    string.Join(",", meter) + ") values('" + filename1 + "',GETDATE(),'Agent Status Changed'," +
+                    "@ticketid,@ticket_id,@phone_no,'" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "',@email_id,@email,'','',@subject," +
                     "'" + objfun.StringToInt(ds.Tables[0].Rows[0]["category_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["subcategory_id"].ToString()) + "','" + objfun.StringToInt(statusid) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["priority_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[1].Rows[0]["queue_id"].ToString()) +
-                    "','" + Convert.ToString(response.Item3) + "','" + sms_status + "',0,0,'" + strresagentphone + "','" + email_status + "','" + msgid1 + "','" + ds.Tables[0].Rows[0]["Old_Seal_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_Smart_Meter_Type"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_Smart_Meter_Make"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_Meter_No"].ToString() + "'," +
-                    "'" + ds.Tables[0].Rows[0]["Old_Sim_Number"].ToString() + "', '" + ds.Tables[0].Rows[0]["Old_Module_No"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Seal_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Smart_Meter_Type"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Smart_Meter_Make"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Meter_Number"].ToString() + "'," +
-                    "'" + ds.Tables[0].Rows[0]["New_Sim_Number"].ToString() + "','" + ds.Tables[0].Rows[0]["New_Module_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Sealing_certificate_No"].ToString() + "','" + ds.Tables[0].Rows[0]["Old_meter_reading"].ToString() + "','" + ds.Tables[0].Rows[0]["New_meter_reading"].ToString() + "', '" + ds.Tables[0].Rows[0]["meter_install_date"].ToString() + "');";
-                    objfun.ExecuteScalarString(ret);
+                    "','" + Convert.ToString(response.Item3) + "','" + sms_status + "',0,0,@sms_conversation,'" + email_status + "','" + msgid1 + "',@" + string.Join(",@", meter) + ");";
+                    objfun.ExecuteScalarString(ret, meterValues().Concat(new[] { new SqlParameter("@ticketid", ticketid),
+                        new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()), new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()),
+                        new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()), new SqlParameter("@email", ds.Tables[1].Rows[0]["email"].ToString()),
+                        new SqlParameter("@subject", strresphoneno), new SqlParameter("@sms_conversation", strresagentphone) }).ToArray());
                 }
                 using (SqlConnection con = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["ConnectionString"].ToString()))
                 using (SqlCommand cmd = new SqlCommand("UPDATE TICKET_MASTER SET status_id=@status_id,last_updated_by=@user_id,last_updated_on=GETDATE() WHERE ticket_unique_id=@ticketid", con))
@@ -382,7 +389,7 @@ public class DeviceAPI : System.Web.Services.WebService
             assigned_to = response.Item3;
             if (Convert.ToInt32(pageindex) >= 0 && HttpContext.Current.Request.QueryString["type"] != null)
             {
-                if (HttpContext.Current.Request.QueryString["id"] != null)
+                if (HttpContext.Current.Request.QueryString["id"] != null && response.Item3 == "1")
                     assigned_to = SqlText(SqlText(Convert.ToString(HttpContext.Current.Request.QueryString["id"])));
                 if (assigned_to == "1")
                 {
@@ -549,6 +556,15 @@ public class DeviceAPI : System.Web.Services.WebService
         FunciotnClass objfun = new FunciotnClass();
         try
         {
+            String token = GetHeader();
+            if (string.IsNullOrEmpty(token))
+            {
+                return objfun.GenerateJsonResponse("303", "Token is required", null, token);
+            }
+            if (!objfun.IsTokenValid(token).Item1)
+            {
+                return objfun.GenerateJsonResponse("304", "Invalid Token", null, token);
+            }
             DataSet ds = objfun.GetDataSet("select Server_key,Sender_Id from company_setup; SELECT deviceid FROM user_master WHERE deviceid is not null");
             List<string> ids = ds.Tables[1].AsEnumerable().Select(r => r.Field<string>("deviceid")).ToList();
 

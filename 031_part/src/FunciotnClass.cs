@@ -1238,7 +1238,7 @@ public class FunciotnClass
         }
         else
         {
-            this.ExecuteCommand("ALTER INDEX " + tableName + " ON " + tableName + " REBUILD ");
+            this.ExecuteCommand("ALTER INDEX " + indexName + " ON " + tableName + " REBUILD ");
         }
     }
     public void ReIndex(string tableName)
@@ -1333,7 +1333,7 @@ public class FunciotnClass
         {
             if (!string.IsNullOrEmpty(emailServer))
             {
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 MailMessage Message = new MailMessage();
                 Message.To.Add(emailTo);
                 Message.From = new MailAddress(emailFrom);
@@ -1347,6 +1347,10 @@ public class FunciotnClass
                 if (string.IsNullOrEmpty(smtpPort.Trim()))
                 {
                     smtp.Port = 587;
+                }
+                else
+                {
+                    smtp.Port = StringToInt(smtpPort.Trim());
                 }
                 smtp.Send(Message);
             }
@@ -1363,7 +1367,7 @@ public class FunciotnClass
         {
             if (!string.IsNullOrEmpty(emailServer))
             {
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 MailMessage Message = new MailMessage();
                 Message.To.Add(emailTo);
                 if (!string.IsNullOrEmpty(emailCc))
@@ -1390,6 +1394,10 @@ public class FunciotnClass
                 {
                     smtp.Port = 587;
                 }
+                else
+                {
+                    smtp.Port = StringToInt(smtpPort.Trim());
+                }
                 smtp.Send(Message);
             }
         }
@@ -1405,7 +1413,7 @@ public class FunciotnClass
         {
             if (!string.IsNullOrEmpty(emailServer))
             {
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Ssl3;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 MailMessage Message = new MailMessage();
                 Message.To.Add(emailTo);
                 Message.From = new MailAddress(emailFrom);
@@ -1442,16 +1450,19 @@ public class FunciotnClass
         //Email Log
         string[] strToEmail = toEmail.Split(',');
         string strSQLString = string.Empty;
+        List<SqlParameter> parameters = new List<SqlParameter> { new SqlParameter("@from", fromEMail), new SqlParameter("@subject", emailSubject),
+            new SqlParameter("@message", emailMessage), new SqlParameter("@status", Status), new SqlParameter("@user", userName) };
         for (int i = 0; i < strToEmail.Length; i++)
         {
             if (!String.IsNullOrEmpty(strToEmail[i]))
             {
-                strSQLString = strSQLString + @"INSERT INTO Email_Log(Log_Date,From_Email,To_EMail,Subject,EMail_Message,Status,User_Id)Values(GetDate(),'" + fromEMail + "','" + strToEmail[i] + "',N'" + emailSubject + "','" + emailMessage.Replace("'", "''") + "','" + Status + "','" + userName + "');";
+                strSQLString = strSQLString + @"INSERT INTO Email_Log(Log_Date,From_Email,To_EMail,Subject,EMail_Message,Status,User_Id)Values(GetDate(),@from,@to" + i + ",@subject,@message,@status,@user);";
+                parameters.Add(new SqlParameter("@to" + i, strToEmail[i]));
             }
         }
         if (strSQLString != string.Empty)
         {
-            this.ExecuteCommand(strSQLString);
+            this.ExecuteCommand(strSQLString, parameters.ToArray());
         }
     }
     //------------------------------------------------
@@ -1502,16 +1513,18 @@ public class FunciotnClass
         //SMS Log
         string[] strPhoneNo = phoneNo.Split(',');
         string strSQLString = string.Empty;
+        List<SqlParameter> parameters = new List<SqlParameter> { new SqlParameter("@message", smsMessage), new SqlParameter("@status", DeliveryStatus), new SqlParameter("@user", userId) };
         for (int i = 0; i < strPhoneNo.Length; i++)
         {
             if (!String.IsNullOrEmpty(strPhoneNo[i]))
             {
-                strSQLString = strSQLString + @"INSERT INTO SMS_Log(Log_Date,Phone_No,SMS_Message,Delivery_Status,User_Id) Values(GetDate(),'" + strPhoneNo[i] + "','" + smsMessage + "','" + DeliveryStatus + "','" + userId + "');";
+                strSQLString = strSQLString + @"INSERT INTO SMS_Log(Log_Date,Phone_No,SMS_Message,Delivery_Status,User_Id) Values(GetDate(),@phone" + i + ",@message,@status,@user);";
+                parameters.Add(new SqlParameter("@phone" + i, strPhoneNo[i]));
             }
         }
         if (strSQLString != string.Empty)
         {
-            this.ExecuteCommand(strSQLString);
+            this.ExecuteCommand(strSQLString, parameters.ToArray());
         }
     }
     //------------------------------------------------
@@ -1664,7 +1677,7 @@ public class FunciotnClass
             output = "PE";
         }
 
-        int retTempval = this.ExecuteScalar("SELECT MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))) GrCode FROM " + strTableName + " WHERE Beha = '" + strBehaviour + "'");
+        int retTempval = this.ExecuteScalar("SELECT IsNull(MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))),0) GrCode FROM " + strTableName + " WHERE Beha = '" + strBehaviour + "'");
         if (retTempval > 0)
         {
             return output + (Convert.ToInt32(retTempval) + 1).ToString();
@@ -2115,11 +2128,11 @@ public class FunciotnClass
                 }
                 string NewTickUniqueId = string.Empty;
                 string sSql = @" BEGIN TRANSACTION [Tran1]  BEGIN TRY  IF OBJECT_ID('tempdb..#TEMP') IS NOT NULL DROP TABLE #TEMP  IF OBJECT_ID('tempdb..#ConvTemp') IS NOT NULL DROP TABLE #ConvTemp  SELECT ROW_NUMBER() OVER(PARTITION BY ticket_unique_id ORDER BY conversation_id) ROW,conversation_id,email_message_id,xml_file_name,[subject],ticket_unique_id INTO #ConvTemp  FROM conversation_master a WITH(NOLOCK,INDEX(conversation_master_ticket_unique_id)) JOIN" +
-                @"[dbo].[Split] ('" + ticket_unique_id + "',',') F ON a.ticket_unique_id = F.Data" +
+                @"[dbo].[Split] (@ticket_unique_id,',') F ON a.ticket_unique_id = F.Data" +
                 @"  DELETE FROM #ConvTemp WHERE ROW !=1" +
                 @"  DECLARE @temp as table(conversation_id int)"+
-                @"  UPDATE A SET assigned_to=" + AssignUser + ",isassigned=1,assigned_by=" + iUserId + " FROM TICKET_MASTER A WITH(NOLOCK) JOIN " +
-                @"[dbo].[Split]('" + ticket_unique_id + "',',') F ON a.ticket_unique_id = F.Data" +
+                @"  UPDATE A SET assigned_to=@AssignUser,isassigned=1,assigned_by=" + iUserId + " FROM TICKET_MASTER A WITH(NOLOCK) JOIN " +
+                @"[dbo].[Split](@ticket_unique_id,',') F ON a.ticket_unique_id = F.Data" +
                 @"  SELECT b.category_id,b.subcategory_id,GETDATE() date,B.ticket_unique_id,B.ticket_id,e.Send_Account_Id,email_id,customer_name,b.[from],  ISNULL(f.IsHappyCode,0)IsHappyCode,b.Happy_Code,b.[to],b.CC,c.subject,B.status_id,B.priority_id,B.queue_id,B.phone_no,assigned_to,coalesce(c.xml_file_name,c.email_message_id)Pre_email_message_id INTO #TEMP" +
                 @"  FROM Ticket_Master B WITH(NOLOCK)  JOIN #ConvTemp c ON c.ticket_unique_id=b.ticket_unique_id JOIN queue_account_master E WITH(NOLOCK) ON E.queue_id = B.queue_id " +
                 @" JOIN emailaccount_master G WITH(NOLOCK) ON G.emailaccount_id = E.Send_Account_Id and G.email_id=B.[to] join queue_master f on f.queue_id=b.queue_id ";
@@ -2181,9 +2194,9 @@ public class FunciotnClass
                     }
                     sSql = sSql + " ,'" + QueueAgentSmsStatus + "' ,0,c.phoneno FROM #TEMP B  JOIN User_Master c WITH(NOLOCK) ON b.assigned_to=c.user_id WHERE ISNULL(c.email,'')!=''; ";
                 }
-                sSql = sSql + " insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn)  SELECT ticket_unique_id , " + iUserId + "," + AssignUser + ",assigned_to,Getdate() FROM #TEMP ; SELECT a.subject,a.cc,a.[to],a.[from],a.email_message_id,a.conversation_type,CONVERT(varchar(10),a.conversation_date,112)date,  c.Pre_email_message_id,c.ticket_id,c.phone_no,d.name,c.customer_name,d.signature,c.ticket_unique_id  ,c.cc Pri_cc,c.[from] Pri_from,d.phoneno,c.[to] Pri_to,a.xml_file_name,c.Happy_Code,ISNULL(c.IsHappyCode,0)IsHappyCode,c.assigned_to,c.email_id  FROM conversation_master a WITH(NOLOCK) JOIN @temp b ON a.conversation_id=b.conversation_id  JOIN #TEMP c ON c.ticket_unique_id=a.ticket_unique_id  JOIN User_Master d WITH(NOLOCK) ON c.assigned_to=d.user_id  COMMIT TRANSACTION [Tran1]  END TRY  BEGIN CATCH ROLLBACK TRANSACTION[Tran1] END CATCH ";
+                sSql = sSql + " insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn)  SELECT ticket_unique_id , " + iUserId + ",@AssignUser,assigned_to,Getdate() FROM #TEMP ; SELECT a.subject,a.cc,a.[to],a.[from],a.email_message_id,a.conversation_type,CONVERT(varchar(10),a.conversation_date,112)date,  c.Pre_email_message_id,c.ticket_id,c.phone_no,d.name,c.customer_name,d.signature,c.ticket_unique_id  ,c.cc Pri_cc,c.[from] Pri_from,d.phoneno,c.[to] Pri_to,a.xml_file_name,c.Happy_Code,ISNULL(c.IsHappyCode,0)IsHappyCode,c.assigned_to,c.email_id  FROM conversation_master a WITH(NOLOCK) JOIN @temp b ON a.conversation_id=b.conversation_id  JOIN #TEMP c ON c.ticket_unique_id=a.ticket_unique_id  JOIN User_Master d WITH(NOLOCK) ON c.assigned_to=d.user_id  COMMIT TRANSACTION [Tran1]  END TRY  BEGIN CATCH ROLLBACK TRANSACTION[Tran1] END CATCH ";
 
-                DataTable dttable = GetData(sSql);
+                DataTable dttable = GetData(sSql, new SqlParameter("@ticket_unique_id", ticket_unique_id), new SqlParameter("@AssignUser", AssignUser));
 
 
                 for (int iRow = 0; iRow < dttable.Rows.Count; iRow++)
@@ -2196,16 +2209,17 @@ public class FunciotnClass
                         success = email.LoadXml(path_Customer + "//" + dttable.Rows[iRow]["date"].ToString() + "//" + dttable.Rows[iRow]["Pre_email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml");
                     }
 
-                    ManualAssignTemplateAgent = ReplaceTemplateContent(ManualAssignTemplateAgent, dttable.Rows[iRow]["ticket_id"].ToString(), dttable.Rows[iRow]["phone_no"].ToString(), "", "", System.Web.HttpContext.Current.Server.HtmlDecode(email.Body), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["name"].ToString(), dttable.Rows[iRow]["signature"].ToString(), "", dttable.Rows[iRow]["customer_name"].ToString(), dttable.Rows[iRow]["Pri_from"].ToString(), dttable.Rows[iRow]["Pri_to"].ToString(), dttable.Rows[iRow]["Pri_cc"].ToString(), Convert.ToBoolean(dttable.Rows[iRow]["IsHappyCode"].ToString()) ? dttable.Rows[iRow]["Happy_Code"].ToString() : "", dttable.Rows[iRow]["email_id"].ToString(), dttable.Rows[iRow]["phoneno"].ToString(),"");
-                    ManualAssignTemplateCustomer = ReplaceTemplateContent(ManualAssignTemplateCustomer, dttable.Rows[iRow]["ticket_id"].ToString(), dttable.Rows[iRow]["phone_no"].ToString(), "", "", System.Web.HttpContext.Current.Server.HtmlDecode(email.Body), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["name"].ToString(), dttable.Rows[iRow]["signature"].ToString(), "", dttable.Rows[iRow]["customer_name"].ToString(), dttable.Rows[iRow]["Pri_from"].ToString(), dttable.Rows[iRow]["Pri_to"].ToString(), dttable.Rows[iRow]["Pri_cc"].ToString(), Convert.ToBoolean(dttable.Rows[iRow]["IsHappyCode"].ToString()) ? dttable.Rows[iRow]["Happy_Code"].ToString() : "", dttable.Rows[iRow]["email_id"].ToString(), dttable.Rows[iRow]["phoneno"].ToString(),"");
+                    // Each row fills the queue's templates for its own ticket.
+                    string TemplateAgent = ReplaceTemplateContent(ManualAssignTemplateAgent, dttable.Rows[iRow]["ticket_id"].ToString(), dttable.Rows[iRow]["phone_no"].ToString(), "", "", System.Web.HttpContext.Current.Server.HtmlDecode(email.Body), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["name"].ToString(), dttable.Rows[iRow]["signature"].ToString(), "", dttable.Rows[iRow]["customer_name"].ToString(), dttable.Rows[iRow]["Pri_from"].ToString(), dttable.Rows[iRow]["Pri_to"].ToString(), dttable.Rows[iRow]["Pri_cc"].ToString(), Convert.ToBoolean(dttable.Rows[iRow]["IsHappyCode"].ToString()) ? dttable.Rows[iRow]["Happy_Code"].ToString() : "", dttable.Rows[iRow]["email_id"].ToString(), dttable.Rows[iRow]["phoneno"].ToString(),"");
+                    string TemplateCustomer = ReplaceTemplateContent(ManualAssignTemplateCustomer, dttable.Rows[iRow]["ticket_id"].ToString(), dttable.Rows[iRow]["phone_no"].ToString(), "", "", System.Web.HttpContext.Current.Server.HtmlDecode(email.Body), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["name"].ToString(), dttable.Rows[iRow]["signature"].ToString(), "", dttable.Rows[iRow]["customer_name"].ToString(), dttable.Rows[iRow]["Pri_from"].ToString(), dttable.Rows[iRow]["Pri_to"].ToString(), dttable.Rows[iRow]["Pri_cc"].ToString(), Convert.ToBoolean(dttable.Rows[iRow]["IsHappyCode"].ToString()) ? dttable.Rows[iRow]["Happy_Code"].ToString() : "", dttable.Rows[iRow]["email_id"].ToString(), dttable.Rows[iRow]["phoneno"].ToString(),"");
 
                     if (dttable.Rows[iRow]["conversation_type"].ToString() == "Manual Assign Agent")
                     {
-                        SaveXmlFile(ManualAssignTemplateAgent, dttable.Rows[iRow]["to"].ToString(), dttable.Rows[iRow]["cc"].ToString(), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["from"].ToString(), dttable.Rows[iRow]["xml_file_name"].ToString(), DateTime.Now.ToString("yyyyMMdd"));
+                        SaveXmlFile(TemplateAgent, dttable.Rows[iRow]["to"].ToString(), dttable.Rows[iRow]["cc"].ToString(), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["from"].ToString(), dttable.Rows[iRow]["xml_file_name"].ToString(), DateTime.Now.ToString("yyyyMMdd"));
                     }
                     else
                     {
-                        SaveXmlFile(ManualAssignTemplateCustomer, dttable.Rows[iRow]["to"].ToString(), dttable.Rows[iRow]["cc"].ToString(), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["from"].ToString(), dttable.Rows[iRow]["xml_file_name"].ToString(), DateTime.Now.ToString("yyyyMMdd"));
+                        SaveXmlFile(TemplateCustomer, dttable.Rows[iRow]["to"].ToString(), dttable.Rows[iRow]["cc"].ToString(), dttable.Rows[iRow]["subject"].ToString(), dttable.Rows[iRow]["from"].ToString(), dttable.Rows[iRow]["xml_file_name"].ToString(), DateTime.Now.ToString("yyyyMMdd"));
                     }
                     ExecuteScalarString("IF EXISTS(SELECT TOP 1 1 FROM UnreadConversationCount WITH(NOLOCK) WHERE ticket_unique_id='" + dttable.Rows[iRow]["ticket_unique_id"].ToString() + "')" +
                                          " BEGIN" +
@@ -2214,7 +2228,7 @@ public class FunciotnClass
                                         " ELSE " +
                                         " INSERT INTO UnreadConversationCount (UserId,ticket_unique_id,ticket_id,Conversation_date,Subject,ConversationType) " +
                                         " VALUES ('" + dttable.Rows[iRow]["assigned_to"].ToString() + "','" + dttable.Rows[iRow]["ticket_unique_id"].ToString() + "','" + dttable.Rows[iRow]["ticket_id"].ToString() + "',GETDATE() "+
-                                        " ,N'" + dttable.Rows[iRow]["Subject"].ToString() + "','New')");
+                                        " ,@Subject,'New')", new SqlParameter("@Subject", dttable.Rows[iRow]["Subject"].ToString()));
                 }
             }
         }
@@ -2489,18 +2503,18 @@ public class FunciotnClass
                 {
                     return "-1";
                 }
-                string CloseFlag = ExecuteScalarString("SELECT CASE WHEN (select top 1 status_id from status_master where status='closed' )=status_id THEN 0 ELSE 1 END FROM TICKET_MASTER WITH(NOLOCK) WHERE ticket_unique_id = '" + Ticketid + "' ");
+                string CloseFlag = ExecuteScalarString("SELECT CASE WHEN (select top 1 status_id from status_master where status='closed' )=status_id THEN 0 ELSE 1 END FROM TICKET_MASTER WITH(NOLOCK) WHERE ticket_unique_id = @ticketid ", new SqlParameter("@ticketid", Ticketid));
                 if (string.IsNullOrEmpty(CloseFlag) || CloseFlag == "0")
                 {
                     return "0";
                 }
-                string loginUserId = ExecuteScalarString("select TOP 1 User_id FROM user_master where phoneno='" + Agent_PhoneNo + "'");
+                string loginUserId = ExecuteScalarString("select TOP 1 User_id FROM user_master where phoneno=@phone", new SqlParameter("@phone", Agent_PhoneNo));
                 if (string.IsNullOrEmpty(loginUserId))
                 {
                     loginUserId = Agent_PhoneNo;
                 }
 
-                ds = GetDataSet(" UPDATE TICKET_MASTER set status_id=(select top 1 status_id from status_master where status='closed' ),last_updated_on=GETDATE() WHERE ticket_unique_id = '" + Ticketid + "' Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)-1 where user_id=" + loginUserId + "; SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = '" + Ticketid + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC SELECT Top 1 subcategory_id,Category_id,priority_id,status_id,unique_id,ticket_id,d.send_account_id,customer_name,a.queue_id,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,c.email_id,a.Happy_Code  FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_account_master d WITH(NOLOCK) ON a.queue_id=d.queue_id JOIN emailaccount_master c WITH(NOLOCK) ON c.emailaccount_id=d.Send_Account_Id WHERE ticket_unique_id = " + Ticketid + " ");
+                ds = GetDataSet(" UPDATE TICKET_MASTER set status_id=(select top 1 status_id from status_master where status='closed' ),last_updated_on=GETDATE() WHERE ticket_unique_id = @ticketid Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)-1 where user_id=@user; SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = @ticketid AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC SELECT Top 1 subcategory_id,Category_id,priority_id,status_id,unique_id,ticket_id,d.send_account_id,customer_name,a.queue_id,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,c.email_id,a.Happy_Code  FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_account_master d WITH(NOLOCK) ON a.queue_id=d.queue_id JOIN emailaccount_master c WITH(NOLOCK) ON c.emailaccount_id=d.Send_Account_Id WHERE ticket_unique_id = @ticketid ", new SqlParameter("@ticketid", Ticketid), new SqlParameter("@user", loginUserId));
 
                 for (int iRow = 0; iRow < ds.Tables[0].Rows.Count; iRow++)
                 {
@@ -2559,9 +2573,12 @@ public class FunciotnClass
                     string cc = ds.Tables[1].Rows[0]["From"].ToString().Replace("," + ds.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(',');
                     string to = ds.Tables[1].Rows[0]["to"].ToString().Replace("," + ds.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(',');
                     SaveXmlFile(EmailBody, ds.Tables[1].Rows[0]["to"].ToString(), ds.Tables[1].Rows[0]["cc"].ToString(), Subject, ds.Tables[1].Rows[0]["from"].ToString(), newEmailUnique, DateTime.Now.ToString("yyyyMMdd"));
-                    sSql = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" + newEmailUnique + "',GETDATE(),'Status Changed','" + Ticketid + "','" + ds.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + ds.Tables[1].Rows[0]["phone_no"].ToString() + "','" + ds.Tables[1].Rows[0]["send_account_id"].ToString() + "','" + ds.Tables[1].Rows[0]["email_id"].ToString() + "', '" + cc + (string.IsNullOrEmpty(to) ? "" : "," + to) + "','" + ds.Tables[1].Rows[0]["cc"].ToString() + "','" + ds.Tables[1].Rows[0]["bcc"].ToString() + "',N'" + Subject + "','" + ds.Tables[1].Rows[0]["category_id"].ToString() + "','" + ds.Tables[1].Rows[0]["subcategory_id"].ToString() + "','" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','" + ds.Tables[1].Rows[0]["priority_id"].ToString() + "','" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "','" + Convert.ToString(loginUserId) + "','" + EmailCustomermmEmaiStatus + "',0,0,'" + SmsBodyCustomer + "','" + EmailCustomerSmsStatus + "','" + UniqueId + "'); select SCOPE_IDENTITY();";//EMAIL Template-Customer   
-                    sSql += " EXEC DBO.USP_INS_TICKET_LOG '" + Ticketid + "','" + loginUserId + "','" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','Status change' ";
-                    ExecuteScalarString(sSql);//Inserting into Conversation Master
+                    sSql = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" + newEmailUnique + "',GETDATE(),'Status Changed',@ticketid,@ticket_id,@phone_no,'" + ds.Tables[1].Rows[0]["send_account_id"].ToString() + "',@email_id,@to,@cc,@bcc,@subject,'" + ds.Tables[1].Rows[0]["category_id"].ToString() + "','" + ds.Tables[1].Rows[0]["subcategory_id"].ToString() + "','" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','" + ds.Tables[1].Rows[0]["priority_id"].ToString() + "','" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "',@user,'" + EmailCustomermmEmaiStatus + "',0,0,@sms,'" + EmailCustomerSmsStatus + "','" + UniqueId + "'); select SCOPE_IDENTITY();";//EMAIL Template-Customer   
+                    sSql += " EXEC DBO.USP_INS_TICKET_LOG @ticketid,@user,'" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','Status change' ";
+                    ExecuteScalarString(sSql, new SqlParameter("@ticketid", Ticketid), new SqlParameter("@user", loginUserId), new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()),
+                        new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()), new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()),
+                        new SqlParameter("@to", cc + (string.IsNullOrEmpty(to) ? "" : "," + to)), new SqlParameter("@cc", ds.Tables[1].Rows[0]["cc"].ToString()), new SqlParameter("@bcc", ds.Tables[1].Rows[0]["bcc"].ToString()),
+                        new SqlParameter("@subject", Subject), new SqlParameter("@sms", SmsBodyCustomer));//Inserting into Conversation Master
                 }
                 EmailCustomermmEmaiStatus = "none";
                 EmailCustomerSmsStatus = "none";
@@ -2580,13 +2597,15 @@ public class FunciotnClass
                     string NewEmailFileId = GenerateFilename();
 
                     SaveXmlFile(emailBodyagent, ds.Tables[1].Rows[0]["to"].ToString(), ds.Tables[1].Rows[0]["cc"].ToString(), Subject, ds.Tables[1].Rows[0]["from"].ToString(), NewEmailFileId, DateTime.Now.ToString("yyyyMMdd"));
-                    sSql = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" + NewEmailFileId + "',GETDATE(),'Agent Status Changed','" + Ticketid + "','" + ds.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + ds.Tables[1].Rows[0]["phone_no"].ToString() + "','" + ds.Tables[1].Rows[0]["send_account_id"].ToString() + "','" + ds.Tables[1].Rows[0]["email_id"].ToString() + "', '" + ds.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + EmailSubjectAgent + "','" + ds.Tables[1].Rows[0]["category_id"].ToString() + "','" + ds.Tables[1].Rows[0]["subcategory_id"].ToString() + "','" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','" + ds.Tables[1].Rows[0]["priority_id"].ToString() + "','" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "','" + Convert.ToString(loginUserId) + "','" + EmailCustomermmEmaiStatus + "',0,0,'" + SmsBodyAgent + "','" + EmailCustomerSmsStatus + "','" + UniqueId1 + "'); ";//Email Template-Agent
-                    ExecuteScalarString(sSql);//Inserting into Conversation Master
+                    sSql = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" + NewEmailFileId + "',GETDATE(),'Agent Status Changed',@ticketid,@ticket_id,@phone_no,'" + ds.Tables[1].Rows[0]["send_account_id"].ToString() + "',@email_id,@email,'','',@subject,'" + ds.Tables[1].Rows[0]["category_id"].ToString() + "','" + ds.Tables[1].Rows[0]["subcategory_id"].ToString() + "','" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','" + ds.Tables[1].Rows[0]["priority_id"].ToString() + "','" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "',@user,'" + EmailCustomermmEmaiStatus + "',0,0,@sms,'" + EmailCustomerSmsStatus + "','" + UniqueId1 + "'); ";//Email Template-Agent
+                    ExecuteScalarString(sSql, new SqlParameter("@ticketid", Ticketid), new SqlParameter("@user", loginUserId), new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()),
+                        new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()), new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()),
+                        new SqlParameter("@email", ds.Tables[1].Rows[0]["email"].ToString()), new SqlParameter("@subject", EmailSubjectAgent), new SqlParameter("@sms", SmsBodyAgent));//Inserting into Conversation Master
                 }
 
                 // Clear Unreadcount Table
 
-                ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE UserId='" + loginUserId + "'");
+                ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE UserId=@user", new SqlParameter("@user", loginUserId));
 
                 return "1";
             }
@@ -2862,9 +2881,18 @@ public class FunciotnClass
                 userid = parts[3];
                 ip = parts[2];
                 time = parts[4];
-                DateTime actualTime = new DateTime(long.Parse(time));
+                DateTime actualTime = DateTime.ParseExact(time, "yyyyMMddHHmmssffff", CultureInfo.InvariantCulture);
                 bool blnTimeExpired = ((Math.Abs((DateTime.UtcNow - actualTime).TotalMinutes) > _expirationMinutes));
-                if (blnTimeExpired)
+                // The signature is made again with the user's password, as GenerateToken made it.
+                string password = ExecuteScalarString("SELECT CONVERT(varchar(100), DECRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER', password)) FROM user_master WHERE user_id=@id", new SqlParameter("@id", Convert.ToInt32(userid)));
+                bool blnSigned;
+                using (HMAC hmac = HMAC.Create(_alg))
+                {
+                    hmac.Key = Encoding.UTF8.GetBytes(GetHashedPassword(password));
+                    blnSigned = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(String.Join(":", username, ip, userid, time)))) == hash;
+                }
+                // A signed token is good for APILoginTimeInMin minutes while its user stays logged in on its device.
+                if (!blnTimeExpired && blnSigned)
                 {
                     DataLayer dbobject = new DataLayer();
                     SqlParameter[] paramValue2 = new SqlParameter[]

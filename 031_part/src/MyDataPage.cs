@@ -78,16 +78,18 @@ public class MyDataPage : System.Web.UI.Page
     {
         get
         {
-            _finyear = "0";
+            // A request's own value: the shared field would be another request's between its
+            // write and this return.
+            string year = "0";
 
             // This static form works outside a page instance and returns "0" instead of
             // redirecting.
             if (System.Web.HttpContext.Current.Session["Fin_Year"] != null)
             {
-                _finyear = Convert.ToString(System.Web.HttpContext.Current.Session["Fin_Year"]);
+                year = Convert.ToString(System.Web.HttpContext.Current.Session["Fin_Year"]);
             }
 
-            return _finyear;
+            return year;
         }
 
     }
@@ -367,9 +369,9 @@ public class MyDataPage : System.Web.UI.Page
                     currentValue = "";
                     if (txtTypeName == "TextBox")
                     {
-                        // Quotes are doubled here, stripped in UpdateDtWithGridView2, and kept as
-                        // typed in UpdateDtWithGridView1.
-                        currentValue = ((TextBox)(paraGV.Rows[i].Controls[j].Controls[1])).Text.Trim().Replace("'", "''");
+                        // Text is kept as typed, as in UpdateDtWithGridView1; quotes are stripped in
+                        // UpdateDtWithGridView2.
+                        currentValue = ((TextBox)(paraGV.Rows[i].Controls[j].Controls[1])).Text.Trim();
                     }
                     else if (txtTypeName == "DropDownList")
                     {
@@ -472,11 +474,11 @@ public class MyDataPage : System.Web.UI.Page
                     {
                         try
                         {
-                            // Any value containing "/" is treated as a date. ConvertMdy must turn
-                            // it into MM/dd/yyyy text, which is then parsed with the invariant
-                            // culture. A failed parse drops the value silently through the catch
-                            // below.
-                            if (currentValue.Contains("/"))
+                            // A value containing "/" in a date column is treated as a date. ConvertMdy
+                            // must turn it into MM/dd/yyyy text, which is then parsed with the
+                            // invariant culture. A failed parse drops the value silently through the
+                            // catch below.
+                            if (currentValue.Contains("/") && paraDt.Columns[columnName].DataType == typeof(DateTime))
                             {
                                 FunctionClassObj.ConvertMdyWithNull(currentValue);
                                 paraDt.Rows[i][columnName] = DateTime.ParseExact(FunctionClassObj.ConvertMdy(currentValue), "MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
@@ -795,23 +797,29 @@ public class MyDataPage : System.Web.UI.Page
 
             //Create the pdf                    
             iTextSharp.text.Document doc = new iTextSharp.text.Document();
-            iTextSharp.text.pdf.PdfWriter.GetInstance(doc, new System.IO.FileStream(Server.MapPath("temp") + "\\" + fileName, System.IO.FileMode.Create));
+            System.IO.FileStream pdfFile = new System.IO.FileStream(Server.MapPath("temp") + "\\" + fileName, System.IO.FileMode.Create);
+            iTextSharp.text.pdf.PdfWriter.GetInstance(doc, pdfFile);
             doc.Open();
-            iTextSharp.text.Table dataTable = new iTextSharp.text.Table(dtpdf.Rows.Count - 1, dtpdf.Rows.Count);
+            iTextSharp.text.Table dataTable = new iTextSharp.text.Table(dtpdf.Columns.Count, dtpdf.Rows.Count + 1);
             dataTable.Cellpadding = 1;
             dataTable.Cellspacing = 1;
+            for (int j = 0; j <= dtpdf.Columns.Count - 1; j++)
+            {
+                iTextSharp.text.Cell tableCell;
+                tableCell = new iTextSharp.text.Cell(dtpdf.Columns[j].ColumnName);
+                tableCell.Header = true;
+                dataTable.AddCell(tableCell);
+            }
             for (int i = 0; i <= dtpdf.Rows.Count - 1; i++)
             {
-                for (int j = 1; j <= dtpdf.Rows.Count - 1; j++)
+                for (int j = 0; j <= dtpdf.Columns.Count - 1; j++)
                 {
-                    iTextSharp.text.Cell tableCell;
-                    tableCell = new iTextSharp.text.Cell();
-                    tableCell.Header = true;
-                    dataTable.AddCell(tableCell);
+                    dataTable.AddCell(new iTextSharp.text.Cell(dtpdf.Rows[i][j].ToString()));
                 }
             }
             doc.Add(dataTable);
             doc.Close();
+            pdfFile.Close();
         }
         catch (Exception ex)
         {

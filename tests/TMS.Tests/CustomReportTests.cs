@@ -228,7 +228,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
     }
 
     [Fact]
-    public void A_report_with_a_hidden_field_a_quoted_name_and_a_number_first_runs_in_order_with_its_total()
+    public void A_report_with_a_hidden_field_a_quoted_name_a_slash_in_a_criteria_and_a_number_first_runs_in_order_with_its_total()
     {
         var a = Site.Admin();
         a.Get("customreportdesigner.aspx");
@@ -236,10 +236,13 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
         a.Form[a.Name("txtReportName")] = "Statuses 15";
         AddTable(a, 0, "Ticket_Master", "status_id", "status_master", "status_id");
         a.Post(eventTarget: "TabContainer1", eventArgument: "1");
-        AddRow(a, "LinkButtonAddLink", "gvDetails", 0, new Dictionary<string, string> { ["Field_Name"] = "Ticket_Master.[ticket_id]", ["Criteria"] = "'TKT-REP15'" });
-        a.Form.Remove(a.Name("gvDetails$ctl02$Visible_Field"));
-        AddRow(a, "LinkButtonAddLink", "gvDetails", 1, new Dictionary<string, string> { ["Field_Name"] = "status_master.[status_id]", ["Display_Name"] = "Status's id", ["Group_By"] = "on", ["Order_By"] = "on" });
+        AddRow(a, "LinkButtonAddLink", "gvDetails", 0, new Dictionary<string, string> { ["Field_Name"] = "status_master.[status_id]", ["Display_Name"] = "Status's id", ["Group_By"] = "on", ["Order_By"] = "on" });
+        AddRow(a, "LinkButtonAddLink", "gvDetails", 1, new Dictionary<string, string> { ["Field_Name"] = "Ticket_Master.[ticket_id]" });
         AddRow(a, "LinkButtonAddLink", "gvDetails", 2, new Dictionary<string, string> { ["Field_Name"] = "Ticket_Master.[ticket_id]", ["Function_Name"] = "COUNT", ["Grand_Total"] = "Sum" });
+        // the second field, hidden and given a criteria with a slash, is moved up to come first
+        a.Form[a.Name("gvDetails$ctl03$Criteria")] = "'TKT-REP15' OR 'N/A'";
+        a.Form.Remove(a.Name("gvDetails$ctl03$Visible_Field"));
+        a.Post(eventTarget: "gvDetails$ctl03$lnkUpMaster");
         a.Post(eventTarget: "imgBtnSave");
         Assert.Equal("Record saved sucessfully!!", a.Message);
         var saved = Site.Sql("select Report_Id, Report_Query from Custom_Report_Master where Report_Name='Statuses 15'").Rows[0];
@@ -257,7 +260,7 @@ public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
     [Fact]
     public void The_run_screen_requires_its_lists_rebinds_a_dependent_list_and_empties_an_unfilled_parameter()
     {
-        int id = (int)Site.Sql("insert into Custom_Report_Master(Report_Name,Report_Query,Allow_Export,Custom_Query) values('Statuses 15','SELECT status FROM status_master WHERE 1=1 AND status <> #name#',0,1); select cast(scope_identity() as int)").Rows[0][0];
+        int id = (int)Site.Sql("insert into Custom_Report_Master(Report_Name,Report_Query,Allow_Export,Custom_Query) values('Status list 15','SELECT status FROM status_master WHERE 1=1 AND status <> #name#',0,1); select cast(scope_identity() as int)").Rows[0][0];
         foreach (var f in new[] { ("status", "Name", "Text Box", "", 1, 0, 0, "", "#name#"), ("status_type", "Status Type", "Drop Down", "Initial Status,Final Status", 0, 0, 1, "Status Name#select status,status from status_master where status_type=[condition_t]", ""),
             ("status", "Status Name", "Drop Down", "select status,status from status_master", 1, 1, 0, "", ""), ("status", "Pick", "List Box", "Open,Closed", 0, 0, 0, "", "") })
             Site.Sql("insert into Custom_report_SearchFields(Report_Id,Search_Field,Display_Field,Control_Type,Combo_Value,Allow_Null,By_Other_Db,By_On_Click,Click_Value,Default_Value,Default_Operator,Order_No,Parameter) " +

@@ -20,8 +20,8 @@ public class DeviceQueue
                  "insert into queue_account_master(queue_id,default_account_id,send_account_id) " +
                  "select q.queue_id,e.emailaccount_id,e.emailaccount_id from queue_master q, emailaccount_master e where q.name='Desk 17' and e.email_id='desk17@tms.test'; " +
                  "insert into template_master(template_name,email_subject,template_body,sms_template_body,email_subject_user,template_body_user) " +
-                 "values('Pending 17','Ticket ##ticketid## pending','&lt;p&gt;Dear ##CustomerName##, ticket ##ticketid## waits for parts.&lt;/p&gt;##Email_Message##','Ticket ##ticketid## pending'," +
-                 "'Pending ##ticketid##','&lt;p&gt;##Agent_Name##, ##ticketid## is pending.&lt;/p&gt;'); " +
+                 "values('Pending 17','Ticket ##ticketid## won''t wait','&lt;p&gt;Dear ##CustomerName##, ticket ##ticketid## waits for parts.&lt;/p&gt;##Email_Message##','Ticket ##ticketid## pending'," +
+                 "'Pending ##ticketid##, it''s yours','&lt;p&gt;##Agent_Name##, ##ticketid## is pending.&lt;/p&gt;'); " +
                  "insert into Queue_Template_Grid(Queue_Id,Template_Id,Actions,IsCustomerEmail,IsCustomerSMS,IsUserEmail,IsUserSMS) " +
                  "select q.queue_id,t.template_id,'Pending',1,1,1,0 from queue_master q, template_master t where q.name='Desk 17' and t.template_name='Pending 17'; " +
                  "insert into user_master(name,user_name,email,phoneno,password,user_type,active,manager_id,Ticket_Assigned) " +
@@ -96,6 +96,9 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
         Assert.Equal("101", (string)search["response_code"]);
         Assert.Equal(mine, (string)search["items"]["message"]);
         Assert.Contains(id, search["items"]["data"].Select(r => (string)r["ticket_unique_id"]));
+        // an agent's list stays his own whatever user id the query string names
+        Site.Admin().NewTicket("Unassigned Ada", new { queue = q.QueueId, phoneno = "9171000002", fromemailId = q.AccountId, fromemail = "desk17@tms.test" });
+        Assert.Equal(mine, (string)App("SearchTicket?type=A&id=1", token, new { ticketid = "", from = "", to = "", pageindex = "1", pagesize = "50" })["items"]["message"]);
 
         var detail = App("TicketDetail", token, new { ticketid = id })["data"]["Table"].Single();
         Assert.Equal(new[] { "Meter of Ada", "Open", "Agent Seventeen" }, new[] { (string)detail["subject"], (string)detail["status"], (string)detail["assigned_to"] });
@@ -109,11 +112,11 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
         string token = Login("dev-17c");
         Assert.Equal("101", (string)App("CloseTicket", token, new { ticketid = id, happycode = "", statusid = StatusId("Pending") })["Code"]);
         Assert.Equal("Pending", Status(id));
-        var rows = Site.Sql("select conversation_type,[to],email_status,sms_status,sms_conversation from conversation_master where ticket_unique_id=@id and conversation_type like '%Status Changed' order by conversation_id", ("@id", id)).Rows;
+        var rows = Site.Sql("select conversation_type,[to],email_status,sms_status,sms_conversation,subject from conversation_master where ticket_unique_id=@id and conversation_type like '%Status Changed' order by conversation_id", ("@id", id)).Rows;
         string ticketId = (string)Site.Sql("select ticket_id from Ticket_Master where ticket_unique_id=@id", ("@id", id)).Rows[0][0];
-        Assert.Equal(new object[] { "Status Changed", "c9172000001@cust.test", "NEW", "Ticket " + ticketId + " pending" }, new[] { rows[0][0], rows[0][1], rows[0][2], rows[0][4] });
+        Assert.Equal(new object[] { "Status Changed", "c9172000001@cust.test", "NEW", "Ticket " + ticketId + " pending", "Ticket " + ticketId + " won't wait" }, new[] { rows[0][0], rows[0][1], rows[0][2], rows[0][4], rows[0][5] });
         Assert.Contains((string)rows[0][3], new[] { "NEW", "Sent" });   // the mail service may have sent it already
-        Assert.Equal(new object[] { "Agent Status Changed", "agent17@tms.test", "NEW" }, new[] { rows[1][0], rows[1][1], rows[1][2] });
+        Assert.Equal(new object[] { "Agent Status Changed", "agent17@tms.test", "NEW", "Pending " + ticketId + ", it's yours" }, new[] { rows[1][0], rows[1][1], rows[1][2], rows[1][5] });
         Assert.Contains("Dear Bea, ticket " + ticketId + " waits", Body(token, id, "Status Changed"));
         Assert.Contains("Beas meter shows no power", Body(token, id, "Status Changed"));
         Assert.Contains("Agent Seventeen, " + ticketId + " is pending", Body(token, id, "Agent Status Changed"));
@@ -157,8 +160,8 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
     [Fact]
     public void GetLat_Long_pushes_to_every_device_with_a_device_id()
     {
-        Login("dev-17e");
-        Assert.Equal("101", (string)App("GetLat_Long", null)["Code"]);
+        Assert.Equal("303", (string)App("GetLat_Long", null)["Code"]);
+        Assert.Equal("101", (string)App("GetLat_Long", Login("dev-17e"))["Code"]);
         JObject push = null;
         for (int i = 0; i < 50 && push == null; i++, Thread.Sleep(100))
             push = Api.Received("push").Select(p => JObject.Parse((string)p["body"])).LastOrDefault(p => p["registration_ids"].Any(d => (string)d == "dev-17e"));
@@ -173,6 +176,10 @@ public class DeviceApiTests : IClassFixture<DeviceQueue>
         Assert.Equal("303", (string)App("TicketDetail", null, new { ticketid = "1" })["Code"]);
         string forged = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("x:agent17:dev-unknown:" + q.AgentId + ":1"));
         Assert.Equal("304", (string)App("TicketDetail", forged, new { ticketid = "1" })["Code"]);
+        // a logged-in device's token with another signature
+        string token = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Login("dev-17g")));
+        string resigned = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("x" + token.Substring(token.IndexOf(':'))));
+        Assert.Equal("304", (string)App("StatusList", resigned)["Code"]);
     }
 
     [Fact]
