@@ -128,6 +128,7 @@ public class FunciotnClass
         }
         finally
         {
+            sqlAdapt.SelectCommand.Parameters.Clear();
             sqlAdapt.Dispose();
             CloseConnection();
         }
@@ -160,6 +161,7 @@ public class FunciotnClass
         }
         finally
         {
+            sqlAdapt.SelectCommand.Parameters.Clear();
             sqlAdapt.Dispose();
             CloseConnection();
         }
@@ -2018,9 +2020,28 @@ public class FunciotnClass
         string NewValue = value.Trim().Replace("'", "''");
         return NewValue;
     }
+    /// <summary>Whether the session's user may see the ticket: the admin sees every ticket, others those of their queues.</summary>
+    public bool IsUserTicket(string ticketUniqueId, string ticketTable)
+    {
+        return Convert.ToString(HttpContext.Current.Session["user_id"]) == "1" || ExecuteScalar("select count(1) from " + ticketTable + " where ticket_unique_id=@ticket and queue_id in (select Data from dbo.Split(@queueids,','))",
+            new SqlParameter("@ticket", ticketUniqueId), new SqlParameter("@queueids", Convert.ToString(HttpContext.Current.Session["queueids"]))) > 0;
+    }
+    /// <summary>Whether every posted file has an extension that the uploadfiletype setting lists.</summary>
+    public bool IsUploadAllowed(HttpFileCollection files)
+    {
+        string[] allowed = ConfigurationManager.AppSettings["uploadfiletype"].ToString().ToLower().Split(',');
+        for (int i = 0; i < files.Count; i++)
+        {
+            if (!allowed.Contains(Path.GetExtension(files[i].FileName).ToLower()))
+            {
+                return false;
+            }
+        }
+        return true;
+    }
     public string Error_Message(Exception ex)
     {
-        return (" Message : " + ex).Replace("'", " ").Replace("\"", " ").Replace("\r\n", " ").Replace("\n", " ").Replace("\\", "/");
+        return (" Message : " + ex.Message).Replace("'", " ").Replace("\"", " ").Replace("\r\n", " ").Replace("\n", " ").Replace("\\", "/");
     }
     /// <summary>
     /// Method To Generate JSON Of Rights 
@@ -2329,7 +2350,7 @@ public class FunciotnClass
                                     " CASE WHEN IsUserEmail = 1 THEN ISNULL(template_body_user,'') ELSE '' END template_body_user,"+
                                     " CASE WHEN IsUserSMS = 1 THEN ISNULL(sms_template_body_user,'') ELSE '' END sms_template_body_user"+
                                     " FROM Queue_Template_Grid a JOIN template_master b ON a.Template_Id = b.template_id "+
-                                    " WHERE Queue_Id = " + Queueid + " AND Actions = '" + Action + "'");
+                                    " WHERE Queue_Id = @queue AND Actions = @action", new SqlParameter("@queue", Queueid ?? ""), new SqlParameter("@action", Action ?? ""));
                 if (dttable.Rows.Count > 0)
                 {
                     return new Tuple<string, string, string, string, string, string>(dttable.Rows[0]["email_subject"].ToString(),
@@ -2373,7 +2394,7 @@ public class FunciotnClass
                                        " CASE WHEN IsUserEmail = 1 THEN ISNULL(template_body_user,'') ELSE '' END template_body_user,"+
                                        " CASE WHEN IsUserSMS = 1 THEN ISNULL(sms_template_body_user,'') ELSE '' END sms_template_body_user"+
                                         " FROM Queue_Template_Grid a JOIN template_master b ON a.Template_Id = b.template_id "+
-                                       " WHERE Queue_Id = " + Queueid + " AND Actions = '" + Action + "'");
+                                       " WHERE Queue_Id = @queue AND Actions = @action", new SqlParameter("@queue", Queueid ?? ""), new SqlParameter("@action", Action ?? ""));
                 if (dttable.Rows.Count > 0)
                 {
                     return new Tuple<string, string, string, string, string, string>(ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["email_subject"].ToString()),

@@ -71,7 +71,7 @@ public class WS_UserLogin_Log : System.Web.Services.WebService
         catch (Exception ex)
         {
             Response = "404";
-            return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"" + ex + "\"}";
+            return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"" + FunctionClassObj.Error_Message(ex) + "\"}";
         }
     }
     [WebMethod(EnableSession = true)]
@@ -79,6 +79,8 @@ public class WS_UserLogin_Log : System.Web.Services.WebService
     {
         try
         {
+            if (!FunctionClassObj.ActionRights(@"User_Right", @"UserLoginLog.aspx", "form_open"))
+            { return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }"; }
 
             string Query = "";
             string Restriction = " ";
@@ -234,7 +236,7 @@ public class WS_UserLogin_Log : System.Web.Services.WebService
         catch (Exception ex)
         {
             Response = "404";
-            return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"" + ex + "\"}";
+            return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"" + FunctionClassObj.Error_Message(ex) + "\"}";
         }
     }
 

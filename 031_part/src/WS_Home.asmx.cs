@@ -195,7 +195,7 @@ public class WS_Home : System.Web.Services.WebService
             + " ,case when Last_Login is not null then 'On Work' else 'Logout' end[State]";
             if (Obj.FromDate.ToString("yyyy-MM-dd") == "1999-01-01" && Obj.ToDate.ToString("yyyy-MM-dd") == "9999-01-01")
             {
-                sqlQry += " FROM USER_MASTER UM CROSS APPLY DBO.FN_USER_TICKET_COUNT(UM.USER_ID,'" + Obj.Queue + "',GETDATE(),GETDATE()) A ";
+                sqlQry += " FROM USER_MASTER UM JOIN DBO.[FN_SEL_HIERARCHY] ('" + user_id + "') HIE ON HIE.user_id=um.user_id CROSS APPLY DBO.FN_USER_TICKET_COUNT(UM.USER_ID,'" + Obj.Queue + "',GETDATE(),GETDATE()) A ";
             }
             else
             {

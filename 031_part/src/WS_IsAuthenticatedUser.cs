@@ -64,7 +64,7 @@ public class WS_IsAuthenticatedUser : System.Web.Services.WebService
         catch (Exception ex)
         {
             Response = "404";
-            return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"" + ex.Message  + "\"}";
+            return "{\"Status\":false , \"Message\":\"" + Response + "\" ,\"Error\":\"" + FunctionClassObj.Error_Message(ex) + "\"}";
         }
     }
 

@@ -201,7 +201,7 @@ public class WS_JunkTicket : System.Web.Services.WebService
             }
             else
             {
-                if (!FunctionClassObj.ActionRights("User_Right", cls_ticketform_Data.Url, "exportto_excel"))
+                if (!FunctionClassObj.ActionRights("User_Right", "junkticket.aspx", "exportto_excel"))
                 {
                     return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
                 }
@@ -229,7 +229,7 @@ public class WS_JunkTicket : System.Web.Services.WebService
             string Userid = System.Web.HttpContext.Current.Session["user_id"].ToString();
             cls_JunkTicket cls_ticketform_Data = JsonConvert.DeserializeObject<cls_JunkTicket>(formData);
 
-            if (!(FunctionClassObj.ActionRights("User_Right", cls_ticketform_Data.Url, "Form_Delete") || FunctionClassObj.ActionRights("User_Right", cls_ticketform_Data.Url, "form_delete")))
+            if (!(FunctionClassObj.ActionRights("User_Right", "junkticket.aspx", "Form_Delete") || FunctionClassObj.ActionRights("User_Right", "junkticket.aspx", "form_delete")))
             {
                 return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
             }
@@ -295,6 +295,10 @@ public class WS_JunkTicket : System.Web.Services.WebService
             {
                 Response = "202";
                 return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
+            }
+            if (!FunctionClassObj.IsUserTicket(cls_ticketform_Data.ticket_unique_id, "Junk_Ticket_Master"))
+            {
+                return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
             }
             query = query + " EXEC [dbo].[GetJunkTicketDetails] " + cls_ticketform_Data.ticket_unique_id + "  Select conversation_id,[from],[To],Cc,bcc,conversation_date,subject,coalesce(xml_file_name,email_message_id)email_message_id,b.status,b.color,c.name from junk_conversation_master a with(nolock)  JOIN Status_Master b on a.status_id=b.status_id  LEFT JOIN user_master c on a.login_id=c.user_id where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " AND a.Subject IS NOT NULL order by conversation_id desc select Attach.conversation_id,Attachement_FilePath,Attachement_Name,Content_Type from Junk_conversation_attachements Attach with(nolock) JOIN junk_conversation_master Con with(nolock) ON Attach.conversation_id=Con.conversation_id where ticket_unique_id=" + cls_ticketform_Data.ticket_unique_id + " ";
             dataset = FunctionClassObj.GetDataSet(query);

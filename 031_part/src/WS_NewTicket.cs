@@ -127,6 +127,11 @@ public class WS_NewTicket : System.Web.Services.WebService
             {
                 return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
             }
+            if (!FunctionClassObj.IsUploadAllowed(HttpContext.Current.Request.Files))
+            {
+                Response = "Only File with " + System.Configuration.ConfigurationManager.AppSettings["uploadfiletype"] + " are allowd.";
+                return "{\"Status\":true , \"Message\":\"" + Response + "\" }";
+            }
 
             string Query = "";
             cls_CreateNewTicket objform = new cls_CreateNewTicket();

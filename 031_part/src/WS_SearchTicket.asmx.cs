@@ -6,6 +6,8 @@ using System.Text;
 using System.Configuration;
 using System.IO;
 using System.Web.Script.Serialization;
+using System.Data.SqlClient;
+using System.Linq;
 using Newtonsoft.Json;
 
 [WebService(Namespace = "http://tempuri.org/")]
@@ -20,6 +22,15 @@ public class WS_SearchTicket : System.Web.Services.WebService
     private static string SqlText(string value)
     {
         return value == null ? null : value.Replace("'", "''");
+    }
+
+    /// <summary>The search form's filter values, as the parameters of SearchTicket and SearchTicketExcel.</summary>
+    private static SqlParameter[] Filter(cls_SeachTicket f)
+    {
+        return new[] { new SqlParameter("@ticketid", f.ticketid.Trim()), new SqlParameter("@uniqueid", f.uniqueid.Trim()), new SqlParameter("@customer_id", f.customer_id.Trim()),
+            new SqlParameter("@customer_name", f.customer_name.Trim()), new SqlParameter("@queue_id", f.queue_id ?? ""), new SqlParameter("@category_id", f.category_id ?? ""),
+            new SqlParameter("@status_id", f.status_id ?? ""), new SqlParameter("@priority_id", f.priority_id ?? ""), new SqlParameter("@assigned_to", f.assigned_to ?? ""),
+            new SqlParameter("@from", f.from.Trim()), new SqlParameter("@phone_no", f.phone_no ?? ""), new SqlParameter("@subject", f.subject ?? "") };
     }
 
     public WS_SearchTicket()
@@ -79,7 +90,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
         string Id = "";
         if (Context.Request.QueryString["Id"] != null)
         {
-            Id = Context.Request.QueryString["Id"];
+            Id = FunctionClassObj.StringToInt(Context.Request.QueryString["Id"]).ToString();
         }
         string user_typ;
         string result;
@@ -176,17 +187,17 @@ public class WS_SearchTicket : System.Web.Services.WebService
 
             if (MainObject.ExportToExcel == "" || MainObject.ExportToExcel == null)
             {
-                strSql = "exec SearchTicket " + MainObject.PageIndex + ",'" + MainObject.PageSize + "', '" + SqlText(MainObject.ticketid.Trim()) + "','" + SqlText(MainObject.uniqueid.Trim()) + "','" + SqlText(MainObject.customer_id.Trim()) + "','" + SqlText(MainObject.customer_name.Trim()) + "', '" + MainObject.queue_id + "','" + MainObject.category_id + "', '" + MainObject.status_id + "','" + MainObject.priority_id + "', '" + MainObject.assigned_to + "','" + SqlText(MainObject.from.Trim()) + "','" + SqlText(MainObject.phone_no) + "', '" + SqlText(MainObject.subject) + "',";
+                strSql = "exec SearchTicket " + MainObject.PageIndex + ",'" + MainObject.PageSize + "', @ticketid,@uniqueid,@customer_id,@customer_name,@queue_id,@category_id,@status_id,@priority_id,@assigned_to,@from,@phone_no,@subject,";
                 strSql = strSql + "'" + MainObject.fromdate.ToString("yyyy-MM-dd") + "','" + MainObject.todate.ToString("yyyy-MM-dd") + "'";
                 strSql = strSql + " ,'" + user_id + "','" + AgentType + "','" + user_typ + "'," + MainObject.Unassign + "";
-                dataset = FunctionClassObj.GetDataSet(strSql);
+                dataset = FunctionClassObj.GetDataSet(strSql, Filter(MainObject));
             }
-            else if (FunctionClassObj.ActionRights("User_Right", MainObject.Url, "exportto_excel"))
+            else if (FunctionClassObj.ActionRights("User_Right", "SearchTicket.aspx", "exportto_excel"))
             {
-                strSql = "exec SearchTicketExcel  '" + SqlText(MainObject.ticketid.Trim()) + "','" + SqlText(MainObject.uniqueid.Trim()) + "','" + SqlText(MainObject.customer_id.Trim()) + "','" + SqlText(MainObject.customer_name.Trim()) + "', '" + MainObject.queue_id + "','" + MainObject.category_id + "', '" + MainObject.status_id + "','" + MainObject.priority_id + "', '" + MainObject.assigned_to + "','" + SqlText(MainObject.from.Trim()) + "','" + SqlText(MainObject.phone_no) + "', '" + SqlText(MainObject.subject) + "',";
+                strSql = "exec SearchTicketExcel  @ticketid,@uniqueid,@customer_id,@customer_name,@queue_id,@category_id,@status_id,@priority_id,@assigned_to,@from,@phone_no,@subject,";
                 strSql = strSql + "'" + MainObject.fromdate.ToString("yyyy-MM-dd") + "','" + MainObject.todate.ToString("yyyy-MM-dd") + "'";
                 strSql = strSql + " ,'" + user_id + "','" + AgentType + "','" + user_typ + "'," + MainObject.Unassign + "";
-                dataset = FunctionClassObj.GetDataSet(strSql);
+                dataset = FunctionClassObj.GetDataSet(strSql, Filter(MainObject));
             }
             else
             {
@@ -248,17 +259,24 @@ public class WS_SearchTicket : System.Web.Services.WebService
         {
             string strSql = "";
             string user_id = Context.Session["user_id"].ToString();
+            if (!FunctionClassObj.ActionRights("User_Right", "SearchTicket.aspx", "form_open"))
+            {
+                return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
+            }
             cls_SeachTicket MainObject = JsonConvert.DeserializeObject<cls_SeachTicket>(formData);
+            // Only tickets of the user's own queues are assigned (the admin's: all).
             strSql = " IF OBJECT_ID('tempdb..#TEMP') IS NOT NULL DROP TABLE #TEMP " +
                         " SELECT ticket_unique_id, assigned_to,queue_id INTO #TEMP " +
-                        " FROM Ticket_Master A with(nolock) JOIN[dbo].[Split]('" + MainObject.ticket_unique_id + "',',') B ON A.ticket_unique_id = B.Data " +
+                        " FROM Ticket_Master A with(nolock) JOIN[dbo].[Split](@ticket_unique_id,',') B ON A.ticket_unique_id = B.Data " +
+                        (user_id == "1" ? "" : " WHERE A.queue_id IN (SELECT Data FROM dbo.Split(@queueids,',')) ") +
                         " Update A set Ticket_Assigned=(ISNULL(Ticket_Assigned,0)- (SELECT COUNT(1) FROM #TEMP WHERE assigned_to=user_id)) FROM user_master A JOIN  #TEMP B ON A.user_id=B.assigned_to " +
-                        " Update A set isassigned=1,assigned_to='" + MainObject.AssignUser + "',assigned_by='" + user_id + "',assigned_on=GetDate() FROM Ticket_Master A JOIN #TEMP B ON A.ticket_unique_id=B.ticket_unique_id ; " +
+                        " Update A set isassigned=1,assigned_to=@AssignUser,assigned_by='" + user_id + "',assigned_on=GetDate() FROM Ticket_Master A JOIN #TEMP B ON A.ticket_unique_id=B.ticket_unique_id ; " +
                         " insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn) " +
-                        " SELECT ticket_unique_id , " + user_id + "," + MainObject.AssignUser + ",assigned_to,Getdate() FROM #TEMP ; " +
-                        " Update A set Ticket_Assigned=(ISNULL(Ticket_Assigned,0)+ (SELECT COUNT(1) FROM #TEMP )) FROM user_master A WHERE user_id=" + MainObject.AssignUser + " " +
+                        " SELECT ticket_unique_id , " + user_id + ",@AssignUser,assigned_to,Getdate() FROM #TEMP ; " +
+                        " Update A set Ticket_Assigned=(ISNULL(Ticket_Assigned,0)+ (SELECT COUNT(1) FROM #TEMP )) FROM user_master A WHERE user_id=@AssignUser " +
                         " SELECT ticket_unique_id,queue_id FROM #TEMP  ";
-            DataTable dt = FunctionClassObj.GetData(strSql);
+            DataTable dt = FunctionClassObj.GetData(strSql, new SqlParameter("@ticket_unique_id", MainObject.ticket_unique_id ?? ""),
+                new SqlParameter("@AssignUser", FunctionClassObj.StringToInt(MainObject.AssignUser)), new SqlParameter("@queueids", Convert.ToString(Context.Session["queueids"])));
             Response = "101";
             for (int i = 0; i < dt.Rows.Count; i++)
             {
@@ -282,7 +300,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             string strSql = "";
             string user_id = Context.Session["user_id"].ToString();
             cls_SeachTicket MainObject = JsonConvert.DeserializeObject<cls_SeachTicket>(formData);
-            if (!(FunctionClassObj.ActionRights("User_Right", MainObject.Url, "Form_Delete")) && !(FunctionClassObj.ActionRights("User_Right", MainObject.Url, "form_delete")))
+            if (!(FunctionClassObj.ActionRights("User_Right", "SearchTicket.aspx", "Form_Delete")) && !(FunctionClassObj.ActionRights("User_Right", "SearchTicket.aspx", "form_delete")))
             {
                 return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
             }
@@ -294,9 +312,10 @@ public class WS_SearchTicket : System.Web.Services.WebService
             }
             else
             {
-                strSql = " delete from Ticket_Master where ticket_unique_id=" + MainObject.ticket_unique_id + " delete a from conversation_attachements A JOIN  conversation_master B ON A.conversation_id=B.conversation_id where B.ticket_unique_id =" + MainObject.ticket_unique_id + " delete from conversation_master where ticket_unique_id =" + MainObject.ticket_unique_id + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + "','" + user_id + "','Delete Ticket','Delete Ticket from Inbox' ";
-                FunctionClassObj.ExecuteCommand(strSql);
-                FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=" + MainObject.ticket_unique_id + " ");
+                strSql = " delete from Ticket_Master where ticket_unique_id=@ticket_unique_id delete a from conversation_attachements A JOIN  conversation_master B ON A.conversation_id=B.conversation_id where B.ticket_unique_id =@ticket_unique_id delete from conversation_master where ticket_unique_id =@ticket_unique_id EXEC DBO.USP_INS_TICKET_LOG @ticket_unique_id,'" + user_id + "','Delete Ticket','Delete Ticket from Inbox' ";
+                var ticket = new SqlParameter("@ticket_unique_id", MainObject.ticket_unique_id);
+                FunctionClassObj.ExecuteCommand(strSql, ticket);
+                FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=@ticket_unique_id ", ticket);
                 Response = "101";
                 return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
             }
@@ -329,9 +348,10 @@ public class WS_SearchTicket : System.Web.Services.WebService
             }
             else
             {
-                strSql = @" EXEC SP_Move_Inbox_to_Junk " + MainObject.ticket_unique_id + @" EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + "','" + user_id + "','InboxToJunk','Move Inbox to Junk' ";
-                FunctionClassObj.ExecuteCommand(strSql);
-                FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=" + MainObject.ticket_unique_id + " ");
+                strSql = @" EXEC SP_Move_Inbox_to_Junk @ticket_unique_id EXEC DBO.USP_INS_TICKET_LOG @ticket_unique_id,'" + user_id + "','InboxToJunk','Move Inbox to Junk' ";
+                var ticket = new SqlParameter("@ticket_unique_id", MainObject.ticket_unique_id);
+                FunctionClassObj.ExecuteCommand(strSql, ticket);
+                FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=@ticket_unique_id ", ticket);
                 Response = "101";
                 return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
             }
@@ -368,26 +388,31 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 result = "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
                 return result;
             }
+            var ticket = new SqlParameter("@ticket_unique_id", MainObject.ticket_unique_id);
+            if (!FunctionClassObj.IsUserTicket(MainObject.ticket_unique_id, "Ticket_Master"))
+            {
+                return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
+            }
             result1 = "";
             if (user_type.ToLower() == "agent")
             {
-                strSql = @"set nocount on; declare @assigned_to int=0,@queue_id int=0; SELECT @assigned_to=assigned_to,@queue_id=queue_id FROM Ticket_Master with(nolock) WHERE ticket_unique_id='" + MainObject.ticket_unique_id + @"';
+                strSql = @"set nocount on; declare @assigned_to int=0,@queue_id int=0; SELECT @assigned_to=assigned_to,@queue_id=queue_id FROM Ticket_Master with(nolock) WHERE ticket_unique_id=@ticket_unique_id;
                         if(@assigned_to=0 and (select top 1 isnull(Assign_On_View,0) from queue_master with(nolock) where queue_id=@queue_id)=1)
                         begin
-                            UPDATE Ticket_Master SET assigned_to='" + user_id + @"',isassigned=1,assigned_on=GETDATE(),assigned_by=-1 WHERE ticket_unique_id='" + MainObject.ticket_unique_id + @"';
-                            EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + user_id + @"','Self Assign','Click to view';
+                            UPDATE Ticket_Master SET assigned_to='" + user_id + @"',isassigned=1,assigned_on=GETDATE(),assigned_by=-1 WHERE ticket_unique_id=@ticket_unique_id;
+                            EXEC DBO.USP_INS_TICKET_LOG @ticket_unique_id,'" + user_id + @"','Self Assign','Click to view';
                             SELECT 1;
                         END
                     else select case when @assigned_to='" + user_id + @"' then 1 else 0 end;
                  ";
-                result1 = FunctionClassObj.ExecuteScalarString(strSql);
+                result1 = FunctionClassObj.ExecuteScalarString(strSql, ticket);
 
             }
 
-            strSql = "SET NOCOUNT ON; Declare @ct varchar(50) select @ct = category from queue_master with(nolock) where queue_id=(select queue_id from ticket_Master with(nolock) \r\n                    where ticket_unique_id=" + MainObject.ticket_unique_id + @");
+            strSql = "SET NOCOUNT ON; Declare @ct varchar(50) select @ct = category from queue_master with(nolock) where queue_id=(select queue_id from ticket_Master with(nolock) \r\n                    where ticket_unique_id=@ticket_unique_id" + @");
                     select category_id,name from Category_Master with(nolock) where category_id in (SELECT CAST(Item AS INTEGER) FROM dbo.SplitStringByComma(@ct, ',')) order by 2;
                     Declare @st varchar(50) select @st = status from queue_master with(nolock) where queue_id=(select queue_id from ticket_Master with(nolock) 
-                        where ticket_unique_id=" + MainObject.ticket_unique_id + @");
+                        where ticket_unique_id=@ticket_unique_id);
                     select status_id,status from status_master with(nolock) where status not in('Reopen') and status_id 
                         in (SELECT CAST(Item AS INTEGER) FROM dbo.SplitStringByComma(@st, ',')) order by order_no ;
                     select priority_id,name from priority_master with(nolock) order by order_no;";
@@ -406,11 +431,11 @@ public class WS_SearchTicket : System.Web.Services.WebService
            @"select '" + user_id + @"' USER_ID,'Self' user_name union all select distinct queuerights_master.USER_ID,user_master.user_name from queuerights_master with(nolock) join user_master with(nolock) on queuerights_master.user_id=user_master.user_id JOIN dbo.FN_SEL_HIERARCHY_ONE_TO_MANY(" + user_id + @") HOM ON HOM.USER_ID=queuerights_master.user_id " +
            "  where queue_id in (" + queueids + @") and queue_view = 1  and queuerights_master.USER_ID!='" + user_id + "'";
             }
-            strSql = strSql + @" EXEC GetTicketDetails " + MainObject.ticket_unique_id + @"  Select conversation_id,[from],[To],Cc,bcc,convert(varchar(25),conversation_date,120)conversation_date,subject,coalesce(xml_file_name,email_message_id)email_message_id,b.status,b.color,c.name FROM conversation_master a with(nolock) " +
-     @" JOIN Status_Master b on a.status_id=b.status_id  LEFT JOIN user_master c on a.login_id=c.user_id where ticket_unique_id=" + MainObject.ticket_unique_id + @" AND a.Subject IS NOT NULL order by conversation_id desc " +
-    @" select Attach.conversation_id,Attachement_FilePath,Attachement_Name,Content_Type from conversation_attachements Attach with(nolock) JOIN conversation_master Con with(nolock) ON Attach.conversation_id=Con.conversation_id where ticket_unique_id=" + MainObject.ticket_unique_id + @"  select signature from user_master where user_id = '" + user_id + @"'; update ticket_master set is_new=0 where ticket_unique_id=" + MainObject.ticket_unique_id + @";";
+            strSql = strSql + @" EXEC GetTicketDetails @ticket_unique_id  Select conversation_id,[from],[To],Cc,bcc,convert(varchar(25),conversation_date,120)conversation_date,subject,coalesce(xml_file_name,email_message_id)email_message_id,b.status,b.color,c.name FROM conversation_master a with(nolock) " +
+     @" JOIN Status_Master b on a.status_id=b.status_id  LEFT JOIN user_master c on a.login_id=c.user_id where ticket_unique_id=@ticket_unique_id AND a.Subject IS NOT NULL order by conversation_id desc " +
+    @" select Attach.conversation_id,Attachement_FilePath,Attachement_Name,Content_Type from conversation_attachements Attach with(nolock) JOIN conversation_master Con with(nolock) ON Attach.conversation_id=Con.conversation_id where ticket_unique_id=@ticket_unique_id  select signature from user_master where user_id = '" + user_id + @"'; update ticket_master set is_new=0 where ticket_unique_id=@ticket_unique_id;";
 
-            dataset = FunctionClassObj.GetDataSet(strSql);
+            dataset = FunctionClassObj.GetDataSet(strSql, ticket);
             Response = "101";
             result = "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"" + result1 + "\"  ,\"Data\": " + JsonConvert.SerializeObject(dataset) + "}";
         }
@@ -439,9 +464,9 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
 
             }
-            strSql = @"select subcategory_id,name from subcategory_master where category_id=" + MainObject.category_id + ";";
+            strSql = @"select subcategory_id,name from subcategory_master where category_id=@category_id;";
 
-            dataset = FunctionClassObj.GetDataSet(strSql);
+            dataset = FunctionClassObj.GetDataSet(strSql, new SqlParameter("@category_id", MainObject.category_id));
             Response = "101";
 
             return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\"  ,\"Data\": " + JsonConvert.SerializeObject(dataset) + "}";
@@ -494,6 +519,10 @@ public class WS_SearchTicket : System.Web.Services.WebService
             {
                 MainObject.Sub_Category_id = "0";
             }
+            SqlParameter[] p = { new SqlParameter("@ticket", MainObject.ticket_unique_id), new SqlParameter("@status", MainObject.status_id), new SqlParameter("@queue", MainObject.queue_id),
+                new SqlParameter("@agent", MainObject.assigned_to), new SqlParameter("@category", MainObject.category_id), new SqlParameter("@subcategory", MainObject.Sub_Category_id),
+                new SqlParameter("@priority", MainObject.priority_id), new SqlParameter("@uniqueid", MainObject.uniqueid.Trim()), new SqlParameter("@customer", MainObject.customer_name.Trim()),
+                new SqlParameter("@phone", MainObject.phone_no.Trim()), new SqlParameter("@code", MainObject.HappyCode) };
 
             if (string.IsNullOrEmpty(MainObject.remarks))
             {
@@ -523,10 +552,15 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 result = "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
                 return result;
             }
+            if (!FunctionClassObj.IsUploadAllowed(HttpContext.Current.Request.Files))
+            {
+                Response = "Only File with " + ConfigurationManager.AppSettings["uploadfiletype"].ToString() + " are allowd.";
+                return "{\"Status\":true , \"Message\":\"" + Response + "\" }";
+            }
 
-            Status_type = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE Status_id=" + MainObject.status_id);
+            Status_type = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE Status_id=@status", p);
 
-            if (Convert.ToBoolean(FunctionClassObj.ExecuteScalarString("SELECT TOP 1 ISNULL(IsHappyCode,0)IsHappyCode FROM queue_master WHERE queue_id=" + MainObject.queue_id + " ")) && Status_type.ToLower() == "closed")
+            if (Convert.ToBoolean(FunctionClassObj.ExecuteScalarString("SELECT TOP 1 ISNULL(IsHappyCode,0)IsHappyCode FROM queue_master WHERE queue_id=@queue ", p)) && Status_type.ToLower() == "closed")
             {
                 if (MainObject.HappyCode.Length != 4)
                 {
@@ -538,11 +572,11 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 HappyCodeResult = "";
                 if (User_id == "1")
                 {
-                    HappyCodeResult = FunctionClassObj.ExecuteScalarString(" select TOP 1 1 FROM ticket_master a WITH(NOLOCK) WHERE ticket_unique_id=" + MainObject.ticket_unique_id + " AND Happy_Code=" + MainObject.HappyCode + " ");
+                    HappyCodeResult = FunctionClassObj.ExecuteScalarString(" select TOP 1 1 FROM ticket_master a WITH(NOLOCK) WHERE ticket_unique_id=@ticket AND Happy_Code=@code ", p);
                 }
                 else
                 {
-                    HappyCodeResult = FunctionClassObj.ExecuteScalarString(" select TOP 1 1 FROM ticket_master a WITH(NOLOCK) JOIN User_master b On a.assigned_to=b.user_id WHERE ticket_unique_id=" + MainObject.ticket_unique_id + " AND Happy_Code=" + MainObject.HappyCode + " AND b.user_id='" + User_id + "' ");
+                    HappyCodeResult = FunctionClassObj.ExecuteScalarString(" select TOP 1 1 FROM ticket_master a WITH(NOLOCK) JOIN User_master b On a.assigned_to=b.user_id WHERE ticket_unique_id=@ticket AND Happy_Code=@code AND b.user_id='" + User_id + "' ", p);
                 }
 
                 if (string.IsNullOrEmpty(HappyCodeResult))
@@ -558,7 +592,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
 
             OutgoingMail = "";
             ClosingRemark = "";
-            DataTable dtsendaccount = FunctionClassObj.GetData("select c.send_account_id,a.Closing_Mail from ticket_master tm WITH(NOLOCK) join queue_master a on a.queue_id=tm.queue_id join queue_account_master c WITH(NOLOCK) on c.queue_id=a.queue_id join emailaccount_master incom on incom.emailaccount_id=c.default_account_id and incom.email_id=tm.Incoming_Mail_id where ticket_unique_id='" + MainObject.ticket_unique_id + "'");
+            DataTable dtsendaccount = FunctionClassObj.GetData("select c.send_account_id,a.Closing_Mail from ticket_master tm WITH(NOLOCK) join queue_master a on a.queue_id=tm.queue_id join queue_account_master c WITH(NOLOCK) on c.queue_id=a.queue_id join emailaccount_master incom on incom.emailaccount_id=c.default_account_id and incom.email_id=tm.Incoming_Mail_id where ticket_unique_id=@ticket", p);
             if (dtsendaccount.Rows.Count > 0)
             {
                 OutgoingMail = dtsendaccount.Rows[0]["send_account_id"].ToString();
@@ -577,29 +611,29 @@ public class WS_SearchTicket : System.Web.Services.WebService
             string GuiId_XML_File = FunctionClassObj.GenerateFilename();
             string EmailFolder = ConfigurationManager.AppSettings["EmailFolder"].ToString();
 
-            string ReAssignQueue = FunctionClassObj.ExecuteScalarString("select CASE WHEN assigned_to=" + MainObject.assigned_to + " THEN '0' ELSE CASE WHEN ticket_created_by IS NULL THEN  '' ELSE 'NEW' END END from ticket_master where ticket_unique_id=" + MainObject.ticket_unique_id);
+            string ReAssignQueue = FunctionClassObj.ExecuteScalarString("select CASE WHEN assigned_to=@agent THEN '0' ELSE CASE WHEN ticket_created_by IS NULL THEN  '' ELSE 'NEW' END END from ticket_master where ticket_unique_id=@ticket", p);
 
             strSql = " SET NOCOUNT ON; DECLARE @assigned_to INT=0,@ticket_unique_id INT=0,@status_id INT=0,@Subject NVARCHAR(800),@ticket_id NVARCHAR(100); BEGIN TRANSACTION [Tran1]  BEGIN TRY";
-            strSql = strSql + " SELECT @assigned_to=assigned_to,@ticket_unique_id=ticket_unique_id,@Subject=subject,@ticket_id=ticket_id,@status_id=status_id FROM Ticket_Master WITH(NOLOCK) WHERE ticket_unique_id=" + MainObject.ticket_unique_id + " ";
-            strSql = strSql + "IF(@assigned_to!=" + MainObject.assigned_to + ")BEGIN ";
-            strSql = strSql + "update Ticket_Master set unique_id='" + FunctionClassObj.Trim_Replace(MainObject.uniqueid) + "',category_id='" + MainObject.category_id + "',subcategory_id='" + MainObject.Sub_Category_id + "',priority_id='" + MainObject.priority_id + "',queue_id='" + MainObject.queue_id + "',customer_name='" + FunctionClassObj.Trim_Replace(MainObject.customer_name) + "',phone_no='" + FunctionClassObj.Trim_Replace(MainObject.phone_no) + "',status_id='" + MainObject.status_id + "',last_updated_by='" + User_id + @"', isassigned=1,assigned_by = '" + User_id + "',assigned_on = Getdate(),assigned_to='" + MainObject.assigned_to + "',last_updated_on=GETDATE() where ticket_unique_id = '" + MainObject.ticket_unique_id + @"';  
-                        insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn) values(" + MainObject.ticket_unique_id + "," + User_id + "," + MainObject.assigned_to + ",@assigned_to,Getdate()); Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)+1 where user_id=" + MainObject.assigned_to + "; Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)-1 where user_id=@assigned_to;";
+            strSql = strSql + " SELECT @assigned_to=assigned_to,@ticket_unique_id=ticket_unique_id,@Subject=subject,@ticket_id=ticket_id,@status_id=status_id FROM Ticket_Master WITH(NOLOCK) WHERE ticket_unique_id=@ticket ";
+            strSql = strSql + "IF(@assigned_to!=@agent)BEGIN ";
+            strSql = strSql + "update Ticket_Master set unique_id=@uniqueid,category_id=@category,subcategory_id=@subcategory,priority_id=@priority,queue_id=@queue,customer_name=@customer,phone_no=@phone,status_id=@status,last_updated_by='" + User_id + @"', isassigned=1,assigned_by = '" + User_id + "',assigned_on = Getdate(),assigned_to=@agent,last_updated_on=GETDATE() where ticket_unique_id = @ticket;" + @"  
+                        insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn) values(@ticket," + User_id + ",@agent,@assigned_to,Getdate()); Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)+1 where user_id=@agent; Update user_master set Ticket_Assigned=isnull(Ticket_Assigned,0)-1 where user_id=@assigned_to;";
             strSql = strSql + " END ";
             strSql = strSql + " ELSE BEGIN ";
-            strSql = strSql + "update Ticket_Master set unique_id='" + FunctionClassObj.Trim_Replace(MainObject.uniqueid) + "',category_id='" + MainObject.category_id + "',subcategory_id='" + MainObject.Sub_Category_id + "',priority_id='" + MainObject.priority_id + "',queue_id='" + MainObject.queue_id + "',customer_name='" + FunctionClassObj.Trim_Replace(MainObject.customer_name) + "',phone_no='" + FunctionClassObj.Trim_Replace(MainObject.phone_no) + "',status_id='" + MainObject.status_id + "',last_updated_by='" + User_id + @"', isassigned=1,assigned_by = '" + User_id + "',assigned_on = Getdate(),assigned_to='" + MainObject.assigned_to + "',last_updated_on=GETDATE() where ticket_unique_id = '" + MainObject.ticket_unique_id + @"'; ";
+            strSql = strSql + "update Ticket_Master set unique_id=@uniqueid,category_id=@category,subcategory_id=@subcategory,priority_id=@priority,queue_id=@queue,customer_name=@customer,phone_no=@phone,status_id=@status,last_updated_by='" + User_id + @"', isassigned=1,assigned_by = '" + User_id + "',assigned_on = Getdate(),assigned_to=@agent,last_updated_on=GETDATE() where ticket_unique_id = @ticket; ";
             strSql = strSql + " END ";
-            strSql = strSql + " IF(@status_id=" + MainObject.status_id + ")BEGIN ";
+            strSql = strSql + " IF(@status_id=@status)BEGIN ";
             strSql = strSql + @" INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) values('" +
-                            GuiId_XML_File + "',GETDATE(),'Details Updated','" + MainObject.ticket_unique_id + "',@ticket_id,'" + FunctionClassObj.Trim_Replace(MainObject.phone_no) + "','" + FunctionClassObj.StringToInt("0") + "','','','','',@Subject,'" +
+                            GuiId_XML_File + "',GETDATE(),'Details Updated',@ticket,@ticket_id,@phone,'" + FunctionClassObj.StringToInt("0") + "','','','','',@Subject,'" +
                             FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + "','None',0,0,'" + GUID + @"'); select Convert(varchar,SCOPE_IDENTITY()) + '_002'; ";
-            strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + "','" + User_id + "',@status_id,'Status change' ";
+            strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status_id,'Status change' ";
             strSql = strSql + " END ";
             strSql = strSql + " ELSE BEGIN ";
             strSql = strSql + " SELECT '_001' ";
             strSql = strSql + " END ";
             strSql = strSql + " COMMIT TRANSACTION [Tran1]  END TRY  BEGIN CATCH ROLLBACK TRANSACTION[Tran1] END CATCH ";
 
-            Status_type = FunctionClassObj.ExecuteScalarString(strSql);
+            Status_type = FunctionClassObj.ExecuteScalarString(strSql, p);
 
             string result1 = Status_type;
             Status_type = result1.Split(new char[] { '_' })[0].ToString();
@@ -611,8 +645,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
             else if (result1 == "001")
             {
                 StringBuilder BodyCon = new StringBuilder();
-                dataset = FunctionClassObj.GetDataSet("SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = '" + MainObject.ticket_unique_id + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC " +
-                                                      "SELECT Top 1 [From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,a.Incoming_Mail_id email_id,a.Happy_Code,d.IsHappyCode FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id WHERE ticket_unique_id = " + MainObject.ticket_unique_id + " ");
+                dataset = FunctionClassObj.GetDataSet("SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = @ticket AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC " +
+                                                      "SELECT Top 1 [From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,a.Incoming_Mail_id email_id,a.Happy_Code,d.IsHappyCode FROM TICKET_MASTER a WITH(NOLOCK) JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id WHERE ticket_unique_id = @ticket ", p);
 
                 for (int i = 0; i < dataset.Tables[0].Rows.Count; i++)
                 {
@@ -626,7 +660,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     BodyCon.Append(dataset.Tables[0].Rows[i]["bcc"].ToString() == "" ? "" : "<span style='font-size:13px;font-family:tahoma;font-weight:bold'>BCC : " + dataset.Tables[0].Rows[i]["bcc"].ToString() + "</span></br>");
                     BodyCon.Append("<Div style='font-size:13px;font-family:tahoma'>" + email.Body + "</Div></br>");
                 }
-                var Status = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE status_id=" + MainObject.status_id + "");
+                var Status = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE status_id=@status", p);
                 var tupleClose = FunctionClassObj.GetTemplateAndReplaceContent(MainObject.queue_id, Status, dataset.Tables[1].Rows[0]["ticket_id"].ToString().Replace("'", "''"), dataset.Tables[1].Rows[0]["phone_no"].ToString(), MainObject.remarks.Trim(), "", BodyCon.ToString(), dataset.Tables[0].Rows[dataset.Tables[0].Rows.Count - 1]["subject"].ToString(), dataset.Tables[1].Rows[0]["name"].ToString(), dataset.Tables[1].Rows[0]["signature"].ToString(), "", MainObject.customer_name.Trim(), dataset.Tables[1].Rows[0]["From"].ToString(), dataset.Tables[1].Rows[0]["to"].ToString(), dataset.Tables[1].Rows[0]["cc"].ToString(), dataset.Tables[1].Rows[0]["Happy_Code"].ToString(), dataset.Tables[1].Rows[0]["email_id"].ToString(), "", "");
                 string subject = tupleClose.Item1;
                 string Assign_Message_Text = tupleClose.Item2;
@@ -641,12 +675,12 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 string GuiId_XML_File2 = FunctionClassObj.GenerateFilename();
                 FunctionClassObj.SaveXmlFile(MainObject.remarks, "", "", dataset.Tables[1].Rows[0]["subject"].ToString(), "", GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
                 strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
-                            GuiId_XML_File2 + "',GETDATE(),'Update Remark','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"','" + MainObject.phone_no + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','','','','',N'" + SqlText(dataset.Tables[1].Rows[0]["subject"].ToString()) + @"','" +
+                            GuiId_XML_File2 + "',GETDATE(),'Update Remark',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','','','','',N'" + SqlText(dataset.Tables[1].Rows[0]["subject"].ToString()) + @"','" +
                             FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"',NULL,0,0,'" + SqlText(titl) + @"',NULL,'" + GUID2 + @"'); ";
-                strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + User_id + "','" + MainObject.status_id + @"','Update Remark' ";
+                strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Update Remark' ";
 
 
-                FunctionClassObj.ExecuteScalarString(strSql);
+                FunctionClassObj.ExecuteScalarString(strSql, p);
                 string receive = "none";
                 string submit = "none";
                 if (!string.IsNullOrEmpty(Assign_Message_Text))
@@ -667,12 +701,12 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     cc = cc.Trim(new Char[] { ',' });
                     FunctionClassObj.SaveXmlFile(Assign_Message_Text, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File1, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
-                            GuiId_XML_File1 + "',GETDATE(),'Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"','" + MainObject.phone_no + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
+                            GuiId_XML_File1 + "',GETDATE(),'Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
                             FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + SqlText(Customer_Message_Text) + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
-                    strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + User_id + "','" + MainObject.status_id + @"','Status change' ";
+                    strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Status change' ";
 
-                    Status_type = FunctionClassObj.ExecuteScalarString(strSql);
+                    Status_type = FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
                 receive = "none";
                 submit = "none";
@@ -690,11 +724,11 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     string GuiId_XML_File3 = FunctionClassObj.GenerateFilename();
                     FunctionClassObj.SaveXmlFile(Customer_Message_Html, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File3, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
-                            GuiId_XML_File3 + "',GETDATE(),'Agent Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
+                            GuiId_XML_File3 + "',GETDATE(),'Agent Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Assign_Message_Html) + @"','" +
                             FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + SqlText(titl) + "','" + submit + @"','" + GUID3 + @"'); ";
 
-                    FunctionClassObj.ExecuteScalarString(strSql);
+                    FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
             }
 
@@ -708,7 +742,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     string strFileType = System.IO.Path.GetExtension(strFileName);
                     string strContentType = userPostedFile.ContentType;
                     int strFileSize = userPostedFile.ContentLength;
-                    string Dicition = "~/Attachments/" + MainObject.ticket_unique_id.Split(new char[] { '-' })[0].Trim(new Char[] { '[' }).Trim(new Char[] { '#' }) + "/" + Status_type + "/";
+                    string Dicition = "~/Attachments/" + FunctionClassObj.StringToInt(MainObject.ticket_unique_id) + "/" + Status_type + "/";
                     if (!Directory.Exists(Server.MapPath(Dicition)))
                     {
                         Directory.CreateDirectory(Server.MapPath(Dicition));
@@ -716,14 +750,15 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     string strFilePath = Server.MapPath(Dicition) + System.IO.Path.GetFileName(userPostedFile.FileName);
                     userPostedFile.SaveAs(strFilePath);
 
-                    string DicitionToSave = "~\\Attachments\\" + MainObject.ticket_unique_id.Split(new char[] { '-' })[0].Trim(new Char[] { '[' }).Trim(new Char[] { '#' }) + "\\" + Status_type + "\\" + System.IO.Path.GetFileName(userPostedFile.FileName);
+                    string DicitionToSave = "~\\Attachments\\" + FunctionClassObj.StringToInt(MainObject.ticket_unique_id) + "\\" + Status_type + "\\" + System.IO.Path.GetFileName(userPostedFile.FileName);
 
-                    strSql = "insert into Conversation_Attachements(Ticked_Id,Conversation_Id,Attachement_Name,Content_Type,Attachement_FilePath) values('" + MainObject.ticket_unique_id + "'," + Status_type + ",'" + strFileName + "','" + strContentType + "','" + DicitionToSave + "')";
+                    strSql = "insert into Conversation_Attachements(Ticked_Id,Conversation_Id,Attachement_Name,Content_Type,Attachement_FilePath) values(@ticket," + Status_type + ",@name,@type,@path)";
 
-                    FunctionClassObj.ExecuteCommand(strSql);
+                    FunctionClassObj.ExecuteCommand(strSql, new SqlParameter("@ticket", MainObject.ticket_unique_id), new SqlParameter("@name", strFileName),
+                        new SqlParameter("@type", strContentType), new SqlParameter("@path", DicitionToSave));
                 }
             }
-            FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=" + MainObject.ticket_unique_id + " ");
+            FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=@ticket ", p);
             Response = "101";
             if (ReAssignQueue != "0")
             {
@@ -797,10 +832,18 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 result = "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
                 return result;
             }
+            if (!FunctionClassObj.IsUploadAllowed(HttpContext.Current.Request.Files))
+            {
+                Response = "Only File with " + ConfigurationManager.AppSettings["uploadfiletype"].ToString() + " are allowd.";
+                return "{\"Status\":true , \"Message\":\"" + Response + "\" }";
+            }
+            SqlParameter[] p = { new SqlParameter("@ticket", MainObject.ticket_unique_id), new SqlParameter("@status", MainObject.status_id), new SqlParameter("@category", MainObject.category_id),
+                new SqlParameter("@subcategory", MainObject.Sub_Category_id), new SqlParameter("@uniqueid", MainObject.uniqueid.Trim()), new SqlParameter("@account", MainObject.email_acc),
+                new SqlParameter("@to", MainObject.To), new SqlParameter("@phone", MainObject.phone_no ?? "") };
 
             OutgoingMail = "";
             ClosingRemark = "";
-            dt = FunctionClassObj.GetData("select c.send_account_id,a.Closing_Mail from ticket_master tm WITH(NOLOCK) join queue_master a on a.queue_id=tm.queue_id join queue_account_master c WITH(NOLOCK) on c.queue_id=a.queue_id join emailaccount_master incom on incom.emailaccount_id=c.default_account_id and incom.email_id=tm.Incoming_Mail_id where ticket_unique_id='" + MainObject.ticket_unique_id + "'");
+            dt = FunctionClassObj.GetData("select c.send_account_id,a.Closing_Mail from ticket_master tm WITH(NOLOCK) join queue_master a on a.queue_id=tm.queue_id join queue_account_master c WITH(NOLOCK) on c.queue_id=a.queue_id join emailaccount_master incom on incom.emailaccount_id=c.default_account_id and incom.email_id=tm.Incoming_Mail_id where ticket_unique_id=@ticket", p);
             if (dt.Rows.Count > 0)
             {
                 OutgoingMail = dt.Rows[0]["send_account_id"].ToString();
@@ -814,21 +857,21 @@ public class WS_SearchTicket : System.Web.Services.WebService
             }
 
             string receive;
-            receive = FunctionClassObj.ExecuteScalarString("select case when status_id='" + MainObject.status_id + "' then 0 else 1 end from ticket_master with(nolock) WHERE ticket_unique_id='" + MainObject.ticket_unique_id + "';");
+            receive = FunctionClassObj.ExecuteScalarString("select case when status_id=@status then 0 else 1 end from ticket_master with(nolock) WHERE ticket_unique_id=@ticket;", p);
 
             string GUID = FunctionClassObj.GenerateGuid("");
             string GuiId_XML_File = FunctionClassObj.GenerateFilename();
             FunctionClassObj.SaveXmlFile(MainObject.Text_Conversation, MainObject.To, MainObject.CC, MainObject.subject, MainObject.from, GuiId_XML_File, DateTime.Now.ToString("yyyyMMdd"));
-            strSql = "set nocount on; DECLARE @Conversation_Id int=0,@ticket_id varchar(40)=''; SET NOCOUNT ON; update Ticket_Master set @ticket_id=ticket_id,STATUS_ID='" + MainObject.status_id + "',unique_id='" + MainObject.uniqueid.Trim().Replace("'", "''") + "',category_id='" + MainObject.category_id + "',subcategory_id='" + MainObject.Sub_Category_id + "',last_updated_by='" + User_id + "',ISRepliedMail = 1,isassigned=1 ";
-            strSql = strSql + ",last_updated_on=GETDATE() WHERE ticket_unique_id = '" + MainObject.ticket_unique_id + "'";
+            strSql = "set nocount on; DECLARE @Conversation_Id int=0,@ticket_id varchar(40)=''; SET NOCOUNT ON; update Ticket_Master set @ticket_id=ticket_id,STATUS_ID=@status,unique_id=@uniqueid,category_id=@category,subcategory_id=@subcategory,last_updated_by='" + User_id + "',ISRepliedMail = 1,isassigned=1 ";
+            strSql = strSql + ",last_updated_on=GETDATE() WHERE ticket_unique_id = @ticket ";
 
-            strSql = strSql + @"INSERT INTO conversation_master (xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) SELECT '" + GuiId_XML_File + @"',GETDATE(),'Reply','" + MainObject.ticket_unique_id + @"',ticket_id,Phone_no,'" + MainObject.email_acc + @"',em.Email_id,'" + MainObject.To + @"','" + MainObject.CC.Trim().Replace("'", "''") + @"', '" + MainObject.Bcc.Trim().Replace("'", "''") + @"',N'" + MainObject.subject.Trim().Replace("'", "''") + @"','" +
+            strSql = strSql + @"INSERT INTO conversation_master (xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) SELECT '" + GuiId_XML_File + @"',GETDATE(),'Reply',@ticket,ticket_id,Phone_no,@account,em.Email_id,@to,'" + MainObject.CC.Trim().Replace("'", "''") + @"', '" + MainObject.Bcc.Trim().Replace("'", "''") + @"',N'" + MainObject.subject.Trim().Replace("'", "''") + @"','" +
                     FunctionClassObj.StringToInt(MainObject.category_id) + @"','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + @"',status_id,priority_id,TICKET_MASTER.queue_id,'" + Convert.ToString(User_id) + @"','NEW',0,0,'" + GUID + @"' " +
                     @" FROM TICKET_MASTER with(nolock)  JOIN queue_account_master QM ON TICKET_MASTER.queue_id=qm.queue_id JOIN emailaccount_master em ON EM.emailaccount_id=qm.default_account_id and em.email_id=TICKET_MASTER.Incoming_Mail_id " +
-                           @" WHERE ticket_unique_id = '" + MainObject.ticket_unique_id + @"'; set @Conversation_Id=SCOPE_IDENTITY(); select @Conversation_Id con_id,@ticket_id ticket_id;" +
-                           @" EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + User_id + @"','" + MainObject.status_id + @"','Reply Mail' ";
+                           @" WHERE ticket_unique_id = @ticket; set @Conversation_Id=SCOPE_IDENTITY(); select @Conversation_Id con_id,@ticket_id ticket_id;" +
+                           @" EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + @"',@status,'Reply Mail' ";
 
-            DataTable dt1 = FunctionClassObj.GetData(strSql);
+            DataTable dt1 = FunctionClassObj.GetData(strSql, p);
 
             if (HttpContext.Current.Request.Files.Count > 0)
             {
@@ -852,9 +895,9 @@ public class WS_SearchTicket : System.Web.Services.WebService
 
                     string DicitionToSave = "~\\Attachments\\" + dt1.Rows[0]["ticket_id"].ToString().Split(new char[] { '-' })[0].Trim(new Char[] { '[' }).Trim(new Char[] { '#' }) + "\\" + dt1.Rows[0]["con_id"].ToString() + "\\" + System.IO.Path.GetFileName(userPostedFile.FileName);
 
-                    strSql = "insert into Conversation_Attachements(Ticked_Id,Conversation_Id,Attachement_Name,Content_Type,Attachement_FilePath) values('" + dt1.Rows[0]["ticket_id"].ToString() + "'," + dt1.Rows[0]["con_id"].ToString() + ",'" + strFileName + "','" + strContentType + "','" + DicitionToSave + "')";
+                    strSql = "insert into Conversation_Attachements(Ticked_Id,Conversation_Id,Attachement_Name,Content_Type,Attachement_FilePath) values('" + dt1.Rows[0]["ticket_id"].ToString() + "'," + dt1.Rows[0]["con_id"].ToString() + ",@name,@type,@path)";
 
-                    FunctionClassObj.ExecuteCommand(strSql);
+                    FunctionClassObj.ExecuteCommand(strSql, new SqlParameter("@name", strFileName), new SqlParameter("@type", strContentType), new SqlParameter("@path", DicitionToSave));
                 }
             }
 
@@ -863,8 +906,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
             {
                 string EmailFolder = ConfigurationManager.AppSettings["EmailFolder"].ToString();
                 StringBuilder BodyCon = new StringBuilder();
-                dataset = FunctionClassObj.GetDataSet("SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = '" + MainObject.ticket_unique_id + "' AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC " +
-                                                      "SELECT Top 1 a.priority_id,customer_name,d.queue_id,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,a.Incoming_Mail_id email_id,a.Happy_Code,d.IsHappyCode FROM TICKET_MASTER a WITH(NOLOCK) left JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id WHERE ticket_unique_id = " + MainObject.ticket_unique_id + " ");
+                dataset = FunctionClassObj.GetDataSet("SELECT  email_message_id,convert(varchar(20), conversation_date, 100)conversation_date,CONVERT(varchar(10),conversation_date,112)date, [From],[to],[cc],[bcc],[subject] FROM conversation_master WITH(NOLOCK) WHERE ticket_unique_id = @ticket AND conversation_type not in('Details Updated','Auto Reply Email')  ORDER BY conversation_id DESC " +
+                                                      "SELECT Top 1 a.priority_id,customer_name,d.queue_id,[From],[to],[cc],[bcc],[subject],ticket_id,phone_no,b.name,b.email,b.phoneno,b.signature,a.Incoming_Mail_id email_id,a.Happy_Code,d.IsHappyCode FROM TICKET_MASTER a WITH(NOLOCK) left JOIN USer_Master b WITH(NOLOCK) ON a.assigned_to=b.user_id  JOIN queue_master d WITH(NOLOCK) ON a.queue_id=d.queue_id WHERE ticket_unique_id = @ticket ", p);
 
                 MainObject.queue_id = dataset.Tables[1].Rows[0]["queue_id"].ToString();
                 MainObject.priority_id = dataset.Tables[1].Rows[0]["priority_id"].ToString();
@@ -881,7 +924,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     BodyCon.Append(dataset.Tables[0].Rows[i]["bcc"].ToString() == "" ? "" : "<span style='font-size:13px;font-family:tahoma;font-weight:bold'>BCC : " + dataset.Tables[0].Rows[i]["bcc"].ToString() + "</span></br>");
                     BodyCon.Append("<Div style='font-size:13px;font-family:tahoma'>" + email.Body + "</Div></br>");
                 }
-                var Status = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE status_id=" + MainObject.status_id + "");
+                var Status = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE status_id=@status", p);
                 var tupleClose = FunctionClassObj.GetTemplateAndReplaceContent(MainObject.queue_id, Status, dataset.Tables[1].Rows[0]["ticket_id"].ToString().Replace("'", "''"), dataset.Tables[1].Rows[0]["phone_no"].ToString(), "", "", BodyCon.ToString(), dataset.Tables[0].Rows[dataset.Tables[0].Rows.Count - 1]["subject"].ToString(), dataset.Tables[1].Rows[0]["name"].ToString(), dataset.Tables[1].Rows[0]["signature"].ToString(), "", dataset.Tables[1].Rows[0]["customer_name"].ToString(), dataset.Tables[1].Rows[0]["From"].ToString(), dataset.Tables[1].Rows[0]["to"].ToString(), dataset.Tables[1].Rows[0]["cc"].ToString(), dataset.Tables[1].Rows[0]["Happy_Code"].ToString(), dataset.Tables[1].Rows[0]["email_id"].ToString(), "", "");
                 string subject = tupleClose.Item1;
                 string Assign_Message_Text = tupleClose.Item2;
@@ -910,12 +953,12 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     FunctionClassObj.SaveXmlFile(Assign_Message_Text, MainObject.To, MainObject.CC, subject, dataset.Tables[1].Rows[0]["email_id"].ToString(), GuiId_XML_File1, DateTime.Now.ToString("yyyyMMdd"));
 
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
-                            GuiId_XML_File1 + "',GETDATE(),'Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + MainObject.phone_no + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + "','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
+                            GuiId_XML_File1 + "',GETDATE(),'Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + "','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
                             FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + @"','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + SqlText(Customer_Message_Text) + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
-                    strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + @"','" + User_id + "','" + MainObject.status_id + @"','Status change' ";
+                    strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Status change' ";
 
-                    Status = FunctionClassObj.ExecuteScalarString(strSql);
+                    Status = FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
                 receive1 = "none";
                 submit = "none";
@@ -933,14 +976,14 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     string GuiId_XML_File2 = FunctionClassObj.GenerateFilename();
                     FunctionClassObj.SaveXmlFile(Customer_Message_Html, MainObject.To, MainObject.CC, subject, dataset.Tables[1].Rows[0]["email_id"].ToString(), GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
-                            GuiId_XML_File2 + "',GETDATE(),'Agent Status Changed','" + MainObject.ticket_unique_id + "','" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
+                            GuiId_XML_File2 + "',GETDATE(),'Agent Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Assign_Message_Html) + @"','" +
                             FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + SqlText(titl) + "','" + submit + @"','" + GUID2 + @"'); ";
 
-                    FunctionClassObj.ExecuteScalarString(strSql);
+                    FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
             }
-            FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=" + MainObject.ticket_unique_id + " ");
+            FunctionClassObj.ExecuteScalarString("DELETE FROM UnreadConversationCount WHERE ticket_unique_id=@ticket ", p);
             Response = "101";
             result = "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\"}";
         }
@@ -976,18 +1019,18 @@ public class WS_SearchTicket : System.Web.Services.WebService
 
             if (!string.IsNullOrEmpty(MainObject.conversation_id))
             {
-                strSql = strSql + @" WHERE B.conversation_id=" + MainObject.conversation_id + " ";
+                strSql = strSql + @" WHERE B.conversation_id=@conversation_id ";
 
             }
             else if (!string.IsNullOrEmpty(MainObject.ticket_unique_id))
             {
 
-                strSql = strSql + @" WHERE A.ticket_unique_id=" + MainObject.ticket_unique_id + @" and b.[from] is not null and b.[to] is not null ORDER BY conversation_id ";
+                strSql = strSql + @" WHERE A.ticket_unique_id=@ticket_unique_id and b.[from] is not null and b.[to] is not null ORDER BY conversation_id ";
             }
 
 
 
-            dataset = FunctionClassObj.GetDataSet(strSql);
+            dataset = FunctionClassObj.GetDataSet(strSql, new SqlParameter("@conversation_id", MainObject.conversation_id ?? ""), new SqlParameter("@ticket_unique_id", MainObject.ticket_unique_id ?? ""));
             Response = "101";
             return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\",\"Data\": " + JsonConvert.SerializeObject(dataset) + "}";
         }
@@ -1114,17 +1157,18 @@ public class WS_SearchTicket : System.Web.Services.WebService
             string GuiId_XML_File = FunctionClassObj.GenerateFilename();
             FunctionClassObj.SaveXmlFile(MainObject.Text_Conversation, MainObject.To, MainObject.CC, MainObject.subject, MainObject.from, GuiId_XML_File, DateTime.Now.ToString("yyyyMMdd"));
 
-            strSql = @" DECLARE @Conversation_Id int=0,@STATUS_ID INT=0,@ticket_id varchar(40)=''; SET NOCOUNT ON; update Ticket_Master set @ticket_id=ticket_id,@STATUS_ID=STATUS_ID,unique_id='" + MainObject.uniqueid.Trim().Replace("'", "''") + "',category_id='" + MainObject.category_id + "',subcategory_id='" + MainObject.Sub_Category_id + "',last_updated_by='" + User_id
+            strSql = @" DECLARE @Conversation_Id int=0,@STATUS_ID INT=0,@ticket_id varchar(40)=''; SET NOCOUNT ON; update Ticket_Master set @ticket_id=ticket_id,@STATUS_ID=STATUS_ID,unique_id=@uniqueid,category_id=@category,subcategory_id=@subcategory,last_updated_by='" + User_id
                     + "',ISForwardMail = 1,isassigned=1 ";
-            strSql = strSql + ",last_updated_on=GETDATE() WHERE ticket_unique_id = '" + MainObject.ticket_unique_id + "'";
-            strSql = strSql + @"INSERT INTO conversation_master (xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) SELECT '" + GuiId_XML_File + @"',GETDATE(),'Forward','" +
-                    MainObject.ticket_unique_id + @"',ticket_id,Phone_no,'" + MainObject.email_acc + @"',em.Email_id,'" + MainObject.To + @"','" + MainObject.CC.Trim().Replace("'", "''") + @"', '" + MainObject.Bcc.Trim().Replace("'", "''") + @"',N'" + MainObject.subject.Trim().Replace("'", "''") +
+            strSql = strSql + ",last_updated_on=GETDATE() WHERE ticket_unique_id = @ticket ";
+            strSql = strSql + @"INSERT INTO conversation_master (xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) SELECT '" + GuiId_XML_File + @"',GETDATE(),'Forward'," +
+                    @"@ticket,ticket_id,Phone_no,@account,em.Email_id,@to,'" + MainObject.CC.Trim().Replace("'", "''") + @"', '" + MainObject.Bcc.Trim().Replace("'", "''") + @"',N'" + MainObject.subject.Trim().Replace("'", "''") +
                            @"','" + FunctionClassObj.StringToInt(MainObject.category_id) + @"','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + @"',status_id,priority_id,TICKET_MASTER.queue_id,'" + Convert.ToString(User_id) + @"','NEW',0,0,'" + GUID + @"' " +
-                           @" FROM TICKET_MASTER WITH(NOLOCK)  JOIN queue_account_master QM WITH(NOLOCK) ON TICKET_MASTER.queue_id = qm.queue_id JOIN emailaccount_master em ON EM.emailaccount_id = qm.default_account_id and em.email_id=TICKET_MASTER.Incoming_Mail_id WHERE ticket_unique_id = '" + MainObject.ticket_unique_id + @"'; set @Conversation_Id=SCOPE_IDENTITY(); select  @Conversation_Id con_id,@ticket_id ticket_id;" +
-                           "INSERT INTO Conversation_Attachements(Conversation_Id,Ticked_Id,Attachement_Name,Content_Type,Attachement_FilePath) select distinct @Conversation_Id,b.ticket_unique_id,Attachement_Name,Content_Type,Attachement_FilePath from Conversation_Attachements a WITH(NOLOCK) join conversation_master b on a.conversation_id=b.conversation_id where b.ticket_unique_id=" + MainObject.ticket_unique_id + "; EXEC DBO.USP_INS_TICKET_LOG '" + MainObject.ticket_unique_id + "','" + User_id + "'," +
+                           @" FROM TICKET_MASTER WITH(NOLOCK)  JOIN queue_account_master QM WITH(NOLOCK) ON TICKET_MASTER.queue_id = qm.queue_id JOIN emailaccount_master em ON EM.emailaccount_id = qm.default_account_id and em.email_id=TICKET_MASTER.Incoming_Mail_id WHERE ticket_unique_id = @ticket; set @Conversation_Id=SCOPE_IDENTITY(); select  @Conversation_Id con_id,@ticket_id ticket_id;" +
+                           "INSERT INTO Conversation_Attachements(Conversation_Id,Ticked_Id,Attachement_Name,Content_Type,Attachement_FilePath) select distinct @Conversation_Id,b.ticket_unique_id,Attachement_Name,Content_Type,Attachement_FilePath from Conversation_Attachements a WITH(NOLOCK) join conversation_master b on a.conversation_id=b.conversation_id where b.ticket_unique_id=@ticket; EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "'," +
                            "@STATUS_ID,'Forward Mail' ";
 
-            DataTable dt = FunctionClassObj.GetData(strSql);
+            DataTable dt = FunctionClassObj.GetData(strSql, new SqlParameter("@ticket", MainObject.ticket_unique_id), new SqlParameter("@uniqueid", MainObject.uniqueid.Trim()),
+                new SqlParameter("@category", MainObject.category_id), new SqlParameter("@subcategory", MainObject.Sub_Category_id), new SqlParameter("@account", MainObject.email_acc), new SqlParameter("@to", MainObject.To));
             if (HttpContext.Current.Request.Files.Count > 0)
             {
                 HttpFileCollection uploadedFiles = HttpContext.Current.Request.Files;
@@ -1149,9 +1193,9 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     string DicitionToSave = "~\\Attachments\\" + dt.Rows[0]["ticket_id"].ToString().Split(new char[] { '-' })[0].Trim(new Char[] { '[' }).Trim(new Char[] { '#' }) + "\\" + dt.Rows[0]["con_id"].ToString() + "\\" + System.IO.Path.GetFileName(userPostedFile.FileName);
 
                     strSql = "insert into Conversation_Attachements(Ticked_Id,Conversation_Id,Attachement_Name,Content_Type,Attachement_FilePath) values('" + dt.Rows[0]["ticket_id"].ToString() + "'," +
-                            dt.Rows[0]["con_id"].ToString() + ",'" + strFileName + "','" + strContentType + "','" + DicitionToSave + "')";
+                            dt.Rows[0]["con_id"].ToString() + ",@name,@type,@path)";
 
-                    FunctionClassObj.ExecuteCommand(strSql);
+                    FunctionClassObj.ExecuteCommand(strSql, new SqlParameter("@name", strFileName), new SqlParameter("@type", strContentType), new SqlParameter("@path", DicitionToSave));
                 }
             }
 
@@ -1242,7 +1286,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
             AssignedTo = "";
             queues = "";
 
-            AssignedTo = FunctionClassObj.ExecuteScalarString("select isnull(assigned_to,'0')assigned_to from ticket_master WITH(NOLOCK) where ticket_unique_id='" + MainObject.ticket_unique_id + "'");
+            var ticket = new SqlParameter("@ticket_unique_id", MainObject.ticket_unique_id);
+            AssignedTo = FunctionClassObj.ExecuteScalarString("select isnull(assigned_to,'0')assigned_to from ticket_master WITH(NOLOCK) where ticket_unique_id=@ticket_unique_id", ticket);
 
             if (AssignedTo != "0")
             {
@@ -1250,9 +1295,9 @@ public class WS_SearchTicket : System.Web.Services.WebService
             }
             else
             {
-                strSql = @"Update Ticket_Master set isassigned=1,assigned_to='" + Convert.ToString(Context.Session["user_id"]) + @"',assigned_by='" + Convert.ToString(Context.Session["user_id"]) + @"',assigned_on=GetDate() where ticket_unique_id='" + MainObject.ticket_unique_id + @"'; insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn) values(" + MainObject.ticket_unique_id + "," + Convert.ToString(Context.Session["user_id"]) + @"," + Convert.ToString(Context.Session["user_id"]) + "," + AssignedTo + @",Getdate());
-                         Update user_master set Ticket_Assigned=Ticket_Assigned + 1 where user_id=" + Convert.ToString(Context.Session["user_id"]) + @"; Update user_master set Ticket_Assigned=Ticket_Assigned - 1 where user_id=" + AssignedTo + @"; SELECT TOP 1 Queue_id FROM Ticket_Master WITH(NOLOCK) WHERE ticket_unique_id='" + MainObject.ticket_unique_id + @"' ";
-                queues = FunctionClassObj.ExecuteScalarString(strSql);
+                strSql = @"Update Ticket_Master set isassigned=1,assigned_to='" + Convert.ToString(Context.Session["user_id"]) + @"',assigned_by='" + Convert.ToString(Context.Session["user_id"]) + @"',assigned_on=GetDate() where ticket_unique_id=@ticket_unique_id; insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn) values(@ticket_unique_id," + Convert.ToString(Context.Session["user_id"]) + @"," + Convert.ToString(Context.Session["user_id"]) + "," + AssignedTo + @",Getdate());
+                         Update user_master set Ticket_Assigned=Ticket_Assigned + 1 where user_id=" + Convert.ToString(Context.Session["user_id"]) + @"; Update user_master set Ticket_Assigned=Ticket_Assigned - 1 where user_id=" + AssignedTo + @"; SELECT TOP 1 Queue_id FROM Ticket_Master WITH(NOLOCK) WHERE ticket_unique_id=@ticket_unique_id ";
+                queues = FunctionClassObj.ExecuteScalarString(strSql, ticket);
                 Response = "101";
                 MainObject.AssignUser = user_id;
                 FunctionClassObj.GenerateXMLFile_ManualAssign(MainObject.ticket_unique_id, MainObject.AssignUser, "self", queues);
@@ -1280,9 +1325,9 @@ public class WS_SearchTicket : System.Web.Services.WebService
                                 + " where B.Logout IS NULL AND  queue_id = " + FunctionClassObj.StringToInt(MainObject.queue_id) + @" and queue_view = 1  and user_master.user_id!=" + user_id + @" ;
                         select emailaccount_id, email_id name  from emailaccount_master join queue_emailaccount on emailaccount_master.emailaccount_id = queue_emailaccount.account_id "
                                 + " where queue_id = " + FunctionClassObj.StringToInt(MainObject.queue_id) + @"; 
-                        Declare @ct varchar(50) select @ct = category from queue_master where queue_id=" + MainObject.queue_id + @";
+                        Declare @ct varchar(50) select @ct = category from queue_master where queue_id=" + FunctionClassObj.StringToInt(MainObject.queue_id) + @";
                         select category_id,name from Category_Master where category_id in(SELECT CAST(Item AS INTEGER) FROM dbo.SplitStringByComma(@ct, ','))  order by 2;
-                        Declare @st varchar(50) select @st = status from queue_master where queue_id=" + MainObject.queue_id + @";
+                        Declare @st varchar(50) select @st = status from queue_master where queue_id=" + FunctionClassObj.StringToInt(MainObject.queue_id) + @";
                         select status_id,status name from status_master where status not in('Reopen') and status_id in(SELECT CAST(Item AS INTEGER) FROM dbo.SplitStringByComma(@st, ',')) order by order_no;
                          select isplaintext,qam.default_account_id from queue_master qm join queue_account_master qam on qm.queue_id=qam.queue_id where qam.queue_id = " + FunctionClassObj.StringToInt(MainObject.queue_id) + @";";
             dataset = FunctionClassObj.GetDataSet(strSql);
@@ -1310,7 +1355,11 @@ public class WS_SearchTicket : System.Web.Services.WebService
             data.code = code;
 
             Chilkat.Email email = new Chilkat.Email();
-            string Path = ConfigurationManager.AppSettings["EmailFolder"].ToString() + "\\" + MainObject.ConversationDate.Replace("-", "").Substring(0, 8) + "\\" + MainObject.Email_XML_Path.Replace("<", "").Replace(">", "") + ".xml";
+            // The mail stays inside the mail folder: its day is digits and its name has no folder part.
+            string day = MainObject.ConversationDate.Replace("-", "").Substring(0, 8);
+            string name = MainObject.Email_XML_Path.Replace("<", "").Replace(">", "");
+            name = name.Substring(name.LastIndexOfAny(new[] { '/', '\\' }) + 1);
+            string Path = ConfigurationManager.AppSettings["EmailFolder"].ToString() + "\\" + (day.All(char.IsDigit) ? day : "") + "\\" + name + ".xml";
             if (email.LoadXml(Path))
             {
                 Response = "101";
@@ -1319,7 +1368,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             }
             else
             {
-                Path = ConfigurationManager.AppSettings["EmailFolder"].ToString() + "\\" + MainObject.Email_XML_Path.Replace("<", "").Replace(">", "") + ".xml";
+                Path = ConfigurationManager.AppSettings["EmailFolder"].ToString() + "\\" + name + ".xml";
                 if (email.LoadXml(Path))
                 {
                     Response = "101";

@@ -137,6 +137,10 @@ public class WS_TMS_Log : System.Web.Services.WebService
                 Response = "202";
                 return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" }";
             }
+            if (!FunctionClassObj.IsUserTicket(cls_tms_log_Form_Data.ticket_unique_id, "Ticket_Master"))
+            {
+                return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
+            }
             query = query + " EXEC [dbo].[GetTicketDetails] " + cls_tms_log_Form_Data.ticket_unique_id + "  Select conversation_id,[from],[To],Cc,bcc,conversation_date,CONVERT(varchar(10),conversation_date,112)date,subject,email_message_id,b.status,b.color,c.name from conversation_master a with(nolock)  JOIN Status_Master b on a.status_id=b.status_id  LEFT JOIN user_master c on a.login_id=c.user_id where ticket_unique_id=" + cls_tms_log_Form_Data.ticket_unique_id + " order by conversation_id desc SELECT Attach.conversation_id,Attachement_FilePath,Attachement_Name from conversation_attachements Attach JOIN conversation_master Con ON Attach.conversation_id=Con.conversation_id where ticket_unique_id=" + cls_tms_log_Form_Data.ticket_unique_id + " ";
             dataset = FunctionClassObj.GetDataSet(query);
             Response = "101";

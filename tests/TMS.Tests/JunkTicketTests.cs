@@ -109,6 +109,7 @@ public class JunkTicketTests : IClassFixture<JunkQueue>
 
         var user = User();
         Assert.Equal(new[] { second, first }, Junk(user, new { customer_name = customer }));
+        Assert.Equal("999", Message(user, "WS_JunkTicket", "ViewTicket", new { ticket_unique_id = other }));
         Assert.Equal(new[] { q.QueueId }, user.Call("WS_JunkTicket", "BindAllDropDown")["Data"]["Table3"].Select(r => (string)r["queue_id"]));
         Assert.Equal("999", (string)Search(user, "WS_JunkTicket", "SearchJunkRecords", new { customer_name = customer, ExportToExcel = "1" })["Message"]);
         user.Get("junkticket.aspx");

@@ -144,6 +144,9 @@ public class ReportTests : IClassFixture<ReportDesk>
         var export = admin.Call("UserLogin_Log", "SearchLogRecords", Form(new { queue_id = "0", UserId = Int(desk.AgentId), ReportType = 1, fromdate = Today, todate = Today, ExportToExcel = "1" }))["Data"];
         Assert.Equal(new[] { "Login", "Login", "Logout" }, Column(export["Table"], "State").OrderBy(s => s));
         Assert.Null(export["Table1"]);
+        var agentSite = new Site();
+        agentSite.Login(desk.Agent, desk.Agent);
+        Assert.Equal("999", (string)agentSite.Call("UserLogin_Log", "SearchLogRecords", Form(new { queue_id = "0", ReportType = 1, fromdate = Today, todate = Today, PageIndex = 1, PageSize = 2 }))["Message"]);
     }
 
     [Fact]

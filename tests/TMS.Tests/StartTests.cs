@@ -77,4 +77,17 @@ public class StartTests
         site.Get("Home.aspx");
         Assert.EndsWith("Login.aspx", site.Url.AbsolutePath);
     }
+
+    [Fact]
+    public void A_manager_s_team_list_keeps_to_his_own_hierarchy()
+    {
+        foreach (var (name, manager) in new[] { ("boss5", "admin"), ("other5", "admin"), ("member5", "other5") })
+            Site.Sql("insert into user_master(name,user_name,password,user_type,active,manager_id) select @n, @n, ENCRYPTBYPASSPHRASE('PASSPHRASE_PLACEHOLDER', @n), t.id, 1, m.user_id " +
+                     "from UserType_Master t, user_master m where t.UserType='manager' and m.user_name=@m", ("@n", name), ("@m", manager));
+        int other = (int)Site.Sql("select user_id from user_master where user_name='other5'").Rows[0][0];
+        var boss = new Site();
+        boss.Login("boss5", "boss5");
+        Assert.Empty(boss.Call("WS_Home", "GetChilsUser", AllTime(new { userid = other }))["Data"]["Table"]);
+        Assert.Equal("member5", (string)Site.Admin().Call("WS_Home", "GetChilsUser", AllTime(new { userid = other }))["Data"]["Table"].Single()["Agent"]);
+    }
 }

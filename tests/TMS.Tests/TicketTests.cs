@@ -172,19 +172,19 @@ public class TicketTests : IClassFixture<TicketQueue>
         var reply = Mail(id, "", "RE: Help");
         reply["email_acc"] = (string)prefill["Email_Acc"];
         Assert.Equal("to Mail is required", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply)["Message"]);
-        reply["To"] = (string)prefill["TO"];
+        reply["To"] = "Rex.O'Reply@cust.test";
         reply["status_id"] = Site.Sql("select status_id from status_master where status='Closed'").Rows[0][0].ToString();   // a status change mail on a subject with '
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "SendReplyMail", reply, ("answer.txt", "the answer"))["Message"]);
         var row = Site.Sql("select account_id, [from] from conversation_master where ticket_unique_id=@id and conversation_type='Reply'", ("@id", int.Parse(id))).Rows[0];
         Assert.Equal(q.AccountId + " desk12@tms.test", row[0] + " " + row[1]);
         Assert.Contains("RE: Help body", Body(admin, id, "Reply"));
-        var forward = Mail(id, "vendor@parts.test", "FW: Help");
+        var forward = Mail(id, "o'vendor@parts.test", "FW: Help");
         forward["email_acc"] = (string)prefill["Email_Acc"];
         Assert.Equal("101", (string)admin.Send("WS_SearchTicket", "SendForwardMail", forward)["Message"]);
 
         var rows = Site.Sql("select c.conversation_type, c.[to], c.email_status, count(a.conversation_id) from conversation_master c left join conversation_attachements a on a.conversation_id=c.conversation_id " +
                             "where c.ticket_unique_id=@id and c.conversation_type in ('Reply','Forward') group by c.conversation_id, c.conversation_type, c.[to], c.email_status order by c.conversation_id", ("@id", int.Parse(id)));
-        Assert.Equal(new[] { "Reply Rex.OReply@cust.test NEW 1", "Forward vendor@parts.test NEW 2" },
+        Assert.Equal(new[] { "Reply Rex.O'Reply@cust.test NEW 1", "Forward o'vendor@parts.test NEW 2" },
                      rows.Rows.Cast<System.Data.DataRow>().Select(r => string.Join(" ", r.ItemArray)));
     }
 
@@ -206,7 +206,26 @@ public class TicketTests : IClassFixture<TicketQueue>
         var (mine, _) = NewTicket(admin, "Quinn Queue", q.AgentId);
         Site.Sql("insert into Ticket_Master(ticket_id,queue_id,Subject,Start_Date,Status_Id,customer_name,Assigned_To,Assigned_By) " +
                  "select '[#OTHER-12]', min(queue_id), 'Other queue', GETDATE(), 1, 'Quinn Queue', @agent, 1 from queue_master where name<>'Desk 12'", ("@agent", int.Parse(q.AgentId)));
-        Assert.Equal(new[] { mine }, Ids(Search(Agent(), new { customer_name = "Quinn Queue" })));
+        var agent = Agent();
+        Assert.Equal(new[] { mine }, Ids(Search(agent, new { customer_name = "Quinn Queue" })));
         Assert.Equal(2, Ids(Search(admin, new { customer_name = "Quinn Queue" })).Length);
+        // nor does the ticket view or the ticket log show him the other queue's ticket
+        string other = Site.Sql("select max(ticket_unique_id) from Ticket_Master where ticket_id='[#OTHER-12]'").Rows[0][0].ToString();
+        Assert.Equal("999", (string)agent.Call("WS_SearchTicket", "ViewTicket", Form(new { ticket_unique_id = other }))["Message"]);
+        Assert.Equal("999", (string)agent.Call("WS_TMS_Log", "ViewTicket", Form(new { ticket_unique_id = other }))["Message"]);
+        Assert.Equal("101", (string)admin.Call("WS_TMS_Log", "ViewTicket", Form(new { ticket_unique_id = other }))["Message"]);
+    }
+
+    [Fact]
+    public void New_ticket_update_and_reply_refuse_an_attachment_of_a_type_the_setting_does_not_list()
+    {
+        var admin = Site.Admin();
+        var (none, refused) = NewTicket(admin, "Ike Installer", "0", ("setup.exe", "binary"));
+        Assert.StartsWith("Only File with .jpg,", refused);
+        Assert.Equal("", none);
+        var (id, _) = NewTicket(admin, "Ivy Install");
+        Assert.StartsWith("Only File with .jpg,", (string)admin.Send("WS_SearchTicket", "Update_ViewTicket", Update(id, "1", ""), ("setup.exe", "binary"))["Message"]);
+        Assert.StartsWith("Only File with .jpg,", (string)admin.Send("WS_SearchTicket", "SendReplyMail", Mail(id, "Ivy.Install@cust.test", "RE: Setup"), ("setup.exe", "binary"))["Message"]);
+        Assert.Equal(0, Site.Sql("select count(1) from conversation_attachements where Attachement_Name='setup.exe'").Rows[0][0]);
     }
 }

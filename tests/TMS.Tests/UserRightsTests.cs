@@ -222,5 +222,8 @@ public class UserRightsTests
         Assert.EndsWith("unauthorize.aspx", user.Url.AbsolutePath);
         user.Get("usertypemaster.aspx");
         Assert.EndsWith("unauthorize.aspx", user.Url.AbsolutePath);
+        // a rights row with a right left empty: the script pages' check refuses
+        Site.Sql("insert into Rights_Master(User_Id,Form_Id,Form_Open,Form_Insert,Form_Update,Form_Delete,exportto_excel) select @u, Form_Id, 1, NULL, 1, 1, 1 from Menu_Master where Form_Url='SearchTicket.aspx'", ("@u", userId));
+        Assert.False((bool)user.Call("WS_IsAuthenticatedUser", "IsAuthenticated", new { Url = "SearchTicket.aspx" })["Status"]);
     }
 }
