@@ -370,9 +370,9 @@ public class UserTypeMaster : MyDataPage, System.Web.SessionState.IRequiresSessi
         }
         if (txtTypeID.Text != "")
         {
-            int id = FunctionClassObj.ExecuteCommand("Update UserType_Master set UserType='" + txtUserType.Text.Trim().Replace("'", "''")
+            int rowsAffected = FunctionClassObj.ExecuteCommand("Update UserType_Master set UserType='" + txtUserType.Text.Trim().Replace("'", "''")
               + "' where id='" + FunctionClassObj.StringToInt(txtTypeID.Text) + "'");
-            if (id > 0)
+            if (rowsAffected > 0)
             {
                 Master.SuccessMessage("Record Saved Successfully.");
                 ClearData();
