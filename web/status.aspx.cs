@@ -245,8 +245,8 @@ public class Status : MyDataPage
         {
             return;
         }
-        int error = FunctionClassObj.ExecuteCommand("INSERT INTO " + TableName + "(status,Color,order_no,status_type,created_date,created_by)Values('" + txtstatus.Text.Trim().Replace("'", "''") + "','" + txtStatusColor.Text.Trim().Replace("'", "''") + "','" + FunctionClassObj.StringToInt(txtorderno.Text.Trim().Replace("'", "''"))  + "', '" + ddlstatustype.SelectedItem.Text + "',GETDATE()," + Convert.ToString(Session["user_id"]) + ")");
-        if (error > 0)
+        int rowsAffected = FunctionClassObj.ExecuteCommand("INSERT INTO " + TableName + "(status,Color,order_no,status_type,created_date,created_by)Values('" + txtstatus.Text.Trim().Replace("'", "''") + "','" + txtStatusColor.Text.Trim().Replace("'", "''") + "','" + FunctionClassObj.StringToInt(txtorderno.Text.Trim().Replace("'", "''"))  + "', '" + ddlstatustype.SelectedItem.Text + "',GETDATE()," + Convert.ToString(Session["user_id"]) + ")");
+        if (rowsAffected > 0)
         {
             Master.SuccessMessage("Record Saved Successfully.");
             ClearData();
@@ -264,8 +264,8 @@ public class Status : MyDataPage
         {
             return;
         }
-        int error = FunctionClassObj.ExecuteCommand("UPDATE " + TableName + " set status='" + txtstatus.Text.Trim().Replace("'", "''") + "',Color='" + txtStatusColor.Text.Trim().Replace("'", "''") + "',order_no='" + FunctionClassObj.StringToInt(txtorderno.Text.Trim().Replace("'", "''")) + "',status_type ='" + ddlstatustype.SelectedItem.Text + "',modified_date=getdate(),modified_by=" + Session["user_id"] + " where status_id=" + StatusId() + "");
-        if (error > 0)
+        int rowsAffected = FunctionClassObj.ExecuteCommand("UPDATE " + TableName + " set status='" + txtstatus.Text.Trim().Replace("'", "''") + "',Color='" + txtStatusColor.Text.Trim().Replace("'", "''") + "',order_no='" + FunctionClassObj.StringToInt(txtorderno.Text.Trim().Replace("'", "''")) + "',status_type ='" + ddlstatustype.SelectedItem.Text + "',modified_date=getdate(),modified_by=" + Session["user_id"] + " where status_id=" + StatusId() + "");
+        if (rowsAffected > 0)
         {
             Master.SuccessMessage("Record Saved Successfully.");
             ClearData();
