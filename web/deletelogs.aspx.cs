@@ -67,8 +67,7 @@ public class DeleteLogs : MyDataPage, System.Web.SessionState.IRequiresSessionSt
             }
 
             string DATE = DateTime.Now.ToString("dd/MM/yyyy");
-            string Date1 = DATE;
-            string[] DateArray1 = Date1.Split('/');
+            string[] DateArray1 = DATE.Split('/');
             // With no '/' in the text, the date is split on '-' instead.
             if (DateArray1.Length == 1)
             {
@@ -80,8 +79,7 @@ public class DeleteLogs : MyDataPage, System.Web.SessionState.IRequiresSessionSt
             DateTime myDate1 = new DateTime(Convert.ToInt32(DateArray1[2]), Convert.ToInt32(DateArray1[1]), Convert.ToInt32(DateArray1[0]));
             myDate1 = myDate1.AddDays(-7);
 
-            string Date = txtfromdate.Text;
-            string[] DateArray = Date.Split('/');
+            string[] DateArray = txtfromdate.Text.Split('/');
             // The text box is read as dd/MM/yyyy. Fewer than three parts throws
             // IndexOutOfRangeException and non-numbers throw FormatException; both are reported by
             // the catch.
@@ -105,7 +103,7 @@ public class DeleteLogs : MyDataPage, System.Web.SessionState.IRequiresSessionSt
         }
         catch (Exception ex)
         {
-            Master.ErrorMessage(ex.Message.ToString());
+            Master.ErrorMessage(ex.Message);
         }
     }
 }
