@@ -1,5 +1,4 @@
 using System;
-#if !(VBILD)
 public class JunkTicket : MyDataPage, System.Web.SessionState.IRequiresSessionState
 {
     protected System.Web.Profile.DefaultProfile Profile
@@ -40,4 +39,3 @@ public class JunkTicket : MyDataPage, System.Web.SessionState.IRequiresSessionSt
     }
 
 }
-#endif
