@@ -378,7 +378,7 @@ public partial class Update : MyDataPage
         {
             pnlUpdate.Visible = true;
             pnlConfirm.Visible = false;
-            Master.ErrorMessage(ex.Message.ToString());
+            Master.ErrorMessage(ex.Message);
         }
     }
 
