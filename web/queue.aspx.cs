@@ -301,9 +301,9 @@ public partial class Queue : MyDataPage
        strsql += ", Incoming_Close_Status=" + ddlIncoming_Close_Status.SelectedValue + ", AutoReplyStop='" + cbAutoReply.Checked+ "',DontGenerateBefore=" + FunctionClassObj.ConvertMdyWithNull(txtDontGenerateBefore.Text) + ", AutoReplyDisable_Domain='"+txtDisableAutoReplyDomains.Text.Trim().Replace("'", "''")+ "',DontGenerateTicket_Domain='"+txtDontGenerateDomains.Text.Trim().Replace("'", "''")+"',Category='"+category.Trim().Replace("'", "''")+"',Status='"+status.Trim().Replace("'", "''")+ "',SMS_API='" + txtSmsApi.Text.Trim().Replace("'", "''") + "' where queue_id="+FunctionClassObj.StringToInt(txtUerId.Text.Trim())+"";
 
 
-        int id = FunctionClassObj.ExecuteCommand(strsql);
+        int rowsAffected = FunctionClassObj.ExecuteCommand(strsql);
         saveTemplateGrid(txtUerId.Text);
-        if (id > 0)
+        if (rowsAffected > 0)
         {
             if (SaveMapping())
             {
@@ -716,7 +716,7 @@ public partial class Queue : MyDataPage
         if (dtSubTable.Rows.Count > 0)
         {
             string q = "";
-            List<string> temp_default = new List<string>();
+            List<string> defaultAccountIds = new List<string>();
 
             for (int i = 0; i < dtSubTable.Rows.Count; i++)
             {
@@ -726,9 +726,9 @@ public partial class Queue : MyDataPage
                 }
                 else
                 {
-                    for (int j = 0; j < temp_default.Count; j++)
+                    for (int j = 0; j < defaultAccountIds.Count; j++)
                     {
-                        if (dtSubTable.Rows[i]["default_account_id"].ToString() == temp_default[j])
+                        if (dtSubTable.Rows[i]["default_account_id"].ToString() == defaultAccountIds[j])
                         {
                             Master.ErrorMessage("Duplicate email account found in default email account.");
                             return false;
@@ -736,7 +736,7 @@ public partial class Queue : MyDataPage
                     }
                     q = q + " UNION ALL SELECT " + FunctionClassObj.StringToInt(txtUerId.Text) + "[queue_id],'" + dtSubTable.Rows[i]["default_account_id"] + "'[default_account_id],'" + dtSubTable.Rows[i]["send_account_id"] + "'[send_account_id]";
                 }
-                temp_default.Add(dtSubTable.Rows[i]["default_account_id"].ToString());
+                defaultAccountIds.Add(dtSubTable.Rows[i]["default_account_id"].ToString());
             }
             q += ") as newtbl";
             FunctionClassObj.ExecuteCommand("DELETE from queue_account_master WHERE queue_id= " + FunctionClassObj.StringToInt(txtUerId.Text) + "");
