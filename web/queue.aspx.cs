@@ -165,8 +165,7 @@ public partial class Queue : MyDataPage
        
         if (!string.IsNullOrEmpty(txtprefix.Text))
         {
-            string TicketPrefix = txtprefix.Text;
-            if (TicketPrefix.Split(new string[] { "##" }, StringSplitOptions.None).Length != 2)
+            if (txtprefix.Text.Split(new string[] { "##" }, StringSplitOptions.None).Length != 2)
             {
                 Master.ErrorMessage("Ticket Prefix is incorrect ");
                 txtprefix.Focus();
@@ -232,8 +231,7 @@ public partial class Queue : MyDataPage
     protected void rptPager_ItemDataBound(object sender, RepeaterItemEventArgs e)
     {
         LinkButton lnkPage = (LinkButton)e.Item.FindControl("lnkPage");
-        string Text = lnkPage.Text;
-        if (Text == lblcpage.Text)
+        if (lnkPage.Text == lblcpage.Text)
         {
             HtmlGenericControl divprev = (HtmlGenericControl)e.Item.FindControl("p1");
             divprev.Attributes.Add("class", "active");
@@ -541,7 +539,6 @@ public partial class Queue : MyDataPage
 
     private string GetMultiSelectList(ref ListBox ItemListBox)
     {
-        int i = 0;
         string selectValue = "";
 
         foreach (ListItem item in ItemListBox.Items)
@@ -549,7 +546,6 @@ public partial class Queue : MyDataPage
             if (item.Selected && item.Value != "" && item.Value != "--Select--")
             {
                 selectValue += item.Value + ",";
-                i++;
             }
         }
         if (selectValue != "")
