@@ -216,7 +216,7 @@ public partial class UserMaster : MyDataPage
             cbAutoAssign.Checked = FunctionClassObj.StringToBool(Convert.ToString(dtTemp.Rows[0]["AutoAssign"]));
             cbAssignUpperLevel.Checked = FunctionClassObj.StringToBool(Convert.ToString(dtTemp.Rows[0]["Assign_Upper_Level"]));
 
-            DataTable dtTemps = FunctionClassObj.GetData(" declare @queue varchar(100),@action varchar(100) select @queue=COALESCE(@queue + ',', '') + CAST(queue_id AS VARCHAR(5)) from queuerights_master where user_id=" + Convert.ToString(dtTemp.Rows[0]["user_id"]) + " and queue_view=1 select @action=COALESCE(@action + ',', '') + CAST(action_id AS VARCHAR(5)) from actionrights_master where user_id=" + Convert.ToString(dtTemp.Rows[0]["user_id"]) + " and action_view=1 select @queue queue,@action action ");
+            DataTable dtRights = FunctionClassObj.GetData(" declare @queue varchar(100),@action varchar(100) select @queue=COALESCE(@queue + ',', '') + CAST(queue_id AS VARCHAR(5)) from queuerights_master where user_id=" + Convert.ToString(dtTemp.Rows[0]["user_id"]) + " and queue_view=1 select @action=COALESCE(@action + ',', '') + CAST(action_id AS VARCHAR(5)) from actionrights_master where user_id=" + Convert.ToString(dtTemp.Rows[0]["user_id"]) + " and action_view=1 select @queue queue,@action action ");
 
             string strfile = dtTemp.Rows[0]["User_Profile"].ToString()==""? "default-user.png" : dtTemp.Rows[0]["User_Profile"].ToString();
             User_Profile_Pic.ImageUrl = "~/UserProfile/" + strfile;
@@ -224,7 +224,7 @@ public partial class UserMaster : MyDataPage
             FunctionClassObj.SelectDropDown(ref DDLShift, Convert.ToString(dtTemp.Rows[0]["shift_id"]));
 
             ButtonShowHide();
-            string JavaScript = "<script>var queue='" + dtTemps.Rows[0]["queue"].ToString() + "'.split(','); $('#ContentPlaceHolder1_TabContainer1_TabPanelAdd_ddlQueue').val(queue); var action='" + dtTemps.Rows[0]["action"].ToString() + "'.split(','); $('#ContentPlaceHolder1_TabContainer1_TabPanelAdd_ddlAction').val(action);</script>";
+            string JavaScript = "<script>var queue='" + dtRights.Rows[0]["queue"].ToString() + "'.split(','); $('#ContentPlaceHolder1_TabContainer1_TabPanelAdd_ddlQueue').val(queue); var action='" + dtRights.Rows[0]["action"].ToString() + "'.split(','); $('#ContentPlaceHolder1_TabContainer1_TabPanelAdd_ddlAction').val(action);</script>";
             
             System.Web.UI.ScriptManager.RegisterClientScriptBlock(Page, this.GetType(), "script", JavaScript, false);
 
@@ -457,13 +457,13 @@ public partial class UserMaster : MyDataPage
     }
     protected void GvSearchRecord_Sorting(object sender, GridViewSortEventArgs e)
     {
-        SortDirection order1 = SortDirection.Ascending;
+        SortDirection sortOrder = SortDirection.Ascending;
         string field = string.Empty;
         //Common Grid View Sorting 
-        base.SortGridview(((GridView)sender), e, ref order1, ref field);
+        base.SortGridview(((GridView)sender), e, ref sortOrder, ref field);
 
         //Bind Latest Record for Grid
-        string sortdirection = order1 == SortDirection.Ascending ? "ASC" : "DESC";
+        string sortdirection = sortOrder == SortDirection.Ascending ? "ASC" : "DESC";
         DataView dv = new DataView((DataTable)ViewState["sortingdata"]);
         dv.Sort = e.SortExpression + " " + sortdirection;
         GvSearchRecord.DataSource = dv;
