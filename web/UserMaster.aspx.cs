@@ -252,8 +252,7 @@ public partial class UserMaster : MyDataPage
     protected void rptPager_ItemDataBound(object sender, RepeaterItemEventArgs e)
     {
         LinkButton lnkPage = (LinkButton)e.Item.FindControl("lnkPage");
-        String pageindex = lnkPage.Text;
-        if (pageindex == lblcpage.Text)
+        if (lnkPage.Text == lblcpage.Text)
         {
             HtmlGenericControl p1 = (HtmlGenericControl)e.Item.FindControl("p1");
             p1.Attributes.Add("class", "active");
