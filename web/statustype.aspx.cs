@@ -41,7 +41,7 @@ public class Statustype: MyDataPage, System.Web.SessionState.IRequiresSessionSta
     {
         get
         {
-            return (System.Web.Profile.DefaultProfile)((global::System.Web.HttpContext)Context).Profile;
+            return (System.Web.Profile.DefaultProfile)Context.Profile;
         }
     }
 
@@ -50,7 +50,7 @@ public class Statustype: MyDataPage, System.Web.SessionState.IRequiresSessionSta
     {
         get
         {
-            return (ASP.global_asax)(((global::System.Web.HttpContext)(Context)).ApplicationInstance);
+            return (ASP.global_asax)(Context.ApplicationInstance);
         }
     }
 
@@ -427,7 +427,7 @@ public class Statustype: MyDataPage, System.Web.SessionState.IRequiresSessionSta
         string sortField = string.Empty;
         SortGridview(((GridView)(sender)), e, ref sortDir, ref sortField);
 
-        string sortExp = ((SortDirection)sortDir == SortDirection.Ascending) ? "ASC" : "DESC";
+        string sortExp = (sortDir == SortDirection.Ascending) ? "ASC" : "DESC";
 
         var dataView = new DataView((DataTable)this.ViewState["sortingdata"]);
         dataView.Sort = (e.SortExpression + " " + sortExp);
