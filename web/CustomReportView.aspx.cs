@@ -64,7 +64,7 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
             }
 
             int reportIdValue;
-            string reportId = int.TryParse(Convert.ToString(Request.QueryString["Report_Id"]), out reportIdValue) ? reportIdValue.ToString() : "0";
+            string reportId = int.TryParse(Request.QueryString["Report_Id"], out reportIdValue) ? reportIdValue.ToString() : "0";
 
             FunctionClassObj.ExecuteScalarString("SELECT Report_Query FROM Custom_Report_Master WHERE Report_ID ='" + reportId + "'");
             lblMessage.Text = Session["Custom_Report_Condition"].ToString();
@@ -294,7 +294,6 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
 
 
                     sw = new StringWriter(sb);
-                    htw = new HtmlTextWriter(sw);
                     Response.Write(sw.ToString());
                     Response.Flush();
                     Response.SuppressContent = true;
@@ -334,7 +333,6 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
                     }
 
 
-                    htw = new HtmlTextWriter(sw);
                     sw = new StringWriter(sb);
                     Response.Write(sw.ToString());
                     Response.Flush();
@@ -429,7 +427,7 @@ public class CustomReportView : MyDataPage,System.Web.SessionState.IRequiresSess
         {
             for (int i = 0; GridView1.Columns.Count > i; i++)
             {
-                ((Literal)e.Row.FindControl(dtTemp.Columns[i].ColumnName.ToString())).Text = dtTemp.Rows[e.Row.RowIndex][i].ToString();
+                ((Literal)e.Row.FindControl(dtTemp.Columns[i].ColumnName)).Text = dtTemp.Rows[e.Row.RowIndex][i].ToString();
 
             }
         }
