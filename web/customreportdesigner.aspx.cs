@@ -248,7 +248,7 @@ public partial class CustomReportDesigner : MyDataPage
 
                         if (chkSelect.Checked)
                         {
-                            FunctionClassObj.ExecuteCommand("INSERT INTO Custom_Report_User(Report_Id,User_Id) Values(" + lblReportId.Text + "," + chkSelect.ToolTip.ToString() + ")");
+                            FunctionClassObj.ExecuteCommand("INSERT INTO Custom_Report_User(Report_Id,User_Id) Values(" + lblReportId.Text + "," + chkSelect.ToolTip + ")");
                         }
                     }
 
@@ -569,7 +569,7 @@ public partial class CustomReportDesigner : MyDataPage
                     selectQuery = selectQuery + Search_Opr1.SelectedValue + " '" + txtSearch.Text.Trim().Replace("'", "") + "' ";
                 }
 
-                if (ddSearch1.SelectedValue.ToString() != "--Select--")
+                if (ddSearch1.SelectedValue != "--Select--")
                 {
                     selectQuery = selectQuery + RadioButtonList1.SelectedValue + " " + ddSearch1.SelectedValue.Substring(1);
                     if (ddSearch1.SelectedValue.Substring(0, 1) == "n")
@@ -981,7 +981,7 @@ public partial class CustomReportDesigner : MyDataPage
         LinkButton linkButton = (LinkButton)(sender);
         dtTemp = (DataTable)Session["Report_Details"];
         UpdateDtWithGridView(gvDetails, dtTemp);
-        int Order_NowAgaint = FunctionClassObj.StringToInt(linkButton.CommandArgument.ToString());
+        int Order_NowAgaint = FunctionClassObj.StringToInt(linkButton.CommandArgument);
         if (linkButton.Text == "UP")
         {
             if (!(Order_NowAgaint > 1))
@@ -1027,7 +1027,7 @@ public partial class CustomReportDesigner : MyDataPage
         LinkButton linkButton = (LinkButton)(sender);
         dtTemp = (DataTable)Session["Report_Tables"];
         UpdateDtWithGridView(gvReporttables, dtTemp);
-        int Order_NowAgaint = FunctionClassObj.StringToInt(linkButton.CommandArgument.ToString());
+        int Order_NowAgaint = FunctionClassObj.StringToInt(linkButton.CommandArgument);
         if (linkButton.Text == "UP")
         {
             if (!(Order_NowAgaint > 1))
@@ -1073,7 +1073,7 @@ public partial class CustomReportDesigner : MyDataPage
         LinkButton linkButton = (LinkButton)(sender);
         dtTemp = (DataTable)Session["Report_Search"];
         UpdateDtWithGridView(gvSearchFields, dtTemp);
-        int Order_NowAgaint = FunctionClassObj.StringToInt(linkButton.CommandArgument.ToString());
+        int Order_NowAgaint = FunctionClassObj.StringToInt(linkButton.CommandArgument);
         if (linkButton.Text == "UP")
         {
             if (!(Order_NowAgaint > 1))
@@ -1211,7 +1211,7 @@ public partial class CustomReportDesigner : MyDataPage
             {
                 Criteria_Temp = dtReportField.Rows[v1]["Criteria"].ToString().ToUpper();
                 Criteria_Temp = Criteria_Temp.Replace(" OR ", "#OR#").Replace(" AND ", "#AND#");
-                string[] temp = Criteria_Temp.Split('#');
+                string[] criteriaParts = Criteria_Temp.Split('#');
                 if (string.IsNullOrEmpty(Criteria))
                 {
                     Criteria += " ( ";
@@ -1220,21 +1220,21 @@ public partial class CustomReportDesigner : MyDataPage
                 {
                     Criteria += " AND ( ";
                 }
-                for (int v2 = 0; v2 < temp.Length; v2++)
+                for (int v2 = 0; v2 < criteriaParts.Length; v2++)
                 {
-                    if (temp[v2].ToLower().Trim() != "or" && temp[v2].ToLower().Trim() != "and")
+                    if (criteriaParts[v2].ToLower().Trim() != "or" && criteriaParts[v2].ToLower().Trim() != "and")
                     {
-                        if ((temp[v2].Contains(">") || temp[v2].Contains("<")) || temp[v2].Contains("="))
+                        if ((criteriaParts[v2].Contains(">") || criteriaParts[v2].Contains("<")) || criteriaParts[v2].Contains("="))
                         {
-                            Criteria += " " + dtReportField.Rows[v1]["Field_Name"].ToString() + " " + temp[v2];
+                            Criteria += " " + dtReportField.Rows[v1]["Field_Name"].ToString() + " " + criteriaParts[v2];
                         }
                         else
                         {
-                            Criteria += " " + dtReportField.Rows[v1]["Field_Name"].ToString() + " = " + temp[v2];
+                            Criteria += " " + dtReportField.Rows[v1]["Field_Name"].ToString() + " = " + criteriaParts[v2];
                         }
                     }
                     else
-                        Criteria += " " + temp[v2].ToString() + "";
+                        Criteria += " " + criteriaParts[v2] + "";
                 }
                 Criteria += " )";
             }
@@ -1423,7 +1423,6 @@ public partial class CustomReportDesigner : MyDataPage
             if (!folderExists)
                 Directory.CreateDirectory(Server.MapPath(ServerPath));
 
-            string ext = Path.GetExtension(FURDLCFile.FileName);
             if (FURDLCFile.HasFile && (Path.GetExtension(FURDLCFile.FileName) == ".rdlc"))
             {
                 string filename = Server.MapPath(ServerPath + "/" + ddlRDLCReport.SelectedItem.Text.Trim() + Path.GetExtension(FURDLCFile.FileName));
