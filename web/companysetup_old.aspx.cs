@@ -200,7 +200,7 @@ public class Companysetup_Old : MyDataPage, System.Web.SessionState.IRequiresSes
         }
         catch (Exception ex)
         {
-            Master.ErrorMessage(ex.Message.ToString());
+            Master.ErrorMessage(ex.Message);
         }
     }
 }
