@@ -39,7 +39,7 @@ public partial class Templatemaster : MyDataPage
             IsAuthenticatedUser(System.IO.Path.GetFileName(System.Web.HttpContext.Current.Request.Url.AbsolutePath), System.IO.Path.GetFileNameWithoutExtension(System.Web.HttpContext.Current.Request.Url.AbsolutePath), Convert.ToString(Session["user_id"]), ref lblAddRight, ref lblEditRight, ref lblDelRight, ref lblExportToExcel);
             // Company_Setup.Paging holds a comma-separated list of page sizes, such as "10,25,50".
             // Each entry becomes one dropdown choice.
-            ddlpagesize.DataSource = FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(',').ToArray();
+            ddlpagesize.DataSource = FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(',');
             ddlpagesize.DataBind();
             SearchRecords(1);
         }
@@ -229,11 +229,7 @@ public partial class Templatemaster : MyDataPage
             return;
         }
 
-        string abc = txtemailcontent.Text;
-        string abc1 = txtemailcontent_Agent.Text;
-        string pqr = txtsmstemplatebody.Text;
-        string xyz = txtsmstemplatebody_Agent.Text;
-        if (FunctionClassObj.ExecuteCommand("INSERT INTO template_master(template_name,email_subject,email_subject_user,template_body,template_body_user,sms_template_body,sms_template_body_user,created_date,created_by)Values('" + txttemplatename.Text.Trim().Replace("'", "''") + "','" + txtemailsubject.Text.Trim().Replace("'", "''") + "','" + txtemailsubject_Agent.Text.Trim().Replace("'", "''") + "','" + Server.HtmlEncode(abc) + "','" + Server.HtmlEncode(abc1) + "','" + Server.HtmlEncode(pqr) + "','" + Server.HtmlEncode(xyz) + "',GETDATE()," + Session["user_id"] + ")")>0)
+        if (FunctionClassObj.ExecuteCommand("INSERT INTO template_master(template_name,email_subject,email_subject_user,template_body,template_body_user,sms_template_body,sms_template_body_user,created_date,created_by)Values('" + txttemplatename.Text.Trim().Replace("'", "''") + "','" + txtemailsubject.Text.Trim().Replace("'", "''") + "','" + txtemailsubject_Agent.Text.Trim().Replace("'", "''") + "','" + Server.HtmlEncode(txtemailcontent.Text) + "','" + Server.HtmlEncode(txtemailcontent_Agent.Text) + "','" + Server.HtmlEncode(txtsmstemplatebody.Text) + "','" + Server.HtmlEncode(txtsmstemplatebody_Agent.Text) + "',GETDATE()," + Session["user_id"] + ")")>0)
         {
             Master.SuccessMessage("Record Saved Successfully.");
             // The form is cleared only when the insert reports at least one affected row. On
@@ -254,17 +250,13 @@ public partial class Templatemaster : MyDataPage
         {
             return;
         }
-        string abc = txtemailcontent.Text;
-        string abc1 = txtemailcontent_Agent.Text;
-        string pqr = txtsmstemplatebody.Text;
-        string xyz = txtsmstemplatebody_Agent.Text;
         if (FunctionClassObj.ExecuteCommand("UPDATE template_master set template_name='" + txttemplatename.Text.Trim().Replace("'", "''") 
             + "', email_subject='" + txtemailsubject.Text.Trim().Replace("'","''") 
             + "', email_subject_user='" + txtemailsubject_Agent.Text.Trim().Replace("'", "''") 
-            + "', template_body='" + Server.HtmlEncode(abc) 
-            + "', template_body_user='" + Server.HtmlEncode(abc1) 
-            + "', sms_template_body='" + Server.HtmlEncode(pqr) 
-            + "', sms_template_body_user='" + Server.HtmlEncode(xyz) 
+            + "', template_body='" + Server.HtmlEncode(txtemailcontent.Text) 
+            + "', template_body_user='" + Server.HtmlEncode(txtemailcontent_Agent.Text) 
+            + "', sms_template_body='" + Server.HtmlEncode(txtsmstemplatebody.Text) 
+            + "', sms_template_body_user='" + Server.HtmlEncode(txtsmstemplatebody_Agent.Text) 
             + "', modified_date=getdate(),modified_by=" 
             + Session["user_id"] + " where template_id=" + TemplateIdValue()) > 0)
         {
