@@ -25,7 +25,7 @@ public partial class Emailaccounts : MyDataPage
         {
             IsAuthenticatedUser(Path.GetFileName(HttpContext.Current.Request.Url.AbsolutePath), Path.GetFileNameWithoutExtension(HttpContext.Current.Request.Url.AbsolutePath), Convert.ToString(this.Session["user_id"]), ref lblAddRight, ref lblEditRight, ref lblDelRight, ref lblExportToExcel);
 
-            ddlpagesize.DataSource = FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(',').ToArray();
+            ddlpagesize.DataSource = FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(',');
             ddlpagesize.DataBind();
             SearchRecords(1);  
         }
@@ -176,7 +176,7 @@ public partial class Emailaccounts : MyDataPage
             Master.ErrorMessage("Port is required.");
             return false;
         }
-        if (ddlServerType.SelectedValue.ToString() == "0")
+        if (ddlServerType.SelectedValue == "0")
         {
             Master.ErrorMessage("Server Type is required.");
             return false;
@@ -267,7 +267,7 @@ public partial class Emailaccounts : MyDataPage
                            + "', '" + txtincomingmailserver.Text.Trim().Replace("'", "''") + "','" + FunctionClassObj.StringToInt(txtincomingport.Text.Trim().Replace("'", "''")) + "', '" + incomingserverenablessl.Checked
                            + "','" + txtoutgoingmailserver.Text.Trim().Replace("'", "''") + "', '" + FunctionClassObj.StringToInt(txtoutgoingport.Text.Trim().Replace("'", "''")) + "','" + outgoingserverenablessl.Checked
                            + "','" + ddlsecurituprotocol.SelectedValue.Replace("'", "''") + "', GETDATE()," + this.Session["user_id"] + ",'" + txtOutUsername.Text.Trim().Replace("'", "''") + "','" + txtOutPassword.Text.Trim().Replace("'", "''")
-                           + "','" + ddlServerType.SelectedValue.ToString().Replace("'", "''") + "','" + chkStopIncmng.Checked + "','" + chkStopoutgng.Checked + "','" + chkisactive.Checked + "')") > 0)
+                           + "','" + ddlServerType.SelectedValue.Replace("'", "''") + "','" + chkStopIncmng.Checked + "','" + chkStopoutgng.Checked + "','" + chkisactive.Checked + "')") > 0)
         {
             Master.SuccessMessage("Record Saved Successfully.");
             ClearData();
@@ -289,7 +289,7 @@ public partial class Emailaccounts : MyDataPage
        + ",IncomingMailServer='" + txtincomingmailserver.Text.Trim().Replace("'", "''") + "',Incoming_Port='" + FunctionClassObj.StringToInt(txtincomingport.Text.Trim().Replace("'", "''")) + "',Incoming_Enable_SSL= '" + incomingserverenablessl.Checked + "',OutgoingMailServer='" + txtoutgoingmailserver.Text.Trim().Replace("'", "''")
        + "',Outgoing_Port='" + FunctionClassObj.StringToInt(txtoutgoingport.Text.Trim().Replace("'", "''")) + "',Outgoing_Enable_SSL='" + outgoingserverenablessl.Checked + "',Security_Protocol='" + ddlsecurituprotocol.SelectedValue.Replace("'", "''")
        + "',IsActive='" + chkisactive.Checked + "',modified_date=getdate(),modified_by=" + this.Session["user_id"] + ", outgoing_user_name='" + txtOutUsername.Text.Trim().Replace("'", "''") + "'" + ", outgoing_password=" + (txtOutPassword.Text.Trim() == "" ? "outgoing_password" : "'" + txtOutPassword.Text.Trim().Replace("'", "''") + "'")
-       + ",ServerType='" + ddlServerType.SelectedValue.ToString().Replace("'", "''") + "',Stop_Incoming='" + chkStopIncmng.Checked + "',Stop_Outgoing='" + chkStopoutgng.Checked + "'" +
+       + ",ServerType='" + ddlServerType.SelectedValue.Replace("'", "''") + "',Stop_Incoming='" + chkStopIncmng.Checked + "',Stop_Outgoing='" + chkStopoutgng.Checked + "'" +
        " where emailaccount_id=" + ToSqlId(txtUerId.Text) + "") > 0)
         {
             Master.SuccessMessage("Record Saved Successfully.");
@@ -386,7 +386,7 @@ public partial class Emailaccounts : MyDataPage
                 }
                 else
                 {
-                    Errormessage = SendMail_New(txtEmailId.Text.Replace("'", "").Trim(), null, "", txtEmailId.Text.Replace("'", "").Trim(), CompanyName + " TMS Test Email", "This is a Test Email from " + CompanyName, txtoutgoingmailserver.Text.Replace("'", "''").Trim(), true, txtOutUsername.Text.Trim().Replace("'", "''"), txtOutPassword.Text.Trim().Replace("'", "''"), txtoutgoingport.Text.Trim().Trim(), outgoingserverenablessl.Checked, ddlsecurituprotocol.SelectedValue);
+                    Errormessage = SendMail_New(txtEmailId.Text.Replace("'", "").Trim(), null, "", txtEmailId.Text.Replace("'", "").Trim(), CompanyName + " TMS Test Email", "This is a Test Email from " + CompanyName, txtoutgoingmailserver.Text.Replace("'", "''").Trim(), true, txtOutUsername.Text.Trim().Replace("'", "''"), txtOutPassword.Text.Trim().Replace("'", "''"), txtoutgoingport.Text.Trim(), outgoingserverenablessl.Checked, ddlsecurituprotocol.SelectedValue);
                 }
             }
             if (Errormessage == "E-Mail has been sent successfully.")
