@@ -44,7 +44,7 @@ public class Default2 : MyDataPage
         {
             if (!IsPostBack)
             {
-                if (Session["user_id"].ToString() != "1" && !System.Configuration.ConfigurationManager.AppSettings["Full_Access"].ToString().Contains(Session["User_Type"].ToString().ToLower()))
+                if (Session["user_id"].ToString() != "1" && !System.Configuration.ConfigurationManager.AppSettings["Full_Access"].Contains(Session["User_Type"].ToString().ToLower()))
                 {
                     FunctionClassObj.BindDropDown(ref Custom_Report, "SELECT Custom_Report_Master.Report_Id,Report_Name FROM Custom_Report_Master JOIN Custom_Report_User ON Custom_Report_User.Report_Id = Custom_Report_Master.Report_Id WHERE User_Id = " + Convert.ToString(Session["User_Id"]));
                 }
@@ -102,7 +102,6 @@ public class Default2 : MyDataPage
             }
             if (DtSearchFields.Rows[i]["Control_Type"].ToString() == "Drop Down")
             {
-                string ddlValue = ((DropDownList)PlaceHolder_DashBoard.FindControl(Field_Name)).SelectedValue;
                 if (((DropDownList)PlaceHolder_DashBoard.FindControl(Field_Name)).Text.Trim() != "0" && ((DropDownList)PlaceHolder_DashBoard.FindControl(Field_Name)).Text.Trim() != "-1")
                 {
                     if (((DropDownList)PlaceHolder_DashBoard.FindControl(Field_Name)).SelectedValue.ToUpper() == "NULL")
@@ -461,7 +460,7 @@ public class Default2 : MyDataPage
                 {
                     string[] zValue;
                     zValue = cV.Split('#');
-                    DataTable DtSE = FunctionClassObj.GetData("SELECT Search_Field,Display_Field,Combo_Value FROM Custom_report_SearchFields WHERE Report_Id = '" + Custom_Report.SelectedValue + "' and Display_Field='" + zValue[0].Trim().ToString() + "' ORDER BY Order_No");
+                    DataTable DtSE = FunctionClassObj.GetData("SELECT Search_Field,Display_Field,Combo_Value FROM Custom_report_SearchFields WHERE Report_Id = '" + Custom_Report.SelectedValue + "' and Display_Field='" + zValue[0].Trim() + "' ORDER BY Order_No");
                     if (DtSE.Rows[0]["Display_Field"].ToString() == "")
                         Field_Name = DtSE.Rows[0]["Search_Field"].ToString().Replace(" ", "").Replace("[", "").Replace("]", "").Replace(".", "").Replace("&", "");
                     else
@@ -470,7 +469,7 @@ public class Default2 : MyDataPage
                     if (SelectDropDownList.SelectedValue == "-1")
                         FunctionClassObj.BindDropDown(ref DdlBind, DtSE.Rows[0]["Combo_Value"].ToString());
                     else
-                        FunctionClassObj.BindDropDown(ref DdlBind, zValue[1].Trim().ToString().Replace("[condition_v]", "'" + SelectDropDownList.SelectedValue.Replace("'", "''") + "'").Replace("[condition_t]", "'" + SelectDropDownList.SelectedItem.Text.Replace("'", "''") + "'"));
+                        FunctionClassObj.BindDropDown(ref DdlBind, zValue[1].Trim().Replace("[condition_v]", "'" + SelectDropDownList.SelectedValue.Replace("'", "''") + "'").Replace("[condition_t]", "'" + SelectDropDownList.SelectedItem.Text.Replace("'", "''") + "'"));
                 }
             }
         }
