@@ -458,9 +458,9 @@ public class Default2 : MyDataPage
                 string[] sClick_Value = DtSearchFields.Rows[0]["Click_Value"].ToString().Split('$');
                 foreach (string cV in sClick_Value)
                 {
-                    string[] zValue;
-                    zValue = cV.Split('#');
-                    DataTable DtSE = FunctionClassObj.GetData("SELECT Search_Field,Display_Field,Combo_Value FROM Custom_report_SearchFields WHERE Report_Id = '" + Custom_Report.SelectedValue + "' and Display_Field='" + zValue[0].Trim() + "' ORDER BY Order_No");
+                    string[] clickValueParts;
+                    clickValueParts = cV.Split('#');
+                    DataTable DtSE = FunctionClassObj.GetData("SELECT Search_Field,Display_Field,Combo_Value FROM Custom_report_SearchFields WHERE Report_Id = '" + Custom_Report.SelectedValue + "' and Display_Field='" + clickValueParts[0].Trim() + "' ORDER BY Order_No");
                     if (DtSE.Rows[0]["Display_Field"].ToString() == "")
                         Field_Name = DtSE.Rows[0]["Search_Field"].ToString().Replace(" ", "").Replace("[", "").Replace("]", "").Replace(".", "").Replace("&", "");
                     else
@@ -469,7 +469,7 @@ public class Default2 : MyDataPage
                     if (SelectDropDownList.SelectedValue == "-1")
                         FunctionClassObj.BindDropDown(ref DdlBind, DtSE.Rows[0]["Combo_Value"].ToString());
                     else
-                        FunctionClassObj.BindDropDown(ref DdlBind, zValue[1].Trim().Replace("[condition_v]", "'" + SelectDropDownList.SelectedValue.Replace("'", "''") + "'").Replace("[condition_t]", "'" + SelectDropDownList.SelectedItem.Text.Replace("'", "''") + "'"));
+                        FunctionClassObj.BindDropDown(ref DdlBind, clickValueParts[1].Trim().Replace("[condition_v]", "'" + SelectDropDownList.SelectedValue.Replace("'", "''") + "'").Replace("[condition_t]", "'" + SelectDropDownList.SelectedItem.Text.Replace("'", "''") + "'"));
                 }
             }
         }
