@@ -134,8 +134,8 @@ public partial class Category : MyDataPage, System.Web.SessionState.IRequiresSes
         string pageNo = ((LinkButton)e.Item.FindControl("lnkPage")).Text;
         if (pageNo == lblcpage.Text)
         {
-            HtmlGenericControl div = (HtmlGenericControl)e.Item.FindControl("p1");
-            div.Attributes.Add("class", "active");
+            HtmlGenericControl pageItem = (HtmlGenericControl)e.Item.FindControl("p1");
+            pageItem.Attributes.Add("class", "active");
         }
     }
     protected void btnsave_Click(object sender, EventArgs e)
@@ -238,9 +238,9 @@ public partial class Category : MyDataPage, System.Web.SessionState.IRequiresSes
         SortDirection direction = SortDirection.Ascending;
         string sExpr = string.Empty;
         SortGridview((GridView)sender, e, ref direction, ref sExpr);
-        string _sortUp = (direction == SortDirection.Ascending) ? "ASC" : "DESC";
+        string sortDir = (direction == SortDirection.Ascending) ? "ASC" : "DESC";
         DataView myDataView = new DataView((DataTable)ViewState["sortingdata"]);
-        myDataView.Sort = e.SortExpression + ' ' + _sortUp;
+        myDataView.Sort = e.SortExpression + ' ' + sortDir;
         GvSearchRecord.DataSource = myDataView;
         GvSearchRecord.DataBind();
     }
