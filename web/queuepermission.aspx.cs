@@ -16,71 +16,27 @@ namespace ASP {
     
     public class Queuepermission : MyDataPage, System.Web.SessionState.IRequiresSessionState {
         
-        #line 1047 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.DropDownList ddlusers;
         
-        #line default
-        #line hidden
-        
-        #line 1049 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.GridView GvQueuePermission;
         
-        #line default
-        #line hidden
-        
-        #line 1050 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.Button btnsave;
         
-        #line default
-        #line hidden
-        
-        #line 1052 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.UpdatePanel updatpannel1;
         
-        #line default
-        #line hidden
-        
-        #line 1053 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.TextBox txtUerId;
         
-        #line default
-        #line hidden
-        
-        #line 1054 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.Label lblmode;
         
-        #line default
-        #line hidden
-        
-        #line 1055 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.Label lblAddRight;
         
-        #line default
-        #line hidden
-        
-        #line 1056 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.Label lblDelRight;
         
-        #line default
-        #line hidden
-        
-        #line 1057 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.Label lblEditRight;
         
-        #line default
-        #line hidden
-        
-        #line 1058 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.WebControls.Label lblExportToExcel;
         
-        #line default
-        #line hidden
-        
-        #line 1059 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected System.Web.UI.UpdateProgress UpdateProgress2;
-        
-        #line default
-        #line hidden
         
         protected System.Web.Profile.DefaultProfile Profile {
             get {
@@ -103,8 +59,6 @@ namespace ASP {
             get { return (global::MasterPage)((System.Web.UI.Page)this).Master; }
         }
 
-        
-        #line 1060 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected void Page_Load(object sender, System.EventArgs e)
         {
             if (!IsPostBack)
@@ -128,21 +82,11 @@ namespace ASP {
             }
         }
 
-        
-        #line default
-        #line hidden
-        
-        #line 1073 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected void ddlusers_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             DisplayQueue();
         }
 
-        
-        #line default
-        #line hidden
-        
-        #line 1078 "d:\c#\dashboard\queuepermission.aspx.cs"
         /// <summary>
         /// Builds one row per queue for the selected user. Queues with no rights row come from the
         /// first half of the UNION as 'False'; queues with a row come from the second half with the
@@ -187,11 +131,6 @@ namespace ASP {
             }
         }
 
-        
-        #line default
-        #line hidden
-        
-        #line 1112 "d:\c#\dashboard\queuepermission.aspx.cs"
         protected void btnsave_Click(object sender, System.EventArgs e)
         {
             // Index 0 is not saved, so the first list entry is treated as no user.
@@ -241,8 +180,5 @@ namespace ASP {
             }
         }
 
-        
-        #line default
-        #line hidden
     }
 }
