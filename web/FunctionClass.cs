@@ -151,7 +151,7 @@ public class FunctionClass : IDisposable
                 OpenConnection();
                 command = new SqlCommand(sqlString, con);
                 command.Parameters.AddRange(parameters);
-                val = Convert.ToInt32(command.ExecuteNonQuery());                
+                val = command.ExecuteNonQuery();                
                 success = true;
 
             }
@@ -1725,13 +1725,13 @@ public class FunctionClass : IDisposable
                     ExecuteScalar("INSERT INTO Conversation_Master" +
                          "(Fetch_XML_UID,ticket_unique_id,ticket_id,conversation_date,account_id,email_message_id,[From],[To],Bcc,Cc" +
                          ",Subject,status_id,queue_id,priority_id,login_id,conversation_type,email_status,no_of_try)" +
-                         "Values('" + Fetch_XML_UID + "'," + dt.Rows[0]["ticket_unique_id"].ToString() + ", '" + dt.Rows[0]["ticket_id"].ToString() + "',GETDATE(),'" + Convert.ToString(Accountid) + "'" +
+                         "Values('" + Fetch_XML_UID + "'," + dt.Rows[0]["ticket_unique_id"].ToString() + ", '" + dt.Rows[0]["ticket_id"].ToString() + "',GETDATE(),'" + Accountid + "'" +
                          ",'" + email.GetHeaderField("Message-ID").Replace("'", "''") + "'" +
-                         ",'" + FilterEmailAddress(email.FromAddress.ToString().Replace("'", "''")) + "'" +
+                         ",'" + FilterEmailAddress(email.FromAddress.Replace("'", "''")) + "'" +
                          ",'" + GetMultipleEmail(email, "", "TO") + "'" +
                          ",'" + GETccBcc(email, "BCC").Replace("'", "''") + "'" +
                          ",'" + GETccBcc(email, "CC").Replace("'", "''") + "'" +
-                         ",'" + email.Subject.ToString().Replace("'", "''") + "'" +
+                         ",'" + email.Subject.Replace("'", "''") + "'" +
                          "," + dt.Rows[0]["status_id"].ToString() + "," + Queue_id + "," + Priority_id + ",0,'Incoming Reopen Email','None',0);" +
                          " update  Ticket_Master set status_id=" + dt.Rows[0]["status_id"].ToString() + " where ticket_unique_id=" + dt.Rows[0]["ticket_unique_id"].ToString() + " ");
 
@@ -1777,7 +1777,7 @@ public class FunctionClass : IDisposable
                     ExecuteScalar(" insert into UnreadConversationCount(ticket_unique_id,ticket_id,Conversation_date,UserId,Subject,ConversationType) " +
                     " VALUES ('" + dt.Rows[0]["ticket_unique_id"].ToString() + "','" + dt.Rows[0]["ticket_id"].ToString() + "'," +
 
-                         " '" + Convert.ToDateTime(email.LocalDate).ToString("yyyy-MM-dd HH:mm:ss.sss") + "'," +
+                         " '" + email.LocalDate.ToString("yyyy-MM-dd HH:mm:ss.sss") + "'," +
                          "'" + dt.Rows[0]["user_id"].ToString() + "','" + EscapeSql(email.Subject) + "','Reopen')");
 
                     traceWithTime("Add-on as a reopen mail in same subject :" + email.Subject, "Inbox");
@@ -1928,41 +1928,41 @@ public class FunctionClass : IDisposable
 
 
 
-                if (!string.IsNullOrEmpty(Convert.ToString(subject)) || !string.IsNullOrEmpty(Convert.ToString(userEmailSubject)) || !string.IsNullOrEmpty(Convert.ToString(phoneContent)) || !string.IsNullOrEmpty(Convert.ToString(userPhoneContent)))
+                if (!string.IsNullOrEmpty(subject) || !string.IsNullOrEmpty(userEmailSubject) || !string.IsNullOrEmpty(phoneContent) || !string.IsNullOrEmpty(userPhoneContent))
                 {
                     sqlquery += " INSERT INTO Conversation_Master(category_id,subcategory_id,SMS_max_try,max_try,Conversation_Date,Conversation_Type,ticket_unique_id,Ticket_Id,Account_Id,[From],[To],Cc,Subject,Status_Id,Priority_Id,Queue_Id,Login_Id,Email_Status,No_Of_Try,xml_file_name,email_message_id,sms_conversation,sms_status,SMS_no_of_try,phone_no)" +
                        " OUTPUT Inserted.conversation_id" +
                        " INTO @temp";
                 }
 
-                if (!string.IsNullOrEmpty(Convert.ToString(subject)) || !string.IsNullOrEmpty(Convert.ToString(phoneContent)))
+                if (!string.IsNullOrEmpty(subject) || !string.IsNullOrEmpty(phoneContent))
                 {
                     sqlquery += " SELECT category_id,subcategory_id,0,0,GETDATE(),'Auto Assign Customer',B.ticket_unique_id,B.ticket_id,Send_Account_Id,email_id,B.[from]+ CASE WHEN LEN(REPLACE(REPLACE(REPLACE(REPLACE(b.[to],','+email_id,''),email_id+',',''),','+email_id+',',''),email_id,''))=0 THEN '' ELSE ','+REPLACE(REPLACE(REPLACE(REPLACE(b.[to],','+email_id,''),email_id+',',''),','+email_id+',',''),email_id,'') END ,B.CC," +
                                 " " +
                                 " " +
-                                (!string.IsNullOrEmpty(Convert.ToString(subject)) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(subject) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : "NULL") + "" +
+                                (!string.IsNullOrEmpty(subject) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(subject) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : "NULL") + "" +
                                 "" +
 
                                 ",B.status_id,B.priority_id,B.queue_id," + logged_User_Id + ",'" + EmailSentStatus + "',0,REPLACE(NEWID(),'-',''),'<'+CONVERT(varchar(50),NEWID())+'@mail.helpdesk.example>'," +
-                                "" + (!string.IsNullOrEmpty(Convert.ToString(phoneContent)) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(phoneContent) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : " NULL ") + "" +
+                                "" + (!string.IsNullOrEmpty(phoneContent) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(phoneContent) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : " NULL ") + "" +
                                 ",'" + phonoSentStatus + "' ,0,B.phone_no FROM #TEMP B " +
                                 "  JOIN User_Master c WITH(NOLOCK) ON b.assigned_to=c.user_id ";
 
                 }
 
-                if ((!string.IsNullOrEmpty(Convert.ToString(subject)) || !string.IsNullOrEmpty(Convert.ToString(phoneContent))) && (!string.IsNullOrEmpty(Convert.ToString(userEmailSubject)) || !string.IsNullOrEmpty(Convert.ToString(userPhoneContent))))
+                if ((!string.IsNullOrEmpty(subject) || !string.IsNullOrEmpty(phoneContent)) && (!string.IsNullOrEmpty(userEmailSubject) || !string.IsNullOrEmpty(userPhoneContent)))
                 {
                     sqlquery += " UNION ALL ";
                 }
 
-                if (!string.IsNullOrEmpty(Convert.ToString(userEmailSubject)) || !string.IsNullOrEmpty(Convert.ToString(userPhoneContent)))
+                if (!string.IsNullOrEmpty(userEmailSubject) || !string.IsNullOrEmpty(userPhoneContent))
                 {
                     sqlquery += " SELECT category_id,subcategory_id,0,0,GETDATE(),'Auto Assign Agent',B.ticket_unique_id,B.ticket_id,Send_Account_Id,email_id,c.email " +
                                 " ,''," +
                                 " " +
-                                (!string.IsNullOrEmpty(Convert.ToString(userEmailSubject)) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(userEmailSubject) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : "NULL") + "" +
+                                (!string.IsNullOrEmpty(userEmailSubject) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(userEmailSubject) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : "NULL") + "" +
                                 ",B.status_id,B.priority_id,B.queue_id," + logged_User_Id + ",'" + userEmailSentStatus + "',0,REPLACE(NEWID(),'-',''),'<'+CONVERT(varchar(50),NEWID())+'@mail.helpdesk.example>'," +
-                                "" + (!string.IsNullOrEmpty(Convert.ToString(userPhoneContent)) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(userPhoneContent) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : " NULL ") + "" +
+                                "" + (!string.IsNullOrEmpty(userPhoneContent) ? "REPLACE( REPLACE( REPLACE( REPLACE( REPLACE('" + EscapeSql(userPhoneContent) + "','##ticketid##',B.ticket_id) ,'##subject##',b.subject) ,'##Mobile##',ISNULL(B.phone_no,'')) ,'##Agent_Name##',ISNULL(c.name,'')) ,'##CustomerName##',ISNULL(b.customer_name,''))" : " NULL ") + "" +
                                 ",'" + userPhonoSentStatus + "' ,0,c.phoneno FROM #TEMP B " +
                                 "  JOIN User_Master c WITH(NOLOCK) ON b.assigned_to=c.user_id WHERE ISNULL(c.email,'')!=''; ";
 
@@ -2148,7 +2148,7 @@ public class FunctionClass : IDisposable
                     ",'" + GetMultipleEmail(mailMailMessage, "", "TO") + "'" +
                     ",'" + GETccBcc(mailMailMessage, "BCC").Replace("'", "''") + "'" +
                     ",'" + GETccBcc(mailMailMessage, "CC").Replace("'", "''") + "'" +
-                    ",N'" + mailMailMessage.Subject.ToString().Replace("'", "''") + "'" +
+                    ",N'" + mailMailMessage.Subject.Replace("'", "''") + "'" +
                     "," + sStatus + "," + sQueue + "," + sPriority + ",0,'Incoming Email','None',0)" +
                     ";SELECT SCOPE_IDENTITY()");
                 traceWithTime("email with unique id : " + sEmailUniqueId + " saved successfully", "Inbox");
@@ -2330,9 +2330,9 @@ public class FunctionClass : IDisposable
                     queryststr = ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
 
                     string[] arrtemp1 = queryststr.Split(new string[] { "##" },StringSplitOptions.None);
-                    traceWithTime(arrtemp1[0].ToString(), "query");
-                    ticketprefix = arrtemp1[0].ToString();
-                    ticketDateFormat = arrtemp1[1].ToString();                    
+                    traceWithTime(arrtemp1[0], "query");
+                    ticketprefix = arrtemp1[0];
+                    ticketDateFormat = arrtemp1[1];                    
                 }
                 else
                 {                    
@@ -2343,22 +2343,22 @@ public class FunctionClass : IDisposable
                         queryststr = ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
 
                         string[] arrtemp1 = queryststr.Split(new string[] { "##" }, StringSplitOptions.None);
-                        traceWithTime(arrtemp1[0].ToString(), "query");
-                        ticketprefix = arrtemp1[0].ToString();
-                        ticketDateFormat = arrtemp1[1].ToString();
+                        traceWithTime(arrtemp1[0], "query");
+                        ticketprefix = arrtemp1[0];
+                        ticketDateFormat = arrtemp1[1];
                     }
                     else
                     {
                         string[] arrtemp1 = queryststr.Split(new string[] { "##" }, StringSplitOptions.None);
-                        ticketprefix = arrtemp1[0].ToString();
-                        ticketDateFormat = arrtemp1[1].ToString();
+                        ticketprefix = arrtemp1[0];
+                        ticketDateFormat = arrtemp1[1];
                     }
                 }
 
 
                  queryst = "INSERT INTO Ticket_Master"
                         + " (Is_new,Incoming_Mail_id,Happy_Code,CAREATE_DATE,[queue_id],[Subject],[Start_Date],[From],[To],[Start_Mode],Status_Id,[Last_Updated_By],[Last_Updated_On],[isAssigned],[Assigned_To],[Assigned_By],[Assigned_On],priority_id,cc) "
-                        + "VALUES(1,'"+ Incoming_Emailid + "',(LEFT(convert(numeric(12,0),rand() * 899999999999),4)),GETDATE(),'" + sQueue + "',N'" + sSubject.Replace("'", "").Trim() + "','" + ((DateTime)emaildate).ToString("yyyy-MM-dd HH:mm:ss.sss") + "','" + sFrom.Replace("'", "").Trim() + "','" + sTo.Replace("'", "").Trim() + "','Incoming Mail'," + StringToInt(sInitialStatus) + ",0,GETDATE(),0,0,0,NULL," + sPriority + ",'" + cc.Replace("'", "") + "')"
+                        + "VALUES(1,'"+ Incoming_Emailid + "',(LEFT(convert(numeric(12,0),rand() * 899999999999),4)),GETDATE(),'" + sQueue + "',N'" + sSubject.Replace("'", "").Trim() + "','" + emaildate.ToString("yyyy-MM-dd HH:mm:ss.sss") + "','" + sFrom.Replace("'", "").Trim() + "','" + sTo.Replace("'", "").Trim() + "','Incoming Mail'," + StringToInt(sInitialStatus) + ",0,GETDATE(),0,0,0,NULL," + sPriority + ",'" + cc.Replace("'", "") + "')"
                         + ";SELECT SCOPE_IDENTITY()";
 
                 uniqueId = ExecuteScalarString(queryst);
@@ -2749,7 +2749,7 @@ public class FunctionClass : IDisposable
             {
                 DoNotIfFrom = DoNotIfFrom.ToLower();
 
-                if (DoNotIfFrom.Contains(mailEmailMessage.FromAddress.ToString().ToLower()))
+                if (DoNotIfFrom.Contains(mailEmailMessage.FromAddress.ToLower()))
                 {
                     return false;
                 }
