@@ -1356,7 +1356,6 @@ public class FunctionClass : IDisposable
         {
             Match m = Regex.Match(email, @"^(?<Name>.*)\s\<(?<Email>.*)\>$");
             string address = m.Groups["Email"].Value;
-            string name = m.Groups["Name"].Value;
 
             if (string.IsNullOrEmpty(address))
             {
