@@ -552,10 +552,10 @@ public class FunctionClass : IDisposable
         return (val);
     }
 
-    public int HexToInt(string intValue)
+    public int HexToInt(string hexValue)
     {
         //Convert hex value to integer;
-        return (Int32.Parse(intValue, System.Globalization.NumberStyles.AllowHexSpecifier));
+        return (Int32.Parse(hexValue, System.Globalization.NumberStyles.AllowHexSpecifier));
     }
 
     public string CharSlNo(int value, int length)
@@ -1542,7 +1542,7 @@ public class FunctionClass : IDisposable
             ExecuteCommand("INSERT INTO Ticket_action_log(Log_Date,Ticket_Id,Login_Id,Log_Action,Action_Detail) Values(GETDATE()," + (iTicket_Id) + "," + (iLogin_Id) + ",'" + EscapeSql(sLog_Action) + "','" + EscapeSql(sAction_Detail) + "')");
         }
 
-        public virtual Tuple<string, string, string, string, string, string> GetTemplateAndReplaceContent(string Queueid, string Action, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode, string item1, string item2, string item3)
+        public virtual Tuple<string, string, string, string, string, string> GetTemplateAndReplaceContent(string Queueid, string Action, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode, string LastUpdateDate, string Queue_EmailID, string Agent_Mobile)
         {
             try
             {
@@ -1557,12 +1557,12 @@ public class FunctionClass : IDisposable
                 if (dt.Rows.Count > 0)
                 {
                     return new Tuple<string, string, string, string, string, string>(
-                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["email_subject"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, item1, item2, item3),
-                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["template_body"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, item1, item2, item3),
-                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["sms_template_body"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, item1, item2, item3),
-                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["email_subject_user"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, item1, item2, item3),
-                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["template_body_user"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, item1, item2, item3),
-                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["sms_template_body_user"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, item1, item2, item3));
+                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["email_subject"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, LastUpdateDate, Queue_EmailID, Agent_Mobile),
+                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["template_body"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, LastUpdateDate, Queue_EmailID, Agent_Mobile),
+                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["sms_template_body"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, LastUpdateDate, Queue_EmailID, Agent_Mobile),
+                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["email_subject_user"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, LastUpdateDate, Queue_EmailID, Agent_Mobile),
+                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["template_body_user"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, LastUpdateDate, Queue_EmailID, Agent_Mobile),
+                        ReplaceTemplateContent(WebUtility.HtmlDecode(dt.Rows[0]["sms_template_body_user"].ToString()), ticketid, Mobile, Remark, Other, Email_Message, Subject, Agent_Name, User_Signature, UniqueId, CustomerName, from, to, cc, HappyCode, LastUpdateDate, Queue_EmailID, Agent_Mobile));
                 }
                 else
                 {
@@ -1575,7 +1575,7 @@ public class FunctionClass : IDisposable
             }
         }
 
-        public string ReplaceTemplateContent(string Template, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode, string item1, string item2, string item3)
+        public string ReplaceTemplateContent(string Template, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode, string LastUpdateDate, string Queue_EmailID, string Agent_Mobile)
         {
             return WebUtility.HtmlDecode(Template)
                 .Replace("##ticketid##", ticketid)
@@ -1592,9 +1592,9 @@ public class FunctionClass : IDisposable
                 .Replace("##cc##", cc)
                 .Replace("##HappyCode##", HappyCode)
                 .Replace("##from##", from)
-                .Replace("##LastUpdateDate##", item1)
-                .Replace("##Queue_EmailID##", item2)
-                .Replace("##Agent_Mobile##", item3);
+                .Replace("##LastUpdateDate##", LastUpdateDate)
+                .Replace("##Queue_EmailID##", Queue_EmailID)
+                .Replace("##Agent_Mobile##", Agent_Mobile);
         }
 
         public string GetMultipleEmail(Email email_Obj, string RemoveEmail, string EmailType)
