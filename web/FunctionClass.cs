@@ -320,16 +320,16 @@ public class FunctionClass : IDisposable
         string[] splitDate = sDate.Split(new char[] { '/' });
 
         if (splitDate.GetLength(0) != 3) return false;
-        bool date = true;
+        bool isValidDate = true;
         try
         {
             DateTime result = new DateTime(StringToInt(splitDate[2]), StringToInt(splitDate[1]), StringToInt(splitDate[0]));
         }
         catch
         {
-            date = false;
+            isValidDate = false;
         }
-        return (date);
+        return (isValidDate);
     }
 
     public string SubString(string str, int nStartPos, int nEndPos)
@@ -395,8 +395,8 @@ public class FunctionClass : IDisposable
 
     public bool IsDecimal(string Value)
     {
-        decimal var;
-        if (decimal.TryParse(Value, out var) == true)
+        decimal parsedValue;
+        if (decimal.TryParse(Value, out parsedValue) == true)
         {
             return true;
         }
@@ -2100,7 +2100,7 @@ public class FunctionClass : IDisposable
 
         public bool isEmailExist(string sEmailId, string queue_id)
         {
-            bool variable = false;
+            bool exists = false;
 
             try
             {
@@ -2108,7 +2108,7 @@ public class FunctionClass : IDisposable
 
                 if (ExecuteScalar("SELECT Count(1) FROM Conversation_Master WITH(NOLOCK) WHERE Email_Message_Id='" + EscapeSql(sEmailId) + "' AND ISNULL(queue_id,0)='" + EscapeSql(queue_id) + "'") > 0)
                 {
-                    variable = true;
+                    exists = true;
                     traceWithTime("Email with Message Id " + sEmailId + " already exist", "Inbox");
                 }
                 else
@@ -2121,12 +2121,12 @@ public class FunctionClass : IDisposable
 
                 traceWithTime("checking email Message Id :" + sEmailId + " error" + System.Environment.NewLine + "Error :" + ex.ToString(), "Inbox");
             }
-            return variable;
+            return exists;
         }
 
         public bool saveEmail(string Email_Id, int iMailBoxId, string sMailBoxName, string sEmailUniqueId, Email mailMailMessage, string sStatus, string sQueue, string sPriority, out int SrNo, string Fetch_XML_UID, string xmlfilename)
         {
-            bool variable = false;
+            bool saved = false;
             SrNo = (0);
 
             if (string.IsNullOrEmpty(sQueue))
@@ -2151,14 +2151,14 @@ public class FunctionClass : IDisposable
                     "," + sStatus + "," + sQueue + "," + sPriority + ",0,'Incoming Email','None',0)" +
                     ";SELECT SCOPE_IDENTITY()");
                 traceWithTime("email with unique id : " + sEmailUniqueId + " saved successfully", "Inbox");
-                variable = true;
+                saved = true;
             }
             catch (Exception ex)
             {
 
                 traceWithTime("Error email saving unique id : " + sEmailUniqueId + System.Environment.NewLine + "Error :" + ex.ToString(), "Inbox");
             }
-            return variable;
+            return saved;
         }
 
         public string GETccBcc(Email mailMailMessage, string sType)
@@ -2214,7 +2214,7 @@ public class FunctionClass : IDisposable
 
         public bool retriveTicketId(string sValue, out string sTicketId, out string sReplySubject)
         {
-            bool variable = false;
+            bool found = false;
             sTicketId = "";
             sReplySubject = sValue;
             try
@@ -2239,7 +2239,7 @@ public class FunctionClass : IDisposable
                 if (!string.IsNullOrEmpty(sTicketId))
                 {
                     traceWithTime(sTicketId + " Ticket Id found in  \"" + sValue + "\" ", "Inbox");
-                    variable = true;
+                    found = true;
 
                     if (!sReplySubject.Contains("Ticket Id:-"))
                     {
@@ -2256,12 +2256,12 @@ public class FunctionClass : IDisposable
 
                 traceWithTime("Error reterving Ticket Id in " + sValue + System.Environment.NewLine + "Error :" + ex.ToString(), "Inbox");
             }
-            return variable;
+            return found;
         }
 
         public bool isTicketIdExists(string sTicketId)
         {
-            bool variable = false;
+            bool exists = false;
 
             try
             {
@@ -2269,7 +2269,7 @@ public class FunctionClass : IDisposable
                 if (ExecuteScalar("SELECT Count(Ticket_Id) FROM Ticket_Master WITH(NOLOCK) WHERE ticket_unique_id = " + StringToInt(sTicketId)) > 0)
                 {
                     traceWithTime(sTicketId + " Ticket Id found in  database", "Inbox");
-                    variable = true;
+                    exists = true;
                 }
                 else
                 {
@@ -2281,12 +2281,12 @@ public class FunctionClass : IDisposable
 
                 traceWithTime("Error checking Ticket Id " + System.Environment.NewLine + "Error :" + ex.ToString(), "Inbox");
             }
-            return variable;
+            return exists;
         }
 
         public bool isTicketIdExists(string sTicketId, string sFinalStatus)
         {
-            bool variable = false;
+            bool exists = false;
 
             try
             {
@@ -2294,7 +2294,7 @@ public class FunctionClass : IDisposable
                 if (ExecuteScalar("SELECT Count(Ticket_Id) FROM Ticket_Master WITH(NOLOCK) WHERE Ticket_Id = " + StringToInt(sTicketId) + " AND Status NOT LIKE '" + sFinalStatus + "'") > 0)
                 {
                     traceWithTime(sTicketId + " Ticket Id found in  database", "Inbox");
-                    variable = true;
+                    exists = true;
                 }
                 else
                 {
@@ -2305,7 +2305,7 @@ public class FunctionClass : IDisposable
             {
                 traceWithTime("Error checking Ticket Id " + System.Environment.NewLine + "Error :" + ex.ToString(), "Inbox");
             }
-            return variable;
+            return exists;
         }
 
 
@@ -2322,35 +2322,35 @@ public class FunctionClass : IDisposable
                 
                 bool is_queuewise_prefix_allowed= StringToBoolean(ExecuteScalarString("select isqueuewiseprefix from company_setup with(nolock)"));
 
-                string queryststr = string.Empty;
+                string ticketPrefixSetting = string.Empty;
 
                 if (!is_queuewise_prefix_allowed)
                 {
-                    queryststr = ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
+                    ticketPrefixSetting = ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
 
-                    string[] arrtemp1 = queryststr.Split(new string[] { "##" },StringSplitOptions.None);
-                    traceWithTime(arrtemp1[0], "query");
-                    ticketprefix = arrtemp1[0];
-                    ticketDateFormat = arrtemp1[1];                    
+                    string[] prefixParts = ticketPrefixSetting.Split(new string[] { "##" },StringSplitOptions.None);
+                    traceWithTime(prefixParts[0], "query");
+                    ticketprefix = prefixParts[0];
+                    ticketDateFormat = prefixParts[1];                    
                 }
                 else
                 {                    
-                    queryststr = ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + StringToInt(sQueue));
+                    ticketPrefixSetting = ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + StringToInt(sQueue));
                     
-                    if (string.IsNullOrEmpty(queryststr))
+                    if (string.IsNullOrEmpty(ticketPrefixSetting))
                     {
-                        queryststr = ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
+                        ticketPrefixSetting = ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
 
-                        string[] arrtemp1 = queryststr.Split(new string[] { "##" }, StringSplitOptions.None);
-                        traceWithTime(arrtemp1[0], "query");
-                        ticketprefix = arrtemp1[0];
-                        ticketDateFormat = arrtemp1[1];
+                        string[] prefixParts = ticketPrefixSetting.Split(new string[] { "##" }, StringSplitOptions.None);
+                        traceWithTime(prefixParts[0], "query");
+                        ticketprefix = prefixParts[0];
+                        ticketDateFormat = prefixParts[1];
                     }
                     else
                     {
-                        string[] arrtemp1 = queryststr.Split(new string[] { "##" }, StringSplitOptions.None);
-                        ticketprefix = arrtemp1[0];
-                        ticketDateFormat = arrtemp1[1];
+                        string[] prefixParts = ticketPrefixSetting.Split(new string[] { "##" }, StringSplitOptions.None);
+                        ticketprefix = prefixParts[0];
+                        ticketDateFormat = prefixParts[1];
                     }
                 }
 
@@ -2523,7 +2523,7 @@ public class FunctionClass : IDisposable
         public bool saveReplyEmail(string iTicketId,string TicketWithPrefix, string sEmailType, string iMailBoxId, string sEmailFrom, string sEmailTo, string sSubject,
                    string sConversation, string sStatus, string sStatus_Id, string sPriority_Id, string sQueue_Id, string sLogin_Id, string CC, string BCC, string SMS_Template, string Phoneno)
         {
-            bool variable = false;
+            bool saved = false;
             try
             {
                 string sMessageId = GenerateGuid();
@@ -2558,13 +2558,13 @@ public class FunctionClass : IDisposable
 
                 traceWithTime(sEmailType + " for ticket id : " + iTicketId + " saved successfully.", "Inbox");
                 ExecuteCommand("update ticket_master set [Subject]=N'" + EscapeSql(sSubject) + "' where ticket_unique_id='"+iTicketId+"'");
-                variable = true;
+                saved = true;
             }
             catch (Exception ex)
             {
                 traceWithTime("Error saving " + sEmailType + " for ticket id : " + iTicketId + System.Environment.NewLine + "Error :" + ex.ToString(), "Inbox");
             }
-            return variable;
+            return saved;
         }
 
         public void EMailBox_Trace(string TraceText)
@@ -2607,45 +2607,45 @@ public class FunctionClass : IDisposable
 
                     string rule_id = dt.Rows[i]["rule_id"].ToString();
 
-                    DataTable dt1 = function.GetData("select * from rule_conditions WITH(NOLOCK) where rule_id='" + rule_id + "'");
+                    DataTable dtConditions = function.GetData("select * from rule_conditions WITH(NOLOCK) where rule_id='" + rule_id + "'");
 
                     //If any/all condition matches then perform rule otherwise skip and goto next rule.
                     if (StringToBool(dt.Rows[i]["match_any_condition"].ToString()) == "1")
                     {
-                        for (int j = 0; j < dt1.Rows.Count; j++)
+                        for (int j = 0; j < dtConditions.Rows.Count; j++)
                         {
-                            switch (dt1.Rows[j]["evaluate_on"].ToString())
+                            switch (dtConditions.Rows[j]["evaluate_on"].ToString())
                             {
                                 case "From Email":
-                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_From"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString()))
+                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_From"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                     {
                                         blnAnyFlag = true;
                                         break;
                                     }
                                     break;
                                 case "To Email":
-                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_To"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString()))
+                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_To"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                     {
                                         blnAnyFlag = true;
                                         break;
                                     }
                                     break;
                                 case "CC Email":
-                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Cc"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString()))
+                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Cc"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                     {
                                         blnAnyFlag = true;
                                         break;
                                     }
                                     break;
                                 case "Subject":
-                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Subject"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString()))
+                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Subject"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                     {
                                         blnAnyFlag = true;
                                         break;
                                     }
                                     break;
                                 case "Priority":
-                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Priority"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString()))
+                                    if (checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Priority"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString()))
                                     {
                                         blnAnyFlag = true;
                                         break;
@@ -2658,24 +2658,24 @@ public class FunctionClass : IDisposable
                     //If any/all condition matches then perform rule otherwise skip and goto next rule.
                     else if (StringToBool(dt.Rows[i]["match_all_condition"].ToString()) == "1")
                     {
-                        for (int j = 0; j < dt1.Rows.Count; j++)
+                        for (int j = 0; j < dtConditions.Rows.Count; j++)
                         {
-                            switch (dt1.Rows[j]["evaluate_on"].ToString().ToUpper())
+                            switch (dtConditions.Rows[j]["evaluate_on"].ToString().ToUpper())
                             {
                                 case "FROM EMAIL":
-                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_From"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString());
+                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_From"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString());
                                     break;
                                 case "TO EMAIL":
-                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_To"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString());
+                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_To"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString());
                                     break;
                                 case "CC EMAIL":
-                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Cc"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString());
+                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Cc"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString());
                                     break;
                                 case "SUBJECT":
-                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Subject"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString());
+                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Subject"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString());
                                     break;
                                 case "PRIORITY":
-                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Priority"]), dt1.Rows[j]["operator"].ToString(), dt1.Rows[j]["evaluate_value"].ToString());
+                                    blnAllFlag = checkCondition(Convert.ToString(dtTicket.Rows[0]["Email_Priority"]), dtConditions.Rows[j]["operator"].ToString(), dtConditions.Rows[j]["evaluate_value"].ToString());
                                     break;
                             }
                             if (!blnAllFlag) break;
