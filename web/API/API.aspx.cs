@@ -214,7 +214,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
     public void SearchTicketIVR(string mobileNumber)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
         API_API.SuccessMessage successe = new API_API.SuccessMessage();
         try
         {
@@ -239,7 +239,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                 API_API.SetResponse(successe, "false");
                 return;
             }
-            else if (fss.ExecuteScalar("select count(Phone_No) from Ticket_Master where Phone_No='" + onlynumber +"'") <= 0)
+            else if (functionClassObj.ExecuteScalar("select count(Phone_No) from Ticket_Master where Phone_No='" + onlynumber +"'") <= 0)
             {
                 successe.result = "Phone Number Not Found !";
                 API_API.SetResponse(successe, "false");
@@ -252,7 +252,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                             Left join user_Master UM on TM.assigned_to=UM.user_id 
                             where SM.status in('open','pending') and isnull(phone_no,'')='" + onlynumber + "' order by start_date desc";
 
-            System.Data.DataTable dt = fss.GetData(strquery);
+            System.Data.DataTable dt = functionClassObj.GetData(strquery);
 
             if (dt.Rows.Count > 0)
             {
@@ -303,7 +303,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     [WebMethod]
     public static string CloseTicket(string PhoneNo, string Ticketid, string HappyCode)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
 
         string strresponse = String.Empty;
         try
@@ -326,15 +326,15 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             }
             else
             {
-                string isRecordExist = fss.ExecuteScalarString(" select TOP 1 1 FROM ticket_master a JOIN User_master b On a.assigned_to=b.user_id " +
+                string isRecordExist = functionClassObj.ExecuteScalarString(" select TOP 1 1 FROM ticket_master a JOIN User_master b On a.assigned_to=b.user_id " +
                             " JOIN status_master c ON c.status_id=a.status_id WHERE ticket_unique_id='" + SqlText(Ticketid) + "' " +
                             " AND Happy_Code='" + SqlText(HappyCode) + "' AND b.phoneno='" + SqlText(PhoneNo) + "' AND status!='closed' ");
 
-                fss.GenerateTextLog(fss.IPAddress + ",ticketid:-" + Ticketid + " phoneno:- " + PhoneNo + " HappyCode:- " + HappyCode + " response:- " + isRecordExist + "", "APILog");
+                functionClassObj.GenerateTextLog(functionClassObj.IPAddress + ",ticketid:-" + Ticketid + " phoneno:- " + PhoneNo + " HappyCode:- " + HappyCode + " response:- " + isRecordExist + "", "APILog");
 
                 if (isRecordExist == "1")
                 {
-                    string i = fss.CloseTicket(Ticketid, "closed", HappyCode, PhoneNo);
+                    string i = functionClassObj.CloseTicket(Ticketid, "closed", HappyCode, PhoneNo);
                     if (i == "1")
                     {
                         strresponse = GenerateResponse(HappyCode, Ticketid, "Ticket Closed Successfully ", "101", PhoneNo);
@@ -363,7 +363,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     [WebMethod]
     public static string IsValidTicket(string PhoneNo, string Ticketid)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
 
         string strresponse = String.Empty;
         try
@@ -379,7 +379,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             else
             {
 
-                string isRecordExist = fss.ExecuteScalarString(@"SET NOCOUNT ON; DECLARE @userid int=0, @Status_id int=0,@Queue_id int=0,@Is_HappyCode BIT=0;
+                string isRecordExist = functionClassObj.ExecuteScalarString(@"SET NOCOUNT ON; DECLARE @userid int=0, @Status_id int=0,@Queue_id int=0,@Is_HappyCode BIT=0;
                         SELECT TOP 1 @Status_id=Status_id,@Queue_id=Queue_id,@userid=assigned_to FROM ticket_master WITH(NOLOCK) WHERE ticket_unique_id='" + SqlText(Ticketid) + @"';
                         SELECT TOP 1 @Is_HappyCode=ISNULL(IsHappyCode,0) FROM Queue_master WHERE queue_id=@queue_id;
                         IF EXISTS (SELECT TOP 1 1 FROM User_master b WITH(NOLOCK) WHERE b.phoneno='" + SqlText(PhoneNo) + @"' AND user_id=@userid )
@@ -390,11 +390,11 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                                         END
                                     ELSE BEGIN SELECT 4 END");
 
-                fss.GenerateTextLog(fss.IPAddress + ",ticketid:-" + Ticketid + " phoneno:- " + PhoneNo + " response:- " + isRecordExist + "", "APILog");
+                functionClassObj.GenerateTextLog(functionClassObj.IPAddress + ",ticketid:-" + Ticketid + " phoneno:- " + PhoneNo + " response:- " + isRecordExist + "", "APILog");
                 if (isRecordExist == "200")
                 {
                     string i = "";
-                      i = fss.CloseTicket(Ticketid, "closed", "", PhoneNo);
+                      i = functionClassObj.CloseTicket(Ticketid, "closed", "", PhoneNo);
                     strresponse = GenerateResponse("", Ticketid, "Valid Ticket id ", @"10"+(i=="1"?"2":""), PhoneNo);
                     
                 }
@@ -417,7 +417,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     [WebMethod]
     public static string IsValidPhoneNo(string PhoneNo)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
 
         string strresponse = String.Empty;
         try
@@ -429,9 +429,9 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             else
             {
 
-                string isRecordExist = fss.ExecuteScalarString("SELECT TOP 1 1 FROM User_Master WHERE phoneno='" + SqlText(PhoneNo) + "'");
+                string isRecordExist = functionClassObj.ExecuteScalarString("SELECT TOP 1 1 FROM User_Master WHERE phoneno='" + SqlText(PhoneNo) + "'");
 
-                fss.GenerateTextLog(fss.IPAddress + " phoneno:- " + PhoneNo + " response:- " + isRecordExist + "", "APILog");
+                functionClassObj.GenerateTextLog(functionClassObj.IPAddress + " phoneno:- " + PhoneNo + " response:- " + isRecordExist + "", "APILog");
                 if (!String.IsNullOrEmpty(isRecordExist))
                 {
                     strresponse = GenerateResponse("", "", "Valid Ticket id ", "101", PhoneNo);
@@ -456,7 +456,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     [WebMethod]
     public static string Privelor_Generate_Ticket(string PhoneNo, string Email_id, string Ticket_id, string Ticket_Status, string QueueName, string Content, string Subject, string Category, string CustomerName, string Agentid, string Agent_PhoneNo)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
         string NewTicketId = "", ticketprefix = "", SQLQuery = "", ticketid = "", HappyCode = "", dateformat = "", _Response = "", fromemailId = "", fromemail = "", category_id = "", queue = "";
         string Emailtatus, SMSStatus, conversationmode = "On Call", UserMobile = "";
 
@@ -469,7 +469,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
         string EmailBody, SMSBody, EmailMessId = "";
         try
         {
-            fss.GenerateTextLog("ip:-" + fss.IPAddress + " phoneno:- " + PhoneNo + " Ticket_id:- " + Ticket_id + " Email_id:- " + Email_id + " Content:- " + Content + " Subject:- " + Subject + " CustomerName:- " + CustomerName + " Agentid:- " + Agentid + "", "APILog");
+            functionClassObj.GenerateTextLog("ip:-" + functionClassObj.IPAddress + " phoneno:- " + PhoneNo + " Ticket_id:- " + Ticket_id + " Email_id:- " + Email_id + " Content:- " + Content + " Subject:- " + Subject + " CustomerName:- " + CustomerName + " Agentid:- " + Agentid + "", "APILog");
             if ((String.IsNullOrEmpty(PhoneNo)) || (PhoneNo.Length != 10))
             {
                 strresponse = Privelor_GenerateResponse("", "Invalid Phone no", "202", PhoneNo);
@@ -480,7 +480,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             }
             else if (String.IsNullOrEmpty(Ticket_id) && String.IsNullOrEmpty(Ticket_Status))
             {
-                dt = fss.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,c.user_id, a.queue_id,c.phoneno,c.email,emailaccount_id,email_id,Category from queue_master a JOIN queue_account_master qa ON qa.queue_id=a.queue_id JOIN emailaccount_master b ON qa.default_account_id=b.emailaccount_id JOIN queuerights_master d ON d.queue_id = a.queue_id JOIN user_master c ON c.user_id = d.user_id where a.name='" + SqlText(QueueName) + "'  AND d.queue_view=1 AND a.isactive=1 AND b.Isactive=1 AND c.active=1 ORDER BY coalesce(c.Ticket_Assigned,0) ASC,c.email desc ");
+                dt = functionClassObj.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,c.user_id, a.queue_id,c.phoneno,c.email,emailaccount_id,email_id,Category from queue_master a JOIN queue_account_master qa ON qa.queue_id=a.queue_id JOIN emailaccount_master b ON qa.default_account_id=b.emailaccount_id JOIN queuerights_master d ON d.queue_id = a.queue_id JOIN user_master c ON c.user_id = d.user_id where a.name='" + SqlText(QueueName) + "'  AND d.queue_view=1 AND a.isactive=1 AND b.Isactive=1 AND c.active=1 ORDER BY coalesce(c.Ticket_Assigned,0) ASC,c.email desc ");
 
                 if (dt.Rows.Count > 0)
                 {
@@ -497,9 +497,9 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     strresponse = Privelor_GenerateResponse("", _Response, "202", "");
                     return strresponse;
                 }
-                if (!fss.StringToBool(fss.ExecuteScalarString("select isqueuewiseprefix from company_setup with(nolock)")))
+                if (!functionClassObj.StringToBool(functionClassObj.ExecuteScalarString("select isqueuewiseprefix from company_setup with(nolock)")))
                 {
-                    dateformat = fss.ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
+                    dateformat = functionClassObj.ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
                     if (dateformat == "")
                     {
                         _Response = "Plese set ticket prefix";
@@ -513,7 +513,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                 }
                 else
                 {
-                    dateformat = fss.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + fss.StringToInt(queue));
+                    dateformat = functionClassObj.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + functionClassObj.StringToInt(queue));
                     if (dateformat == "")
                     {
                         _Response = "Plese set ticket prefix";
@@ -526,7 +526,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     dateformat = strSplit[1].ToString();
                 }
 
-                var resp = fss.GetTemplate(queue, "Open");
+                var resp = functionClassObj.GetTemplate(queue, "Open");
                 var subject = resp.Item1;
                 EmailBody = resp.Item2;
                 SMSBody = resp.Item3;
@@ -540,57 +540,57 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                    "unique_id,phone_no,queue_id,category_id, subcategory_id,[from],[to],cc,bcc,priority_id,status_id,assigned_to,isassigned,assigned_by,assigned_on,ticket_created_by)" +
                    "values( '" + fromemail + "','" + HappyCode + "','" + SqlText(Subject) + "','" + ticketprefix + "','" + conversationmode + "'" +
                    ",GETDATE(),'" + CustomerName.Trim().Replace("'", "''") + "',"+ 
-                   " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + fss.StringToInt(queue) + "', '" + fss.StringToInt(category_id) + "',0," +
-                   "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + fss.StringToInt(Status_id) + "',NULL,NULL,'" + SqlText(Agentid) + "',GETDATE()," +
+                   " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + functionClassObj.StringToInt(queue) + "', '" + functionClassObj.StringToInt(category_id) + "',0," +
+                   "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + functionClassObj.StringToInt(Status_id) + "',NULL,NULL,'" + SqlText(Agentid) + "',GETDATE()," +
                             "'" + SqlText(Agentid) + "');SELECT SCOPE_IDENTITY()";
-                NewTicketId = fss.ExecuteScalarString(SQLQuery);
+                NewTicketId = functionClassObj.ExecuteScalarString(SQLQuery);
 
                 ticketid = @"[#" + ticketprefix + "" + DateTime.Now.ToString(dateformat) + "-" + NewTicketId + "]";
                 var Conbody = Content;
 
-                subject = fss.ReplaceTemplateContent(subject, ticketid, PhoneNo, "", "", Conbody, Subject, "",
+                subject = functionClassObj.ReplaceTemplateContent(subject, ticketid, PhoneNo, "", "", Conbody, Subject, "",
                 "", "", CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
-                EmailMessId = fss.GenerateGuid("");
-                fss.SaveXmlFile(Conbody, Email_id, "", Subject, fromemail, EmailMessId, DateTime.Now.ToString("yyyyMMdd"));
+                EmailMessId = functionClassObj.GenerateGuid("");
+                functionClassObj.SaveXmlFile(Conbody, Email_id, "", Subject, fromemail, EmailMessId, DateTime.Now.ToString("yyyyMMdd"));
 
                 if (string.IsNullOrEmpty(subject))
                 {
-                    fss.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "' where ticket_unique_id=" + NewTicketId + "");
+                    functionClassObj.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "' where ticket_unique_id=" + NewTicketId + "");
                 }
                 else
                 {
-                    fss.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "',subject='" + SqlText(subject) + "' where ticket_unique_id=" + NewTicketId + "");
+                    functionClassObj.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "',subject='" + SqlText(subject) + "' where ticket_unique_id=" + NewTicketId + "");
                 }
 
-                fss.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
-                                            values(GETDATE(),'" + conversationmode + "','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + fss.StringToInt(fromemailId) + "','" + fromemail + "','" + SqlText(Email_id) + "',NULL, NULL,N'" + SqlText(Subject.Trim()) + @"',
-                                            null, '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
+                functionClassObj.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
+                                            values(GETDATE(),'" + conversationmode + "','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + functionClassObj.StringToInt(fromemailId) + "','" + fromemail + "','" + SqlText(Email_id) + "',NULL, NULL,N'" + SqlText(Subject.Trim()) + @"',
+                                            null, '" + functionClassObj.StringToInt(category_id) + "',NULL, '" + functionClassObj.StringToInt(Status_id) + "',NULL, '" + functionClassObj.StringToInt(queue) + @"',
                                             '" + SqlText(Agentid) + "','none','none',0,0,'" + EmailMessId + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + SqlText(Agentid) + "','New Ticket','New ticket generated On call' ");
 
                 Emailtatus = SMSStatus = "none";
                 if (!string.IsNullOrEmpty(EmailBody))
                 {
-                    EmailBody = fss.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                    EmailBody = functionClassObj.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                         CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
                     Emailtatus = "NEW";
                 }
                 if (!string.IsNullOrEmpty(SMSBody))
                 {
-                    SMSBody = fss.ReplaceTemplateContent(SMSBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                    SMSBody = functionClassObj.ReplaceTemplateContent(SMSBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                         CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
                     SMSStatus = "NEW";
                 }
                 if (SMSStatus == "NEW" || Emailtatus == "NEW")
                 {
-                    var EmailMessId1 = fss.GenerateGuid("");
-                    fss.SaveXmlFile(EmailBody, Email_id, "", subject, fromemail, EmailMessId1, DateTime.Now.ToString("yyyyMMdd"));
+                    var EmailMessId1 = functionClassObj.GenerateGuid("");
+                    functionClassObj.SaveXmlFile(EmailBody, Email_id, "", subject, fromemail, EmailMessId1, DateTime.Now.ToString("yyyyMMdd"));
 
-                    fss.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
-                                            values(GETDATE(),'Auto Reply Email','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + fss.StringToInt(fromemailId) + "','" + fromemail + "','" + Email_id.Trim().Replace("'", "''") + "',NULL, NULL,N'" + SqlText(subject) + @"',
-                                            N'" + HttpContext.Current.Server.HtmlEncode(SMSBody) + "', '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
+                    functionClassObj.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
+                                            values(GETDATE(),'Auto Reply Email','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + functionClassObj.StringToInt(fromemailId) + "','" + fromemail + "','" + Email_id.Trim().Replace("'", "''") + "',NULL, NULL,N'" + SqlText(subject) + @"',
+                                            N'" + HttpContext.Current.Server.HtmlEncode(SMSBody) + "', '" + functionClassObj.StringToInt(category_id) + "',NULL, '" + functionClassObj.StringToInt(Status_id) + "',NULL, '" + functionClassObj.StringToInt(queue) + @"',
                                             '" + SqlText(Agentid) + "','" + Emailtatus + "','" + SMSStatus + "',0,0,'" + EmailMessId1 + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + SqlText(Agentid) + "','Manual Reply','Auto Reply Manual' ");
                 }
-                fss.GenerateXMLFile_ManualAssign(NewTicketId, dt.Rows[0]["user_id"].ToString(), "", queue);
+                functionClassObj.GenerateXMLFile_ManualAssign(NewTicketId, dt.Rows[0]["user_id"].ToString(), "", queue);
 
                 _Response = @"Ticket Generate Successfully";
                 strresponse = Privelor_GenerateResponse(NewTicketId, _Response, "101", UserMobile);
@@ -610,7 +610,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                 }
                 else
                 {
-                    closeresp = fss.CloseTicket(Ticket_id, "closed", "", Agent_PhoneNo);
+                    closeresp = functionClassObj.CloseTicket(Ticket_id, "closed", "", Agent_PhoneNo);
                     if(closeresp == "1")
                     {
                         strresponse = Privelor_GenerateResponse(Ticket_id, "Ticket Closed Successfully", "101", Agent_PhoneNo);
@@ -646,7 +646,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
     private static string Privelor_GenerateResponse(string Ticketid, string Response, string ResponseCode,string PhoneNo)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
 
         var Jsonresponse = new
         {
@@ -655,7 +655,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             ticketid = Ticketid,
             phoneNo = PhoneNo
         };
-        fss.GenerateTextLog(JsonConvert.SerializeObject(Jsonresponse), "APILog");
+        functionClassObj.GenerateTextLog(JsonConvert.SerializeObject(Jsonresponse), "APILog");
         return JsonConvert.SerializeObject(Jsonresponse);
     }
 
@@ -685,7 +685,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     [WebMethod]
     public static string TotalTicket(string PhoneNo)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
 
         var Jsonresponse = new
         {
@@ -702,7 +702,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             else
             {
                 DataTable dt;
-                dt = fss.GetData("select b.status,ticket_id from Ticket_Master a WITH(NOLOCK) join status_master b on a.status_id=b.status_id WHERE phone_no='" + SqlText(PhoneNo) + "' AND b.status!='closed' ");
+                dt = functionClassObj.GetData("select b.status,ticket_id from Ticket_Master a WITH(NOLOCK) join status_master b on a.status_id=b.status_id WHERE phone_no='" + SqlText(PhoneNo) + "' AND b.status!='closed' ");
                 var Jsonresponsstatus = new
                 {
                     result = dt,
@@ -728,11 +728,11 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     }
     public void GenerateTicket(string PhoneNo, string Email_id, string QueueName, string Content, string Subject, string Category, string CustomerName, string Agentid, string Engg_PhoneNo,string Log_id)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
         try
         {
             string Status_id = "", AgentUser_Id = "";
-            fss.GenerateTextLog("ip:-" + fss.IPAddress + " phoneno:- " + PhoneNo + " Email_id:- " + Email_id + " Content:- " + Content + " Subject:- " + Subject + " CustomerName:- " + CustomerName + " Agentid:- " + Agentid + "", "APILog");
+            functionClassObj.GenerateTextLog("ip:-" + functionClassObj.IPAddress + " phoneno:- " + PhoneNo + " Email_id:- " + Email_id + " Content:- " + Content + " Subject:- " + Subject + " CustomerName:- " + CustomerName + " Agentid:- " + Agentid + "", "APILog");
             if ((String.IsNullOrEmpty(PhoneNo)) || (PhoneNo.Length != 10))
             {
                 Response.Write("Invalid Phone no");
@@ -752,7 +752,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             else
             {
 
-                DataTable dt = fss.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,a.queue_id,emailaccount_id,email_id," +
+                DataTable dt = functionClassObj.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,a.queue_id,emailaccount_id,email_id," +
                                             "(SELECT TOP 1 category_id FROM category_master WHERE NAME='" + SqlText(Category) + "')Category  " +
                                             " from queue_master a JOIN queue_account_master qa ON qa.queue_id=a.queue_id JOIN emailaccount_master b ON qa.default_account_id=b.emailaccount_id where a.name='" + SqlText(QueueName) + "' AND a.isactive=1  ");
 
@@ -763,7 +763,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     category_id = dt.Rows[0]["Category"].ToString();
                     fromemail = dt.Rows[0]["email_id"].ToString();
                     fromemailId = dt.Rows[0]["emailaccount_id"].ToString();
-                    DataTable dt2 = fss.GetData("SELECT TOP 1 phoneno,User_id FROM USER_MASTER WHERE USER_Name='" + SqlText(Agentid) + "'");
+                    DataTable dt2 = functionClassObj.GetData("SELECT TOP 1 phoneno,User_id FROM USER_MASTER WHERE USER_Name='" + SqlText(Agentid) + "'");
                     if (dt2.Rows.Count > 0)
                     {
                         UserMobile = dt2.Rows[0]["phoneno"].ToString();
@@ -783,9 +783,9 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     return;
                 
                 }
-                if (!fss.StringToBool(fss.ExecuteScalarString("select isqueuewiseprefix from company_setup with(nolock)")))
+                if (!functionClassObj.StringToBool(functionClassObj.ExecuteScalarString("select isqueuewiseprefix from company_setup with(nolock)")))
                 {
-                    dateformat = fss.ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
+                    dateformat = functionClassObj.ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
 
                     if (dateformat == "")
                     {
@@ -800,7 +800,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             }
             else
             {
-                dateformat=fss.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + fss.StringToInt(queue));
+                dateformat=functionClassObj.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + functionClassObj.StringToInt(queue));
 
                     if (dateformat == "")
                     {
@@ -814,7 +814,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                 dateformat = strSplit[1].ToString();
             }
 
-                var resp = fss.GetTemplate(queue, "Open");
+                var resp = functionClassObj.GetTemplate(queue, "Open");
                 var subject = resp.Item1;
                 var EmailBody = resp.Item2;
                 var SMSBody = resp.Item3;
@@ -829,56 +829,56 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                    "assigned_by,assigned_on,ticket_created_by,Log_id)" +
                    "values( '" + fromemail + "','" + HappyCode + "','" + SqlText(Subject.Trim()) + "','" + ticketprefix + "','" + conversationmode + "'" +
                    ",GETDATE(),'" + CustomerName.Trim().Replace("'", "''") + "'," +
-                   " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + fss.StringToInt(queue) + "', '" + fss.StringToInt(category_id) + "',0," +
-                   "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + fss.StringToInt(Status_id) + "',NULL,NULL,'" + AgentUser_Id + "',GETDATE()," +
+                   " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + functionClassObj.StringToInt(queue) + "', '" + functionClassObj.StringToInt(category_id) + "',0," +
+                   "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + functionClassObj.StringToInt(Status_id) + "',NULL,NULL,'" + AgentUser_Id + "',GETDATE()," +
                             "'" + AgentUser_Id + "','"+ SqlText(Log_id) + "');SELECT SCOPE_IDENTITY()";
-                NewTicketId = fss.ExecuteScalarString(SQLQuery);
+                NewTicketId = functionClassObj.ExecuteScalarString(SQLQuery);
 
                 ticketid = @"[#" + ticketprefix + "" + DateTime.Now.ToString(dateformat) + "-" + NewTicketId + "]";
 
                 #region Send Mail
                 var Conbody = Content;
-                subject = fss.ReplaceTemplateContent(subject, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                subject = functionClassObj.ReplaceTemplateContent(subject, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                             CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
-                var EmailMessId = fss.GenerateGuid("");
-                fss.SaveXmlFile(Conbody, Email_id, "", Subject, fromemail, EmailMessId, DateTime.Now.ToString("yyyyMMdd"));
+                var EmailMessId = functionClassObj.GenerateGuid("");
+                functionClassObj.SaveXmlFile(Conbody, Email_id, "", Subject, fromemail, EmailMessId, DateTime.Now.ToString("yyyyMMdd"));
 
                 #endregion
                 if (string.IsNullOrEmpty(subject))
                 {
-                    fss.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "' where ticket_unique_id=" + NewTicketId + "");
+                    functionClassObj.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "' where ticket_unique_id=" + NewTicketId + "");
                 }
                 else
                 {
-                    fss.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "',subject='" + SqlText(subject) + "' where ticket_unique_id=" + NewTicketId + "");
+                    functionClassObj.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "',subject='" + SqlText(subject) + "' where ticket_unique_id=" + NewTicketId + "");
                 }
 
-                fss.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
-                                            values(GETDATE(),'" + conversationmode + "','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + fss.StringToInt(fromemailId) + "','" + fromemail + "','" + SqlText(Email_id) + "',NULL, NULL,N'" + SqlText(Subject.Trim()) + @"',
-                                            null, '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
+                functionClassObj.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
+                                            values(GETDATE(),'" + conversationmode + "','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + functionClassObj.StringToInt(fromemailId) + "','" + fromemail + "','" + SqlText(Email_id) + "',NULL, NULL,N'" + SqlText(Subject.Trim()) + @"',
+                                            null, '" + functionClassObj.StringToInt(category_id) + "',NULL, '" + functionClassObj.StringToInt(Status_id) + "',NULL, '" + functionClassObj.StringToInt(queue) + @"',
                                             '" + AgentUser_Id + "','none','none',0,0,'" + EmailMessId + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + AgentUser_Id + "','New Ticket','New ticket generated On call' ");
 
                 Emailtatus = SMSStatus = "none";
                 if (!string.IsNullOrEmpty(EmailBody))
                 {
-                    EmailBody = fss.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                    EmailBody = functionClassObj.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                         CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
                     Emailtatus = "NEW";
                 }
                 if (!string.IsNullOrEmpty(SMSBody))
                 {
-                    SMSBody = fss.ReplaceTemplateContent(SMSBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                    SMSBody = functionClassObj.ReplaceTemplateContent(SMSBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                         CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
                     SMSStatus = "NEW";
                 }
                 if (SMSStatus == "NEW" || Emailtatus == "NEW")
                 {
-                    var EmailMessId1 = fss.GenerateGuid("");
-                    fss.SaveXmlFile(EmailBody, Email_id, "", subject, fromemail, EmailMessId1, DateTime.Now.ToString("yyyyMMdd"));
+                    var EmailMessId1 = functionClassObj.GenerateGuid("");
+                    functionClassObj.SaveXmlFile(EmailBody, Email_id, "", subject, fromemail, EmailMessId1, DateTime.Now.ToString("yyyyMMdd"));
 
-                    fss.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
-                                            values(GETDATE(),'Auto Reply Email','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + fss.StringToInt(fromemailId) + "','" + fromemail + "','" + Email_id.Trim().Replace("'", "''") + "',NULL, NULL,N'" + SqlText(subject) + @"',
-                                            N'" + HttpContext.Current.Server.HtmlEncode(SMSBody) + "', '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
+                    functionClassObj.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
+                                            values(GETDATE(),'Auto Reply Email','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + functionClassObj.StringToInt(fromemailId) + "','" + fromemail + "','" + Email_id.Trim().Replace("'", "''") + "',NULL, NULL,N'" + SqlText(subject) + @"',
+                                            N'" + HttpContext.Current.Server.HtmlEncode(SMSBody) + "', '" + functionClassObj.StringToInt(category_id) + "',NULL, '" + functionClassObj.StringToInt(Status_id) + "',NULL, '" + functionClassObj.StringToInt(queue) + @"',
                                             '" + AgentUser_Id + "','" + Emailtatus + "','" + SMSStatus + "',0,0,'" + EmailMessId1 + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + AgentUser_Id + "','Manual Reply','Auto Reply Manual' ");
                 }
 
@@ -886,13 +886,13 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                 var alert = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 sms_template_body_user FROM template_master WHERE template_name='ManagerAlert'");
                 if (!string.IsNullOrEmpty(alert))
                 {
-                    alert = fss.ReplaceTemplateContent(alert, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                    alert = functionClassObj.ReplaceTemplateContent(alert, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                         CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
                     var SMS_API = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 SMS_API FROM QUEUE_MASTER where queue_id='" + queue + "'");
                     AlertToManger(Engg_PhoneNo, alert, SMS_API);
                 }
 
-                fss.GenerateXMLFile_ManualAssign(NewTicketId, AgentUser_Id, "", queue);
+                functionClassObj.GenerateXMLFile_ManualAssign(NewTicketId, AgentUser_Id, "", queue);
 
                 _Response = @"Ticket ID:- " + NewTicketId + " Generate Successfully";
                 Response.Write(_Response);
@@ -907,11 +907,11 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
     public void GenerateTicketIVR(string PhoneNo, string Email_id, string QueueName, string Content, string Subject, string Category, string CustomerName)
     {
-        FunciotnClass fss = new FunciotnClass();
+        FunciotnClass functionClassObj = new FunciotnClass();
         try
         {
             string Status_id = "", Agentid = "";
-            fss.GenerateTextLog("ip:-" + fss.IPAddress + " phoneno:- " + PhoneNo + " Email_id:- " + Email_id + " Content:- " + Content + " Subject:- " + Subject + " CustomerName:- " + CustomerName + "", "APILog");
+            functionClassObj.GenerateTextLog("ip:-" + functionClassObj.IPAddress + " phoneno:- " + PhoneNo + " Email_id:- " + Email_id + " Content:- " + Content + " Subject:- " + Subject + " CustomerName:- " + CustomerName + "", "APILog");
             if ((String.IsNullOrEmpty(PhoneNo)) || (PhoneNo.Length != 10))
             {
                 Response.Write("Invalid Phone no");
@@ -920,7 +920,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
             else
             {
 
-                DataTable dt = fss.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,a.queue_id,emailaccount_id,email_id," +
+                DataTable dt = functionClassObj.GetData(" SELECT TOP 1 (select top 1 status_id from status_master where status='Open')Status_id,a.queue_id,emailaccount_id,email_id," +
                                             "(SELECT TOP 1 category_id FROM category_master WHERE NAME='" + SqlText(Category) + "')Category  " +
                                             " from queue_master a JOIN queue_account_master qa ON qa.queue_id=a.queue_id JOIN emailaccount_master b ON qa.default_account_id=b.emailaccount_id where a.name='" + SqlText(QueueName) + "' AND a.isactive=1  ");
 
@@ -939,9 +939,9 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     Response.Write(_Response);
                     return;
                 }
-                if (!fss.StringToBool(fss.ExecuteScalarString("select isqueuewiseprefix from company_setup with(nolock)")))
+                if (!functionClassObj.StringToBool(functionClassObj.ExecuteScalarString("select isqueuewiseprefix from company_setup with(nolock)")))
                 {
-                    dateformat = fss.ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
+                    dateformat = functionClassObj.ExecuteScalarString("select ticket_prefix from company_setup with(nolock)");
 
                     if(dateformat=="")
                     {
@@ -955,7 +955,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                 }
                 else
                 {
-                     dateformat = fss.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + fss.StringToInt(queue));
+                     dateformat = functionClassObj.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + functionClassObj.StringToInt(queue));
 
                     if(dateformat=="")
                     {
@@ -968,7 +968,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     dateformat = strSplit[1].ToString();
                 }
 
-                var resp = fss.GetTemplate(queue, "Open");
+                var resp = functionClassObj.GetTemplate(queue, "Open");
                 var subject = resp.Item1;
                 var EmailBody = resp.Item2;
                 var SMSBody = resp.Item3;
@@ -982,10 +982,10 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                    "unique_id,phone_no,queue_id,category_id, subcategory_id,[from],[to],cc,bcc,priority_id,status_id,assigned_to,isassigned,assigned_by,assigned_on,ticket_created_by)" +
                    "values( '" + fromemail + "','" + HappyCode + "','" + SqlText(Subject.Trim()) + "','" + ticketprefix + "','" + conversationmode + "'" +
                    ",GETDATE(),'" + CustomerName.Trim().Replace("'", "''") + "'," +
-                   " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + fss.StringToInt(queue) + "', '" + fss.StringToInt(category_id) + "',0," +
-                   "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + fss.StringToInt(Status_id) + "',NULL,NULL,'" + Agentid + "',GETDATE()," +
+                   " NULL,'" + PhoneNo.Trim().Replace("'", "''") + "','" + functionClassObj.StringToInt(queue) + "', '" + functionClassObj.StringToInt(category_id) + "',0," +
+                   "'" + Email_id.Trim().Replace("'", "''") + "','" + fromemail + "',NULL,NULL,NULL,  '" + functionClassObj.StringToInt(Status_id) + "',NULL,NULL,'" + Agentid + "',GETDATE()," +
                             "'" + Agentid + "');SELECT SCOPE_IDENTITY()";
-                NewTicketId = fss.ExecuteScalarString(SQLQuery);
+                NewTicketId = functionClassObj.ExecuteScalarString(SQLQuery);
 
                 ticketid = @"[#" + ticketprefix + "" + DateTime.Now.ToString(dateformat) + "-" + NewTicketId + "]";
 
@@ -993,47 +993,47 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
                 #region Send Mail
                 var Conbody = Content;
-                subject = fss.ReplaceTemplateContent(subject, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                subject = functionClassObj.ReplaceTemplateContent(subject, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                             CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
-                var EmailMessId = fss.GenerateGuid("");
-                fss.SaveXmlFile(Conbody, Email_id, "", Subject, fromemail, EmailMessId, DateTime.Now.ToString("yyyyMMdd"));
+                var EmailMessId = functionClassObj.GenerateGuid("");
+                functionClassObj.SaveXmlFile(Conbody, Email_id, "", Subject, fromemail, EmailMessId, DateTime.Now.ToString("yyyyMMdd"));
 
                 #endregion
                 if (string.IsNullOrEmpty(subject))
                 {
-                    fss.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "' where ticket_unique_id=" + NewTicketId + "");
+                    functionClassObj.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "' where ticket_unique_id=" + NewTicketId + "");
                 }
                 else
                 {
-                    fss.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "',subject='" + SqlText(subject) + "' where ticket_unique_id=" + NewTicketId + "");
+                    functionClassObj.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + ticketid + "',subject='" + SqlText(subject) + "' where ticket_unique_id=" + NewTicketId + "");
                 }
 
-                fss.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
-                                            values(GETDATE(),'" + conversationmode + "','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + fss.StringToInt(fromemailId) + "','" + fromemail + "','" + SqlText(Email_id) + "',NULL, NULL,N'" + SqlText(Subject.Trim()) + @"',
-                                            null, '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
+                functionClassObj.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
+                                            values(GETDATE(),'" + conversationmode + "','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + functionClassObj.StringToInt(fromemailId) + "','" + fromemail + "','" + SqlText(Email_id) + "',NULL, NULL,N'" + SqlText(Subject.Trim()) + @"',
+                                            null, '" + functionClassObj.StringToInt(category_id) + "',NULL, '" + functionClassObj.StringToInt(Status_id) + "',NULL, '" + functionClassObj.StringToInt(queue) + @"',
                                             '" + Agentid + "','none','none',0,0,'" + EmailMessId + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + Agentid + "','New Ticket','New ticket generated On call' ");
 
                 Emailtatus = SMSStatus = "none";
                 if (!string.IsNullOrEmpty(EmailBody))
                 {
-                    EmailBody = fss.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                    EmailBody = functionClassObj.ReplaceTemplateContent(EmailBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                         CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
                     Emailtatus = "none";
                 }
                 if (!string.IsNullOrEmpty(SMSBody))
                 {
-                    SMSBody = fss.ReplaceTemplateContent(SMSBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
+                    SMSBody = functionClassObj.ReplaceTemplateContent(SMSBody, ticketid, PhoneNo, "", "", Conbody, Subject, "", "", "",
                         CustomerName, fromemail, Email_id, "", HappyCode, "", "", "");
                     SMSStatus = "NEW";
                 }
                 if (SMSStatus == "NEW" || Emailtatus == "NEW")
                 {
-                    var EmailMessId1 = fss.GenerateGuid("");
-                    fss.SaveXmlFile(EmailBody, Email_id, "", subject, fromemail, EmailMessId1, DateTime.Now.ToString("yyyyMMdd"));
+                    var EmailMessId1 = functionClassObj.GenerateGuid("");
+                    functionClassObj.SaveXmlFile(EmailBody, Email_id, "", subject, fromemail, EmailMessId1, DateTime.Now.ToString("yyyyMMdd"));
 
-                    fss.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
-                                            values(GETDATE(),'Auto Reply Email','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + fss.StringToInt(fromemailId) + "','" + fromemail + "','" + Email_id.Trim().Replace("'", "''") + "',NULL, NULL,N'" + SqlText(subject) + @"',
-                                            N'" + HttpContext.Current.Server.HtmlEncode(SMSBody) + "', '" + fss.StringToInt(category_id) + "',NULL, '" + fss.StringToInt(Status_id) + "',NULL, '" + fss.StringToInt(queue) + @"',
+                    functionClassObj.ExecuteScalarString(@"INSERT INTO conversation_master(conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) 
+                                            values(GETDATE(),'Auto Reply Email','" + NewTicketId + "','" + ticketid + "','" + PhoneNo.Trim().Replace("'", "''") + "', '" + functionClassObj.StringToInt(fromemailId) + "','" + fromemail + "','" + Email_id.Trim().Replace("'", "''") + "',NULL, NULL,N'" + SqlText(subject) + @"',
+                                            N'" + HttpContext.Current.Server.HtmlEncode(SMSBody) + "', '" + functionClassObj.StringToInt(category_id) + "',NULL, '" + functionClassObj.StringToInt(Status_id) + "',NULL, '" + functionClassObj.StringToInt(queue) + @"',
                                             '" + Agentid + "','" + Emailtatus + "','" + SMSStatus + "',0,0,'" + EmailMessId1 + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + Agentid + "','Manual Reply','Auto Reply Manual' ");
                 }
                 _Response = resultQuery;
