@@ -35,7 +35,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
         get
         {
             if (Request.QueryString["RequestFor"] != null)
-                return Convert.ToString(Request.QueryString["RequestFor"]);
+                return Request.QueryString["RequestFor"];
             else
                 return "";
         }
@@ -45,7 +45,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
         get
         {
             if (Request.QueryString["Name"] != null)
-                return Convert.ToString(Request.QueryString["Name"]);
+                return Request.QueryString["Name"];
             else
                 return "";
         }
@@ -149,7 +149,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     Response.Write("Log_id is Required");
                     return;
                 }
-                GenerateTicket(Request.QueryString["PhoneNo"].ToString(), Request.QueryString["Email_id"].ToString(), Request.QueryString["QueueName"].ToString(), Request.QueryString["Content"].ToString(), Request.QueryString["Subject"].ToString(), Request.QueryString["Category"].ToString(), Request.QueryString["CustomerName"].ToString(), Request.QueryString["Agentid"].ToString(), Request.QueryString["Engg_PhoneNo"].ToString(),Request.QueryString["Log_id"].ToString());
+                GenerateTicket(Request.QueryString["PhoneNo"], Request.QueryString["Email_id"], Request.QueryString["QueueName"], Request.QueryString["Content"], Request.QueryString["Subject"], Request.QueryString["Category"], Request.QueryString["CustomerName"], Request.QueryString["Agentid"], Request.QueryString["Engg_PhoneNo"],Request.QueryString["Log_id"]);
             }
             else if (RequestFor == "GenerateTicketIVR")
             {
@@ -188,7 +188,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     Response.Write("CustomerName is Required");
                     return;
                 }
-                GenerateTicketIVR(Request.QueryString["PhoneNo"].ToString(), Request.QueryString["Email_id"].ToString(), Request.QueryString["QueueName"].ToString(), Request.QueryString["Content"].ToString(), Request.QueryString["Subject"].ToString(), Request.QueryString["Category"].ToString(), Request.QueryString["CustomerName"].ToString());
+                GenerateTicketIVR(Request.QueryString["PhoneNo"], Request.QueryString["Email_id"], Request.QueryString["QueueName"], Request.QueryString["Content"], Request.QueryString["Subject"], Request.QueryString["Category"], Request.QueryString["CustomerName"]);
             }
             else if(RequestFor == "SearchTicketIVR")
             {
@@ -208,7 +208,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
         }
         catch (System.Exception ex)
         {
-            Response.Write(ex.Message.ToString());
+            Response.Write(ex.Message);
         }
     }
 
@@ -269,7 +269,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
         }
         catch (Exception ex)
         {
-            successe.result = ex.Message.ToString();
+            successe.result = ex.Message;
             API_API.SetResponse(ex.Message, "false");
         }
     }
@@ -508,8 +508,8 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     }
 
                     strSplit = dateformat.Split(new[] { "##" }, StringSplitOptions.None);
-                    ticketprefix = strSplit[0].ToString();
-                    dateformat = strSplit[1].ToString();
+                    ticketprefix = strSplit[0];
+                    dateformat = strSplit[1];
                 }
                 else
                 {
@@ -522,17 +522,14 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     }
 
                     strSplit = dateformat.Split(new[] { "##" }, StringSplitOptions.None);
-                    ticketprefix = strSplit[0].ToString();
-                    dateformat = strSplit[1].ToString();
+                    ticketprefix = strSplit[0];
+                    dateformat = strSplit[1];
                 }
 
                 var resp = functionClassObj.GetTemplate(queue, "Open");
                 var subject = resp.Item1;
                 EmailBody = resp.Item2;
                 SMSBody = resp.Item3;
-                _ = resp.Item4;
-                _ = resp.Item5;
-                _ = resp.Item6;
 
                 HappyCode = NewHappyCode();
 
@@ -795,8 +792,8 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     }
                 
                 string[] strSplit = dateformat.Split(new[] { "##" }, StringSplitOptions.None);
-                ticketprefix = strSplit[0].ToString();
-                dateformat = strSplit[1].ToString();
+                ticketprefix = strSplit[0];
+                dateformat = strSplit[1];
             }
             else
             {
@@ -810,17 +807,14 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                     }
             
                 string[] strSplit = dateformat.Split(new[] { "##" }, StringSplitOptions.None);
-                ticketprefix = strSplit[0].ToString();
-                dateformat = strSplit[1].ToString();
+                ticketprefix = strSplit[0];
+                dateformat = strSplit[1];
             }
 
                 var resp = functionClassObj.GetTemplate(queue, "Open");
                 var subject = resp.Item1;
                 var EmailBody = resp.Item2;
                 var SMSBody = resp.Item3;
-                _ = resp.Item4;
-                _ = resp.Item5;
-                _ = resp.Item6;
 
                 HappyCode = NewHappyCode();
 
@@ -950,8 +944,8 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                         return;
                     }
                     string[] strSplit = dateformat.Split(new[] { "##" }, StringSplitOptions.None);
-                    ticketprefix = strSplit[0].ToString();
-                    dateformat = strSplit[1].ToString();
+                    ticketprefix = strSplit[0];
+                    dateformat = strSplit[1];
                 }
                 else
                 {
@@ -964,17 +958,14 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                         return;
                     }
                     string[] strSplit = dateformat.Split(new[] { "##" }, StringSplitOptions.None);
-                    ticketprefix = strSplit[0].ToString();
-                    dateformat = strSplit[1].ToString();
+                    ticketprefix = strSplit[0];
+                    dateformat = strSplit[1];
                 }
 
                 var resp = functionClassObj.GetTemplate(queue, "Open");
                 var subject = resp.Item1;
                 var EmailBody = resp.Item2;
                 var SMSBody = resp.Item3;
-                _ = resp.Item4;
-                _ = resp.Item5;
-                _ = resp.Item6;
 
                 HappyCode = NewHappyCode();
 
@@ -1051,7 +1042,6 @@ public partial class API_API : MyDataPage, IRequiresSessionState
     public async Task<string> AlertToManger(string PhoneNo, string SMSBody,string SMS_API)
     {
         string[] PhoneNoArry;
-        bool onlyemail = true;
 
         try
         {
