@@ -980,7 +980,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
 
                 ticketid = @"[#" + ticketprefix + "" + DateTime.Now.ToString(dateformat) + "-" + NewTicketId + "]";
 
-                var resultQuery = DateTime.Now.ToString(dateformat) + NewTicketId;  //Without [#  ] 
+                var resultTicketId = DateTime.Now.ToString(dateformat) + NewTicketId;  //Without [#  ] 
 
                 #region Send Mail
                 var Conbody = Content;
@@ -1027,7 +1027,7 @@ public partial class API_API : MyDataPage, IRequiresSessionState
                                             N'" + HttpContext.Current.Server.HtmlEncode(SMSBody) + "', '" + functionClassObj.StringToInt(category_id) + "',NULL, '" + functionClassObj.StringToInt(Status_id) + "',NULL, '" + functionClassObj.StringToInt(queue) + @"',
                                             '" + Agentid + "','" + Emailtatus + "','" + SMSStatus + "',0,0,'" + EmailMessId1 + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + NewTicketId + "','" + Agentid + "','Manual Reply','Auto Reply Manual' ");
                 }
-                _Response = resultQuery;
+                _Response = resultTicketId;
                 Response.Write(_Response);
 
             }
