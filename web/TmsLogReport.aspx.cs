@@ -15,7 +15,7 @@ public partial class TmsLogReport : MyDataPage, System.Web.SessionState.IRequire
 
         if (Request.QueryString["TKT"] != null)
         {
-            ticketid = Convert.ToString(Request.QueryString["TKT"]);
+            ticketid = Request.QueryString["TKT"];
 
             _mastertable.Value = "Ticket_Master";
             _logtable.Value = "conversation_master";
