@@ -23,7 +23,7 @@ public partial class ShiftMaster : MyDataPage
             // Page sizes come from a comma-separated list in the first Company_Setup row. The
             // first entry is the default, and each entry must parse as an integer for
             // SearchRecords.
-            ddlpagesize.DataSource = Array.ConvertAll(FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(','), s => (s));
+            ddlpagesize.DataSource = FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(',');
             ddlpagesize.DataBind();
 
             SearchRecords(1);
