@@ -468,11 +468,11 @@ public partial class ShiftMaster : MyDataPage
       ref sortExpression);
 
         string direction = sortDirection == SortDirection.Ascending ? "ASC" : "DESC";
-        DataView dvsalesheet = new DataView((DataTable)this.ViewState["sortingdata"]);
+        DataView dataView = new DataView((DataTable)this.ViewState["sortingdata"]);
         // The sort expression comes from the grid column, so it must name a column that the search
         // query selects.
-        dvsalesheet.Sort = e.SortExpression + " " + direction;
-        GvSearchRecord.DataSource = dvsalesheet;
+        dataView.Sort = e.SortExpression + " " + direction;
+        GvSearchRecord.DataSource = dataView;
         GvSearchRecord.DataBind();
 
     }
