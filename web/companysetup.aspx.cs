@@ -78,9 +78,8 @@ public class Companysetup : MyDataPage
                     return;
                 }
 
-                string prefix = txtprefix.Text;
-                string f = "";
-                if (prefix.Split(new string[] { "##" }, StringSplitOptions.None).Length != 2)
+                string logoPath = "";
+                if (txtprefix.Text.Split(new string[] { "##" }, StringSplitOptions.None).Length != 2)
                 {
                     Master.ErrorMessage("Ticket Prefix is incorrect ");
                     return;
@@ -113,12 +112,12 @@ public class Companysetup : MyDataPage
 
                 if (FileUpload1.HasFile)
                 {
-                    f = "~/Images/logo.png";
-                    if (File.Exists(f))
+                    logoPath = "~/Images/logo.png";
+                    if (File.Exists(logoPath))
                     {
-                        File.Delete(f);
+                        File.Delete(logoPath);
                     }
-                    FileUpload1.SaveAs(Server.MapPath(f));
+                    FileUpload1.SaveAs(Server.MapPath(logoPath));
                 }
                 else
                 {
@@ -200,7 +199,7 @@ public class Companysetup : MyDataPage
         }
         catch (Exception exp)
         {
-            Master.ErrorMessage(exp.Message.ToString());
+            Master.ErrorMessage(exp.Message);
         }
     }
 }
