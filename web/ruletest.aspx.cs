@@ -31,7 +31,6 @@ public class RuleTest : MyDataPage, IRequiresSessionState
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        bool isPostback = base.IsPostBack;
     }
     protected void CheckRules(string TicketId)
     {
@@ -274,13 +273,13 @@ public class RuleTest : MyDataPage, IRequiresSessionState
         FunctionClassObj.ExecuteCommand("update Ticket_Master set priority_id='" + SqlText(PriorityId) + "' where ticket_unique_id='" + SqlText(TicketId) + "'");
         // The log is attributed to the session user; Convert.ToString turns a missing session
         // value into an empty string.
-        AddTicketActionLog(TicketId.ToString(), Convert.ToString(Session["user_id"]), "Priority Change", "Priority Change using Rules");
+        AddTicketActionLog(TicketId, Convert.ToString(Session["user_id"]), "Priority Change", "Priority Change using Rules");
     }
 
     private void SetStatus(string TicketId, string StatusId, DataTable dtDetails)
     {
         FunctionClassObj.ExecuteCommand("update Ticket_Master set status_id='" + SqlText(StatusId) + "' where ticket_unique_id='" + SqlText(TicketId) + "'");
-        AddTicketActionLog(TicketId.ToString(), Convert.ToString(Session["user_id"]), "Status Change", "Status Change using Rules");
+        AddTicketActionLog(TicketId, Convert.ToString(Session["user_id"]), "Status Change", "Status Change using Rules");
     }
 
     private void AssignedTo(string TicketId, string AssignedId, DataTable dtDetails)
@@ -292,7 +291,7 @@ public class RuleTest : MyDataPage, IRequiresSessionState
         // acts as the assigner here, not the session user.
         FunctionClassObj.ExecuteCommand("update Ticket_Master set assigned_to='" + SqlText(AssignedId) + "',assigned_by='0',isassigned=1,assigned_on=getdate() where ticket_unique_id='" + SqlText(TicketId) + "'");
         FunctionClassObj.ExecuteCommand("insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn) values(" + SqlNumber(TicketId) + ",0," + SqlNumber(AssignedId) + "," + SqlNumber(lastAssigned) + ",getdate())");
-        AddTicketActionLog(TicketId.ToString(), Convert.ToString(Session["user_id"]), "Assigned to " + AssignedId, "Ticket Assigned to " + AssignedId);
+        AddTicketActionLog(TicketId, Convert.ToString(Session["user_id"]), "Assigned to " + AssignedId, "Ticket Assigned to " + AssignedId);
     }
 
     private void MoveToJunk(string TicketId, DataTable dtDetails)
@@ -300,7 +299,7 @@ public class RuleTest : MyDataPage, IRequiresSessionState
         // The stored procedure does the move; only the log entry is written here, with user id
         // "0".
         FunctionClassObj.ExecuteCommand("EXEC SP_Move_Inbox_to_Junk " + SqlNumber(TicketId));
-        AddTicketActionLog(TicketId.ToString(), "0", "InboxToJunk", "Move Inbox to Junk using Rules");
+        AddTicketActionLog(TicketId, "0", "InboxToJunk", "Move Inbox to Junk using Rules");
 
     }
 
@@ -318,14 +317,14 @@ public class RuleTest : MyDataPage, IRequiresSessionState
             FunctionClassObj.ExecuteCommand("delete from Ticket_Master where ticket_unique_id=" + ticketNumber);
             FunctionClassObj.ExecuteCommand("delete from conversation_attachements where conversation_id in (select conversation_id from conversation_master where ticket_unique_id =" + ticketNumber + ")");
             FunctionClassObj.ExecuteCommand("delete from conversation_master where ticket_unique_id =" + ticketNumber);
-            AddTicketActionLog(TicketId.ToString(), "0", "Delete Ticket", "Delete Ticket from Inbox");
+            AddTicketActionLog(TicketId, "0", "Delete Ticket", "Delete Ticket from Inbox");
         }
         else if (FunctionClassObj.ExecuteScalar("if exists(select * from Junk_Ticket_Master where ticket_unique_id=" + ticketNumber + ")" + "select 1 else select 0") == 1)
         {
             FunctionClassObj.ExecuteCommand("delete from Junk_Ticket_Master where ticket_unique_id=" + ticketNumber);
             FunctionClassObj.ExecuteCommand("delete from Junk_conversation_attachements where conversation_id in (select conversation_id from Junk_conversation_master where ticket_unique_id =" + ticketNumber + ")");
             FunctionClassObj.ExecuteCommand("delete from Junk_conversation_master where ticket_unique_id =" + ticketNumber);
-            AddTicketActionLog(TicketId.ToString(), "0", "Delete Ticket", "Delete Ticket from junk");
+            AddTicketActionLog(TicketId, "0", "Delete Ticket", "Delete Ticket from junk");
         }
     }
 
