@@ -136,7 +136,7 @@ public class FunciotnClass
     }
     public DataSet GetDataSet(string sqlString, params SqlParameter[] parameters)
     {
-        DataSet dt = new DataSet();
+        DataSet ds = new DataSet();
         OpenConnection();
         SqlDataAdapter sqlAdapt = new SqlDataAdapter(sqlString, con);
         sqlAdapt.SelectCommand.Parameters.AddRange(parameters);
@@ -148,7 +148,7 @@ public class FunciotnClass
                 IPAddress = myDataPage.MyIPAddress();
                 UniqueQueryId++;
             }
-            sqlAdapt.Fill(dt);
+            sqlAdapt.Fill(ds);
         }
         catch (SqlException e)
         {
@@ -165,7 +165,7 @@ public class FunciotnClass
             sqlAdapt.Dispose();
             CloseConnection();
         }
-        return dt;
+        return ds;
     }
     public DataTable GetDataMySql(string sqlString)
     {
@@ -226,13 +226,13 @@ public class FunciotnClass
     /// </summary>
     public int ExecuteCommand(string sqlString, params SqlParameter[] parameters)
     {
-        int returnString = -1;
+        int returnValue = -1;
 
-        bool blnDeadLock = false;
+        bool blnCompleted = false;
 
         Random random = new Random();
 
-        while (blnDeadLock == false)
+        while (blnCompleted == false)
         {
 
             try
@@ -247,8 +247,8 @@ public class FunciotnClass
                     IPAddress = myDataPage.MyIPAddress();
                     UniqueQueryId++;
                 }
-                returnString = Convert.ToInt32(command.ExecuteNonQuery());
-                blnDeadLock = true;
+                returnValue = Convert.ToInt32(command.ExecuteNonQuery());
+                blnCompleted = true;
             }
             catch (SqlException e)
             {
@@ -273,18 +273,18 @@ public class FunciotnClass
                 CloseConnection();
             }
         }
-        return returnString;
+        return returnValue;
     }
     public int ExecuteScalar(string sqlString, params SqlParameter[] parameters)
     {
 
-        int returnString = -1;
+        int returnValue = -1;
 
-        bool blnDeadLock = false;
+        bool blnCompleted = false;
 
         Random random = new Random();
 
-        while (blnDeadLock == false)
+        while (blnCompleted == false)
         {
 
             try
@@ -300,8 +300,8 @@ public class FunciotnClass
                     IPAddress = myDataPage.MyIPAddress();
                     UniqueQueryId++;
                 }
-                returnString = Convert.ToInt32(command.ExecuteScalar());
-                blnDeadLock = true;
+                returnValue = Convert.ToInt32(command.ExecuteScalar());
+                blnCompleted = true;
             }
             catch (SqlException e)
             {
@@ -325,14 +325,14 @@ public class FunciotnClass
                 CloseConnection();
             }
         }
-        return returnString;
+        return returnValue;
     }
     public string ExecuteScalarString(string sqlString, params SqlParameter[] parameters)
     {
         string returnString = null;
-        bool blnDeadLock = false;
+        bool blnCompleted = false;
         Random random = new Random();
-        while (blnDeadLock == false)
+        while (blnCompleted == false)
         {
             try
             {
@@ -347,7 +347,7 @@ public class FunciotnClass
                     UniqueQueryId++;
                 }
                 returnString = Convert.ToString(command.ExecuteScalar());
-                blnDeadLock = true;
+                blnCompleted = true;
             }
             catch (SqlException e)
             {
@@ -393,9 +393,9 @@ public class FunciotnClass
     public string DateToMDY(string dt)
     {
         string[] s = dt.Split('/');
-        string ss = dt.Replace('/', ' ');
+        string withoutSlashes = dt.Replace('/', ' ');
 
-        if (ss.Trim() == "")
+        if (withoutSlashes.Trim() == "")
             return "";
         return s[1] + "/" + s[0] + "/" + s[2];
     }
@@ -498,13 +498,13 @@ public class FunciotnClass
     /// <summary>
     /// Summary for String Functions
     /// </summary>
-    public string SubString(string str, int nStartPos, int nEndPos)
+    public string SubString(string str, int nStartPos, int nLength)
     {
         if (nStartPos > str.Length - 1)
             return "";
-        if (nStartPos + nEndPos > str.Length)
+        if (nStartPos + nLength > str.Length)
             return str.Substring(nStartPos);
-        return (str.Substring(nStartPos, nEndPos));
+        return (str.Substring(nStartPos, nLength));
 
     }
 
@@ -684,9 +684,9 @@ public class FunciotnClass
             col = Color.White;
         return col;
     }
-    public int HexToInt(string intValue)
+    public int HexToInt(string hexValue)
     {
-        return int.Parse(intValue, System.Globalization.NumberStyles.AllowHexSpecifier);
+        return int.Parse(hexValue, System.Globalization.NumberStyles.AllowHexSpecifier);
     }
     public string CharSlNo(int value, int length)
     {
@@ -978,94 +978,94 @@ public class FunciotnClass
     /// <summary>
     /// Method To Bind DropDown
     /// </summary>
-    public void BindDropDown(ref DropDownList templist, string sql)
+    public void BindDropDown(ref DropDownList dropDownList, string sql)
     {
 
-        templist.Items.Clear();
-        DataTable templateobj = GetData(sql);
-        templist.DataSource = templateobj;
-        if (templateobj.Rows.Count > 0)
+        dropDownList.Items.Clear();
+        DataTable dt = GetData(sql);
+        dropDownList.DataSource = dt;
+        if (dt.Rows.Count > 0)
         {
-            templist.DataValueField = templateobj.Columns[0].ToString();
-            templist.DataTextField = templateobj.Columns[1].ToString();
-            templist.DataBind();
+            dropDownList.DataValueField = dt.Columns[0].ToString();
+            dropDownList.DataTextField = dt.Columns[1].ToString();
+            dropDownList.DataBind();
 
-            templist.Items.Insert(0, "");
-            templist.Items[0].Value = "0";
-            templist.SelectedItem.Text = "";
+            dropDownList.Items.Insert(0, "");
+            dropDownList.Items[0].Value = "0";
+            dropDownList.SelectedItem.Text = "";
         }
         else
         {
-            templist.Items.Clear();
-            templist.Items.Insert(0, "");
-            templist.Items[0].Value = "0";
-            templist.SelectedItem.Text = "";
+            dropDownList.Items.Clear();
+            dropDownList.Items.Insert(0, "");
+            dropDownList.Items[0].Value = "0";
+            dropDownList.SelectedItem.Text = "";
         }
     }
-    public void BindDropDownMySql(ref DropDownList templist, string sql)
+    public void BindDropDownMySql(ref DropDownList dropDownList, string sql)
     {
-        templist.Items.Clear();
-        DataTable templateobj = GetDataMySql(sql);
-        templist.DataSource = templateobj;
+        dropDownList.Items.Clear();
+        DataTable dt = GetDataMySql(sql);
+        dropDownList.DataSource = dt;
 
-        if (templateobj.Rows.Count > 0)
+        if (dt.Rows.Count > 0)
         {
-            templist.DataValueField = templateobj.Columns[0].ToString();
-            templist.DataTextField = templateobj.Columns[1].ToString();
-            templist.DataBind();
+            dropDownList.DataValueField = dt.Columns[0].ToString();
+            dropDownList.DataTextField = dt.Columns[1].ToString();
+            dropDownList.DataBind();
 
-            templist.Items.Insert(0, "");
-            templist.Items[0].Value = "0";
-            templist.SelectedItem.Text = "";
+            dropDownList.Items.Insert(0, "");
+            dropDownList.Items[0].Value = "0";
+            dropDownList.SelectedItem.Text = "";
         }
         else
         {
-            templist.Items.Clear();
-            templist.Items.Insert(0, "");
-            templist.Items[0].Value = "0";
-            templist.SelectedItem.Text = "";
+            dropDownList.Items.Clear();
+            dropDownList.Items.Insert(0, "");
+            dropDownList.Items[0].Value = "0";
+            dropDownList.SelectedItem.Text = "";
         }
     }
     /// <summary>
     /// Method To select DropDown
     /// </summary>
-    public void SelectDropDown(ref DropDownList tempList, string Value)
+    public void SelectDropDown(ref DropDownList dropDownList, string Value)
     {
-        for (int i = 0; i < tempList.Items.Count; i++)
+        for (int i = 0; i < dropDownList.Items.Count; i++)
         {
-            if (tempList.Items[i].Value.ToLower().Trim() == Value.ToLower().Trim())
+            if (dropDownList.Items[i].Value.ToLower().Trim() == Value.ToLower().Trim())
             {
-                tempList.SelectedValue = Value;
+                dropDownList.SelectedValue = Value;
                 return;
             }
             else
             {
-                tempList.SelectedIndex = 0;
+                dropDownList.SelectedIndex = 0;
             }
         }
     }
     /// <summary>
     /// Method To Bind ListBox
     /// </summary>
-    public void BindListBox(ref ListBox templist, string sql)
+    public void BindListBox(ref ListBox listBox, string sql)
     {
-        templist.Items.Clear();
-        DataTable templateobj = GetData(sql);
-        templist.DataSource = templateobj;
-        if (templateobj.Rows.Count > 0)
+        listBox.Items.Clear();
+        DataTable dt = GetData(sql);
+        listBox.DataSource = dt;
+        if (dt.Rows.Count > 0)
         {
-            templist.DataValueField = templateobj.Columns[0].ToString();
-            templist.DataTextField = templateobj.Columns[1].ToString();
-            templist.DataBind();
+            listBox.DataValueField = dt.Columns[0].ToString();
+            listBox.DataTextField = dt.Columns[1].ToString();
+            listBox.DataBind();
 
-            templist.Items.Insert(0, "");
-            templist.Items[0].Value = "--Select--";
+            listBox.Items.Insert(0, "");
+            listBox.Items[0].Value = "--Select--";
         }
         else
         {
-            templist.Items.Clear();
-            templist.Items.Insert(0, "");
-            templist.Items[0].Value = "--Select--";
+            listBox.Items.Clear();
+            listBox.Items.Insert(0, "");
+            listBox.Items[0].Value = "--Select--";
         }
     }
     //------------------------------------------------
@@ -1679,10 +1679,10 @@ public class FunciotnClass
             output = "PE";
         }
 
-        int retTempval = this.ExecuteScalar("SELECT IsNull(MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))),0) GrCode FROM " + strTableName + " WHERE Beha = '" + strBehaviour + "'");
-        if (retTempval > 0)
+        int maxCodeNo = this.ExecuteScalar("SELECT IsNull(MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))),0) GrCode FROM " + strTableName + " WHERE Beha = '" + strBehaviour + "'");
+        if (maxCodeNo > 0)
         {
-            return output + (Convert.ToInt32(retTempval) + 1).ToString();
+            return output + (Convert.ToInt32(maxCodeNo) + 1).ToString();
         }
         else
         {
@@ -1721,10 +1721,10 @@ public class FunciotnClass
         }
 
 
-        int retTempval = this.ExecuteScalar("SELECT IsNull(MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))),0) GrCode FROM " + strTableName + " WHERE AAC_No Like '" + output + "%'");
-        if (retTempval > 0)
+        int maxCodeNo = this.ExecuteScalar("SELECT IsNull(MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))),0) GrCode FROM " + strTableName + " WHERE AAC_No Like '" + output + "%'");
+        if (maxCodeNo > 0)
         {
-            return output + (Convert.ToInt32(retTempval) + 1).ToString();
+            return output + (Convert.ToInt32(maxCodeNo) + 1).ToString();
         }
         else
         {
@@ -1941,9 +1941,9 @@ public class FunciotnClass
 
             if (ActionName == "User_Right")
             {
-                string[] temparraystrng = whereClause.Split('.');
+                string[] urlParts = whereClause.Split('.');
 
-                if (temparraystrng.Length == 1)
+                if (urlParts.Length == 1)
                 {
                     whereClause = whereClause + ".aspx";
                 }
@@ -2090,8 +2090,8 @@ public class FunciotnClass
         try
         {
 
-            string temPath = ConfigurationManager.AppSettings["LogFolder"].ToString();
-            string path = HttpContext.Current.Server.MapPath(temPath).Replace(@"\WebService", "");
+            string logFolder = ConfigurationManager.AppSettings["LogFolder"].ToString();
+            string path = HttpContext.Current.Server.MapPath(logFolder).Replace(@"\WebService", "");
             if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
@@ -2279,7 +2279,7 @@ public class FunciotnClass
                 return false;
         }
     }
-    public string ReplaceTemplateContent(string Template, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode ,string item1,string item2, string item3)
+    public string ReplaceTemplateContent(string Template, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode ,string queueEmailId,string agentMobile, string item3)
     {
         string output = System.Web.HttpContext.Current.Server.HtmlDecode(Template);
         output = output.Replace("##ticketid##", ticketid);
@@ -2296,8 +2296,8 @@ public class FunciotnClass
         output = output.Replace("##cc##", cc);
         output = output.Replace("##from##", from);
         output = output.Replace("##HappyCode##", HappyCode);
-        output = output.Replace("##Queue_EmailID##", item1);
-        output = output.Replace("##Agent_Mobile##", item2);
+        output = output.Replace("##Queue_EmailID##", queueEmailId);
+        output = output.Replace("##Agent_Mobile##", agentMobile);
         return output;
     }
     public virtual bool SaveXmlFile(string Content, string To, string CC, string Subject, string From, string Uid, string date)
@@ -2383,7 +2383,7 @@ public class FunciotnClass
 
         }
 
-        public virtual Tuple<string, string, string, string, string, string> GetTemplateAndReplaceContent(string Queueid, string Action, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode,string item1, string item2, string item3)
+        public virtual Tuple<string, string, string, string, string, string> GetTemplateAndReplaceContent(string Queueid, string Action, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode,string queueEmailId, string agentMobile, string item3)
         {
             try
             {
@@ -2411,7 +2411,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode,item1,item2,item3),
+                                                                                        HappyCode,queueEmailId,agentMobile,item3),
                                                                    ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["template_body"].ToString()),
                                                                                            ticketid,
                                                                                            Mobile,
@@ -2426,7 +2426,7 @@ public class FunciotnClass
                                                                                            from,
                                                                                            to,
                                                                                            cc,
-                                                                                           HappyCode,item1,item2,item3),
+                                                                                           HappyCode,queueEmailId,agentMobile,item3),
                                                                     ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["sms_template_body"].ToString()),
                                                                                             ticketid,
                                                                                             Mobile,
@@ -2441,7 +2441,7 @@ public class FunciotnClass
                                                                                         from, 
                                                                                         to, 
                                                                                         cc,
-                                                                                            HappyCode, item1, item2, item3),
+                                                                                            HappyCode, queueEmailId, agentMobile, item3),
                                                                     ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["email_subject_user"].ToString()),
                                                                                          ticketid,
                                                                                          Mobile,
@@ -2456,7 +2456,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode, item1, item2, item3),
+                                                                                        HappyCode, queueEmailId, agentMobile, item3),
                                                                      ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["template_body_user"].ToString()),
                                                                                             ticketid,
                                                                                             Mobile,
@@ -2471,7 +2471,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode, item1, item2, item3),
+                                                                                        HappyCode, queueEmailId, agentMobile, item3),
                                                                     ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["sms_template_body_user"].ToString()),
                                                                                             ticketid,
                                                                                             Mobile,
@@ -2486,7 +2486,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode, item1, item2, item3)
+                                                                                        HappyCode, queueEmailId, agentMobile, item3)
                                                                             );
                 }
                 else
@@ -2591,14 +2591,14 @@ public class FunciotnClass
                 {
                     //Save email template in conversation
                     string newEmailUnique = GenerateFilename();
-                    string cc = ds.Tables[1].Rows[0]["From"].ToString().Replace("," + ds.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(',');
+                    string from = ds.Tables[1].Rows[0]["From"].ToString().Replace("," + ds.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(',');
                     string to = ds.Tables[1].Rows[0]["to"].ToString().Replace("," + ds.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(ds.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(',');
                     SaveXmlFile(EmailBody, ds.Tables[1].Rows[0]["to"].ToString(), ds.Tables[1].Rows[0]["cc"].ToString(), Subject, ds.Tables[1].Rows[0]["from"].ToString(), newEmailUnique, DateTime.Now.ToString("yyyyMMdd"));
                     sSql = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" + newEmailUnique + "',GETDATE(),'Status Changed',@ticketid,@ticket_id,@phone_no,'" + ds.Tables[1].Rows[0]["send_account_id"].ToString() + "',@email_id,@to,@cc,@bcc,@subject,'" + ds.Tables[1].Rows[0]["category_id"].ToString() + "','" + ds.Tables[1].Rows[0]["subcategory_id"].ToString() + "','" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','" + ds.Tables[1].Rows[0]["priority_id"].ToString() + "','" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "',@user,'" + EmailCustomermmEmaiStatus + "',0,0,@sms,'" + EmailCustomerSmsStatus + "','" + UniqueId + "'); select SCOPE_IDENTITY();";//EMAIL Template-Customer   
                     sSql += " EXEC DBO.USP_INS_TICKET_LOG @ticketid,@user,'" + ds.Tables[1].Rows[0]["status_id"].ToString() + "','Status change' ";
                     ExecuteScalarString(sSql, new SqlParameter("@ticketid", Ticketid), new SqlParameter("@user", loginUserId), new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()),
                         new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()), new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()),
-                        new SqlParameter("@to", cc + (string.IsNullOrEmpty(to) ? "" : "," + to)), new SqlParameter("@cc", ds.Tables[1].Rows[0]["cc"].ToString()), new SqlParameter("@bcc", ds.Tables[1].Rows[0]["bcc"].ToString()),
+                        new SqlParameter("@to", from + (string.IsNullOrEmpty(to) ? "" : "," + to)), new SqlParameter("@cc", ds.Tables[1].Rows[0]["cc"].ToString()), new SqlParameter("@bcc", ds.Tables[1].Rows[0]["bcc"].ToString()),
                         new SqlParameter("@subject", Subject), new SqlParameter("@sms", SmsBodyCustomer));//Inserting into Conversation Master
                 }
                 EmailCustomermmEmaiStatus = "none";
@@ -2844,17 +2844,17 @@ public class FunciotnClass
         public string GenerateToken(string username, string password,string ip, string userid)
         {
         var time=DateTime.UtcNow;
-        var today = time.ToString("yyyyMMddHHmmssffff");
-        string toSign = String.Join(":", username, ip, userid, today);
+        var timeStamp = time.ToString("yyyyMMddHHmmssffff");
+        string toSign = String.Join(":", username, ip, userid, timeStamp);
 
         string hash =""; string signToken = "";
-            using (HMAC token = HMAC.Create(_alg))
+            using (HMAC hmac = HMAC.Create(_alg))
             {
-                token.Key = Encoding.UTF8.GetBytes(GetHashedPassword(password));
+                hmac.Key = Encoding.UTF8.GetBytes(GetHashedPassword(password));
                 var utf8Bytes = Encoding.UTF8.GetBytes(toSign);
-                token.ComputeHash(utf8Bytes);
-                hash = Convert.ToBase64String(token.Hash);
-                signToken = String.Join(":", username, ip, userid, today.ToString());
+                hmac.ComputeHash(utf8Bytes);
+                hash = Convert.ToBase64String(hmac.Hash);
+                signToken = String.Join(":", username, ip, userid, timeStamp.ToString());
             }
 
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(String.Join(":" , hash, signToken)));
@@ -2886,7 +2886,7 @@ public class FunciotnClass
     public Tuple<bool, string, string, string> IsTokenValid(string token)
     {
         string username, userid, ip, time;
-        bool tokenExpiredFlag = false;
+        bool tokenValidFlag = false;
         username = ""; userid = ""; ip = ""; time = "";
         try
         {
@@ -2916,20 +2916,20 @@ public class FunciotnClass
                 if (!blnTimeExpired && blnSigned)
                 {
                     DataLayer dbobject = new DataLayer();
-                    SqlParameter[] paramValue2 = new SqlParameter[]
+                    SqlParameter[] paramValue = new SqlParameter[]
                             {                   
                                                 new SqlParameter("@USER_ID",SqlDbType.Int ){ Value = userid.ToString() },
                            new SqlParameter("@deviceid", SqlDbType.VarChar,200){ Value = ip.ToString() },
                                                 new SqlParameter("@result", SqlDbType.VarChar, 200){ Direction = ParameterDirection.Output },
                             };
-                    string sOUTPUT = dbobject.ExecuteInsertQuery("[API_USERID_EXISTS]", paramValue2);
+                    string sOUTPUT = dbobject.ExecuteInsertQuery("[API_USERID_EXISTS]", paramValue);
                     if (sOUTPUT == "101")
                     {
-                        tokenExpiredFlag = true;
+                        tokenValidFlag = true;
                     }
                     else
                     {
-                        tokenExpiredFlag = false;
+                        tokenValidFlag = false;
                     }
                 }
 
@@ -2938,7 +2938,7 @@ public class FunciotnClass
         catch (Exception)
         {
         }
-        return Tuple.Create(tokenExpiredFlag,username, userid, ip);
+        return Tuple.Create(tokenValidFlag,username, userid, ip);
         
     }
     public System.Threading.Tasks.Task SendNotificationFromFirebaseCloud(string Server_key, string Sender_Id, string Device_Id,string ticketid)
