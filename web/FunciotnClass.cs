@@ -247,7 +247,7 @@ public class FunciotnClass
                     IPAddress = myDataPage.MyIPAddress();
                     UniqueQueryId++;
                 }
-                returnValue = Convert.ToInt32(command.ExecuteNonQuery());
+                returnValue = command.ExecuteNonQuery();
                 blnCompleted = true;
             }
             catch (SqlException e)
@@ -439,7 +439,6 @@ public class FunciotnClass
             dt = dt.Substring(0, dt.IndexOf(" "));
 
         string[] s = dt.Split('/');
-        string ss = dt.Replace('/', ' ');
         return s[1] + "/" + s[0] + "/" + s[2];
     }
     public string DateToMDYDateTime(string dt)
@@ -449,7 +448,6 @@ public class FunciotnClass
             dt = dt.Substring(0, 18);
 
         string[] s = dt.Split('/');
-        string ss = dt.Replace('/', ' ');
         return s[1] + "/" + s[0] + "/" + s[2];
     }
     public bool IsDate(string sDate)
@@ -841,14 +839,12 @@ public class FunciotnClass
                     case "System.DateTime":
                         if (value == "")
                         {
-                            System.Data.SqlTypes.SqlDateTime DBNull_Value = System.Data.SqlTypes.SqlDateTime.Null;
-                            strOutput = DBNull_Value.ToString();
+                            strOutput = System.Data.SqlTypes.SqlDateTime.Null.ToString();
                         }
                         else
                         {
-                            string DBNull_Value = "'";
                             DateTime DBDateTime_Value = DateTime.Parse(value);
-                            strOutput = DBNull_Value + DBDateTime_Value.ToString("MM/dd/yyyy") + "'";
+                            strOutput = "'" + DBDateTime_Value.ToString("MM/dd/yyyy") + "'";
                         }
                         break;
                     default:
@@ -1682,7 +1678,7 @@ public class FunciotnClass
         int maxCodeNo = this.ExecuteScalar("SELECT IsNull(MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))),0) GrCode FROM " + strTableName + " WHERE Beha = '" + strBehaviour + "'");
         if (maxCodeNo > 0)
         {
-            return output + (Convert.ToInt32(maxCodeNo) + 1).ToString();
+            return output + (maxCodeNo + 1).ToString();
         }
         else
         {
@@ -1724,7 +1720,7 @@ public class FunciotnClass
         int maxCodeNo = this.ExecuteScalar("SELECT IsNull(MAX(CONVERT(Int,(SUBSTRING(" + strFieldName + ",3,5)))),0) GrCode FROM " + strTableName + " WHERE AAC_No Like '" + output + "%'");
         if (maxCodeNo > 0)
         {
-            return output + (Convert.ToInt32(maxCodeNo) + 1).ToString();
+            return output + (maxCodeNo + 1).ToString();
         }
         else
         {
@@ -1948,7 +1944,7 @@ public class FunciotnClass
                     whereClause = whereClause + ".aspx";
                 }
 
-                var data = JsonConvert.DeserializeObject<List<Cls_UserRight>>((arrString[0].Split('=')[1]).ToString());
+                var data = JsonConvert.DeserializeObject<List<Cls_UserRight>>(arrString[0].Split('=')[1]);
 
                 if (ActionType.ToLower() == "exportto_excel")
                 {
@@ -1982,7 +1978,7 @@ public class FunciotnClass
             }
             else if (ActionName == "Action_Right")
             {
-                var data = JsonConvert.DeserializeObject<List<Cls_ActionRight>>((arrString[2].Split('=')[1]).ToString());
+                var data = JsonConvert.DeserializeObject<List<Cls_ActionRight>>(arrString[2].Split('=')[1]);
 
                 return data.FindAll(x => x.name.ToLower() == whereClause.ToLower())[0].action_view;
 
@@ -2147,7 +2143,6 @@ public class FunciotnClass
                 catch (Exception)
                 {
                 }
-                string NewTickUniqueId = string.Empty;
                 string sSql = @" BEGIN TRANSACTION [Tran1]  BEGIN TRY  IF OBJECT_ID('tempdb..#TEMP') IS NOT NULL DROP TABLE #TEMP  IF OBJECT_ID('tempdb..#ConvTemp') IS NOT NULL DROP TABLE #ConvTemp  SELECT ROW_NUMBER() OVER(PARTITION BY ticket_unique_id ORDER BY conversation_id) ROW,conversation_id,email_message_id,xml_file_name,[subject],ticket_unique_id INTO #ConvTemp  FROM conversation_master a WITH(NOLOCK,INDEX(conversation_master_ticket_unique_id)) JOIN" +
                 @"[dbo].[Split] (@ticket_unique_id,',') F ON a.ticket_unique_id = F.Data" +
                 @"  DELETE FROM #ConvTemp WHERE ROW !=1" +
@@ -2540,7 +2535,7 @@ public class FunciotnClass
                 for (int iRow = 0; iRow < ds.Tables[0].Rows.Count; iRow++)
                 {
                     Chilkat.Email email = new Chilkat.Email();
-                    bool success = email.LoadXml(path + "//" + ds.Tables[0].Rows[iRow]["date"].ToString() + "//" + ds.Tables[0].Rows[iRow]["email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml");
+                    email.LoadXml(path + "//" + ds.Tables[0].Rows[iRow]["date"].ToString() + "//" + ds.Tables[0].Rows[iRow]["email_message_id"].ToString().Replace("<", "").Replace(">", "") + ".xml");
 
                     HtmlEmailBody.Append("<br/><span style='font-size:13px;font-family:tahoma;'> -----------------------------Original Message-------------------------------</span></br>");
                     HtmlEmailBody.Append("<span style='font-size:13px;font-family:tahoma;font-weight:bold'>Subject : " + ds.Tables[0].Rows[iRow]["subject"].ToString() + "</span></br>");
@@ -2854,7 +2849,7 @@ public class FunciotnClass
                 var utf8Bytes = Encoding.UTF8.GetBytes(toSign);
                 hmac.ComputeHash(utf8Bytes);
                 hash = Convert.ToBase64String(hmac.Hash);
-                signToken = String.Join(":", username, ip, userid, timeStamp.ToString());
+                signToken = String.Join(":", username, ip, userid, timeStamp);
             }
 
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(String.Join(":" , hash, signToken)));
@@ -2918,8 +2913,8 @@ public class FunciotnClass
                     DataLayer dbobject = new DataLayer();
                     SqlParameter[] paramValue = new SqlParameter[]
                             {                   
-                                                new SqlParameter("@USER_ID",SqlDbType.Int ){ Value = userid.ToString() },
-                           new SqlParameter("@deviceid", SqlDbType.VarChar,200){ Value = ip.ToString() },
+                                                new SqlParameter("@USER_ID",SqlDbType.Int ){ Value = userid },
+                           new SqlParameter("@deviceid", SqlDbType.VarChar,200){ Value = ip },
                                                 new SqlParameter("@result", SqlDbType.VarChar, 200){ Direction = ParameterDirection.Output },
                             };
                     string sOUTPUT = dbobject.ExecuteInsertQuery("[API_USERID_EXISTS]", paramValue);
@@ -2947,17 +2942,14 @@ public class FunciotnClass
         {
             try
             {
-                var applicationID = Server_key;
-
-                var senderId = Sender_Id;
 
                 WebRequest tRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["PushServiceUrl"]);
 
                 tRequest.ContentType = "application/json";
 
-                tRequest.Headers.Add(HttpRequestHeader.Authorization, "key=" + applicationID);
+                tRequest.Headers.Add(HttpRequestHeader.Authorization, "key=" + Server_key);
 
-                tRequest.Headers.Add(string.Format("Sender: id={0}", senderId));
+                tRequest.Headers.Add(string.Format("Sender: id={0}", Sender_Id));
 
                 tRequest.Method = "POST";
 
@@ -2975,15 +2967,14 @@ public class FunciotnClass
                 using (var reader = new StreamReader(tResponse.GetResponseStream()))
                 {
 
-                    var json1 = reader.ReadToEnd();
+                    reader.ReadToEnd();
                 }
 
 
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
 
 
             }
@@ -2998,17 +2989,14 @@ public class FunciotnClass
         {
             try
             {
-                var applicationID = Server_key;
-
-                var senderId = Sender_Id;
 
                 WebRequest tRequest = (HttpWebRequest)WebRequest.Create(ConfigurationManager.AppSettings["PushServiceUrl"]);
 
                 tRequest.ContentType = "application/json";
 
-                tRequest.Headers.Add(HttpRequestHeader.Authorization, "key=" + applicationID);
+                tRequest.Headers.Add(HttpRequestHeader.Authorization, "key=" + Server_key);
 
-                tRequest.Headers.Add(string.Format("Sender: id={0}", senderId));
+                tRequest.Headers.Add(string.Format("Sender: id={0}", Sender_Id));
 
                 tRequest.Method = "POST";
 
@@ -3026,13 +3014,12 @@ public class FunciotnClass
                 using (var reader = new StreamReader(tResponse.GetResponseStream()))
                 {
 
-                    var json1 = reader.ReadToEnd();
+                    reader.ReadToEnd();
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var message = ex.Message;
 
 
             }
