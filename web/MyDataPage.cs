@@ -786,9 +786,6 @@ public class MyDataPage : System.Web.UI.Page
     {
         try
         {
-            System.IO.StringWriter sw = new System.IO.StringWriter();
-            HtmlTextWriter hw = new HtmlTextWriter(sw);
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
             Response.Clear();
             Response.AddHeader("content-disposition", "attachment;filename=" + fileName);
             Response.Charset = "";
@@ -878,9 +875,9 @@ public class MyDataPage : System.Web.UI.Page
             string[] ArrBranch = Convert.ToString(Session["BranchId"]).Split(',');
             // Branch 0 is always included in the allowed list.
             Condition = " AND ( " + tableName + "Branch_Id = 0";
-            for (int temp = 1; temp < ArrBranch.Length; temp++)
+            for (int i = 1; i < ArrBranch.Length; i++)
             {
-                Condition += " OR " + tableName + "Branch_Id = " + ArrBranch[temp];
+                Condition += " OR " + tableName + "Branch_Id = " + ArrBranch[i];
             }
             Condition += ")";
         }
@@ -1071,19 +1068,18 @@ public class MyDataPage : System.Web.UI.Page
             HttpContext.Current.ApplicationInstance.Response.AddHeader("content-disposition", string.Format("attachment; filename={0}", filename));
             HttpContext.Current.ApplicationInstance.Response.ContentType = "application/ms-excel";
 
-            DataTable dtEmployee = dt;
             string str = string.Empty;
 
-            foreach (DataColumn dtcol in dtEmployee.Columns)
+            foreach (DataColumn dtcol in dt.Columns)
             {
                 HttpContext.Current.ApplicationInstance.Response.Write(str + dtcol.ColumnName);
                 str = "\t";
             }
             HttpContext.Current.ApplicationInstance.Response.Write("\n");
-            foreach (DataRow dr in dtEmployee.Rows)
+            foreach (DataRow dr in dt.Rows)
             {
                 str = "";
-                for (int j = 0; j < dtEmployee.Columns.Count; j++)
+                for (int j = 0; j < dt.Columns.Count; j++)
                 {
                     HttpContext.Current.ApplicationInstance.Response.Write(str + Convert.ToString(dr[j]));
 
