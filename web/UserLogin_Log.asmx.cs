@@ -41,7 +41,7 @@ public class WS_UserLogin_Log : System.Web.Services.WebService
             if (!FunctionClassObj.ActionRights(@"User_Right", @"UserLoginLog.aspx", "form_open"))// validation for user_rights    
             { return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }"; }
             string strQry = "";
-            cls_TMS_Log getFormValues = JsonConvert.DeserializeObject<cls_TMS_Log>(formData);
+            cls_UserLogin_Log getFormValues = JsonConvert.DeserializeObject<cls_UserLogin_Log>(formData);
             string userid = System.Web.HttpContext.Current.Session["user_id"].ToString();
             string queueids = System.Web.HttpContext.Current.Session["queueids"].ToString();
 
@@ -85,7 +85,7 @@ public class WS_UserLogin_Log : System.Web.Services.WebService
             string Query = "";
             string Restriction = " ";
             string userid = System.Web.HttpContext.Current.Session["user_id"].ToString();
-            cls_TMS_Log getFormValues = JsonConvert.DeserializeObject<cls_TMS_Log>(formData);
+            cls_UserLogin_Log getFormValues = JsonConvert.DeserializeObject<cls_UserLogin_Log>(formData);
             if(getFormValues.ExportToExcel == "" || getFormValues.ExportToExcel == null)
             {
                 if (getFormValues.ReportType == 2)
@@ -241,7 +241,7 @@ public class WS_UserLogin_Log : System.Web.Services.WebService
     }
 
 
-    private class cls_TMS_Log
+    private class cls_UserLogin_Log
     {
         public Int32 UserId { get; set; }
         public Int32 ReportType { get; set; }

@@ -35,16 +35,16 @@ public class WS_SLAReport : System.Web.Services.WebService
                 return "{\"Status\":true , \"Message\":\"999\" ,\"Error\":\"UnAuthorize Action\" }";
             }
             string Query = "";
-            cls_TMS_Log _cls_TMS_Log = JsonConvert.DeserializeObject<cls_TMS_Log>(formData);
-            _cls_TMS_Log.queue_id = Convert.ToString(_cls_TMS_Log.queue_id).Replace("'", "''");
+            cls_SLAReport _cls_SLAReport = JsonConvert.DeserializeObject<cls_SLAReport>(formData);
+            _cls_SLAReport.queue_id = Convert.ToString(_cls_SLAReport.queue_id).Replace("'", "''");
             string user_id = HttpContext.Current.Session["user_id"].ToString();
             string queueids = HttpContext.Current.Session["queueids"].ToString();
             if (user_id == "1")
             {
                 Query += "select user_master.user_id,User_name from user_master with(nolock)";
-                if(_cls_TMS_Log.queue_id != "0")
+                if(_cls_SLAReport.queue_id != "0")
                 {
-                    Query += " join queuerights_master on queuerights_master.user_id=user_master.user_id and queue_view=1 and queue_id='" + _cls_TMS_Log.queue_id + "' ";
+                    Query += " join queuerights_master on queuerights_master.user_id=user_master.user_id and queue_view=1 and queue_id='" + _cls_SLAReport.queue_id + "' ";
                 }
                 Query += " where user_master.user_id!=" + user_id + " order by 2";
 
@@ -52,9 +52,9 @@ public class WS_SLAReport : System.Web.Services.WebService
             else
             {
                 Query = Query + @"select a.user_id,User_name from user_master a with(nolock) JOIN DBO.FN_SEL_HIERARCHY('" + user_id + "') hh on hh.USER_ID=a.USER_ID ";
-                if (_cls_TMS_Log.queue_id != "0")
+                if (_cls_SLAReport.queue_id != "0")
                 {
-                    Query += " join queuerights_master on queuerights_master.user_id=a.user_id and queue_view=1 and queue_id='" + _cls_TMS_Log.queue_id + "' ";
+                    Query += " join queuerights_master on queuerights_master.user_id=a.user_id and queue_view=1 and queue_id='" + _cls_SLAReport.queue_id + "' ";
                 }
                 Query += " where a.user_id!=" + user_id + " order by 2";
 
@@ -111,18 +111,18 @@ public class WS_SLAReport : System.Web.Services.WebService
         string Query = ""; string Message = "";
         try
         {
-            cls_TMS_Log _cls_TMS_Log = JsonConvert.DeserializeObject<cls_TMS_Log>(formData);
-            _cls_TMS_Log.queue_id = Convert.ToString(_cls_TMS_Log.queue_id).Replace("'", "''");
+            cls_SLAReport _cls_SLAReport = JsonConvert.DeserializeObject<cls_SLAReport>(formData);
+            _cls_SLAReport.queue_id = Convert.ToString(_cls_SLAReport.queue_id).Replace("'", "''");
 
-            if (_cls_TMS_Log.ExportToExcel == "" || _cls_TMS_Log.ExportToExcel == null)
+            if (_cls_SLAReport.ExportToExcel == "" || _cls_SLAReport.ExportToExcel == null)
             {
-                if (_cls_TMS_Log.ReportType == 1)
+                if (_cls_SLAReport.ReportType == 1)
                 {
-                    Query = "Exec Sp_CR_SLA_Report '" + _cls_TMS_Log.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_TMS_Log.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
+                    Query = "Exec Sp_CR_SLA_Report '" + _cls_SLAReport.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_SLAReport.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
                    
-                    if (_cls_TMS_Log.UserId > 0)
+                    if (_cls_SLAReport.UserId > 0)
                     {
-                        Query += ",'" + _cls_TMS_Log.UserName.ToString().Trim().Replace("'", "''") + "'";
+                        Query += ",'" + _cls_SLAReport.UserName.ToString().Trim().Replace("'", "''") + "'";
                     }
                     else
                     {
@@ -130,12 +130,12 @@ public class WS_SLAReport : System.Web.Services.WebService
                     }
                     Query += ",'User Wise','" + HttpContext.Current.Session["user_type"].ToString() + "'";
                 }
-                else if (_cls_TMS_Log.ReportType == 2)
+                else if (_cls_SLAReport.ReportType == 2)
                 {
-                    Query = "Exec Sp_CR_SLA_Report '" + _cls_TMS_Log.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_TMS_Log.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
-                    if (_cls_TMS_Log.UserId > 0)
+                    Query = "Exec Sp_CR_SLA_Report '" + _cls_SLAReport.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_SLAReport.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
+                    if (_cls_SLAReport.UserId > 0)
                     {
-                        Query += ",'" + _cls_TMS_Log.UserName.ToString().Trim().Replace("'", "''") + "'";
+                        Query += ",'" + _cls_SLAReport.UserName.ToString().Trim().Replace("'", "''") + "'";
                     }
                     else
                     {
@@ -146,12 +146,12 @@ public class WS_SLAReport : System.Web.Services.WebService
             }
             else
             {
-                if (_cls_TMS_Log.ReportType == 1)
+                if (_cls_SLAReport.ReportType == 1)
                 {
-                    Query = "Exec Sp_CR_SLA_Report '" + _cls_TMS_Log.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_TMS_Log.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
-                    if (_cls_TMS_Log.UserId > 0)
+                    Query = "Exec Sp_CR_SLA_Report '" + _cls_SLAReport.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_SLAReport.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
+                    if (_cls_SLAReport.UserId > 0)
                     {
-                        Query += ",'" + _cls_TMS_Log.UserName.ToString().Trim().Replace("'", "''") + "'";
+                        Query += ",'" + _cls_SLAReport.UserName.ToString().Trim().Replace("'", "''") + "'";
                     }
                     else
                     {
@@ -159,12 +159,12 @@ public class WS_SLAReport : System.Web.Services.WebService
                     }
                     Query += ",'User Wise','" + HttpContext.Current.Session["user_type"].ToString() + "'";
                 }
-                else if (_cls_TMS_Log.ReportType == 2)
+                else if (_cls_SLAReport.ReportType == 2)
                 {
-                    Query = "Exec Sp_CR_SLA_Report '" + _cls_TMS_Log.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_TMS_Log.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
-                    if (_cls_TMS_Log.UserId > 0)
+                    Query = "Exec Sp_CR_SLA_Report '" + _cls_SLAReport.fromdate.ToString("yyyy-MM-dd") + "','" + _cls_SLAReport.todate.ToString("yyyy-MM-dd") + "','" + HttpContext.Current.Session["user_id"].ToString() + "'";
+                    if (_cls_SLAReport.UserId > 0)
                     {
-                        Query += ",'" + _cls_TMS_Log.UserName.ToString().Trim().Replace("'", "''") + "'";
+                        Query += ",'" + _cls_SLAReport.UserName.ToString().Trim().Replace("'", "''") + "'";
                     }
                     else
                     {
@@ -176,7 +176,7 @@ public class WS_SLAReport : System.Web.Services.WebService
 
 
             Response = Message = "101";
-            dataset = FunctionClassObj.GetDataSet(Query+",'"+ _cls_TMS_Log.queue_id+"'");
+            dataset = FunctionClassObj.GetDataSet(Query+",'"+ _cls_SLAReport.queue_id+"'");
             return "{\"Status\":true , \"Message\":\"" + Message + "\" ,\"Error\":\"\" ,\"Data\": " + JsonConvert.SerializeObject(dataset) + "}";
         }
         catch (Exception ex)
@@ -195,72 +195,72 @@ public class WS_SLAReport : System.Web.Services.WebService
         try
         {
             Query = string.Empty;
-            cls_TMS_Log _cls_TMS_Log = JsonConvert.DeserializeObject<cls_TMS_Log>(formData);
-            _cls_TMS_Log.queue_id = Convert.ToString(_cls_TMS_Log.queue_id).Replace("'", "''");
+            cls_SLAReport _cls_SLAReport = JsonConvert.DeserializeObject<cls_SLAReport>(formData);
+            _cls_SLAReport.queue_id = Convert.ToString(_cls_SLAReport.queue_id).Replace("'", "''");
 
-            if (!String.IsNullOrEmpty(_cls_TMS_Log.TicketStatus))
+            if (!String.IsNullOrEmpty(_cls_SLAReport.TicketStatus))
             {
-                if (_cls_TMS_Log.TicketStatus.ToUpper() == "TOTALTICKET")
+                if (_cls_SLAReport.TicketStatus.ToUpper() == "TOTALTICKET")
                 {
                     Query += "' and (status_master.status is not null or status_master.status!='''')";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "OPENTICKET")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "OPENTICKET")
                 {
                     Query += "' and status_master.status=''Open''";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "PENDINGTICKET")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "PENDINGTICKET")
                 {
                     Query += "' and status_master.status=''Pending''";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "CLOSEDTICKET")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "CLOSEDTICKET")
                 {
                     Query += "' and status_master.status=''Closed''";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "REOPENTICKET")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "REOPENTICKET")
                 {
                     Query += "' and status_master.status=''Reopen''";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "CLOSEDTICKETWITHINSLA")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "CLOSEDTICKETWITHINSLA")
                 {
                     Query += "' and isnull(status_master.status,''Open'')=''Closed'' and datediff(hour,ticket_master.Start_date,conversation_date)<=isnull(escalation_hours,10)";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "CLOSEDTICKETOUTOFSLA")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "CLOSEDTICKETOUTOFSLA")
                 {
                     Query += "' and isnull(status_master.status,''Open'')=''Closed'' and datediff(hour,ticket_master.Start_date,conversation_date)>isnull(escalation_hours,10)";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "OPENTICKETOUTOFSLA")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "OPENTICKETOUTOFSLA")
                 {
                     Query += "' and status_master.status=''Open'' and datediff(hour,ticket_master.Start_date,getdate())>isnull(escalation_hours,10)";
                 }
-                else if (_cls_TMS_Log.TicketStatus.ToUpper() == "PENDINGTICKETOUTOFSLA")
+                else if (_cls_SLAReport.TicketStatus.ToUpper() == "PENDINGTICKETOUTOFSLA")
                 {
                     Query += "' and status_master.status=''Pending'' and  datediff(hour,ticket_master.Start_date,getdate())>isnull(escalation_hours,10)";
                 }
             }
 
-            if (_cls_TMS_Log.ReportType == 1)
+            if (_cls_SLAReport.ReportType == 1)
             {
-                if (_cls_TMS_Log.UserId > 0)
+                if (_cls_SLAReport.UserId > 0)
                 {
-                    Query += " and user_master.user_name=''" + _cls_TMS_Log.UserName.ToString().Trim().Replace("'", "''''") + "''";
+                    Query += " and user_master.user_name=''" + _cls_SLAReport.UserName.ToString().Trim().Replace("'", "''''") + "''";
                 }
-                Query += "  and convert(date,Start_date)>=''" + _cls_TMS_Log.fromdate.ToString("yyyy-MM-dd") + "''and convert(date,Start_date)<=''" + _cls_TMS_Log.todate.ToString("yyyy-MM-dd") + "'''";
+                Query += "  and convert(date,Start_date)>=''" + _cls_SLAReport.fromdate.ToString("yyyy-MM-dd") + "''and convert(date,Start_date)<=''" + _cls_SLAReport.todate.ToString("yyyy-MM-dd") + "'''";
 
                 Query = "Exec SP_CR_SLA_Ticket_log '" + HttpContext.Current.Session["user_id"].ToString() + "' ," + Query;
             }
-            else if (_cls_TMS_Log.ReportType == 2)
+            else if (_cls_SLAReport.ReportType == 2)
             {
-                Query += " and convert(date,Start_date)=''" + _cls_TMS_Log.Tdate.ToString("yyyy-MM-dd") + "'' and priority_master.name=''" + _cls_TMS_Log.Priority.ToString().Trim().Replace("'", "''''") + "''"; ;
-                if (_cls_TMS_Log.UserId > 0)
+                Query += " and convert(date,Start_date)=''" + _cls_SLAReport.Tdate.ToString("yyyy-MM-dd") + "'' and priority_master.name=''" + _cls_SLAReport.Priority.ToString().Trim().Replace("'", "''''") + "''"; ;
+                if (_cls_SLAReport.UserId > 0)
                 {
-                    Query += " and user_master.user_name=''" + _cls_TMS_Log.UserName.ToString().Trim().Replace("'", "''''") + "''";
+                    Query += " and user_master.user_name=''" + _cls_SLAReport.UserName.ToString().Trim().Replace("'", "''''") + "''";
                 }
                 Query += "'";
                 Query = "Exec SP_CR_SLA_Ticket_log '" + HttpContext.Current.Session["user_id"].ToString() + "' ," + Query;
             }
 
             Response = Message = "101";
-            dataset = FunctionClassObj.GetDataSet(Query+",'"+ _cls_TMS_Log.queue_id + "'");
+            dataset = FunctionClassObj.GetDataSet(Query+",'"+ _cls_SLAReport.queue_id + "'");
 
             return "{\"Status\":true , \"Message\":\"" + Message + "\" ,\"Error\":\"\" ,\"Data\": " + JsonConvert.SerializeObject(dataset) + "}";
         }
@@ -272,7 +272,7 @@ public class WS_SLAReport : System.Web.Services.WebService
 
     }
     #region json class
-    private class cls_TMS_Log
+    private class cls_SLAReport
     {
         public int UserId { get; set; }
         public string UserName { get; set; }
