@@ -194,24 +194,24 @@ public class DeviceAPI : System.Web.Services.WebService
 
                 String strresmsg = TemplateResponse.Item1;
                 String strrescontent = TemplateResponse.Item2;
-                String strrescontentagent = TemplateResponse.Item3;
-                String strresphoneno = TemplateResponse.Item4;
-                String strressubject = TemplateResponse.Item5;
-                String strresagentphone = TemplateResponse.Item6;
+                String strrescustomersms = TemplateResponse.Item3;
+                String strresagentsubject = TemplateResponse.Item4;
+                String strresagentcontent = TemplateResponse.Item5;
+                String strresagentsms = TemplateResponse.Item6;
 
                 string send_account_id = objfun.ExecuteScalarString("select send_account_id from queue_account_master where queue_id='" + ds.Tables[1].Rows[0]["queue_id"].ToString() + "'");
 
 
-                string sms_status = "none";
                 string email_status = "none";
+                string sms_status = "none";
                 if (!string.IsNullOrEmpty(strrescontent))
                 {
-                    sms_status = "NEW";
+                    email_status = "NEW";
                 }
 
-                if (!string.IsNullOrEmpty(strrescontentagent))
+                if (!string.IsNullOrEmpty(strrescustomersms))
                 {
-                    email_status = "NEW";
+                    sms_status = "NEW";
                 }
 
                 string msgid;
@@ -238,44 +238,44 @@ public class DeviceAPI : System.Web.Services.WebService
                     " values('" + filename + "',GETDATE(),'Status Changed'," +
                     "@ticketid,@ticket_id,@phone_no,'" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "',@email_id,@to,@cc,@bcc,@subject," +
                     "'" + objfun.StringToInt(ds.Tables[0].Rows[0]["category_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["subcategory_id"].ToString()) + "','" + objfun.StringToInt(statusid) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["priority_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[1].Rows[0]["queue_id"].ToString()) +
-                    "','" + Convert.ToString(response.Item3) + "','" + sms_status + "',0,0,@sms_conversation,'" + email_status + "','" + msgid + "',@" + string.Join(",@", meter) + "); select SCOPE_IDENTITY();";
+                    "','" + Convert.ToString(response.Item3) + "','" + email_status + "',0,0,@sms_conversation,'" + sms_status + "','" + msgid + "',@" + string.Join(",@", meter) + "); select SCOPE_IDENTITY();";
                     retval = ret;
                     retval = retval + " EXEC DBO.USP_INS_TICKET_LOG @ticketid,'" + response.Item3 + "',@statusid,'Status change' ";
                     objfun.ExecuteScalarString(retval, meterValues().Concat(new[] { new SqlParameter("@ticketid", ticketid), new SqlParameter("@statusid", statusid),
                         new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()), new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()),
                         new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()), new SqlParameter("@to", from + (string.IsNullOrEmpty(to) ? "" : "," + to)),
                         new SqlParameter("@cc", ds.Tables[1].Rows[0]["cc"].ToString()), new SqlParameter("@bcc", ds.Tables[1].Rows[0]["bcc"].ToString()),
-                        new SqlParameter("@subject", strresmsg), new SqlParameter("@sms_conversation", strrescontentagent) }).ToArray());
+                        new SqlParameter("@subject", strresmsg), new SqlParameter("@sms_conversation", strrescustomersms) }).ToArray());
                 }
 
-                sms_status = "none";
                 email_status = "none";
+                sms_status = "none";
 
-                if (!string.IsNullOrEmpty(strressubject))
-                {
-                    sms_status = "NEW";
-                }
-
-                if (!string.IsNullOrEmpty(strresagentphone))
+                if (!string.IsNullOrEmpty(strresagentcontent))
                 {
                     email_status = "NEW";
                 }
 
-                if (!string.IsNullOrEmpty(strressubject) && !string.IsNullOrEmpty(ds.Tables[1].Rows[0]["email"].ToString()))
+                if (!string.IsNullOrEmpty(strresagentsms))
+                {
+                    sms_status = "NEW";
+                }
+
+                if (!string.IsNullOrEmpty(strresagentcontent) && !string.IsNullOrEmpty(ds.Tables[1].Rows[0]["email"].ToString()))
                 {
                     msgid1 = objfun.GenerateGuid("");
                     filename1 = objfun.GenerateFilename();
-                    objfun.SaveXmlFile(strressubject, ds.Tables[1].Rows[0]["email"].ToString(), "", strresmsg,
+                    objfun.SaveXmlFile(strresagentcontent, ds.Tables[1].Rows[0]["email"].ToString(), "", strresmsg,
                    ds.Tables[1].Rows[0]["email_id"].ToString(), filename1, DateTime.Now.ToString("yyyyMMdd"));
                     ret = "INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id," +
                     string.Join(",", meter) + ") values('" + filename1 + "',GETDATE(),'Agent Status Changed'," +
                     "@ticketid,@ticket_id,@phone_no,'" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "',@email_id,@email,'','',@subject," +
                     "'" + objfun.StringToInt(ds.Tables[0].Rows[0]["category_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["subcategory_id"].ToString()) + "','" + objfun.StringToInt(statusid) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["priority_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[1].Rows[0]["queue_id"].ToString()) +
-                    "','" + Convert.ToString(response.Item3) + "','" + sms_status + "',0,0,@sms_conversation,'" + email_status + "','" + msgid1 + "',@" + string.Join(",@", meter) + ");";
+                    "','" + Convert.ToString(response.Item3) + "','" + email_status + "',0,0,@sms_conversation,'" + sms_status + "','" + msgid1 + "',@" + string.Join(",@", meter) + ");";
                     objfun.ExecuteScalarString(ret, meterValues().Concat(new[] { new SqlParameter("@ticketid", ticketid),
                         new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()), new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()),
                         new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()), new SqlParameter("@email", ds.Tables[1].Rows[0]["email"].ToString()),
-                        new SqlParameter("@subject", strresphoneno), new SqlParameter("@sms_conversation", strresagentphone) }).ToArray());
+                        new SqlParameter("@subject", strresagentsubject), new SqlParameter("@sms_conversation", strresagentsms) }).ToArray());
                 }
                 using (SqlConnection con = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["ConnectionString"].ToString()))
                 using (SqlCommand cmd = new SqlCommand("UPDATE TICKET_MASTER SET status_id=@status_id,last_updated_by=@user_id,last_updated_on=GETDATE() WHERE ticket_unique_id=@ticketid", con))

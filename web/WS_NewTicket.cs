@@ -180,13 +180,13 @@ public class WS_NewTicket : System.Web.Services.WebService
             }
             else
             {
-                String temp = FunctionClassObj.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + FunctionClassObj.StringToInt(objform.queue));
-                if (temp == "")
+                String queue_prefix = FunctionClassObj.ExecuteScalarString("select ticket_prefix from queue_master with(nolock) where queue_id=" + FunctionClassObj.StringToInt(objform.queue));
+                if (queue_prefix == "")
                 {
                     Response = "102-Please set ticket prefix";
                     return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\"}";
                 }
-                string[] str1 = temp.Split(new[] { "##" }, StringSplitOptions.None);
+                string[] str1 = queue_prefix.Split(new[] { "##" }, StringSplitOptions.None);
                 transtice_prefix = str1[0].ToString();
                 transtice_id = str1[1].ToString();
             }

@@ -663,11 +663,11 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 var Status = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE status_id=@status", p);
                 var tupleClose = FunctionClassObj.GetTemplateAndReplaceContent(MainObject.queue_id, Status, dataset.Tables[1].Rows[0]["ticket_id"].ToString().Replace("'", "''"), dataset.Tables[1].Rows[0]["phone_no"].ToString(), MainObject.remarks.Trim(), "", BodyCon.ToString(), dataset.Tables[0].Rows[dataset.Tables[0].Rows.Count - 1]["subject"].ToString(), dataset.Tables[1].Rows[0]["name"].ToString(), dataset.Tables[1].Rows[0]["signature"].ToString(), "", MainObject.customer_name.Trim(), dataset.Tables[1].Rows[0]["From"].ToString(), dataset.Tables[1].Rows[0]["to"].ToString(), dataset.Tables[1].Rows[0]["cc"].ToString(), dataset.Tables[1].Rows[0]["Happy_Code"].ToString(), dataset.Tables[1].Rows[0]["email_id"].ToString(), "", "");
                 string subject = tupleClose.Item1;
-                string Assign_Message_Text = tupleClose.Item2;
-                string Customer_Message_Text = tupleClose.Item3;
-                string Assign_Message_Html = tupleClose.Item4;
-                string Customer_Message_Html = tupleClose.Item5;
-                string titl = tupleClose.Item6;
+                string Customer_Mail_Body = tupleClose.Item2;
+                string Customer_Sms_Text = tupleClose.Item3;
+                string Agent_Mail_Subject = tupleClose.Item4;
+                string Agent_Mail_Body = tupleClose.Item5;
+                string Agent_Sms_Text = tupleClose.Item6;
                 
                
                 ClosingRemark = Status.ToLower() == "closed" ? ClosingRemark : "";
@@ -676,22 +676,22 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 FunctionClassObj.SaveXmlFile(MainObject.remarks, "", "", dataset.Tables[1].Rows[0]["subject"].ToString(), "", GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
                 strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File2 + "',GETDATE(),'Update Remark',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','','','','',N'" + SqlText(dataset.Tables[1].Rows[0]["subject"].ToString()) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"',NULL,0,0,'" + SqlText(titl) + @"',NULL,'" + GUID2 + @"'); ";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"',NULL,0,0,'" + SqlText(Agent_Sms_Text) + @"',NULL,'" + GUID2 + @"'); ";
                 strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Update Remark' ";
 
 
                 FunctionClassObj.ExecuteScalarString(strSql, p);
-                string receive = "none";
-                string submit = "none";
-                if (!string.IsNullOrEmpty(Assign_Message_Text))
+                string email_status = "none";
+                string sms_status = "none";
+                if (!string.IsNullOrEmpty(Customer_Mail_Body))
                 {
-                    receive = "NEW";
+                    email_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(Customer_Message_Text))
+                if (!string.IsNullOrEmpty(Customer_Sms_Text))
                 {
-                    submit = "NEW";
+                    sms_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(Assign_Message_Text))
+                if (!string.IsNullOrEmpty(Customer_Mail_Body))
                 {
                     string GUID1 = FunctionClassObj.GenerateFilename();
                     string GuiId_XML_File1 = FunctionClassObj.GenerateFilename();
@@ -699,34 +699,34 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     to = to.Trim(new Char[] { ',' });
                     string cc = dataset.Tables[1].Rows[0]["to"].ToString().Replace("," + dataset.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(dataset.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(dataset.Tables[1].Rows[0]["email_id"].ToString(), "");
                     cc = cc.Trim(new Char[] { ',' });
-                    FunctionClassObj.SaveXmlFile(Assign_Message_Text, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File1, DateTime.Now.ToString("yyyyMMdd"));
+                    FunctionClassObj.SaveXmlFile(Customer_Mail_Body, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File1, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File1 + "',GETDATE(),'Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + SqlText(Customer_Message_Text) + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Customer_Sms_Text) + "','" + sms_status + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
                     strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Status change' ";
 
                     Status_type = FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
-                receive = "none";
-                submit = "none";
-                if (!string.IsNullOrEmpty(Customer_Message_Html))
+                email_status = "none";
+                sms_status = "none";
+                if (!string.IsNullOrEmpty(Agent_Mail_Body))
                 {
-                    receive = "NEW";
+                    email_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(titl))
+                if (!string.IsNullOrEmpty(Agent_Sms_Text))
                 {
-                    submit = "NEW";
+                    sms_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(Customer_Message_Html) && !string.IsNullOrEmpty(dataset.Tables[1].Rows[0]["email"].ToString()))
+                if (!string.IsNullOrEmpty(Agent_Mail_Body) && !string.IsNullOrEmpty(dataset.Tables[1].Rows[0]["email"].ToString()))
                 {
                     string GUID3 = FunctionClassObj.GenerateGuid("");
                     string GuiId_XML_File3 = FunctionClassObj.GenerateFilename();
-                    FunctionClassObj.SaveXmlFile(Customer_Message_Html, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File3, DateTime.Now.ToString("yyyyMMdd"));
+                    FunctionClassObj.SaveXmlFile(Agent_Mail_Body, MainObject.To, MainObject.CC, subject, MainObject.from, GuiId_XML_File3, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File3 + "',GETDATE(),'Agent Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
-                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Assign_Message_Html) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive + @"',0,0,'" + SqlText(titl) + "','" + submit + @"','" + GUID3 + @"'); ";
+                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Agent_Mail_Subject) + @"','" +
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Agent_Sms_Text) + "','" + sms_status + @"','" + GUID3 + @"'); ";
 
                     FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
@@ -856,8 +856,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 return result;
             }
 
-            string receive;
-            receive = FunctionClassObj.ExecuteScalarString("select case when status_id=@status then 0 else 1 end from ticket_master with(nolock) WHERE ticket_unique_id=@ticket;", p);
+            string status_changed;
+            status_changed = FunctionClassObj.ExecuteScalarString("select case when status_id=@status then 0 else 1 end from ticket_master with(nolock) WHERE ticket_unique_id=@ticket;", p);
 
             string GUID = FunctionClassObj.GenerateGuid("");
             string GuiId_XML_File = FunctionClassObj.GenerateFilename();
@@ -902,7 +902,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             }
 
 
-            if (receive == "1")
+            if (status_changed == "1")
             {
                 string EmailFolder = ConfigurationManager.AppSettings["EmailFolder"].ToString();
                 StringBuilder BodyCon = new StringBuilder();
@@ -927,58 +927,58 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 var Status = FunctionClassObj.ExecuteScalarString("SELECT TOP 1 Status FROM status_master WITH(NOLOCK) WHERE status_id=@status", p);
                 var tupleClose = FunctionClassObj.GetTemplateAndReplaceContent(MainObject.queue_id, Status, dataset.Tables[1].Rows[0]["ticket_id"].ToString().Replace("'", "''"), dataset.Tables[1].Rows[0]["phone_no"].ToString(), "", "", BodyCon.ToString(), dataset.Tables[0].Rows[dataset.Tables[0].Rows.Count - 1]["subject"].ToString(), dataset.Tables[1].Rows[0]["name"].ToString(), dataset.Tables[1].Rows[0]["signature"].ToString(), "", dataset.Tables[1].Rows[0]["customer_name"].ToString(), dataset.Tables[1].Rows[0]["From"].ToString(), dataset.Tables[1].Rows[0]["to"].ToString(), dataset.Tables[1].Rows[0]["cc"].ToString(), dataset.Tables[1].Rows[0]["Happy_Code"].ToString(), dataset.Tables[1].Rows[0]["email_id"].ToString(), "", "");
                 string subject = tupleClose.Item1;
-                string Assign_Message_Text = tupleClose.Item2;
-                string Customer_Message_Text = tupleClose.Item3;
-                string Assign_Message_Html = tupleClose.Item4;
-                string Customer_Message_Html = tupleClose.Item5;
-                string titl = tupleClose.Item6;
+                string Customer_Mail_Body = tupleClose.Item2;
+                string Customer_Sms_Text = tupleClose.Item3;
+                string Agent_Mail_Subject = tupleClose.Item4;
+                string Agent_Mail_Body = tupleClose.Item5;
+                string Agent_Sms_Text = tupleClose.Item6;
 
                 ClosingRemark = Status.ToLower() == "closed" ? ClosingRemark : "";
-                string receive1 = "none";
-                string submit = "none";
-                if (!string.IsNullOrEmpty(Assign_Message_Text))
+                string email_status = "none";
+                string sms_status = "none";
+                if (!string.IsNullOrEmpty(Customer_Mail_Body))
                 {
-                    receive1 = "NEW";
+                    email_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(Customer_Message_Text))
+                if (!string.IsNullOrEmpty(Customer_Sms_Text))
                 {
-                    submit = "NEW";
+                    sms_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(Assign_Message_Text))
+                if (!string.IsNullOrEmpty(Customer_Mail_Body))
                 {
                     string GUID1 = FunctionClassObj.GenerateGuid("");
                     string GuiId_XML_File1 = FunctionClassObj.GenerateFilename();
                     string to = dataset.Tables[1].Rows[0]["From"].ToString().Replace("," + dataset.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(dataset.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(dataset.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(new Char[] { ',' });
                     string cc = dataset.Tables[1].Rows[0]["to"].ToString().Replace("," + dataset.Tables[1].Rows[0]["email_id"].ToString(), "").Replace(dataset.Tables[1].Rows[0]["email_id"].ToString() + ",", "").Replace(dataset.Tables[1].Rows[0]["email_id"].ToString(), "").Trim(new Char[] { ',' });
-                    FunctionClassObj.SaveXmlFile(Assign_Message_Text, MainObject.To, MainObject.CC, subject, dataset.Tables[1].Rows[0]["email_id"].ToString(), GuiId_XML_File1, DateTime.Now.ToString("yyyyMMdd"));
+                    FunctionClassObj.SaveXmlFile(Customer_Mail_Body, MainObject.To, MainObject.CC, subject, dataset.Tables[1].Rows[0]["email_id"].ToString(), GuiId_XML_File1, DateTime.Now.ToString("yyyyMMdd"));
 
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File1 + "',GETDATE(),'Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + "','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + @"','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + SqlText(Customer_Message_Text) + "','" + submit + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + @"','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Customer_Sms_Text) + "','" + sms_status + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
                     strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Status change' ";
 
                     Status = FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
-                receive1 = "none";
-                submit = "none";
-                if (!string.IsNullOrEmpty(Customer_Message_Html))
+                email_status = "none";
+                sms_status = "none";
+                if (!string.IsNullOrEmpty(Agent_Mail_Body))
                 {
-                    receive1 = "NEW";
+                    email_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(titl))
+                if (!string.IsNullOrEmpty(Agent_Sms_Text))
                 {
-                    submit = "NEW";
+                    sms_status = "NEW";
                 }
-                if (!string.IsNullOrEmpty(Customer_Message_Html) && !string.IsNullOrEmpty(dataset.Tables[1].Rows[0]["email"].ToString()))
+                if (!string.IsNullOrEmpty(Agent_Mail_Body) && !string.IsNullOrEmpty(dataset.Tables[1].Rows[0]["email"].ToString()))
                 {
                     string GUID2 = FunctionClassObj.GenerateGuid("");
                     string GuiId_XML_File2 = FunctionClassObj.GenerateFilename();
-                    FunctionClassObj.SaveXmlFile(Customer_Message_Html, MainObject.To, MainObject.CC, subject, dataset.Tables[1].Rows[0]["email_id"].ToString(), GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
+                    FunctionClassObj.SaveXmlFile(Agent_Mail_Body, MainObject.To, MainObject.CC, subject, dataset.Tables[1].Rows[0]["email_id"].ToString(), GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File2 + "',GETDATE(),'Agent Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
-                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Assign_Message_Html) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + receive1 + @"',0,0,'" + SqlText(titl) + "','" + submit + @"','" + GUID2 + @"'); ";
+                            "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Agent_Mail_Subject) + @"','" +
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Agent_Sms_Text) + "','" + sms_status + @"','" + GUID2 + @"'); ";
 
                     FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
@@ -1271,7 +1271,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
         cls_SeachTicket MainObject;
 
         string AssignedTo;
-        string queues;
+        string queue_id;
         string result;
 
         try
@@ -1284,7 +1284,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             MainObject = JsonConvert.DeserializeObject<cls_SeachTicket>(formData);
 
             AssignedTo = "";
-            queues = "";
+            queue_id = "";
 
             var ticket = new SqlParameter("@ticket_unique_id", MainObject.ticket_unique_id);
             AssignedTo = FunctionClassObj.ExecuteScalarString("select isnull(assigned_to,'0')assigned_to from ticket_master WITH(NOLOCK) where ticket_unique_id=@ticket_unique_id", ticket);
@@ -1297,10 +1297,10 @@ public class WS_SearchTicket : System.Web.Services.WebService
             {
                 strSql = @"Update Ticket_Master set isassigned=1,assigned_to='" + Convert.ToString(Context.Session["user_id"]) + @"',assigned_by='" + Convert.ToString(Context.Session["user_id"]) + @"',assigned_on=GetDate() where ticket_unique_id=@ticket_unique_id; insert into AssignLogs(TicketId,AssignedBy,AssignedTo,LastAssigned,AssignedOn) values(@ticket_unique_id," + Convert.ToString(Context.Session["user_id"]) + @"," + Convert.ToString(Context.Session["user_id"]) + "," + AssignedTo + @",Getdate());
                          Update user_master set Ticket_Assigned=Ticket_Assigned + 1 where user_id=" + Convert.ToString(Context.Session["user_id"]) + @"; Update user_master set Ticket_Assigned=Ticket_Assigned - 1 where user_id=" + AssignedTo + @"; SELECT TOP 1 Queue_id FROM Ticket_Master WITH(NOLOCK) WHERE ticket_unique_id=@ticket_unique_id ";
-                queues = FunctionClassObj.ExecuteScalarString(strSql, ticket);
+                queue_id = FunctionClassObj.ExecuteScalarString(strSql, ticket);
                 Response = "101";
                 MainObject.AssignUser = user_id;
-                FunctionClassObj.GenerateXMLFile_ManualAssign(MainObject.ticket_unique_id, MainObject.AssignUser, "self", queues);
+                FunctionClassObj.GenerateXMLFile_ManualAssign(MainObject.ticket_unique_id, MainObject.AssignUser, "self", queue_id);
             }
             result = "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\"}";
         }
