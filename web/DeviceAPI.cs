@@ -48,7 +48,7 @@ public class DeviceAPI : System.Web.Services.WebService
                 return objfun.GenerateJsonResponse("102", "Device id is required", null, "");
             }
             String strtoken = "";
-            SqlParameter[] param = new SqlParameter[] { new SqlParameter("@username", SqlDbType.VarChar, 80) { Value = username.ToString() }, new SqlParameter("@password", SqlDbType.VarChar, 30) { Value = password.ToString() }, new SqlParameter("@deviceid", SqlDbType.VarChar, 200) { Value = deviceid.ToString() },
+            SqlParameter[] param = new SqlParameter[] { new SqlParameter("@username", SqlDbType.VarChar, 80) { Value = username }, new SqlParameter("@password", SqlDbType.VarChar, 30) { Value = password }, new SqlParameter("@deviceid", SqlDbType.VarChar, 200) { Value = deviceid },
             new SqlParameter("@result", SqlDbType.VarChar, 200) { Direction = ParameterDirection.Output }};
             string retval = Objdata.ExecuteInsertQuery("[API_CHECK_LOGIN]", param);
             if (retval != "202" && retval != "404")
@@ -89,7 +89,7 @@ public class DeviceAPI : System.Web.Services.WebService
             }
             UserId = response.Item3;
 
-            SqlParameter[] param = new SqlParameter[] { new SqlParameter("@USER_ID", SqlDbType.Int) { Value = UserId.ToString() }, new SqlParameter("@result", SqlDbType.VarChar, 200) { Direction = ParameterDirection.Output } };
+            SqlParameter[] param = new SqlParameter[] { new SqlParameter("@USER_ID", SqlDbType.Int) { Value = UserId }, new SqlParameter("@result", SqlDbType.VarChar, 200) { Direction = ParameterDirection.Output } };
             retval = Objdata.ExecuteInsertQuery("[API_CHECK_LOGOUT]", param);
             return objfun.GenerateJsonResponse(retval, "success", null, token);
         }
@@ -127,7 +127,7 @@ public class DeviceAPI : System.Web.Services.WebService
             string retqueuetype = objfun.ExecuteScalarString("SELECT TOP 1 STATUS FROM STATUS_MASTER WHERE STATUS_ID='" + SqlText(statusid) + "'");
             if (retqueuetype.ToLower() == "closed")
             {
-                SqlParameter[] param1 = new SqlParameter[] { new SqlParameter("@USER_ID", SqlDbType.Int) { Value = response.Item3.ToString() },
+                SqlParameter[] param1 = new SqlParameter[] { new SqlParameter("@USER_ID", SqlDbType.Int) { Value = response.Item3 },
                 new SqlParameter("@ticketid", SqlDbType.VarChar, 20) { Value = ticketid },new SqlParameter("@happycode", SqlDbType.VarChar, 10) { Value = happycode },
                 new SqlParameter("@result", SqlDbType.VarChar, 200) { Direction = ParameterDirection.Output } };
     
@@ -238,7 +238,7 @@ public class DeviceAPI : System.Web.Services.WebService
                     " values('" + filename + "',GETDATE(),'Status Changed'," +
                     "@ticketid,@ticket_id,@phone_no,'" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "',@email_id,@to,@cc,@bcc,@subject," +
                     "'" + objfun.StringToInt(ds.Tables[0].Rows[0]["category_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["subcategory_id"].ToString()) + "','" + objfun.StringToInt(statusid) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["priority_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[1].Rows[0]["queue_id"].ToString()) +
-                    "','" + Convert.ToString(response.Item3) + "','" + email_status + "',0,0,@sms_conversation,'" + sms_status + "','" + msgid + "',@" + string.Join(",@", meter) + "); select SCOPE_IDENTITY();";
+                    "','" + response.Item3 + "','" + email_status + "',0,0,@sms_conversation,'" + sms_status + "','" + msgid + "',@" + string.Join(",@", meter) + "); select SCOPE_IDENTITY();";
                     retval = ret;
                     retval = retval + " EXEC DBO.USP_INS_TICKET_LOG @ticketid,'" + response.Item3 + "',@statusid,'Status change' ";
                     objfun.ExecuteScalarString(retval, meterValues().Concat(new[] { new SqlParameter("@ticketid", ticketid), new SqlParameter("@statusid", statusid),
@@ -271,7 +271,7 @@ public class DeviceAPI : System.Web.Services.WebService
                     string.Join(",", meter) + ") values('" + filename1 + "',GETDATE(),'Agent Status Changed'," +
                     "@ticketid,@ticket_id,@phone_no,'" + objfun.StringToInt(string.IsNullOrEmpty(send_account_id) ? "0" : send_account_id) + "',@email_id,@email,'','',@subject," +
                     "'" + objfun.StringToInt(ds.Tables[0].Rows[0]["category_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["subcategory_id"].ToString()) + "','" + objfun.StringToInt(statusid) + "','" + objfun.StringToInt(ds.Tables[0].Rows[0]["priority_id"].ToString()) + "','" + objfun.StringToInt(ds.Tables[1].Rows[0]["queue_id"].ToString()) +
-                    "','" + Convert.ToString(response.Item3) + "','" + email_status + "',0,0,@sms_conversation,'" + sms_status + "','" + msgid1 + "',@" + string.Join(",@", meter) + ");";
+                    "','" + response.Item3 + "','" + email_status + "',0,0,@sms_conversation,'" + sms_status + "','" + msgid1 + "',@" + string.Join(",@", meter) + ");";
                     objfun.ExecuteScalarString(ret, meterValues().Concat(new[] { new SqlParameter("@ticketid", ticketid),
                         new SqlParameter("@ticket_id", ds.Tables[1].Rows[0]["ticket_id"].ToString()), new SqlParameter("@phone_no", ds.Tables[1].Rows[0]["phone_no"].ToString()),
                         new SqlParameter("@email_id", ds.Tables[1].Rows[0]["email_id"].ToString()), new SqlParameter("@email", ds.Tables[1].Rows[0]["email"].ToString()),
@@ -390,20 +390,20 @@ public class DeviceAPI : System.Web.Services.WebService
             if (Convert.ToInt32(pageindex) >= 0 && HttpContext.Current.Request.QueryString["type"] != null)
             {
                 if (HttpContext.Current.Request.QueryString["id"] != null && response.Item3 == "1")
-                    assigned_to = SqlText(SqlText(Convert.ToString(HttpContext.Current.Request.QueryString["id"])));
+                    assigned_to = SqlText(SqlText(HttpContext.Current.Request.QueryString["id"]));
                 if (assigned_to == "1")
                 {
-                    if (HttpContext.Current.Request.QueryString["type"].ToString() == "O")
+                    if (HttpContext.Current.Request.QueryString["type"] == "O")
                     {
                         condi = " and status_type=''Initial Status''";
 
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "P")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "P")
                     {
                         condi = " and status_type=''Non Final Status''";
 
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "C")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "C")
                     {
                         condi = " and status_type=''Final Status''";
 
@@ -411,44 +411,44 @@ public class DeviceAPI : System.Web.Services.WebService
                 }
                 else
                 {
-                    if (HttpContext.Current.Request.QueryString["type"].ToString() == "A")
+                    if (HttpContext.Current.Request.QueryString["type"] == "A")
                     {
                         if (assigned_to != "1")
                         {
                             condi = " and Ticket_Master.assigned_to=''" + assigned_to + "''";
                         }
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "O")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "O")
                     {
                         condi = " and status_type=''Initial Status'' ";
 
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "P")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "P")
                     {
                         condi = " and status_type=''Non Final Status'' ";
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "C")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "C")
                     {
                         condi = " and status_type=''Final Status'' ";
 
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "U")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "U")
                     {
                         condi = " AND isnull(assigned_by,0)=0  ";
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "BOT")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "BOT")
                     {
                         condi = " and assigned_by != ''" + assigned_to + "'' AND isnull(assigned_by,0) != 0 ";
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "BS")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "BS")
                     {
                         condi = " and assigned_to = ''" + assigned_to + "'' AND assigned_by = ''" + assigned_to + "''";
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "TOT")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "TOT")
                     {
                         condi = " and assigned_to != ''" + assigned_to + "'' AND assigned_by = ''" + assigned_to + "''";
                     }
-                    else if (HttpContext.Current.Request.QueryString["type"].ToString() == "NOT")
+                    else if (HttpContext.Current.Request.QueryString["type"] == "NOT")
                     {
                         condi = " and isnull(Ticket_Master.assigned_to,0)=0 ";
                     }
@@ -459,7 +459,7 @@ public class DeviceAPI : System.Web.Services.WebService
             DataSet ds = new DataSet();
             if (HttpContext.Current.Request.QueryString["Mode"] != null && to == "" && from == "")
             {
-                if (HttpContext.Current.Request.QueryString["Mode"].ToString() == "TODAY")
+                if (HttpContext.Current.Request.QueryString["Mode"] == "TODAY")
                 {                    
                         from = DateTime.Now.ToString("yyyy-MM-dd");
                         to = DateTime.Now.ToString("yyyy-MM-dd");
@@ -483,7 +483,7 @@ public class DeviceAPI : System.Web.Services.WebService
             var Mydata = new { data = ds.Tables[0], message = ds.Tables[1].Rows[0]["RecordCount"].ToString(), pagesize = ds.Tables[1].Rows[0]["PageSize"].ToString(), pageindex = ds.Tables[1].Rows[0]["PageIndex"].ToString() };
             var Mydata1 = new { response_code = "101", items = Mydata, tokenmessage = token, status = "success" };
             
-            return JsonConvert.SerializeObject(Mydata1).ToString();
+            return JsonConvert.SerializeObject(Mydata1);
         }
         catch (Exception ex)
         {
@@ -535,7 +535,7 @@ public class DeviceAPI : System.Web.Services.WebService
             {
                 if (HttpContext.Current.Request.Headers["token"] != null)
                 {
-                    token = HttpContext.Current.Request.Headers["token"].ToString();
+                    token = HttpContext.Current.Request.Headers["token"];
                     return token;
                 }
                 else
@@ -684,7 +684,7 @@ public class DeviceAPI : System.Web.Services.WebService
                 return objfun.GenerateJsonResponse("304", "Invalid Token", null, token);
             }
 
-            SqlParameter[] param = new SqlParameter[] { new SqlParameter("@USER_ID", SqlDbType.Int) { Value = response.Item3.ToString() },
+            SqlParameter[] param = new SqlParameter[] { new SqlParameter("@USER_ID", SqlDbType.Int) { Value = response.Item3 },
                 new SqlParameter("@ticket_id", SqlDbType.NVarChar, 50) { Value = ticket_id},
                 new SqlParameter("@Old_Meter_No", SqlDbType.NVarChar, 50) { Value = Old_Meter_No},
                 new SqlParameter("@Old_meter_reading", SqlDbType.NVarChar, 50) { Value = Old_meter_reading},
@@ -741,7 +741,7 @@ public class DeviceAPI : System.Web.Services.WebService
             }
             DataSet ds = new DataSet();
             SqlParameter[] param1 = new SqlParameter[] {
-            new SqlParameter("@ticketid", SqlDbType.VarChar,10) { Value = ticketid.ToString() } };
+            new SqlParameter("@ticketid", SqlDbType.VarChar,10) { Value = ticketid } };
             Objdata.ExecuteSelectQueryWithDataSet("[API_TICKETDETAIL]", param1, out ds);
             return objfun.GenerateJsonResponse("101", "success", ds, token);
         }

@@ -29,7 +29,7 @@ public class WS_IsAuthenticatedUser : System.Web.Services.WebService
         {
             bool add = false, edit = false, del = false, export = false;
            
-            int FORM_ID = FunctionClassObj.ExecuteScalar("SELECT Form_Id FROM Menu_Master WHERE Form_Url = '" + Convert.ToString(Url).Replace("'", "''") + "'");
+            int FORM_ID = FunctionClassObj.ExecuteScalar("SELECT Form_Id FROM Menu_Master WHERE Form_Url = '" + Url.Replace("'", "''") + "'");
             if (Convert.ToString(HttpContext.Current.Session["user_id"]) == "1")
             {
                 add = true; edit = true; del = true; export = true;

@@ -128,20 +128,20 @@ public class WS_JunkTicket : System.Web.Services.WebService
             {
                 if (Userid == "1" && Context.Request.QueryString["id"] != null && IsNumber(Context.Request.QueryString["id"]))
                 {
-                    Userid = Convert.ToString(Context.Request.QueryString["id"]);
+                    Userid = Context.Request.QueryString["id"];
                 }
 
                 if (Userid == "1")
                 {
-                    if (Context.Request.QueryString["type"].ToString() == "O")
+                    if (Context.Request.QueryString["type"] == "O")
                     {
                         strcondition = " and status_type=''Initial Status''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "P")
+                    else if (Context.Request.QueryString["type"] == "P")
                     {
                         strcondition = " and status_type=''Non Final Status''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "C")
+                    else if (Context.Request.QueryString["type"] == "C")
                     {
                         strcondition = " and status_type=''Final Status''";
                     }
@@ -149,39 +149,39 @@ public class WS_JunkTicket : System.Web.Services.WebService
                 else
                 {
 
-                    if (Context.Request.QueryString["type"].ToString() == "A")
+                    if (Context.Request.QueryString["type"] == "A")
                     {
                         strcondition = " and Ticket_Master.assigned_to=''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "O")
+                    else if (Context.Request.QueryString["type"] == "O")
                     {
                         strcondition = " and status_type=''Initial Status'' and Ticket_Master.assigned_to=''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "P")
+                    else if (Context.Request.QueryString["type"] == "P")
                     {
                         strcondition = " and status_type=''Non Final Status'' and Ticket_Master.assigned_to=''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "C")
+                    else if (Context.Request.QueryString["type"] == "C")
                     {
                         strcondition = " and status_type=''Final Status'' and Ticket_Master.assigned_to=''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "U")
+                    else if (Context.Request.QueryString["type"] == "U")
                     {
                         strcondition = " and assigned_to = ''" + Userid + "'' AND (assigned_by is null OR assigned_by = 0) and Ticket_Master.assigned_to=''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "BOT")
+                    else if (Context.Request.QueryString["type"] == "BOT")
                     {
                         strcondition = " and assigned_by != ''" + Userid + "'' AND assigned_by is not null AND assigned_by != 0 and Ticket_Master.assigned_to=''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "BS")
+                    else if (Context.Request.QueryString["type"] == "BS")
                     {
                         strcondition = " and assigned_to = ''" + Userid + "'' AND assigned_by = ''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "TOT")
+                    else if (Context.Request.QueryString["type"] == "TOT")
                     {
                         strcondition = " and assigned_to != ''" + Userid + "'' AND assigned_by = ''" + Userid + "''";
                     }
-                    else if (Context.Request.QueryString["type"].ToString() == "NOT")
+                    else if (Context.Request.QueryString["type"] == "NOT")
                     {
                         strcondition = "NOT";
                     }

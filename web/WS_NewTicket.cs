@@ -175,8 +175,8 @@ public class WS_NewTicket : System.Web.Services.WebService
                 }
 
                 string[] str = prefix.Split(new[] { "##" }, StringSplitOptions.None);
-                transtice_prefix = str[0].ToString();
-                transtice_id = str[1].ToString();
+                transtice_prefix = str[0];
+                transtice_id = str[1];
             }
             else
             {
@@ -187,8 +187,8 @@ public class WS_NewTicket : System.Web.Services.WebService
                     return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\"}";
                 }
                 string[] str1 = queue_prefix.Split(new[] { "##" }, StringSplitOptions.None);
-                transtice_prefix = str1[0].ToString();
-                transtice_id = str1[1].ToString();
+                transtice_prefix = str1[0];
+                transtice_id = str1[1];
             }
 
             Random rd = new Random();

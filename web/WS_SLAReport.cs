@@ -36,7 +36,7 @@ public class WS_SLAReport : System.Web.Services.WebService
             }
             string Query = "";
             cls_SLAReport _cls_SLAReport = JsonConvert.DeserializeObject<cls_SLAReport>(formData);
-            _cls_SLAReport.queue_id = Convert.ToString(_cls_SLAReport.queue_id).Replace("'", "''");
+            _cls_SLAReport.queue_id = _cls_SLAReport.queue_id.Replace("'", "''");
             string user_id = HttpContext.Current.Session["user_id"].ToString();
             string queueids = HttpContext.Current.Session["queueids"].ToString();
             if (user_id == "1")
@@ -112,7 +112,7 @@ public class WS_SLAReport : System.Web.Services.WebService
         try
         {
             cls_SLAReport _cls_SLAReport = JsonConvert.DeserializeObject<cls_SLAReport>(formData);
-            _cls_SLAReport.queue_id = Convert.ToString(_cls_SLAReport.queue_id).Replace("'", "''");
+            _cls_SLAReport.queue_id = _cls_SLAReport.queue_id.Replace("'", "''");
 
             if (_cls_SLAReport.ExportToExcel == "" || _cls_SLAReport.ExportToExcel == null)
             {
@@ -196,7 +196,7 @@ public class WS_SLAReport : System.Web.Services.WebService
         {
             Query = string.Empty;
             cls_SLAReport _cls_SLAReport = JsonConvert.DeserializeObject<cls_SLAReport>(formData);
-            _cls_SLAReport.queue_id = Convert.ToString(_cls_SLAReport.queue_id).Replace("'", "''");
+            _cls_SLAReport.queue_id = _cls_SLAReport.queue_id.Replace("'", "''");
 
             if (!String.IsNullOrEmpty(_cls_SLAReport.TicketStatus))
             {

@@ -125,23 +125,23 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 {
                     if (Context.Request.QueryString["type"] != null)
                     {
-                        if (Context.Request.QueryString["type"].ToString() == "U")
+                        if (Context.Request.QueryString["type"] == "U")
                         {
                             AgentType = " AND isnull(assigned_by,0)<=0 AND isnull(assigned_to,0)=''" + user_id + "'' ";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "BOT")
+                        else if (Context.Request.QueryString["type"] == "BOT")
                         {
                             AgentType = " and isnull(assigned_to,0) = ''" + user_id + "'' AND isnull(assigned_by,0) != ''" + user_id + "'' AND isnull(assigned_by,0) > 0 ";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "BS")
+                        else if (Context.Request.QueryString["type"] == "BS")
                         {
                             AgentType = " and isnull(assigned_to,0) = ''" + user_id + "'' AND isnull(assigned_by,0) = ''" + user_id + "''";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "TOT")
+                        else if (Context.Request.QueryString["type"] == "TOT")
                         {
                             AgentType = " and isnull(assigned_to,0)>0 and isnull(assigned_to,0) != ''" + user_id + "'' and isnull(assigned_by,0) = ''" + user_id + "''";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "NOT")
+                        else if (Context.Request.QueryString["type"] == "NOT")
                         {
                             user_typ = "";
                             AgentType = " and isnull(Ticket_Master.assigned_to,0)=0 ";
@@ -156,23 +156,23 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 {
                     if (Context.Request.QueryString["type"] != null)
                     {
-                        if (Context.Request.QueryString["type"].ToString() == "U")
+                        if (Context.Request.QueryString["type"] == "U")
                         {
                             AgentType = " AND isnull(assigned_by,0)<=0 AND isnull(assigned_to,0)=''" + Id + "'' ";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "BOT")
+                        else if (Context.Request.QueryString["type"] == "BOT")
                         {
                             AgentType = " and isnull(assigned_to,0) = ''" + Id + "'' AND isnull(assigned_by,0) != ''" + Id + "'' AND isnull(assigned_by,0) > 0 ";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "BS")
+                        else if (Context.Request.QueryString["type"] == "BS")
                         {
                             AgentType = " and isnull(assigned_to,0) = ''" + Id + "'' AND isnull(assigned_by,0) = ''" + Id + "''";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "TOT")
+                        else if (Context.Request.QueryString["type"] == "TOT")
                         {
                             AgentType = " and isnull(assigned_to,0)>0 and isnull(assigned_to,0) != ''" + Id + "'' and isnull(assigned_by,0) = ''" + Id + "''";
                         }
-                        else if (Context.Request.QueryString["type"].ToString() == "NOT")
+                        else if (Context.Request.QueryString["type"] == "NOT")
                         {
                             user_typ = "";
                             AgentType = " and isnull(Ticket_Master.assigned_to,0)=0 ";
@@ -625,7 +625,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             strSql = strSql + " IF(@status_id=@status)BEGIN ";
             strSql = strSql + @" INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) values('" +
                             GuiId_XML_File + "',GETDATE(),'Details Updated',@ticket,@ticket_id,@phone,'" + FunctionClassObj.StringToInt("0") + "','','','','',@Subject,'" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + "','None',0,0,'" + GUID + @"'); select Convert(varchar,SCOPE_IDENTITY()) + '_002'; ";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + User_id + "','None',0,0,'" + GUID + @"'); select Convert(varchar,SCOPE_IDENTITY()) + '_002'; ";
             strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status_id,'Status change' ";
             strSql = strSql + " END ";
             strSql = strSql + " ELSE BEGIN ";
@@ -636,8 +636,8 @@ public class WS_SearchTicket : System.Web.Services.WebService
             Status_type = FunctionClassObj.ExecuteScalarString(strSql, p);
 
             string result1 = Status_type;
-            Status_type = result1.Split(new char[] { '_' })[0].ToString();
-            result1 = result1.Split(new char[] { '_' })[1].ToString();
+            Status_type = result1.Split(new char[] { '_' })[0];
+            result1 = result1.Split(new char[] { '_' })[1];
             if (result1 == "002")
             {
                 FunctionClassObj.SaveXmlFile(MainObject.remarks, MainObject.To, MainObject.CC, MainObject.subject, MainObject.from, GuiId_XML_File, DateTime.Now.ToString("yyyyMMdd"));
@@ -676,7 +676,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 FunctionClassObj.SaveXmlFile(MainObject.remarks, "", "", dataset.Tables[1].Rows[0]["subject"].ToString(), "", GuiId_XML_File2, DateTime.Now.ToString("yyyyMMdd"));
                 strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File2 + "',GETDATE(),'Update Remark',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','','','','',N'" + SqlText(dataset.Tables[1].Rows[0]["subject"].ToString()) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"',NULL,0,0,'" + SqlText(Agent_Sms_Text) + @"',NULL,'" + GUID2 + @"'); ";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + User_id + @"',NULL,0,0,'" + SqlText(Agent_Sms_Text) + @"',NULL,'" + GUID2 + @"'); ";
                 strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Update Remark' ";
 
 
@@ -703,7 +703,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File1 + "',GETDATE(),'Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + @"',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Customer_Sms_Text) + "','" + sms_status + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + User_id + @"','" + email_status + @"',0,0,'" + SqlText(Customer_Sms_Text) + "','" + sms_status + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
                     strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Status change' ";
 
                     Status_type = FunctionClassObj.ExecuteScalarString(strSql, p);
@@ -726,7 +726,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File3 + "',GETDATE(),'Agent Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Agent_Mail_Subject) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Agent_Sms_Text) + "','" + sms_status + @"','" + GUID3 + @"'); ";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + User_id + @"','" + email_status + @"',0,0,'" + SqlText(Agent_Sms_Text) + "','" + sms_status + @"','" + GUID3 + @"'); ";
 
                     FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
@@ -866,7 +866,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             strSql = strSql + ",last_updated_on=GETDATE() WHERE ticket_unique_id = @ticket ";
 
             strSql = strSql + @"INSERT INTO conversation_master (xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) SELECT '" + GuiId_XML_File + @"',GETDATE(),'Reply',@ticket,ticket_id,Phone_no,@account,em.Email_id,@to,'" + MainObject.CC.Trim().Replace("'", "''") + @"', '" + MainObject.Bcc.Trim().Replace("'", "''") + @"',N'" + MainObject.subject.Trim().Replace("'", "''") + @"','" +
-                    FunctionClassObj.StringToInt(MainObject.category_id) + @"','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + @"',status_id,priority_id,TICKET_MASTER.queue_id,'" + Convert.ToString(User_id) + @"','NEW',0,0,'" + GUID + @"' " +
+                    FunctionClassObj.StringToInt(MainObject.category_id) + @"','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + @"',status_id,priority_id,TICKET_MASTER.queue_id,'" + User_id + @"','NEW',0,0,'" + GUID + @"' " +
                     @" FROM TICKET_MASTER with(nolock)  JOIN queue_account_master QM ON TICKET_MASTER.queue_id=qm.queue_id JOIN emailaccount_master em ON EM.emailaccount_id=qm.default_account_id and em.email_id=TICKET_MASTER.Incoming_Mail_id " +
                            @" WHERE ticket_unique_id = @ticket; set @Conversation_Id=SCOPE_IDENTITY(); select @Conversation_Id con_id,@ticket_id ticket_id;" +
                            @" EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + @"',@status,'Reply Mail' ";
@@ -955,7 +955,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File1 + "',GETDATE(),'Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "',@phone,'" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + "','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + to + (String.IsNullOrEmpty(cc) ? "" : ("," + cc)) + "','" + dataset.Tables[1].Rows[0]["cc"].ToString() + "','" + ClosingRemark + @"',N'" + SqlText(subject) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + @"','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Customer_Sms_Text) + "','" + sms_status + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + @"','" + User_id + @"','" + email_status + @"',0,0,'" + SqlText(Customer_Sms_Text) + "','" + sms_status + @"','" + GUID1 + @"'); select SCOPE_IDENTITY();";
                     strSql = strSql + " EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "',@status,'Status change' ";
 
                     Status = FunctionClassObj.ExecuteScalarString(strSql, p);
@@ -978,7 +978,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                     strSql = @"INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,sms_conversation,sms_status,email_message_id) values('" +
                             GuiId_XML_File2 + "',GETDATE(),'Agent Status Changed',@ticket,'" + dataset.Tables[1].Rows[0]["ticket_id"].ToString() + "','" + dataset.Tables[1].Rows[0]["phoneno"].ToString() + "','" + FunctionClassObj.StringToInt(String.IsNullOrEmpty(OutgoingMail) ? "0" : OutgoingMail) + @"','" + dataset.Tables[1].Rows[0]["email_id"].ToString() +
                             "', '" + dataset.Tables[1].Rows[0]["email"].ToString() + "','','',N'" + SqlText(Agent_Mail_Subject) + @"','" +
-                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + Convert.ToString(User_id) + @"','" + email_status + @"',0,0,'" + SqlText(Agent_Sms_Text) + "','" + sms_status + @"','" + GUID2 + @"'); ";
+                            FunctionClassObj.StringToInt(MainObject.category_id) + "','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + "','" + FunctionClassObj.StringToInt(MainObject.status_id) + "','" + FunctionClassObj.StringToInt(MainObject.priority_id) + "','" + FunctionClassObj.StringToInt(MainObject.queue_id) + "','" + User_id + @"','" + email_status + @"',0,0,'" + SqlText(Agent_Sms_Text) + "','" + sms_status + @"','" + GUID2 + @"'); ";
 
                     FunctionClassObj.ExecuteScalarString(strSql, p);
                 }
@@ -1162,7 +1162,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             strSql = strSql + ",last_updated_on=GETDATE() WHERE ticket_unique_id = @ticket ";
             strSql = strSql + @"INSERT INTO conversation_master (xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,no_of_try,max_try,email_message_id) SELECT '" + GuiId_XML_File + @"',GETDATE(),'Forward'," +
                     @"@ticket,ticket_id,Phone_no,@account,em.Email_id,@to,'" + MainObject.CC.Trim().Replace("'", "''") + @"', '" + MainObject.Bcc.Trim().Replace("'", "''") + @"',N'" + MainObject.subject.Trim().Replace("'", "''") +
-                           @"','" + FunctionClassObj.StringToInt(MainObject.category_id) + @"','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + @"',status_id,priority_id,TICKET_MASTER.queue_id,'" + Convert.ToString(User_id) + @"','NEW',0,0,'" + GUID + @"' " +
+                           @"','" + FunctionClassObj.StringToInt(MainObject.category_id) + @"','" + FunctionClassObj.StringToInt(MainObject.Sub_Category_id) + @"',status_id,priority_id,TICKET_MASTER.queue_id,'" + User_id + @"','NEW',0,0,'" + GUID + @"' " +
                            @" FROM TICKET_MASTER WITH(NOLOCK)  JOIN queue_account_master QM WITH(NOLOCK) ON TICKET_MASTER.queue_id = qm.queue_id JOIN emailaccount_master em ON EM.emailaccount_id = qm.default_account_id and em.email_id=TICKET_MASTER.Incoming_Mail_id WHERE ticket_unique_id = @ticket; set @Conversation_Id=SCOPE_IDENTITY(); select  @Conversation_Id con_id,@ticket_id ticket_id;" +
                            "INSERT INTO Conversation_Attachements(Conversation_Id,Ticked_Id,Attachement_Name,Content_Type,Attachement_FilePath) select distinct @Conversation_Id,b.ticket_unique_id,Attachement_Name,Content_Type,Attachement_FilePath from Conversation_Attachements a WITH(NOLOCK) join conversation_master b on a.conversation_id=b.conversation_id where b.ticket_unique_id=@ticket; EXEC DBO.USP_INS_TICKET_LOG @ticket,'" + User_id + "'," +
                            "@STATUS_ID,'Forward Mail' ";

@@ -46,7 +46,7 @@ public class WS_escalation : System.Web.Services.WebService
         try
         {
             cls_Escalation _cls_Escalation = JsonConvert.DeserializeObject<cls_Escalation>(formData);
-            string Query = " select Phone_No,escalation_level,id,queue_id,escalation_days,escalation_hours,escalation_level,escalation_mins,email_id,priority_id,Template_id,Shift_id,Active,Is_EMail,Is_SMS from queue_escalationmatrix WHERE queue_id='" + Convert.ToString(_cls_Escalation.Queue_id).Replace("'", "''") + "' order by id";
+            string Query = " select Phone_No,escalation_level,id,queue_id,escalation_days,escalation_hours,escalation_level,escalation_mins,email_id,priority_id,Template_id,Shift_id,Active,Is_EMail,Is_SMS from queue_escalationmatrix WHERE queue_id='" + _cls_Escalation.Queue_id.Replace("'", "''") + "' order by id";
             dataset = FunctionClassObj.GetDataSet(Query);
             Response = "101";
             return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\" ,\"Data\": " + JsonConvert.SerializeObject(dataset) + "}";
@@ -65,7 +65,7 @@ public class WS_escalation : System.Web.Services.WebService
         {
             cls_Escalation _cls_Escalation = JsonConvert.DeserializeObject<cls_Escalation>(formData);
             _cls_Escalation.xml = System.Web.HttpContext.Current.Server.HtmlDecode(_cls_Escalation.xml);
-            Response =FunctionClassObj.ExecuteScalarString("exec USP_INS_Escalation '" + Convert.ToString(_cls_Escalation.Queue_id).Replace("'", "''") + "','" + Convert.ToString(_cls_Escalation.xml).Replace("'", "''") + "'");
+            Response =FunctionClassObj.ExecuteScalarString("exec USP_INS_Escalation '" + _cls_Escalation.Queue_id.Replace("'", "''") + "','" + _cls_Escalation.xml.Replace("'", "''") + "'");
             return "{\"Status\":true , \"Message\":\"" + Response + "\" ,\"Error\":\"\"}";
         }
         catch (Exception ex)
