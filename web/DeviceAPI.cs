@@ -104,7 +104,6 @@ public class DeviceAPI : System.Web.Services.WebService
     {
         FunciotnClass objfun = new FunciotnClass();
         DataLayer Objdata = new DataLayer();
-        string UserId = "";
         string retval = null;
         string ret = string.Empty;
         try
@@ -123,7 +122,6 @@ public class DeviceAPI : System.Web.Services.WebService
             {
                 return objfun.GenerateJsonResponse("304", "Invalid Token", null, token);
             }
-            UserId = response.Item3;
             string retqueuetype = objfun.ExecuteScalarString("SELECT TOP 1 STATUS FROM STATUS_MASTER WHERE STATUS_ID='" + SqlText(statusid) + "'");
             if (retqueuetype.ToLower() == "closed")
             {
@@ -371,7 +369,6 @@ public class DeviceAPI : System.Web.Services.WebService
     public string SearchTicket(string ticketid, string from, string to, string pageindex, string pagesize)
     {
         FunciotnClass objfun = new FunciotnClass();
-        DataLayer Objdata = new DataLayer();
         string condi = string.Empty;
         string assigned_to = "";
         try
@@ -474,11 +471,6 @@ public class DeviceAPI : System.Web.Services.WebService
             {
                 pageindex = "1";
             }
-            SqlParameter param = new SqlParameter("@USER_ID", SqlDbType.Int);
-            param.Value = response.Item3;
-
-            SqlParameter param1 = new SqlParameter("@result", SqlDbType.VarChar, 200);
-            param1.Direction = ParameterDirection.Output;
             ds = objfun.GetDataSet("exec SearchTicket '" + SqlText(pageindex) + "','" + SqlText(pagesize) + "', '" + SqlText(ticketid) + "','','','', '0','0', '0','0', '0','','', '','" + SqlText(from) + "','" + SqlText(to) + "' ,'" + response.Item3 + "','" + condi + "'," + response.Item3 + "");
             var Mydata = new { data = ds.Tables[0], message = ds.Tables[1].Rows[0]["RecordCount"].ToString(), pagesize = ds.Tables[1].Rows[0]["PageSize"].ToString(), pageindex = ds.Tables[1].Rows[0]["PageIndex"].ToString() };
             var Mydata1 = new { response_code = "101", items = Mydata, tokenmessage = token, status = "success" };
@@ -755,7 +747,6 @@ public class DeviceAPI : System.Web.Services.WebService
     public string ResendHappyCode(string ticketid)
     {
         FunciotnClass objfun = new FunciotnClass();
-        DataLayer Objdata = new DataLayer();
         try
         {
             String token = GetHeader();

@@ -200,14 +200,11 @@ public class WS_NewTicket : System.Web.Services.WebService
             string ticket_unique_id = FunctionClassObj.ExecuteScalarString(Query);
             string transTicketid = "[#" + transtice_prefix + DateTime.Now.ToString(transtice_id) + "-" + ticket_unique_id + "]";
 
-            string replacedcontent = objform.conversation;
-
             subject = FunctionClassObj.ReplaceTemplateContent(subject, transTicketid, objform.phoneno, "", objform.other, objform.conversation, objform.subject, "", "", objform.uniqueid, objform.customername, objform.fromemail, objform.emailto, objform.emailcc, Happycode, objform.fromemail, "", "");
 
-            string xml_filename = FunctionClassObj.GenerateGuid("");
             string xml_display_name = FunctionClassObj.GenerateFilename();
 
-            FunctionClassObj.SaveXmlFile(replacedcontent, objform.emailto, objform.emailcc, objform.subject, objform.fromemail, xml_display_name, System.DateTime.Now.ToString("yyyyMMdd")); ;
+            FunctionClassObj.SaveXmlFile(objform.conversation, objform.emailto, objform.emailcc, objform.subject, objform.fromemail, xml_display_name, System.DateTime.Now.ToString("yyyyMMdd")); ;
             if (string.IsNullOrEmpty(subject))
             {
                 FunctionClassObj.ExecuteCommand("UPDATE Ticket_Master SET ticket_id='" + transTicketid + "' where ticket_unique_id=" + ticket_unique_id);
@@ -226,9 +223,7 @@ public class WS_NewTicket : System.Web.Services.WebService
                 {
                     HttpPostedFile file1 = filecollection[i];
                     String filename = System.IO.Path.GetFileName(file1.FileName);
-                    string fileext = System.IO.Path.GetExtension(filename);
                     string content_type = file1.ContentType;
-                    int nobytes = file1.ContentLength;
                     String filesavepath = "~/Attachments/" + transTicketid.Split('-')[0].Trim('[').Trim('#') + '/' + conversation_id + "/";
                     if (!(System.IO.Directory.Exists(Server.MapPath(filesavepath)))) System.IO.Directory.CreateDirectory(Server.MapPath(filesavepath));
 
@@ -260,7 +255,7 @@ public class WS_NewTicket : System.Web.Services.WebService
 
                 FunctionClassObj.SaveXmlFile(AutoreplyTemp, objform.emailto, objform.emailcc, subject, objform.fromemail, xml_display_name1, System.DateTime.Now.ToString("yyyyMMdd")); ;
 
-                string conversation_id1 = FunctionClassObj.ExecuteScalarString("INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) values('" + xml_display_name1 + "',GETDATE(),'Auto Reply Email','" + ticket_unique_id + "','" + transTicketid + "','" + objform.phoneno.Trim().Replace("'", "''") + "', '" + FunctionClassObj.StringToInt(objform.fromemailId) + "','" + objform.fromemail.Replace("'", "''") + "','" + objform.emailto.Trim().Replace("'", "''") + "','" + objform.emailcc.Trim().Replace("'", "''") + "', '" + objform.emailbcc.Trim().Replace("'", "''") + "',N'" + (subject ?? "").Replace("'", "''") + "',N'" + Server.HtmlEncode(NotificationTemp) + "', '" + FunctionClassObj.StringToInt(objform.category) + "','" + FunctionClassObj.StringToInt(objform.subcategory) + "', '" + FunctionClassObj.StringToInt(objform.status) + "','" + FunctionClassObj.StringToInt(objform.priority) + "', '" + FunctionClassObj.StringToInt(objform.queue) + "','" + Convert.ToString(Session["user_id"]) + "','" + transstatus + "','" + transnotification + "',0,0,'" + xml_filename1 + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + ticket_unique_id + "','" + Convert.ToString(Session["user_id"]) + "','Manual Reply','Auto Reply Manual' ");
+                FunctionClassObj.ExecuteScalarString("INSERT INTO conversation_master(xml_file_name,conversation_date,conversation_type,ticket_unique_id,ticket_id,phone_no,account_id,[from],[to],cc,bcc,subject,sms_conversation,category_id,subcategory_id,status_id,priority_id,queue_id,login_id,email_status,sms_status,no_of_try,max_try,email_message_id) values('" + xml_display_name1 + "',GETDATE(),'Auto Reply Email','" + ticket_unique_id + "','" + transTicketid + "','" + objform.phoneno.Trim().Replace("'", "''") + "', '" + FunctionClassObj.StringToInt(objform.fromemailId) + "','" + objform.fromemail.Replace("'", "''") + "','" + objform.emailto.Trim().Replace("'", "''") + "','" + objform.emailcc.Trim().Replace("'", "''") + "', '" + objform.emailbcc.Trim().Replace("'", "''") + "',N'" + (subject ?? "").Replace("'", "''") + "',N'" + Server.HtmlEncode(NotificationTemp) + "', '" + FunctionClassObj.StringToInt(objform.category) + "','" + FunctionClassObj.StringToInt(objform.subcategory) + "', '" + FunctionClassObj.StringToInt(objform.status) + "','" + FunctionClassObj.StringToInt(objform.priority) + "', '" + FunctionClassObj.StringToInt(objform.queue) + "','" + Convert.ToString(Session["user_id"]) + "','" + transstatus + "','" + transnotification + "',0,0,'" + xml_filename1 + "');select SCOPE_IDENTITY(); EXEC DBO.USP_INS_TICKET_LOG '" + ticket_unique_id + "','" + Convert.ToString(Session["user_id"]) + "','Manual Reply','Auto Reply Manual' ");
 
             }
             Response = "101-" + transTicketid;

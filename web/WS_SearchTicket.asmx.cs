@@ -739,9 +739,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 {
                     HttpPostedFile userPostedFile = uploadedFiles[i];
                     string strFileName = System.IO.Path.GetFileName(userPostedFile.FileName);
-                    string strFileType = System.IO.Path.GetExtension(strFileName);
                     string strContentType = userPostedFile.ContentType;
-                    int strFileSize = userPostedFile.ContentLength;
                     string Dicition = "~/Attachments/" + FunctionClassObj.StringToInt(MainObject.ticket_unique_id) + "/" + Status_type + "/";
                     if (!Directory.Exists(Server.MapPath(Dicition)))
                     {
@@ -880,10 +878,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 {
                     HttpPostedFile userPostedFile = uploadedFiles[i];
                     string strFileName = System.IO.Path.GetFileName(userPostedFile.FileName);
-                    string strFileType = System.IO.Path.GetExtension(strFileName);
                     string strContentType = userPostedFile.ContentType;
-
-                    int strFileSize = userPostedFile.ContentLength;
 
                     string Dicition = "~/Attachments/" + dt1.Rows[0]["ticket_id"].ToString().Split(new char[] { '-' })[0].Trim(new Char[] { '[' }).Trim(new Char[] { '#' }) + "/" + dt1.Rows[0]["con_id"].ToString() + "/";
                     if (!Directory.Exists(Server.MapPath(Dicition)))
@@ -1176,10 +1171,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
                 {
                     HttpPostedFile userPostedFile = uploadedFiles[i];
                     string strFileName = System.IO.Path.GetFileName(userPostedFile.FileName);
-                    string strFileType = System.IO.Path.GetExtension(strFileName);
                     string strContentType = userPostedFile.ContentType;
-
-                    int strFileSize = userPostedFile.ContentLength;
 
                     string Dicition = "~/Attachments/" + dt.Rows[0]["ticket_id"].ToString().Split(new char[] { '-' })[0].Trim(new Char[] { '[' }).Trim(new Char[] { '#' }) + "/" + dt.Rows[0]["con_id"].ToString() + "/";
                     if (!Directory.Exists(Server.MapPath(Dicition)))
@@ -1351,8 +1343,7 @@ public class WS_SearchTicket : System.Web.Services.WebService
             string user_id = Context.Session["user_id"].ToString();
             MainObject = JsonConvert.DeserializeObject<cls_XMLPath>(formData);
             string code = (Convert.ToInt32(MainObject.code) / 8).ToString();
-            cls_XMLPath data= MainObject;
-            data.code = code;
+            MainObject.code = code;
 
             Chilkat.Email email = new Chilkat.Email();
             // The mail stays inside the mail folder: its day is digits and its name has no folder part.
