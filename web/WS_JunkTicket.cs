@@ -18,7 +18,7 @@ using System.Security.Cryptography;
 using System.Data.Sql;
 
 /// <summary>
-/// Summary description for WebService
+/// Summary description for WS_JunkTicket
 /// </summary>
 [WebService(Namespace = "http://tempuri.org/")]
 [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]

@@ -20,7 +20,7 @@ using System.Security.Cryptography;
 using System.Data.Sql;
 
 /// <summary>
-/// Summary description for WebService
+/// Summary description for WS_TMS_Log
 /// </summary>
 [WebService(Namespace = "http://tempuri.org/")]
 [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
