@@ -57,11 +57,11 @@ public class Rule : MyDataPage
         if (!IsPostBack)
         {
             IsAuthenticatedUser(Path.GetFileName(HttpContext.Current.Request.Url.AbsolutePath), Path.GetFileNameWithoutExtension(HttpContext.Current.Request.Url.AbsolutePath), Convert.ToString(Session["user_id"]), ref lblAddRight, ref lblEditRight, ref lblDelRight, ref lblExportToExcel);
-            ddlpagesize.DataSource = FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(',').ToArray();
+            ddlpagesize.DataSource = FunctionClassObj.ExecuteScalarString("select Top 1 Paging from Company_Setup").Split(',');
             ddlpagesize.DataBind();
             SearchRecords(1);
         }
-        Master.registerpostback(lnkexporttoexcel as LinkButton);
+        Master.registerpostback(lnkexporttoexcel);
     }
     #region for Conditions 
 
@@ -339,8 +339,7 @@ public class Rule : MyDataPage
                + strwhere.ToString());
 
             base.PopulatePager(totalrows, pageindex, Convert.ToInt32(ddlpagesize.SelectedValue), rptPager);
-            int end1 = ((pageindex - 1) * int.Parse(ddlpagesize.SelectedValue) + 1) + int.Parse(ddlpagesize.SelectedValue) - 1 > totalrows ? totalrows : (pageindex - 1) * int.Parse(ddlpagesize.SelectedValue) + 1 + int.Parse(ddlpagesize.SelectedValue) - 1;
-            end = end1;
+            end = ((pageindex - 1) * int.Parse(ddlpagesize.SelectedValue) + 1) + int.Parse(ddlpagesize.SelectedValue) - 1 > totalrows ? totalrows : (pageindex - 1) * int.Parse(ddlpagesize.SelectedValue) + 1 + int.Parse(ddlpagesize.SelectedValue) - 1;
 
             spanstartpage.InnerText = strat.ToString();
             spanendpage.InnerText = end.ToString();
