@@ -2274,7 +2274,7 @@ public class FunciotnClass
                 return false;
         }
     }
-    public string ReplaceTemplateContent(string Template, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode ,string queueEmailId,string agentMobile, string item3)
+    public string ReplaceTemplateContent(string Template, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode ,string Queue_EmailID,string Agent_Mobile, string item3)
     {
         string output = System.Web.HttpContext.Current.Server.HtmlDecode(Template);
         output = output.Replace("##ticketid##", ticketid);
@@ -2291,8 +2291,8 @@ public class FunciotnClass
         output = output.Replace("##cc##", cc);
         output = output.Replace("##from##", from);
         output = output.Replace("##HappyCode##", HappyCode);
-        output = output.Replace("##Queue_EmailID##", queueEmailId);
-        output = output.Replace("##Agent_Mobile##", agentMobile);
+        output = output.Replace("##Queue_EmailID##", Queue_EmailID);
+        output = output.Replace("##Agent_Mobile##", Agent_Mobile);
         return output;
     }
     public virtual bool SaveXmlFile(string Content, string To, string CC, string Subject, string From, string Uid, string date)
@@ -2378,7 +2378,7 @@ public class FunciotnClass
 
         }
 
-        public virtual Tuple<string, string, string, string, string, string> GetTemplateAndReplaceContent(string Queueid, string Action, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode,string queueEmailId, string agentMobile, string item3)
+        public virtual Tuple<string, string, string, string, string, string> GetTemplateAndReplaceContent(string Queueid, string Action, string ticketid, string Mobile, string Remark, string Other, string Email_Message, string Subject, string Agent_Name, string User_Signature, string UniqueId, string CustomerName, string from, string to, string cc, string HappyCode,string Queue_EmailID, string Agent_Mobile, string item3)
         {
             try
             {
@@ -2406,7 +2406,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode,queueEmailId,agentMobile,item3),
+                                                                                        HappyCode,Queue_EmailID,Agent_Mobile,item3),
                                                                    ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["template_body"].ToString()),
                                                                                            ticketid,
                                                                                            Mobile,
@@ -2421,7 +2421,7 @@ public class FunciotnClass
                                                                                            from,
                                                                                            to,
                                                                                            cc,
-                                                                                           HappyCode,queueEmailId,agentMobile,item3),
+                                                                                           HappyCode,Queue_EmailID,Agent_Mobile,item3),
                                                                     ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["sms_template_body"].ToString()),
                                                                                             ticketid,
                                                                                             Mobile,
@@ -2436,7 +2436,7 @@ public class FunciotnClass
                                                                                         from, 
                                                                                         to, 
                                                                                         cc,
-                                                                                            HappyCode, queueEmailId, agentMobile, item3),
+                                                                                            HappyCode, Queue_EmailID, Agent_Mobile, item3),
                                                                     ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["email_subject_user"].ToString()),
                                                                                          ticketid,
                                                                                          Mobile,
@@ -2451,7 +2451,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode, queueEmailId, agentMobile, item3),
+                                                                                        HappyCode, Queue_EmailID, Agent_Mobile, item3),
                                                                      ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["template_body_user"].ToString()),
                                                                                             ticketid,
                                                                                             Mobile,
@@ -2466,7 +2466,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode, queueEmailId, agentMobile, item3),
+                                                                                        HappyCode, Queue_EmailID, Agent_Mobile, item3),
                                                                     ReplaceTemplateContent(System.Web.HttpContext.Current.Server.HtmlDecode(dttable.Rows[0]["sms_template_body_user"].ToString()),
                                                                                             ticketid,
                                                                                             Mobile,
@@ -2481,7 +2481,7 @@ public class FunciotnClass
                                                                                         from,
                                                                                         to,
                                                                                         cc,
-                                                                                        HappyCode, queueEmailId, agentMobile, item3)
+                                                                                        HappyCode, Queue_EmailID, Agent_Mobile, item3)
                                                                             );
                 }
                 else
