@@ -62,7 +62,7 @@ public static class Api
     public static JObject[] Sms(string phone) => Received("sms").Where(m => (string)m["query"]["to"] == phone).ToArray();
 }
 
-/// <summary>Issue 16: the IVR and partner API (API/API.aspx).</summary>
+/// <summary>The IVR and partner API (API/API.aspx).</summary>
 public class ApiTests : IClassFixture<ApiQueue>
 {
     readonly ApiQueue q;

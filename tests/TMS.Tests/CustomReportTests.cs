@@ -8,7 +8,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
 
-/// <summary>Issue 15: custom reports designed in customreportdesigner.aspx, run from Default2.aspx, viewed and exported in CustomReportView.aspx.</summary>
+/// <summary>Custom reports designed in customreportdesigner.aspx, run from Default2.aspx, viewed and exported in CustomReportView.aspx.</summary>
 public class CustomReportTests : IClassFixture<CustomReportTests.TicketsByQueue>
 {
     const string Agent = "rep15agent", Queue = "Reports Queue 15";

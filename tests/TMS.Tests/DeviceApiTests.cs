@@ -33,7 +33,7 @@ public class DeviceQueue
     }
 }
 
-/// <summary>Issue 17: the phone app's service (DeviceAPI.asmx), called as the app calls it: JSON and the token header.</summary>
+/// <summary>The phone app's service (DeviceAPI.asmx), called as the app calls it: JSON and the token header.</summary>
 public class DeviceApiTests : IClassFixture<DeviceQueue>
 {
     readonly DeviceQueue q;

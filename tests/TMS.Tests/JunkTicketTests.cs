@@ -36,7 +36,7 @@ public class JunkQueue
     }
 }
 
-/// <summary>Issue 13: junk tickets: moved from the ticket search, listed, searched, viewed, moved back and deleted (WS_JunkTicket).</summary>
+/// <summary>Junk tickets: moved from the ticket search, listed, searched, viewed, moved back and deleted (WS_JunkTicket).</summary>
 public class JunkTicketTests : IClassFixture<JunkQueue>
 {
     readonly JunkQueue q;

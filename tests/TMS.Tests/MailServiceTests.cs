@@ -42,7 +42,7 @@ public class MailQueue
     }
 }
 
-/// <summary>Issue 18: the mail service (MailService/) on mail sent to the local mail server: tickets, reopening, rules,
+/// <summary>The mail service (MailService/) on mail sent to the local mail server: tickets, reopening, rules,
 /// auto-reply, auto-assign, and the queued mails and SMS going out.</summary>
 public class MailServiceTests : IClassFixture<MailQueue>
 {

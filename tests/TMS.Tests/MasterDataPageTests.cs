@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-/// <summary>Issue 6: the status, status type, priority, category and subcategory pages, through their own postbacks.</summary>
+/// <summary>The status, status type, priority, category and subcategory pages, through their own postbacks.</summary>
 public class MasterDataPageTests
 {
     /// <summary>Adds a row on the Add tab, finds it by search, edits it, deletes it.</summary>

@@ -35,7 +35,7 @@ public class ReportDesk
     }
 }
 
-/// <summary>Issue 14: the ticket log and its printable report, the ticket report, the login log, the SLA report, the log
+/// <summary>The ticket log and its printable report, the ticket report, the login log, the SLA report, the log
 /// clean-up and the database update, through the pages and the services the pages call.</summary>
 public class ReportTests : IClassFixture<ReportDesk>
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>Issue 11: the rules page (Rule.aspx) and the escalation matrix page (WS_escalation).</summary>
+/// <summary>The rules page (Rule.aspx) and the escalation matrix page (WS_escalation).</summary>
 public class RuleEscalationTests
 {
     static string Id(string sql, params (string, object)[] parameters) => Site.Sql(sql, parameters).Rows[0][0].ToString();

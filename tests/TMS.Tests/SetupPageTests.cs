@@ -7,7 +7,7 @@ using System.Text;
 using System.Threading;
 using Xunit;
 
-/// <summary>Issue 10: the template, e-mail account, queue, company setup and shift pages, and the local mail server.</summary>
+/// <summary>The template, e-mail account, queue, company setup and shift pages, and the local mail server.</summary>
 public class SetupPageTests
 {
     static Dictionary<string, string> F(params string[] pairs)

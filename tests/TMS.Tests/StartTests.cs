@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-/// <summary>Issue 5: log in, the dashboard and its menu, log off.</summary>
+/// <summary>Log in, the dashboard and its menu, log off.</summary>
 public class StartTests
 {
     static object AllTime(object extra = null)

@@ -33,7 +33,7 @@ public class TicketQueue
     }
 }
 
-/// <summary>Issue 12: new ticket, search, assign, view, update, reply, forward and delete, through the services the Tickets pages call.</summary>
+/// <summary>New ticket, search, assign, view, update, reply, forward and delete, through the services the Tickets pages call.</summary>
 public class TicketTests : IClassFixture<TicketQueue>
 {
     readonly TicketQueue q;

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
 
-/// <summary>Issue 9: users, user types and rights, through their pages.</summary>
+/// <summary>Users, user types and rights, through their pages.</summary>
 public class UserRightsTests
 {
     static readonly string Run = (DateTime.Now.Ticks / 10000 % 1000000).ToString();
