@@ -99,13 +99,14 @@ public class MailServiceTests : IClassFixture<MailQueue>
         return rows.Count == 0 ? null : rows[0][0];
     }
 
-    /// <summary>Sends a mail and waits for its ticket; returns the ticket's unique id.</summary>
+    /// <summary>Sends a mail and waits for its ticket and for the service to finish it (it deletes the mail last); returns the ticket's unique id.</summary>
     static int Ticket(string from, string subject, (string, string)? file = null)
     {
         Send(from, subject, subject + " since Monday", file: file);
         object id = null;
         WaitFor(() => (id = Value("select ticket_unique_id from conversation_master where subject=@s and conversation_type='Incoming Email' and ticket_unique_id is not null", ("@s", subject))) != null,
             "make a ticket of " + subject);
+        WaitFor(() => Mailbox() == 0, "finish the mail " + subject);
         return (int)id;
     }
 
